@@ -1,0 +1,23 @@
+using Meve.Worlds.Attributes;
+using Meve.Worlds.Extensions;
+using Meve.Worlds.Meshes;
+using Meve.Worlds.Models;
+using Meve.Worlds.Views;
+using Meve.Worlds.Worlds;
+using Slipways.General.Models;
+using Slipways.Main.Things.Nodes;
+using Slipways.Main.Utilities;
+using UnityEngine;
+
+namespace Slipways.Closeups.Scenes.PlanetCloseup.Models;
+
+/// <summary>
+/// The model holds no state; the attribute spawns the planet's close-up view.
+/// </summary>
+[SpawnsView(typeof(VCloseupPlanet))]
+public class CloseupPlanet : ViewBackingModel<VCloseupPlanet>
+{
+    public CloseupPlanet() : base()
+    {
+    }
+}

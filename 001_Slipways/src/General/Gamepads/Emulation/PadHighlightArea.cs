@@ -1,0 +1,9 @@
+namespace Slipways.General.Gamepads.Emulation
+{
+    using UnityEngine;
+
+    public class PadHighlightArea : MonoBehaviour
+    {
+        public RectTransform highlightedArea;
+    }
+}

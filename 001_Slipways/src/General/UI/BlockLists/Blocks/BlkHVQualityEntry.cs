@@ -1,0 +1,55 @@
+using DG.Tweening;
+using Meve.UI.Effects.Necessities;
+using Meve.Utilities;
+using Meve.Worlds.Views;
+using Slipways.Butler.Stereotypes;
+using Slipways.General.Gamepads;
+using Slipways.General.Gamepads.DialogLogic;
+using Slipways.General.InputMethods;
+using Slipways.General.Textures;
+using Slipways.General.UI.Views;
+using Slipways.General.UI.Views.SpriteFX;
+using Slipways.Main.Details;
+using Slipways.Main.Qualities;
+using Slipways.Main.States;
+using Slipways.Main.UI.StackableText;
+using Slipways.Main.UI.Views.Atlases;
+using Slipways.Main.UI.Views.Dialogs;
+using Slipways.Main.UI.Views.Dialogs.BlueprintFiling;
+using Slipways.Main.UI.Views.FirstPerson;
+using Slipways.Main.UI.Views.VoidCore;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Slipways.General.UI.BlockLists.Blocks {
+    // A board entry tailor-made for displaying Project Qualities
+    public class BlkHVQualityEntry : BlkHVModular, ISupportsPad {
+
+        /// <summary>
+        /// Gamepad support is added after the base mount so the modular element setup is already
+        /// done.
+        /// </summary>
+        protected override void OnMount() {
+            base.OnMount();
+            SetupGamepad();
+        }
+
+        public PadAware PadLogic { get; private set; }
+
+        private void SetupGamepad() {
+            PadLogic = PadAware.Setup(
+                (IView)this,
+                pa => {
+                    pa.SupportsHover();
+                    // Asks to be the default gamepad focus without forcing it, so focus held
+                    // elsewhere is kept.
+                    pa.WantsDefaultFocus(forceFocus: false);
+                    // Gamepad navigation uses this block's own transform as its position.
+                    pa.Transform(transform);
+                }
+            );
+        }
+
+    }
+}

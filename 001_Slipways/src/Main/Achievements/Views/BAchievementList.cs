@@ -1,0 +1,16 @@
+using Slipways.General.UI.BlockLists;
+using Slipways.Main.Visuals;
+using UnityEngine;
+
+namespace Slipways.Main.Achievements.Views
+{
+    public class BAchievementList : IUIBlock
+    {
+        public void AddTo(HVBlockList list)
+        {
+            // Spawned headless. The list fills itself later through ShowFilteredWith.
+            var v = list.ViewSystem.SpawnHeadless<BlkHVAchievementList>();
+            list.Add(this, v);
+        }
+    }
+}

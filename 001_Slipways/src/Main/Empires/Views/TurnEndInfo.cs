@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+using Meve.Extensions;
+using Meve.Utilities;
+using Meve.Worlds;
+using Slipways.General.GameData;
+using Slipways.Main.Commands.Implicit;
+using Slipways.Main.Commands.Implicit.Deployment;
+using Slipways.Main.Empires;
+using Slipways.Main.Empires.Conds;
+using Slipways.Main.Empires.Traits;
+using Slipways.Main.Things;
+using Slipways.Main.Things.Attach;
+using Slipways.Main.Things.Comps;
+using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Orders;
+using Slipways.Main.Things.Packs;
+using UnityEngine;
+using Meve.Text;
+using Slipways.Main.Empires.Messages;
+using Slipways.Main.Map.Addresses;
+using Slipways.Main.Map.Places;
+using Slipways.Main.Things.Addresses;
+using Slipways.Main.Technologies;
+using Slipways.General.G;
+using Slipways.Main.Templates;
+using Slipways.General.Localizations;
+using System;
+
+namespace Slipways.Main.Empires.Views;
+
+public class TurnEndInfo
+{
+	public class RelevantState
+	{
+		public int inventableTechs;
+	}
+
+	private readonly World _world;
+
+	private RelevantState _pre;
+	private RelevantState _post;
+
+	public TurnEndInfo(World world)
+	{
+		_world = world;
+	}
+
+	public IEnumerable<string> GetMessages()
+	{
+		// Each condition supporting turn_end_message runs guarded, and null results are dropped.
+		var msgs = _world
+			.Only<GlobalConditions>()
+			.Supporting("turn_end_message")
+			.Select(gc => gc.GetMethod<Func<string>>("turn_end_message"))
+			.Select(m => m.RunGuarded(null))
+			.NotNull();
+		foreach (string msg in msgs)
+		{
+			yield return msg;
+		}
+
+		// A message is added only when the number of inventable techs grew over the turn; a drop
+		// or no change adds nothing.
+		if (_post.inventableTechs > _pre.inventableTechs)
+		{
+			string str = Localization.L("message.new_technology", "New technology available");
+			yield return str.WithColor(Resource.Science.TextColor.TintWhite(0.1f));
+		}
+	}
+
+	/// <summary>
+	/// GrabPreState and GrabPostState must both be called before GetMessages is enumerated, or the
+	/// comparison reads a null state.
+	/// </summary>
+	public void GrabPreState()
+	{
+		_pre = GrabState();
+	}
+
+	public void GrabPostState()
+	{
+		_post = GrabState();
+	}
+
+	/// <summary>
+	/// Grabs only useful, changeable values.
+	/// Anything that's predetermined isn't grabbed.
+	/// </summary>
+	private RelevantState GrabState()
+	{
+		var emp = _world.Only<Empire>();
+				
+		int inventableCount = emp.Technology.AllUnlocked.Count(tech => tech.CanBeInvented());
+
+		return new RelevantState
+		{
+			inventableTechs = inventableCount,
+		};
+	}
+
+}

@@ -1,0 +1,35 @@
+using Meve.Worlds.Events;
+using Meve.Worlds.Sources;
+using Meve.Worlds.UI;
+using Meve.Worlds.UI.Layers;
+using Meve.Worlds.UI.Tracking;
+using Meve.Worlds.Views;
+using Meve.Worlds.Views.Aggregated;
+using Slipways.General.Animations;
+using Slipways.General.Canvases;
+using Slipways.General.UserConfiguration;
+using Slipways.General.Utilities;
+using Slipways.Main.Commands;
+using Slipways.Main.Empires.Factions;
+using Slipways.Main.Empires.HUDs;
+using Slipways.Main.Empires.Views.HUDs;
+using Slipways.Main.States;
+using Slipways.Special.Actions;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Slipways.Main.Empires.Views
+{
+  /// <summary>
+  /// Places the tab HUD on the canvas's HUD layer.
+  /// </summary>
+  public class VTabHUD : View<UIMTabHUD>
+  {
+    public override Transform DetermineHost()
+    {
+      // Parenting the HUD to the HUD canvas layer decides how it is ordered against the other
+      // canvas layers.
+      return Services.Get<CanvasService>().Layer(CanvasLayer.HUD);
+    }
+  }
+}

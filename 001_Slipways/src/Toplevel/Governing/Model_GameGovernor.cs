@@ -1,0 +1,66 @@
+using Meve.Exceptions;
+using Meve.Multitasking;
+using Meve.Profiling;
+using Meve.Randomizing;
+using Meve.Serializing;
+using Meve.Worlds.Events;
+using Meve.Worlds.Models;
+using Newtonsoft.Json;
+using Slipways.General.Constants;
+using Slipways.General.Exceptions;
+using Slipways.General.GameData;
+using Slipways.General.GameData.Names;
+using Slipways.General.Misc.Constants;
+using Slipways.General.Multitasking;
+using Slipways.General.UI.Views.Modals;
+using Slipways.Main.Indexing;
+using Slipways.Main.Things.Labs;
+using Slipways.Main.Things.Planets;
+using Slipways.Main.Things.Terr;
+using Slipways.Main.Tuning;
+using Slipways.Main.Serializing;
+using Slipways.General.Title;
+
+namespace Slipways.Toplevel.Governing
+{
+	/// <summary>
+	/// The main contexts that the game can be in
+	/// </summary>
+	public enum GameContext {
+		/// <summary>
+		/// Scenario is running and its map is live.
+		/// </summary>
+		PlayingScenario,
+		/// <summary>
+		/// Outside a scenario, before play begins in the setup screens.
+		/// </summary>
+		InPreparationScreens
+	}
+
+
+	/// <summary>
+	/// The Game Governor is the model that keeps track of properties that effect the entire game
+	/// </summary>
+	public interface IGameGovernor : IModel {
+		/// <summary>
+		/// The main game mode that the game is currently in
+		/// </summary>
+		GameContext GameContext { get; }
+		/// <summary>
+		/// Getting the base config for the game.
+		/// </summary>
+		GameConfig GameConfig { get; }
+		/// <summary>
+		/// The seed of the game
+		/// </summary>
+		long GameSeed { get; }
+		/// <summary>
+		/// Gets an RNG with the given tags, a general-purpose RNG for the game.  There can be other RNGS.
+		/// Tags are not case-sensitive.
+		/// </summary>
+		IRNG RNG(params object[] tags);
+	}
+
+
+
+}

@@ -1,19 +1,9 @@
-// Stand-in for the game engine's assets, rendering and editor attributes (UnityEngine): plain
-// holders of what is set on them; nothing is drawn or played.
+// Stand-in for the game engine's editor-side helpers (UnityEngine, UnityEngine.Serialization):
+// inspector attributes and gizmos, which carry their arguments and draw nothing.
 using System;
 
 namespace UnityEngine
 {
-    public class Sprite : Object { }
-    public class AudioClip : Object { }
-    public class Material : Object { }
-    public class Animator : Behaviour { }
-
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-    }
-
     public static class Gizmos
     {
         public static Color color { get; set; }
@@ -40,15 +30,12 @@ namespace UnityEngine
     public class NonReorderableAttribute : PropertyAttribute { }
 }
 
-namespace UnityEngine.UI
+namespace UnityEngine.Serialization
 {
-    public class Graphic : Behaviour
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class FormerlySerializedAsAttribute : Attribute
     {
-        public Color color { get; set; } = Color.white;
-        public Material material { get; set; }
+        public string oldName { get; }
+        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
     }
-
-    public class Image : Graphic { }
-
-    public class RectMask2D : Behaviour { }
 }

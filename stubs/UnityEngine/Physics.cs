@@ -1,0 +1,68 @@
+// Stand-in for the game engine's physics (UnityEngine): bodies and colliders hold what is set on
+// them; forces change a body's velocity, nothing is integrated or collided.
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+
+    public class Rigidbody : Component
+    {
+        public float mass { get; set; } = 1f;
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+
+        /// <summary>The body's pose is its transform's.</summary>
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+
+        private Vector3 Change(Vector3 force, ForceMode mode) => mode switch
+        {
+            ForceMode.Force => force * (Time.fixedDeltaTime / mass),
+            ForceMode.Acceleration => force * Time.fixedDeltaTime,
+            ForceMode.Impulse => force * (1f / mass),
+            _ => force,
+        };
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += Change(force, mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += Change(torque, mode);
+        /// <summary>Torque given in the body's own axes.</summary>
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) =>
+            AddTorque(transform.TransformDirection(torque), mode);
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        /// <summary>The collider's centre stands for its shape.</summary>
+        public virtual Vector3 ClosestPoint(Vector3 position) => transform.position;
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+
+        /// <summary>The nearest point on or in the sphere (scale ignored).</summary>
+        public override Vector3 ClosestPoint(Vector3 position)
+        {
+            var c = transform.TransformPoint(center);
+            var d = position - c;
+            return d.magnitude <= radius ? position : c + d.normalized * radius;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+    }
+}

@@ -8,8 +8,6 @@ namespace Cinemachine
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         public Transform LookAt { get; set; }
-        public Transform Follow { get; set; }
-        public int Priority { get; set; } = 10;
     }
 
     public abstract class CinemachineComponentBase : MonoBehaviour { }

@@ -3,7 +3,6 @@
 // info and preferred sizes exist; nothing is drawn. The focused input field takes the keyboard.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -37,7 +36,6 @@ namespace TMPro
     public class TMP_FontAsset : TMP_Asset
     {
         public List<TMP_FontAsset> fallbackFontAssetTable { get; set; } = new List<TMP_FontAsset>();
-        public Font sourceFontFile { get; private set; }
 
         /// <summary>A font asset for the font; no atlas is rendered.</summary>
         public static TMP_FontAsset CreateFontAsset(Font font, int samplingPointSize, int atlasPadding, GlyphRenderMode renderMode,
@@ -45,7 +43,6 @@ namespace TMPro
             new TMP_FontAsset
             {
                 name = font?.name,
-                sourceFontFile = font,
                 material = new Material(Shader.Find("TextMeshPro/Distance Field")),
             };
     }
@@ -53,7 +50,6 @@ namespace TMPro
     public class TMP_SpriteCharacter
     {
         public string name { get; set; }
-        public uint unicode { get; set; }
     }
 
     public class TMP_SpriteAsset : TMP_Asset
@@ -72,49 +68,34 @@ namespace TMPro
     public struct TMP_CharacterInfo
     {
         public char character;
-        public int index;
         public TMP_TextElementType elementType;
         public int materialReferenceIndex;
         public int vertexIndex;
-        public int lineNumber;
-        public bool isVisible;
         public Vector3 bottomLeft;
-        public Vector3 topLeft;
         public Vector3 topRight;
-        public Vector3 bottomRight;
         public TMP_SpriteAsset spriteAsset;
         public int spriteIndex;
-        public Color32 color;
     }
 
     public struct TMP_LinkInfo
     {
-        public int linkIdFirstCharacterIndex;
-        public int linkIdLength;
-        public int linkTextfirstCharacterIndex;
-        public int linkTextLength;
         internal string id;
-        internal string linkText;
+        internal int firstCharacter, lastCharacter;
 
         public string GetLinkID() => id ?? "";
-        public string GetLinkText() => linkText ?? "";
     }
 
     public struct TMP_MeshInfo
     {
         public Mesh mesh;
-        public int vertexCount;
         public Vector3[] vertices;
         public Color32[] colors32;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
         public int characterCount;
-        public int spriteCount;
         public int lineCount;
-        public int linkCount;
         public TMP_CharacterInfo[] characterInfo = Array.Empty<TMP_CharacterInfo>();
         public TMP_LinkInfo[] linkInfo = Array.Empty<TMP_LinkInfo>();
         public TMP_MeshInfo[] meshInfo = Array.Empty<TMP_MeshInfo>();
@@ -136,10 +117,9 @@ namespace TMPro
     public static class ShaderUtilities
     {
         public static int ID_GlowColor = Shader.PropertyToID("_GlowColor");
-        public static int ID_FaceColor = Shader.PropertyToID("_FaceColor");
     }
 
-    public abstract class TMP_Text : MaskableGraphic, ILayoutElement
+    public abstract class TMP_Text : Graphic, ILayoutElement
     {
         internal const float CharWidth = 0.5f, LineHeight = 1.2f;
 
@@ -161,13 +141,9 @@ namespace TMPro
             }
         }
 
-        public void SetText(string sourceText) => text = sourceText;
-
         public float fontSize { get => _fontSize; set { _fontSize = value; _dirty = true; SetLayoutDirty(); } }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool richText { get; set; } = true;
         public Vector4 margin { get; set; }
-        public TMP_FontAsset font { get; set; }
         public TMP_SpriteAsset spriteAsset { get; set; }
 
         public float alpha
@@ -178,7 +154,7 @@ namespace TMPro
 
         public Material fontSharedMaterial
         {
-            get => _fontMaterial ?? font?.material ?? material;
+            get => _fontMaterial ?? material;
             set => _fontMaterial = value;
         }
 
@@ -214,8 +190,8 @@ namespace TMPro
         public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
         public void UpdateGeometry(Mesh mesh, int index) { }
 
-        public Vector2 GetPreferredValues() => TMP_Layout.Measure(_text, _fontSize, richText, margin);
-        public Vector2 GetPreferredValues(string text) => TMP_Layout.Measure(text, _fontSize, richText, margin);
+        public Vector2 GetPreferredValues() => TMP_Layout.Measure(_text, _fontSize, margin);
+        public Vector2 GetPreferredValues(string text) => TMP_Layout.Measure(text, _fontSize, margin);
         public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues();
         public Vector2 GetPreferredValues(string text, float width, float height) => GetPreferredValues(text);
 
@@ -247,7 +223,7 @@ namespace TMPro
         }
 
         /// <summary>Splits the string into visible elements; tags are dropped, links and line breaks recorded.</summary>
-        private static List<Element> Parse(string s, bool richText, List<(string id, int first, int last)> links)
+        private static List<Element> Parse(string s, List<(string id, int first, int last)> links)
         {
             var elements = new List<Element>();
             byte alpha = 255;
@@ -256,7 +232,7 @@ namespace TMPro
             for (int i = 0; i < s.Length; i++)
             {
                 char ch = s[i];
-                if (richText && ch == '<')
+                if (ch == '<')
                 {
                     int close = s.IndexOf('>', i + 1);
                     if (close > i + 1)
@@ -307,9 +283,9 @@ namespace TMPro
             return eq >= 0 ? tag.Substring(eq + 1).Trim().Trim('"', '\'') : "";
         }
 
-        public static Vector2 Measure(string s, float fontSize, bool richText, Vector4 margin)
+        public static Vector2 Measure(string s, float fontSize, Vector4 margin)
         {
-            var elements = Parse(s ?? "", richText, new List<(string, int, int)>());
+            var elements = Parse(s ?? "", new List<(string, int, int)>());
             int longest = 0, current = 0, lines = elements.Count == 0 ? 0 : 1;
             foreach (var e in elements)
             {
@@ -324,9 +300,9 @@ namespace TMPro
         public static TMP_TextInfo Build(TMP_Text owner, string s)
         {
             var links = new List<(string id, int first, int last)>();
-            var elements = Parse(s, owner.richText, links);
+            var elements = Parse(s, links);
             float w = owner.fontSize * TMP_Text.CharWidth, h = owner.fontSize * TMP_Text.LineHeight;
-            var info = new TMP_TextInfo { textComponent = owner, characterCount = elements.Count };
+            var info = new TMP_TextInfo { characterCount = elements.Count };
             info.characterInfo = new TMP_CharacterInfo[elements.Count];
             var vertices = new Vector3[elements.Count * 4];
             var colors = new Color32[elements.Count * 4];
@@ -339,18 +315,13 @@ namespace TMPro
                 var ci = new TMP_CharacterInfo
                 {
                     character = e.Character,
-                    index = i,
                     elementType = e.IsSprite ? TMP_TextElementType.Sprite : TMP_TextElementType.Character,
                     materialReferenceIndex = 0,
                     vertexIndex = i * 4,
-                    lineNumber = line,
-                    isVisible = e.IsSprite || !char.IsWhiteSpace(e.Character),
                     bottomLeft = new Vector3(x, bottom, 0),
-                    topLeft = new Vector3(x, top, 0),
                     topRight = new Vector3(x + w, top, 0),
-                    bottomRight = new Vector3(x + w, bottom, 0),
-                    color = new Color32(baseColor.r, baseColor.g, baseColor.b, (byte)(baseColor.a * e.Alpha / 255)),
                 };
+                var color = new Color32(baseColor.r, baseColor.g, baseColor.b, (byte)(baseColor.a * e.Alpha / 255));
                 if (e.IsSprite)
                 {
                     var asset = owner.spriteAsset ??= new TMP_SpriteAsset { name = "Default Sprite Asset" };
@@ -366,32 +337,19 @@ namespace TMPro
                 }
                 info.characterInfo[i] = ci;
                 vertices[i * 4] = ci.bottomLeft;
-                vertices[i * 4 + 1] = ci.topLeft;
+                vertices[i * 4 + 1] = new Vector3(x, top, 0);
                 vertices[i * 4 + 2] = ci.topRight;
-                vertices[i * 4 + 3] = ci.bottomRight;
-                for (int k = 0; k < 4; k++) colors[i * 4 + k] = ci.color;
-                if (e.IsSprite) info.spriteCount++;
+                vertices[i * 4 + 3] = new Vector3(x + w, bottom, 0);
+                for (int k = 0; k < 4; k++) colors[i * 4 + k] = color;
                 if (e.Character == '\n') { line++; col = 0; }
                 else col++;
             }
             info.lineCount = elements.Count == 0 ? 0 : line + 1;
-            info.meshInfo = new[] { new TMP_MeshInfo { mesh = new Mesh(), vertexCount = vertices.Length, vertices = vertices, colors32 = colors } };
+            info.meshInfo = new[] { new TMP_MeshInfo { mesh = new Mesh(), vertices = vertices, colors32 = colors } };
             info.meshInfo[0].mesh.vertices = vertices;
-            info.linkCount = links.Count;
             info.linkInfo = new TMP_LinkInfo[links.Count];
             for (int i = 0; i < links.Count; i++)
-            {
-                var sb = new StringBuilder();
-                for (int k = links[i].first; k <= links[i].last; k++) sb.Append(elements[k].Character);
-                info.linkInfo[i] = new TMP_LinkInfo
-                {
-                    id = links[i].id,
-                    linkText = sb.ToString(),
-                    linkIdLength = links[i].id.Length,
-                    linkTextfirstCharacterIndex = links[i].first,
-                    linkTextLength = links[i].last - links[i].first + 1,
-                };
-            }
+                info.linkInfo[i] = new TMP_LinkInfo { id = links[i].id, firstCharacter = links[i].first, lastCharacter = links[i].last };
             return info;
         }
     }
@@ -407,10 +365,10 @@ namespace TMPro
             if (text == null) return -1;
             var info = text.textInfo;
             var p = text.transform.InverseTransformPoint(position);
-            for (int l = 0; l < info.linkCount; l++)
+            for (int l = 0; l < info.linkInfo.Length; l++)
             {
                 var link = info.linkInfo[l];
-                for (int k = link.linkTextfirstCharacterIndex; k < link.linkTextfirstCharacterIndex + link.linkTextLength; k++)
+                for (int k = link.firstCharacter; k <= link.lastCharacter; k++)
                 {
                     var c = info.characterInfo[k];
                     if (p.x >= c.bottomLeft.x && p.x <= c.topRight.x && p.y >= c.bottomLeft.y && p.y <= c.topRight.y) return l;
@@ -430,26 +388,18 @@ namespace TMPro
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SelectionEvent : UnityEvent<string> { }
-
-        public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
 
         private string _text = "";
         private int _anchor, _focus;
         private bool _focused;
 
-        public TMP_Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
         public OnValidateInput onValidateInput { get; set; }
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public bool onFocusSelectAll { get; set; } = true;
         public bool readOnly { get; set; }
         public int characterLimit { get; set; }
-        public LineType lineType { get; set; } = LineType.SingleLine;
         public bool isFocused => _focused;
 
         public string text
@@ -457,8 +407,6 @@ namespace TMPro
             get => _text;
             set => SetText(value, true);
         }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         private void SetText(string value, bool notify)
         {
@@ -468,7 +416,6 @@ namespace TMPro
             _text = value;
             _anchor = Math.Min(_anchor, _text.Length);
             _focus = Math.Min(_focus, _text.Length);
-            if (textComponent != null) textComponent.text = _text;
             if (notify) onValueChanged.Invoke(_text);
         }
 
@@ -480,7 +427,6 @@ namespace TMPro
 
         public int selectionAnchorPosition { get => _anchor; set => _anchor = Math.Clamp(value, 0, _text.Length); }
         public int selectionFocusPosition { get => _focus; set => _focus = Math.Clamp(value, 0, _text.Length); }
-        public int stringPosition { get => caretPosition; set => caretPosition = value; }
 
         public void ActivateInputField()
         {
@@ -488,27 +434,18 @@ namespace TMPro
             _focused = true;
             if (onFocusSelectAll) { _anchor = 0; _focus = _text.Length; }
             else _anchor = _focus;
-            onSelect.Invoke(_text);
         }
 
-        public void DeactivateInputField(bool clearSelection = false)
+        private void DeactivateInputField()
         {
             if (!_focused) return;
             _focused = false;
-            if (clearSelection) _anchor = _focus;
             onEndEdit.Invoke(_text);
-            onDeselect.Invoke(_text);
         }
 
         public void MoveTextEnd(bool shift)
         {
             _focus = _text.Length;
-            if (!shift) _anchor = _focus;
-        }
-
-        public void MoveTextStart(bool shift)
-        {
-            _focus = 0;
             if (!shift) _anchor = _focus;
         }
 
@@ -560,7 +497,6 @@ namespace TMPro
             }
             if (c == '\n' || c == '\r')
             {
-                if (lineType == LineType.MultiLineNewline) { Insert(start, end, '\n'); return; }
                 onSubmit.Invoke(_text);
                 DeactivateInputField();
                 return;

@@ -9,14 +9,9 @@ namespace UnityEngine
         private readonly Dictionary<string, object> _params = new Dictionary<string, object>();
         private readonly HashSet<string> _triggers = new HashSet<string>();
 
-        public float speed { get; set; } = 1f;
-
         public void SetInteger(string name, int value) => _params[name] = value;
-        public int GetInteger(string name) => _params.TryGetValue(name, out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => _params[name] = value;
-        public float GetFloat(string name) => _params.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetBool(string name, bool value) => _params[name] = value;
-        public bool GetBool(string name) => _params.TryGetValue(name, out var v) && v is bool b && b;
         public void SetTrigger(string name) => _triggers.Add(name);
         public void ResetTrigger(string name) => _triggers.Remove(name);
 

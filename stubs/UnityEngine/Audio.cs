@@ -7,9 +7,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; set; }
-        public int frequency { get; set; } = 44100;
-        public int channels { get; set; } = 2;
-        public int samples => (int)(length * frequency);
     }
 
     /// <summary>The audio clock: the unscaled game time, so runs repeat.</summary>
@@ -30,7 +27,6 @@ namespace UnityEngine
         public float panStereo { get; set; }
         public float spatialBlend { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
@@ -70,7 +66,6 @@ namespace UnityEngine
             _offset = 0;
         }
         public void Stop() { _playing = false; _offset = 0; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 }
 
@@ -81,14 +76,13 @@ namespace UnityEngine.Audio
         private readonly Dictionary<string, AudioMixerSnapshot> _snapshots = new Dictionary<string, AudioMixerSnapshot>();
         private readonly Dictionary<string, float> _params = new Dictionary<string, float>();
 
-        /// <summary>The snapshot in effect after the last transition.</summary>
-        public AudioMixerSnapshot currentSnapshot { get; private set; }
+        private AudioMixerSnapshot _current;
 
         /// <summary>A placeholder mixer holds a snapshot under every name.</summary>
         public AudioMixerSnapshot FindSnapshot(string name)
         {
             if (!_snapshots.TryGetValue(name, out var s))
-                _snapshots[name] = s = new AudioMixerSnapshot { name = name, audioMixer = this };
+                _snapshots[name] = s = new AudioMixerSnapshot { name = name };
             return s;
         }
 
@@ -97,22 +91,13 @@ namespace UnityEngine.Audio
             int best = -1;
             for (int i = 0; i < snapshots.Length; i++)
                 if (best < 0 || weights[i] > weights[best]) best = i;
-            if (best >= 0) currentSnapshot = snapshots[best];
+            if (best >= 0) _current = snapshots[best];
         }
 
         public bool SetFloat(string name, float value) { _params[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => _params.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => _params.Remove(name);
     }
 
-    public class AudioMixerSnapshot : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-        public void TransitionTo(float timeToReach) => audioMixer?.TransitionToSnapshots(new[] { this }, new[] { 1f }, timeToReach);
-    }
+    public class AudioMixerSnapshot : Object { }
 
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; set; }
-    }
+    public class AudioMixerGroup : Object { }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        public abstract void RemoveAllListeners();
     }
 
     [Serializable]
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => _listeners.Add(call);
         public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-        public override void RemoveAllListeners() => _listeners.Clear();
 
         /// <summary>Calls the listeners in the order they were added.</summary>
         public void Invoke()
@@ -38,7 +36,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public override void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke(T0 arg0)
         {
@@ -58,11 +55,9 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnTransformParentChanged() { }
         protected virtual void OnValidate() { }
 
         public virtual bool IsActive() => this.isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public class BaseEventData
@@ -71,26 +66,12 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public bool used { get; private set; }
         public void Use() => used = true;
-        public void Reset() => used = false;
-        public GameObject selectedObject
-        {
-            get => m_EventSystem?.currentSelectedGameObject;
-            set => m_EventSystem?.SetSelectedGameObject(value, this);
-        }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -99,13 +80,8 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public static class ExecuteEvents
     {
@@ -116,12 +92,8 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, e) => h.OnPointerUp((PointerEventData)e);
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, e) => h.OnBeginDrag((PointerEventData)e);
-        public static EventFunction<IDragHandler> dragHandler { get; } = (h, e) => h.OnDrag((PointerEventData)e);
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, e) => h.OnEndDrag((PointerEventData)e);
-        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
-        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
+        internal static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
+        internal static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
 
         /// <summary>Calls the handler on every active, enabled component of the target that implements it.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -169,16 +141,13 @@ namespace UnityEngine.EventSystems
             s_current = this;
         }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-        public bool alreadySelecting => _selecting;
-        public bool sendNavigationEvents { get; set; } = true;
-        public bool IsPointerOverGameObject() => false;
-
-        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+        private GameObject currentSelectedGameObject;
+        internal bool alreadySelecting => _selecting;
 
         /// <summary>Deselects the old object and selects the new one, sending their handlers the events.</summary>
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        public void SetSelectedGameObject(GameObject selected)
         {
+            var pointer = new BaseEventData(this);
             if (_selecting || selected == currentSelectedGameObject) return;
             _selecting = true;
             try

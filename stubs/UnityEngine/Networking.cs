@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; internal set; }
         public string text => data == null ? null : System.Text.Encoding.UTF8.GetString(data);
-        public bool isDone { get; internal set; }
         public void Dispose() { }
     }
 
@@ -21,7 +20,6 @@ namespace UnityEngine.Networking
     public class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
-        public string contentType { get; set; }
         public void Dispose() { }
     }
 
@@ -33,19 +31,14 @@ namespace UnityEngine.Networking
     /// <summary>Completes once the request has finished: a coroutine can yield on it.</summary>
     public sealed class UnityWebRequestAsyncOperation : CustomYieldInstruction
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
-        public UnityWebRequest webRequest { get; }
-        public bool isDone => webRequest.isDone;
-        public float progress => isDone ? 1f : 0f;
-        public override bool keepWaiting => !isDone;
+        private readonly UnityWebRequest _request;
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { _request = request; }
+        public override bool keepWaiting => !_request.isDone;
     }
 
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
-
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
 
         private static readonly HttpClient s_client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
@@ -64,11 +57,11 @@ namespace UnityEngine.Networking
             this.uploadHandler = uploadHandler;
         }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null);
 
         public string url { get; set; }
         public Uri uri { get => Uri.TryCreate(url, UriKind.Absolute, out var u) ? u : null; set => url = value?.ToString(); }
-        public string method { get; set; }
+        private readonly string method;
         /// <summary>Seconds; 0 waits for ever.</summary>
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
@@ -77,10 +70,7 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         private volatile bool _done;
-        public bool isDone => _done;
-        public float downloadProgress => isDone ? 1f : 0f;
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
+        internal bool isDone => _done;
 
         public void SetRequestHeader(string name, string value) => _headers.Add(new KeyValuePair<string, string>(name, value));
 
@@ -97,11 +87,10 @@ namespace UnityEngine.Networking
             using var cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             try
             {
-                using var msg = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), url);
+                using var msg = new HttpRequestMessage(new HttpMethod(method ?? "GET"), url);
                 if (uploadHandler?.data != null)
                 {
                     msg.Content = new ByteArrayContent(uploadHandler.data);
-                    if (uploadHandler.contentType != null) msg.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
                 }
                 foreach (var h in _headers)
                     if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value))
@@ -116,7 +105,6 @@ namespace UnityEngine.Networking
                 if (downloadHandler != null)
                 {
                     downloadHandler.data = body;
-                    downloadHandler.isDone = true;
                 }
                 if (responseCode >= 400)
                 {
@@ -144,12 +132,10 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Abort() { }
-
         public void Dispose()
         {
-            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
-            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
+            downloadHandler?.Dispose();
+            uploadHandler?.Dispose();
         }
     }
 }

@@ -6,11 +6,10 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public float mass { get; set; } = 1f;
+        private const float mass = 1f;
+        private Vector3 _angularVelocity;
+
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
 
         /// <summary>The body's pose is its transform's.</summary>
         public Vector3 position { get => transform.position; set => transform.position = value; }
@@ -25,7 +24,7 @@ namespace UnityEngine
         };
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += Change(force, mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += Change(torque, mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => _angularVelocity += Change(torque, mode);
         /// <summary>Torque given in the body's own axes.</summary>
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) =>
             AddTorque(transform.TransformDirection(torque), mode);
@@ -54,15 +53,10 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-    }
+    public class BoxCollider : Collider { }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
     }
 }

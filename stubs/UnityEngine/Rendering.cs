@@ -84,7 +84,6 @@ namespace UnityEngine
         public int renderQueue { get => _renderQueue < 0 ? (int)RenderQueue.Geometry : _renderQueue; set => _renderQueue = value; }
         public Color color { get => GetColor(s_color); set => SetColor(s_color, value); }
         public Texture mainTexture { get => GetTexture(s_mainTex); set => SetTexture(s_mainTex, value); }
-        public string[] shaderKeywords => new List<string>(_keywords).ToArray();
 
         /// <summary>A placeholder shader declares every property.</summary>
         public bool HasProperty(string name) => true;
@@ -96,8 +95,6 @@ namespace UnityEngine
         public float GetFloat(int id) => _props.Values.TryGetValue(id, out var v) ? v switch { float f => f, int i => i, _ => 0f } : 0f;
         public void SetInt(string name, int value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetInt(int id, int value) => _props.Set(id, value);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public int GetInt(int id) => _props.Values.TryGetValue(id, out var v) ? v switch { int i => i, float f => (int)f, _ => 0 } : 0;
         public void SetColor(string name, Color value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetColor(int id, Color value) => _props.Set(id, value);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
@@ -112,15 +109,11 @@ namespace UnityEngine
         public Texture GetTexture(int id) => _props.Get<Texture>(id, null);
         public void SetMatrix(string name, Matrix4x4 value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetMatrix(int id, Matrix4x4 value) => _props.Set(id, value);
-        public Matrix4x4 GetMatrix(int id) => _props.Get(id, Matrix4x4.identity);
 
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
         public void SetOverrideTag(string tag, string value) => _tags[tag] = value;
-        public string GetTag(string tag, bool searchFallbacks) => _tags.TryGetValue(tag, out var v) ? v : "";
         public void SetShaderPassEnabled(string passName, bool enabled) => _passes[passName] = enabled;
-        public bool GetShaderPassEnabled(string passName) => !_passes.TryGetValue(passName, out var on) || on;
         /// <summary>Nothing is drawn; the pass is always ready.</summary>
         public bool SetPass(int pass) => true;
     }
@@ -152,7 +145,6 @@ namespace UnityEngine
         public Texture GetTexture(int id) => _props.Get<Texture>(id, null);
         public void SetMatrix(string name, Matrix4x4 value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetMatrix(int id, Matrix4x4 value) => _props.Set(id, value);
-        public Matrix4x4 GetMatrix(int id) => _props.Get(id, Matrix4x4.identity);
     }
 
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
@@ -171,15 +163,6 @@ namespace UnityEngine
         public Vector4[] tangents { get; set; } = Array.Empty<Vector4>();
         public Color[] colors { get; set; } = Array.Empty<Color>();
         public Bounds bounds { get; set; }
-        public int subMeshCount
-        {
-            get => _indices.Count;
-            set
-            {
-                while (_indices.Count < value) { _indices.Add(Array.Empty<int>()); _topologies.Add(MeshTopology.Triangles); }
-                while (_indices.Count > Math.Max(1, value)) { _indices.RemoveAt(_indices.Count - 1); _topologies.RemoveAt(_topologies.Count - 1); }
-            }
-        }
 
         public int[] triangles
         {
@@ -216,12 +199,8 @@ namespace UnityEngine
             _topologies.Clear(); _topologies.Add(MeshTopology.Triangles);
         }
 
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-
         public void SetVertices(List<Vector3> inVertices) => _vertices = inVertices.ToArray();
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void GetVertices(List<Vector3> into) { into.Clear(); into.AddRange(_vertices); }
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetNormals(Vector3[] inNormals) => normals = (Vector3[])inNormals.Clone();
         public void SetTangents(List<Vector4> inTangents) => tangents = inTangents.ToArray();
@@ -245,11 +224,10 @@ namespace UnityEngine
         }
         public void SetUVs(int channel, List<Vector4> uvs) => _uvs[channel] = uvs.ToArray();
         public void SetUVs(int channel, Vector4[] uvs) => _uvs[channel] = (Vector4[])uvs.Clone();
-        public void GetUVs(int channel, List<Vector4> into) { into.Clear(); if (_uvs[channel] != null) into.AddRange(_uvs[channel]); }
 
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
         {
-            if (submesh >= subMeshCount) subMeshCount = submesh + 1;
+            while (_indices.Count <= submesh) { _indices.Add(Array.Empty<int>()); _topologies.Add(MeshTopology.Triangles); }
             var copy = new int[indices.Length];
             for (int i = 0; i < copy.Length; i++) copy[i] = indices[i] + baseVertex;
             _indices[submesh] = copy;
@@ -259,12 +237,10 @@ namespace UnityEngine
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0) =>
             SetIndices(indices.ToArray(), topology, submesh, calculateBounds, baseVertex);
         public int[] GetIndices(int submesh) => (int[])_indices[submesh].Clone();
-        public MeshTopology GetTopology(int submesh) => _topologies[submesh];
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0) =>
             SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true, int baseVertex = 0) =>
             SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
-        public int[] GetTriangles(int submesh) => GetIndices(submesh);
 
         /// <summary>The axis-aligned box around the vertices.</summary>
         public void RecalculateBounds()
@@ -278,24 +254,6 @@ namespace UnityEngine
             }
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
-
-        /// <summary>Each vertex normal is the normalised sum of the face normals around it.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[_vertices.Length];
-            var tris = triangles;
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                Vector3 a = _vertices[tris[i]], b = _vertices[tris[i + 1]], c = _vertices[tris[i + 2]];
-                Vector3 u = b - a, w = c - a;
-                var face = new Vector3(u.y * w.z - u.z * w.y, u.z * w.x - u.x * w.z, u.x * w.y - u.y * w.x);
-                n[tris[i]] += face; n[tris[i + 1]] += face; n[tris[i + 2]] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
-        }
-
-        public void RecalculateTangents() { }
     }
 
     public class MeshFilter : Component
@@ -314,10 +272,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool receiveShadows { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled;
-        public Bounds bounds { get; set; }
 
         public Material sharedMaterial
         {
@@ -354,41 +308,14 @@ namespace UnityEngine
         }
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(_block);
-        public bool HasPropertyBlock() => !_block.isEmpty;
     }
 
     public class MeshRenderer : Renderer { }
-
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-    }
-
-    public class LineRenderer : Renderer
-    {
-        private Vector3[] _positions = Array.Empty<Vector3>();
-        public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, value); }
-        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
-        public void SetPositions(Vector3[] positions) => _positions = (Vector3[])positions.Clone();
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-    }
-
-    public class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     public class ParticleSystemRenderer : Renderer { }
@@ -417,7 +344,6 @@ namespace UnityEngine
         public virtual int height { get => _height; set => _height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
     }
 
     public class Texture2D : Texture
@@ -435,16 +361,15 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public bool isReadable => true;
 
-        public void Reinitialize(int width, int height)
+        private void Reinitialize(int width, int height)
         {
             _width = Math.Max(1, width);
             _height = Math.Max(1, height);
             _pixels = new Color[_width * _height];
         }
 
-        public Color GetPixel(int x, int y) => _pixels[Wrap(y, _height) * _width + Wrap(x, _width)];
+        private Color GetPixel(int x, int y) => _pixels[Wrap(y, _height) * _width + Wrap(x, _width)];
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= _width || y >= _height) return;
@@ -477,38 +402,13 @@ namespace UnityEngine
             new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
         public Color[] GetPixels() => (Color[])_pixels.Clone();
-        public Color[] GetPixels(int miplevel) => GetPixels();
-        public void SetPixels(Color[] colors) => SetPixels(colors, 0);
-        public void SetPixels(Color[] colors, int miplevel) => Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
-
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[_pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = ToColor32(_pixels[i]);
-            return r;
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < Math.Min(colors.Length, _pixels.Length); i++)
-                _pixels[i] = new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f);
-        }
+        public void SetPixels(Color[] colors) => Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
 
         internal static Color32 ToColor32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
         internal static byte ToByte(float f) => (byte)Math.Clamp((int)Math.Round(f * 255f), 0, 255);
 
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        /// <summary>Copies from the active render target; render targets are blank, so the block becomes clear.</summary>
-        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
-        {
-            for (int y = 0; y < (int)source.height; y++)
-                for (int x = 0; x < (int)source.width; x++)
-                    SetPixel(destX + x, destY + y, default);
-        }
 
         public void LoadRawTextureData(byte[] data) => SetPixelData(data, 0);
         public void LoadRawTextureData(NativeArray<byte> data) => SetPixelData(data.ToArray(), 0);
@@ -612,19 +512,8 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
-        public bool IsCreated() => _created;
-        private bool _created;
-        public bool Create() { _created = true; return true; }
-        public void Release() => _created = false;
-        public void DiscardContents() { }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) =>
-            new RenderTexture(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) { }
+        public bool Create() => true;
+        public void Release() { }
 
         internal static int BytesPerPixel(RenderTextureFormat f) => f switch
         {
@@ -640,17 +529,11 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds => new Bounds(default, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
+            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture?.name };
     }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -678,16 +561,11 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
-        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
-        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight;
+        private const float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        private int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        private int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
         private float HalfHeightAt(float distance) =>
             orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * Math.PI / 360.0);
@@ -701,7 +579,7 @@ namespace UnityEngine
             return new Vector3(0.5f + p.x / (h * aspect) * 0.5f, 0.5f + p.y / h * 0.5f, p.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
+        private Vector3 ViewportToWorldPoint(Vector3 position)
         {
             float h = HalfHeightAt(position.z);
             var local = new Vector3((position.x - 0.5f) * 2f * h * aspect, (position.y - 0.5f) * 2f * h, position.z);
@@ -715,11 +593,10 @@ namespace UnityEngine
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-        public Ray ViewportPointToRay(Vector3 position)
+        private Ray ViewportPointToRay(Vector3 position)
         {
             var near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
             var far = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
@@ -744,17 +621,11 @@ namespace UnityEngine
 
         /// <summary>World to camera space, with the camera looking down -z as in OpenGL.</summary>
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
-
-        public void Render() { }
     }
 
     public static class GL
     {
-        public const int TRIANGLES = 4;
-        public const int TRIANGLE_STRIP = 5;
         public const int QUADS = 7;
-        public const int LINES = 1;
-        public const int LINE_STRIP = 2;
 
         public static void PushMatrix() { }
         public static void PopMatrix() { }
@@ -773,106 +644,67 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
         public static void CopyTexture(Texture src, int srcElement, Texture dst, int dstElement) { }
-        public static void CopyTexture(Texture src, Texture dst) { }
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
     }
 
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
-        public static Color ambientLight { get; set; }
     }
-
-    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
 
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
-        public LightType type { get; set; } = LightType.Point;
     }
-
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
     public class ParticleSystem : Component
     {
-        internal float startSizeValue = 1f, startLifetimeValue = 5f, startSpeedValue = 5f;
-        internal float startSizeMul = 1f, startLifetimeMul = 1f, startSpeedMul = 1f;
-        internal MinMaxGradient startColorValue = new MinMaxGradient(Color.white);
-        internal float duration = 5f, simulationSpeed = 1f;
-        internal bool loop = true, playOnAwake = true;
-        internal MinMaxCurve rateOverTimeValue = 10f, rateOverDistanceValue = 0f;
-        internal float rateOverTimeMul = 1f, rateOverDistanceMul = 1f;
-        internal bool emissionEnabled = true;
-        internal readonly List<Burst> bursts = new List<Burst>();
-        internal float forceX, forceY, forceZ;
-        internal bool forceEnabled;
+        private float _startSize = 1f, _startLifetime = 5f, _startLifetimeMul = 1f, _startSpeedMul = 1f;
+        private MinMaxGradient _startColor = new MinMaxGradient(Color.white);
+        private MinMaxCurve _rateOverTime = 10f;
+        private float _rateOverTimeMul = 1f, _rateOverDistanceMul = 1f, _forceY;
+        private readonly List<Burst> _bursts = new List<Burst>();
         private bool _playing;
-        private int _particles;
+        private float _time;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ForceOverLifetimeModule forceOverLifetime => new ForceOverLifetimeModule(this);
         public bool isPlaying => _playing;
-        public bool isStopped => !_playing && _particles == 0;
-        public bool isEmitting => _playing;
-        public int particleCount => _particles;
-        public float time { get; set; }
 
-        public void Play() => Play(true);
-        public void Play(bool withChildren) => _playing = true;
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        {
-            _playing = false;
-            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) _particles = 0;
-        }
-        public void Pause() => _playing = false;
-        public void Clear() => Clear(true);
-        public void Clear(bool withChildren) => _particles = 0;
-        /// <summary>Counts the particles emitted; nothing is simulated.</summary>
-        public void Emit(int count) => _particles += count;
-        public void Emit(EmitParams emitParams, int count) => _particles += count;
-        public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true) => time = restart ? t : time + t;
+        public void Play() => _playing = true;
+        public void Stop() => _playing = false;
+        public void Clear() { }
+        /// <summary>Nothing is simulated: emitted particles are not kept.</summary>
+        public void Emit(int count) { }
+        public void Emit(EmitParams emitParams, int count) { }
+        public void Simulate(float t) => _time = t;
 
         public struct MainModule
         {
             private readonly ParticleSystem _ps;
             internal MainModule(ParticleSystem ps) { _ps = ps; }
-            public MinMaxCurve startSize { get => _ps.startSizeValue; set => _ps.startSizeValue = value.constant; }
-            public float startSizeMultiplier { get => _ps.startSizeMul; set => _ps.startSizeMul = value; }
-            public MinMaxCurve startLifetime { get => _ps.startLifetimeValue; set => _ps.startLifetimeValue = value.constant; }
-            public float startLifetimeMultiplier { get => _ps.startLifetimeMul; set => _ps.startLifetimeMul = value; }
-            public MinMaxCurve startSpeed { get => _ps.startSpeedValue; set => _ps.startSpeedValue = value.constant; }
-            public float startSpeedMultiplier { get => _ps.startSpeedMul; set => _ps.startSpeedMul = value; }
-            public MinMaxGradient startColor { get => _ps.startColorValue; set => _ps.startColorValue = value; }
-            public float duration { get => _ps.duration; set => _ps.duration = value; }
-            public bool loop { get => _ps.loop; set => _ps.loop = value; }
-            public bool playOnAwake { get => _ps.playOnAwake; set => _ps.playOnAwake = value; }
-            public float simulationSpeed { get => _ps.simulationSpeed; set => _ps.simulationSpeed = value; }
+            public MinMaxCurve startSize { get => _ps._startSize; set => _ps._startSize = value.constant; }
+            public MinMaxCurve startLifetime { get => _ps._startLifetime; set => _ps._startLifetime = value.constant; }
+            public float startLifetimeMultiplier { get => _ps._startLifetimeMul; set => _ps._startLifetimeMul = value; }
+            public float startSpeedMultiplier { get => _ps._startSpeedMul; set => _ps._startSpeedMul = value; }
+            public MinMaxGradient startColor { get => _ps._startColor; set => _ps._startColor = value; }
         }
 
         public struct EmissionModule
         {
             private readonly ParticleSystem _ps;
             internal EmissionModule(ParticleSystem ps) { _ps = ps; }
-            public bool enabled { get => _ps.emissionEnabled; set => _ps.emissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => _ps.rateOverTimeValue; set => _ps.rateOverTimeValue = value; }
-            public float rateOverTimeMultiplier { get => _ps.rateOverTimeMul; set => _ps.rateOverTimeMul = value; }
-            public MinMaxCurve rateOverDistance { get => _ps.rateOverDistanceValue; set => _ps.rateOverDistanceValue = value; }
-            public float rateOverDistanceMultiplier { get => _ps.rateOverDistanceMul; set => _ps.rateOverDistanceMul = value; }
-            public int burstCount { get => _ps.bursts.Count; set { while (_ps.bursts.Count < value) _ps.bursts.Add(new Burst(0f, 0)); if (_ps.bursts.Count > value) _ps.bursts.RemoveRange(value, _ps.bursts.Count - value); } }
-            public Burst GetBurst(int index) => index < _ps.bursts.Count ? _ps.bursts[index] : new Burst(0f, 0);
+            public MinMaxCurve rateOverTime { get => _ps._rateOverTime; set => _ps._rateOverTime = value; }
+            public float rateOverTimeMultiplier { get => _ps._rateOverTimeMul; set => _ps._rateOverTimeMul = value; }
+            public float rateOverDistanceMultiplier { get => _ps._rateOverDistanceMul; set => _ps._rateOverDistanceMul = value; }
+            public Burst GetBurst(int index) => index < _ps._bursts.Count ? _ps._bursts[index] : default;
             public void SetBurst(int index, Burst burst)
             {
-                if (index >= _ps.bursts.Count) burstCount = index + 1;
-                _ps.bursts[index] = burst;
+                while (_ps._bursts.Count <= index) _ps._bursts.Add(default);
+                _ps._bursts[index] = burst;
             }
         }
 
@@ -880,10 +712,7 @@ namespace UnityEngine
         {
             private readonly ParticleSystem _ps;
             internal ForceOverLifetimeModule(ParticleSystem ps) { _ps = ps; }
-            public bool enabled { get => _ps.forceEnabled; set => _ps.forceEnabled = value; }
-            public float xMultiplier { get => _ps.forceX; set => _ps.forceX = value; }
-            public float yMultiplier { get => _ps.forceY; set => _ps.forceY = value; }
-            public float zMultiplier { get => _ps.forceZ; set => _ps.forceZ = value; }
+            public float yMultiplier { get => _ps._forceY; set => _ps._forceY = value; }
         }
 
         public struct MinMaxCurve
@@ -897,7 +726,6 @@ namespace UnityEngine
         {
             public MinMaxGradient(Color color) { colorMin = color; colorMax = color; }
             public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; }
-            public Color color { get => colorMax; set { colorMin = value; colorMax = value; } }
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
@@ -905,37 +733,20 @@ namespace UnityEngine
 
         public struct Burst
         {
-            public Burst(float time, short count) { this.time = time; this.count = count; cycleCount = 1; repeatInterval = 0.01f; probability = 1f; }
-            public float time { get; set; }
             public MinMaxCurve count { get; set; }
-            public int cycleCount { get; set; }
-            public float repeatInterval { get; set; }
-            public float probability { get; set; }
         }
 
         public struct EmitParams
         {
             public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
-            public float startSize { get; set; }
-            public float startLifetime { get; set; }
-            public Color32 startColor { get; set; }
         }
     }
 
     public static class ScreenCapture
     {
         /// <summary>Nothing is rendered: the capture is a blank texture of the screen's size.</summary>
-        public static Texture2D CaptureScreenshotAsTexture() => CaptureScreenshotAsTexture(1);
-        public static Texture2D CaptureScreenshotAsTexture(int superSize)
-        {
-            int k = Math.Max(1, superSize);
-            return new Texture2D(Screen.width * k, Screen.height * k, TextureFormat.RGBA32, false) { name = "Screenshot" };
-        }
-
-        /// <summary>Writes the blank capture as a PNG file.</summary>
-        public static void CaptureScreenshot(string filename, int superSize = 1) =>
-            System.IO.File.WriteAllBytes(filename, CaptureScreenshotAsTexture(superSize).EncodeToPNG());
+        public static Texture2D CaptureScreenshotAsTexture() =>
+            new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false) { name = "Screenshot" };
     }
 
     /// <summary>Image files through the served stb ports: real PNG/JPG bytes of the pixels.</summary>
@@ -991,17 +802,12 @@ namespace UnityEngine.Rendering
         public static RenderPipelineAsset renderPipelineAsset { get; set; } = new UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset();
     }
 
-    public static class QualityPipeline { }
-
     public sealed class VolumeProfile : ScriptableObject { }
 
     public class Volume : Behaviour
     {
         public float weight { get; set; } = 1f;
-        public float priority { get; set; }
-        public bool isGlobal { get; set; } = true;
         public VolumeProfile sharedProfile { get; set; }
-        public VolumeProfile profile { get => sharedProfile ??= new VolumeProfile(); set => sharedProfile = value; }
     }
 
     /// <summary>A finished read-back of a blank render target: zero bytes of the texture's size.</summary>
@@ -1009,13 +815,11 @@ namespace UnityEngine.Rendering
     {
         private readonly int _bytes;
         internal AsyncGPUReadbackRequest(int bytes) { _bytes = bytes; }
-        public bool done => true;
         public bool hasError => false;
         public NativeArray<T> GetData<T>(int layer = 0) where T : unmanaged
         {
             unsafe { return new NativeArray<T>(_bytes / sizeof(T), Allocator.Temp); }
         }
-        public void WaitForCompletion() { }
     }
 
     public static class AsyncGPUReadback
@@ -1040,7 +844,6 @@ namespace UnityEngine.Rendering.Universal
     {
         public int msaaSampleCount { get; set; } = 1;
         public float renderScale { get; set; } = 1f;
-        public bool supportsHDR { get; set; } = true;
     }
 }
 
@@ -1063,7 +866,10 @@ namespace UnityEngine.U2D
             s.name = name;
             return s;
         }
-
-        public int spriteCount => _sprites.Count;
     }
+}
+
+namespace UnityEngine.Experimental.Rendering
+{
+    public enum GraphicsFormat { None = 0, R8_UNorm = 5, R8G8B8A8_UNorm = 8, R16_SFloat = 45 }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     [Flags]
     public enum DrivenTransformProperties
     {
@@ -53,7 +51,6 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public sealed class Canvas : Behaviour
@@ -61,10 +58,7 @@ namespace UnityEngine
         private static Material s_defaultMaterial;
 
         public float scaleFactor { get; set; } = 1f;
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
 
         public static Material GetDefaultCanvasMaterial() => s_defaultMaterial ??= new Material(Shader.Find("UI/Default"));
     }
@@ -148,25 +142,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
+    public class Image : Graphic, ILayoutElement
     {
-        public bool maskable { get; set; } = true;
-    }
-
-    public class Image : MaskableGraphic, ILayoutElement
-    {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-
-        private float _fillAmount = 1f;
-
         public Sprite sprite { get; set; }
-        public Type type { get; set; } = Type.Simple;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public float fillAmount { get => _fillAmount; set => _fillAmount = Math.Clamp(value, 0f, 1f); }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public bool preserveAspect { get; set; }
         public override Texture mainTexture => sprite?.texture;
 
         /// <summary>Sets the rect's size to the sprite's pixel size.</summary>
@@ -188,10 +166,9 @@ namespace UnityEngine.UI
         public virtual int layoutPriority => 0;
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
         public override Texture mainTexture => texture;
     }
 
@@ -221,13 +198,12 @@ namespace UnityEngine.UI
     {
         public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
 
-        private bool _hovered, _pressed, _selected;
+        private bool _hovered, _pressed;
 
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
         /// <summary>Interactable, and no enclosing CanvasGroup forbids it.</summary>
         public virtual bool IsInteractable()
@@ -239,14 +215,12 @@ namespace UnityEngine.UI
                 if (group != null && group.enabled)
                 {
                     if (!group.interactable) return false;
-                    if (group.ignoreParentGroups) break;
                 }
             }
             return true;
         }
 
         protected bool IsHighlighted() => IsActive() && IsInteractable() && _hovered && !_pressed;
-        protected bool IsPressed() => IsActive() && IsInteractable() && _pressed;
 
         public virtual void Select()
         {
@@ -258,39 +232,26 @@ namespace UnityEngine.UI
         public virtual void OnPointerExit(PointerEventData eventData) => _hovered = false;
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable()) Select();
             _pressed = true;
         }
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left) _pressed = false;
-        }
-        public virtual void OnSelect(BaseEventData eventData) => _selected = true;
-        public virtual void OnDeselect(BaseEventData eventData) => _selected = false;
-        protected bool hasSelection => _selected;
+        public virtual void OnPointerUp(PointerEventData eventData) => _pressed = false;
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-        private void Press()
+        public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) return;
             onClick.Invoke();
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
     public class Slider : Selectable
@@ -301,39 +262,28 @@ namespace UnityEngine.UI
         private float _value, _min, _max = 1f;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public bool wholeNumbers { get; set; }
         public float minValue { get => _min; set { _min = value; Set(_value, true); } }
         public float maxValue { get => _max; set { _max = value; Set(_value, true); } }
-        /// <summary>Clamped to the range (rounded with wholeNumbers); a change fires onValueChanged.</summary>
-        public virtual float value { get => wholeNumbers ? (float)Math.Round(_value) : _value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Math.Abs(_max - _min) < 1e-6f ? 0 : Math.Clamp((value - _min) / (_max - _min), 0f, 1f);
-            set => this.value = _min + (_max - _min) * value;
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+        /// <summary>Clamped to the range; a change fires onValueChanged.</summary>
+        public virtual float value { get => _value; set => Set(value, true); }
 
         protected virtual void Set(float input, bool sendCallback)
         {
             float lo = Math.Min(_min, _max), hi = Math.Max(_min, _max);
             float v = Math.Clamp(input, lo, hi);
-            if (wholeNumbers) v = (float)Math.Round(v);
             if (_value == v) return;
             _value = v;
             if (sendCallback) onValueChanged.Invoke(v);
         }
     }
 
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour
     {
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
@@ -346,15 +296,9 @@ namespace UnityEngine.UI
             set => SetNormalized(value, 1);
         }
 
-        public float horizontalNormalizedPosition
-        {
-            get => GetNormalized(0);
-            set => SetNormalized(value, 0);
-        }
-
         public Vector2 normalizedPosition
         {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
+            get => new Vector2(GetNormalized(0), GetNormalized(1));
             set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
         }
 
@@ -394,12 +338,9 @@ namespace UnityEngine.UI
             onValueChanged.Invoke(normalizedPosition);
         }
 
-        public void StopMovement() => velocity = default;
-
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void OnScroll(PointerEventData data) { }
     }
 
     public class RectMask2D : UIBehaviour
@@ -412,12 +353,7 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-
-        public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-        public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
     }
 
     public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
@@ -511,9 +447,6 @@ namespace UnityEngine.UI
 
         protected float GetAlignmentOnAxis(int axis) =>
             axis == 0 ? (int)childAlignment % 3 * 0.5f : (int)childAlignment / 3 * 0.5f;
-
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) => SetChildAlongAxisWithScale(rect, axis, pos, 1f);
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size) => SetChildAlongAxisWithScale(rect, axis, pos, size, 1f);
 
         /// <summary>Anchors the child to the top left and places it at pos from that edge, keeping its size.</summary>
         protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor)
@@ -773,8 +706,8 @@ namespace UnityEngine.UI
             for (int i = 0; i < rectChildren.Count; i++)
             {
                 int col = i % cols, row = i / cols;
-                if (axis == 0) SetChildAlongAxis(rectChildren[i], 0, startX + (_cellSize.x + _spacing.x) * col, _cellSize.x);
-                else SetChildAlongAxis(rectChildren[i], 1, startY + (_cellSize.y + _spacing.y) * row, _cellSize.y);
+                if (axis == 0) SetChildAlongAxisWithScale(rectChildren[i], 0, startX + (_cellSize.x + _spacing.x) * col, _cellSize.x, 1f);
+                else SetChildAlongAxisWithScale(rectChildren[i], 1, startY + (_cellSize.y + _spacing.y) * row, _cellSize.y, 1f);
             }
         }
     }
@@ -822,16 +755,16 @@ namespace UnityEngine.UI
         public static float GetPreferredSize(RectTransform rect, int axis) => axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect);
         public static float GetFlexibleSize(RectTransform rect, int axis) => axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect);
 
-        public static float GetMinWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.minWidth, 0);
+        private static float GetMinWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.minWidth, 0);
         public static float GetPreferredWidth(RectTransform rect) =>
             Math.Max(GetLayoutProperty(rect, e => e.minWidth, 0), GetLayoutProperty(rect, e => e.preferredWidth, 0));
-        public static float GetFlexibleWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleWidth, 0);
-        public static float GetMinHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.minHeight, 0);
+        private static float GetFlexibleWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleWidth, 0);
+        private static float GetMinHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.minHeight, 0);
         public static float GetPreferredHeight(RectTransform rect) =>
             Math.Max(GetLayoutProperty(rect, e => e.minHeight, 0), GetLayoutProperty(rect, e => e.preferredHeight, 0));
-        public static float GetFlexibleHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleHeight, 0);
+        private static float GetFlexibleHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleHeight, 0);
 
-        public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue)
+        private static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue)
         {
             if (rect == null) return 0;
             float value = defaultValue;

@@ -12,7 +12,6 @@ namespace UnityEngine.Video
         public string url { get; set; }
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.CameraFarPlane;
         public RenderTexture targetTexture { get; set; }
-        public bool isLooping { get; set; }
         /// <summary>Nothing is decoded, so every video is empty.</summary>
         public double length => 0;
         public bool isPlaying => _playing;

@@ -43,19 +43,6 @@ namespace UnityEngine
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
-
-        public Color linear => new Color(GammaToLinear(r), GammaToLinear(g), GammaToLinear(b), a);
-        public Color gamma => new Color(LinearToGamma(r), LinearToGamma(g), LinearToGamma(b), a);
-
-        static float GammaToLinear(float c) =>
-            c <= 0.04045f ? c / 12.92f : (c < 1f ? (float)Math.Pow((c + 0.055f) / 1.055f, 2.4f) : (float)Math.Pow(c, 2.2f));
-
-        static float LinearToGamma(float c) =>
-            c <= 0f ? 0f
-            : c <= 0.0031308f ? 12.92f * c
-            : c < 1f ? 1.055f * (float)Math.Pow(c, 0.4166667f) - 0.055f
-            : (float)Math.Pow(c, 0.45454545f);
 
         public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
@@ -168,13 +155,6 @@ namespace UnityEngine
 
         static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
 
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t),
-                (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-        }
-
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override int GetHashCode() => r | (g << 8) | (b << 16) | (a << 24);
@@ -244,12 +224,6 @@ namespace UnityEngine
         }
     }
 
-    public enum GradientMode
-    {
-        Blend = 0,
-        Fixed = 1
-    }
-
     public struct GradientColorKey
     {
         public Color color;
@@ -275,8 +249,6 @@ namespace UnityEngine
         public GradientAlphaKey[] alphaKeys { get; set; } =
             { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientMode mode { get; set; } = GradientMode.Blend;
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
             this.colorKeys = colorKeys;
@@ -292,7 +264,7 @@ namespace UnityEngine
             return c;
         }
 
-        Vector4 EvaluateKeys<T>(T[] keys, float time, Func<T, float> timeOf, Func<T, Vector4> valueOf, Vector4 empty)
+        static Vector4 EvaluateKeys<T>(T[] keys, float time, Func<T, float> timeOf, Func<T, Vector4> valueOf, Vector4 empty)
         {
             if (keys == null || keys.Length == 0) return empty;
             var sorted = (T[])keys.Clone();
@@ -302,7 +274,6 @@ namespace UnityEngine
             {
                 float t1 = timeOf(sorted[i]);
                 if (time > t1) continue;
-                if (mode == GradientMode.Fixed) return valueOf(sorted[i]);
                 float t0 = timeOf(sorted[i - 1]);
                 float f = t1 > t0 ? (time - t0) / (t1 - t0) : 1f;
                 return Vector4.LerpUnclamped(valueOf(sorted[i - 1]), valueOf(sorted[i]), f);

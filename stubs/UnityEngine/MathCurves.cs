@@ -45,26 +45,6 @@ namespace UnityEngine
             }
         }
 
-        public int length => _keys.Count;
-        public Keyframe this[int index] => _keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < _keys.Count; i++)
-            {
-                if (_keys[i].time == key.time) return -1;
-                if (_keys[i].time > key.time)
-                {
-                    _keys.Insert(i, key);
-                    return i;
-                }
-            }
-            _keys.Add(key);
-            return _keys.Count - 1;
-        }
-
         public float Evaluate(float time)
         {
             if (_keys.Count == 0) return 0f;
@@ -93,15 +73,5 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent),
                 new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f),
-                new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            Linear(timeStart, value, timeEnd, value);
     }
 }

@@ -81,17 +81,5 @@ namespace UnityEngine
                 return new Vector2(r * (float)Math.Cos(phi), r * (float)Math.Sin(phi));
             }
         }
-
-        // Evenly spread over all rotations (Shoemake's method).
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value, u2 = value * 2f * Mathf.PI, u3 = value * 2f * Mathf.PI;
-                float a = (float)Math.Sqrt(1f - u1), b = (float)Math.Sqrt(u1);
-                return new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3),
-                    b * (float)Math.Cos(u3));
-            }
-        }
     }
 }

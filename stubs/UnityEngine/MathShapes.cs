@@ -174,9 +174,6 @@ namespace UnityEngine
             Encapsulate(bounds._center + bounds._extents);
         }
 
-        public void Expand(float amount) => _extents += new Vector3(amount, amount, amount) * 0.5f;
-        public void Expand(Vector3 amount) => _extents += amount * 0.5f;
-
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;
@@ -189,10 +186,6 @@ namespace UnityEngine
             Vector3 lo = min, hi = max, olo = bounds.min, ohi = bounds.max;
             return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
-
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
-
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
 
         public static bool operator ==(Bounds lhs, Bounds rhs) => lhs._center == rhs._center && lhs._extents == rhs._extents;
         public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
@@ -233,24 +226,10 @@ namespace UnityEngine
             _distance = -Vector3.Dot(_normal, inPoint);
         }
 
-        public Plane(Vector3 inNormal, float d)
-        {
-            _normal = Vector3.Normalize(inNormal);
-            _distance = d;
-        }
-
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            _normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            _distance = -Vector3.Dot(_normal, a);
-        }
-
         public Vector3 normal { get => _normal; set => _normal = value; }
         public float distance { get => _distance; set => _distance = value; }
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
-        public Vector3 ClosestPointOnPlane(Vector3 point) => point - _normal * GetDistanceToPoint(point);
 
         public bool Raycast(Ray ray, out float enter)
         {

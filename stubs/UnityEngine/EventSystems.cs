@@ -49,11 +49,8 @@ namespace UnityEngine.EventSystems
     /// <summary>The base of UI components; the engine's messages reach these virtuals.</summary>
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
         protected virtual void OnValidate() { }
 

@@ -63,6 +63,9 @@ namespace UnityEngine
         private readonly Dictionary<string, bool> _passes = new Dictionary<string, bool>();
         private int _renderQueue = -1;
 
+        /// <summary>A blank placeholder material.</summary>
+        private Material() : this((Shader)null) { }
+
         public Material(Shader shader)
         {
             this.shader = shader;
@@ -527,12 +530,10 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture?.name };
+        /// <summary>A blank placeholder sprite of one pixel.</summary>
+        internal Sprite() { rect = new Rect(0, 0, 1, 1); }
     }
 
     public class Camera : Behaviour
@@ -862,7 +863,7 @@ namespace UnityEngine.U2D
         public Sprite GetSprite(string name)
         {
             if (!_sprites.TryGetValue(name, out var s))
-                _sprites[name] = s = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+                _sprites[name] = s = new Sprite();
             s.name = name;
             return s;
         }

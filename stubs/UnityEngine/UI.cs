@@ -115,7 +115,6 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get; set; } = true;
         public virtual Material defaultMaterial => Canvas.GetDefaultCanvasMaterial();
         public virtual Material material { get => _material ?? defaultMaterial; set => _material = value; }
-        public virtual Texture mainTexture => null;
         public RectTransform rectTransform => _rectTransform ??= GetComponent<RectTransform>();
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
@@ -145,7 +144,6 @@ namespace UnityEngine.UI
     public class Image : Graphic, ILayoutElement
     {
         public Sprite sprite { get; set; }
-        public override Texture mainTexture => sprite?.texture;
 
         /// <summary>Sets the rect's size to the sprite's pixel size.</summary>
         public override void SetNativeSize()
@@ -169,7 +167,6 @@ namespace UnityEngine.UI
     public class RawImage : Graphic
     {
         public Texture texture { get; set; }
-        public override Texture mainTexture => texture;
     }
 
     public struct ColorBlock

@@ -115,7 +115,7 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get; set; } = true;
         public virtual Material defaultMaterial => Canvas.GetDefaultCanvasMaterial();
         public virtual Material material { get => _material ?? defaultMaterial; set => _material = value; }
-        public RectTransform rectTransform => _rectTransform ??= GetComponent<RectTransform>();
+        public RectTransform rectTransform => _rectTransform ??= transform as RectTransform;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty()
@@ -208,11 +208,8 @@ namespace UnityEngine.UI
             if (!interactable) return false;
             for (var t = transform; t != null; t = t.parent)
             {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
-                {
-                    if (!group.interactable) return false;
-                }
+                foreach (var group in t.GetComponents<CanvasGroup>())
+                    if (group.enabled && !group.interactable) return false;
             }
             return true;
         }
@@ -389,7 +386,7 @@ namespace UnityEngine.UI
 
         public RectOffset padding { get => _padding; set => SetProperty(ref _padding, value); }
         public TextAnchor childAlignment { get => _childAlignment; set => SetProperty(ref _childAlignment, value); }
-        protected RectTransform rectTransform => _rect ??= GetComponent<RectTransform>();
+        protected RectTransform rectTransform => _rect ??= transform as RectTransform;
         protected List<RectTransform> rectChildren => _rectChildren;
 
         /// <summary>Collects the active children that do not ignore layout.</summary>

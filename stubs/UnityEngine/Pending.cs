@@ -39,6 +39,11 @@ namespace UnityEngine
 
     public class ScriptableObject : Object { }
 
+    public static class Placeholders
+    {
+        public static bool IsPlaceholder(GameObject go) => false;
+    }
+
     public static class PendingBridge
     {
         extension(Object o)

@@ -262,8 +262,17 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         private Mesh _mesh;
-        public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
-        public Mesh mesh { get => _mesh ??= new Mesh(); set => _mesh = value; }
+
+        /// <summary>On a placeholder prefab the filter holds a blank mesh, as the prefab's would be set.</summary>
+        public Mesh sharedMesh
+        {
+            get
+            {
+                if (_mesh == null && Placeholders.IsPlaceholder(gameObject)) _mesh = new Mesh { name = name };
+                return _mesh;
+            }
+            set => _mesh = value;
+        }
     }
 
     public class Renderer : Component
@@ -276,13 +285,25 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
+        /// <summary>On a placeholder prefab an empty slot holds a blank material, as the prefab's would be set.</summary>
+        private Material[] Slots
+        {
+            get
+            {
+                if (Placeholders.IsPlaceholder(gameObject))
+                    for (int i = 0; i < _shared.Length; i++)
+                        if (_shared[i] == null) _shared[i] = new Material(Shader.Find("Placeholder")) { name = name };
+                return _shared;
+            }
+        }
+
         public Material sharedMaterial
         {
-            get => _shared.Length > 0 ? _shared[0] : null;
+            get => Slots.Length > 0 ? Slots[0] : null;
             set { if (_shared.Length == 0) _shared = new Material[1]; _shared[0] = value; _instanced = false; }
         }
 
-        public Material[] sharedMaterials { get => (Material[])_shared.Clone(); set { _shared = (Material[])value.Clone(); _instanced = false; } }
+        public Material[] sharedMaterials { get => (Material[])Slots.Clone(); set { _shared = (Material[])value.Clone(); _instanced = false; } }
 
         /// <summary>As in the engine: the first read gives the renderer its own copies of its materials.</summary>
         public Material material
@@ -300,8 +321,9 @@ namespace UnityEngine
         private void Instance()
         {
             if (_instanced) return;
-            for (int i = 0; i < _shared.Length; i++)
-                if (_shared[i] is Material m) _shared[i] = new Material(m) { name = m.name + " (Instance)" };
+            var slots = Slots;
+            for (int i = 0; i < slots.Length; i++)
+                if (slots[i] is Material m) slots[i] = new Material(m) { name = m.name + " (Instance)" };
             _instanced = true;
         }
 

@@ -58,7 +58,14 @@ namespace UnityEngine
         private static Material s_defaultMaterial;
 
         public float scaleFactor { get; set; } = 1f;
-        public Camera worldCamera { get; set; }
+        private Camera _worldCamera;
+
+        /// <summary>On a placeholder prefab an unset camera is the scene's main camera.</summary>
+        public Camera worldCamera
+        {
+            get => _worldCamera == null && Placeholders.IsPlaceholder(gameObject) ? Camera.main : _worldCamera;
+            set => _worldCamera = value;
+        }
 
         public static Material GetDefaultCanvasMaterial() => s_defaultMaterial ??= new Material(Shader.Find("UI/Default"));
     }
@@ -200,7 +207,14 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic { get; set; }
+        private Graphic _targetGraphic;
+
+        /// <summary>As the engine sets it up: the object's own Graphic unless another is given.</summary>
+        public Graphic targetGraphic
+        {
+            get => _targetGraphic != null ? _targetGraphic : (_targetGraphic = GetComponent<Graphic>());
+            set => _targetGraphic = value;
+        }
 
         /// <summary>Interactable, and no enclosing CanvasGroup forbids it.</summary>
         public virtual bool IsInteractable()

@@ -55,8 +55,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private static readonly int s_color = Shader.PropertyToID("_Color");
-        private static readonly int s_mainTex = Shader.PropertyToID("_MainTex");
         private readonly ShaderProperties _props = new ShaderProperties();
         private readonly HashSet<string> _keywords = new HashSet<string>();
         private readonly Dictionary<string, string> _tags = new Dictionary<string, string>();
@@ -85,12 +83,6 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get => _renderQueue < 0 ? (int)RenderQueue.Geometry : _renderQueue; set => _renderQueue = value; }
-        public Color color { get => GetColor(s_color); set => SetColor(s_color, value); }
-        public Texture mainTexture { get => GetTexture(s_mainTex); set => SetTexture(s_mainTex, value); }
-
-        /// <summary>A placeholder shader declares every property.</summary>
-        public bool HasProperty(string name) => true;
-        public bool HasProperty(int id) => true;
 
         public void SetFloat(string name, float value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetFloat(int id, float value) => _props.Set(id, value);
@@ -110,8 +102,6 @@ namespace UnityEngine
         public void SetTexture(int id, Texture value) => _props.Set(id, value);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int id) => _props.Get<Texture>(id, null);
-        public void SetMatrix(string name, Matrix4x4 value) => _props.Set(Shader.PropertyToID(name), value);
-        public void SetMatrix(int id, Matrix4x4 value) => _props.Set(id, value);
 
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
@@ -125,16 +115,13 @@ namespace UnityEngine
     {
         private readonly ShaderProperties _props = new ShaderProperties();
 
-        public bool isEmpty => _props.Values.Count == 0;
-        public void Clear() => _props.Values.Clear();
+        internal void Clear() => _props.Values.Clear();
         internal void CopyFrom(MaterialPropertyBlock other) => _props.CopyFrom(other._props);
 
         public void SetFloat(string name, float value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetFloat(int id, float value) => _props.Set(id, value);
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int id) => _props.Get(id, 0f);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int id, int value) => SetFloat(id, value);
         public void SetColor(string name, Color value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetColor(int id, Color value) => _props.Set(id, value);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
@@ -143,9 +130,6 @@ namespace UnityEngine
         public void SetVector(int id, Vector4 value) => _props.Set(id, value);
         public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public Vector4 GetVector(int id) => _props.Values.TryGetValue(id, out var v) ? v switch { Vector4 q => q, Color c => new Vector4(c.r, c.g, c.b, c.a), _ => default } : default;
-        public void SetTexture(string name, Texture value) => _props.Set(Shader.PropertyToID(name), value);
-        public void SetTexture(int id, Texture value) => _props.Set(id, value);
-        public Texture GetTexture(int id) => _props.Get<Texture>(id, null);
         public void SetMatrix(string name, Matrix4x4 value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetMatrix(int id, Matrix4x4 value) => _props.Set(id, value);
     }
@@ -161,45 +145,21 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone(); }
-        public int vertexCount => _vertices.Length;
         public Vector3[] normals { get; set; } = Array.Empty<Vector3>();
         public Vector4[] tangents { get; set; } = Array.Empty<Vector4>();
         public Color[] colors { get; set; } = Array.Empty<Color>();
         public Bounds bounds { get; set; }
 
-        public int[] triangles
-        {
-            get
-            {
-                var all = new List<int>();
-                for (int i = 0; i < _indices.Count; i++)
-                    if (_topologies[i] == MeshTopology.Triangles) all.AddRange(_indices[i]);
-                return all.ToArray();
-            }
-            set => SetTriangles(value, 0);
-        }
+        public Vector2[] uv { get => UVsAsVector2(0); set => SetUVs(0, value); }
+        public Vector2[] uv2 { get => UVsAsVector2(1); set => SetUVs(1, value); }
 
-        public Vector2[] uv { get => GetUV2(0); set => SetUVs(0, value); }
-        public Vector2[] uv2 { get => GetUV2(1); set => SetUVs(1, value); }
-
-        private Vector2[] GetUV2(int channel)
+        private Vector2[] UVsAsVector2(int channel)
         {
             var src = _uvs[channel];
             if (src == null) return Array.Empty<Vector2>();
             var r = new Vector2[src.Length];
             for (int i = 0; i < src.Length; i++) r[i] = new Vector2(src[i].x, src[i].y);
             return r;
-        }
-
-        public void Clear()
-        {
-            _vertices = Array.Empty<Vector3>();
-            normals = Array.Empty<Vector3>();
-            tangents = Array.Empty<Vector4>();
-            colors = Array.Empty<Color>();
-            Array.Clear(_uvs);
-            _indices.Clear(); _indices.Add(Array.Empty<int>());
-            _topologies.Clear(); _topologies.Add(MeshTopology.Triangles);
         }
 
         public void SetVertices(List<Vector3> inVertices) => _vertices = inVertices.ToArray();
@@ -582,16 +542,13 @@ namespace UnityEngine
         public static Camera current => null;
 
         public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public RenderTexture targetTexture { get; set; }
-        public float aspect => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight;
+        private float aspect => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight;
         private const float nearClipPlane = 0.3f, farClipPlane = 1000f;
         private int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         private int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
-        private float HalfHeightAt(float distance) =>
-            orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * Math.PI / 360.0);
+        private float HalfHeightAt(float distance) => distance * (float)Math.Tan(fieldOfView * Math.PI / 360.0);
 
         /// <summary>Camera space: the transform's local space, looking along +z.</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -626,17 +583,12 @@ namespace UnityEngine
             return new Ray(near, (far - near).normalized);
         }
 
-        /// <summary>OpenGL-style projection, as the engine reports it.</summary>
+        /// <summary>OpenGL-style perspective projection, as the engine reports it.</summary>
         public Matrix4x4 projectionMatrix
         {
             get
             {
                 float n = nearClipPlane, f = farClipPlane;
-                if (orthographic)
-                {
-                    float t = orthographicSize, r = t * aspect;
-                    return new Matrix4x4 { m00 = 1f / r, m11 = 1f / t, m22 = -2f / (f - n), m23 = -(f + n) / (f - n), m33 = 1f };
-                }
                 float cot = 1f / (float)Math.Tan(fieldOfView * Math.PI / 360.0);
                 return new Matrix4x4 { m00 = cot / aspect, m11 = cot, m22 = -(f + n) / (f - n), m23 = -2f * f * n / (f - n), m32 = -1f };
             }
@@ -747,10 +699,9 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Color color) { colorMin = color; colorMax = color; }
-            public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; }
-            public Color colorMin { get; set; }
-            public Color colorMax { get; set; }
+            private readonly Color _min, _max;
+            public MinMaxGradient(Color color) { _min = color; _max = color; }
+            public MinMaxGradient(Color min, Color max) { _min = min; _max = max; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 

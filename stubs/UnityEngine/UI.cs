@@ -37,7 +37,6 @@ namespace UnityEngine
         public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0;
-        public Vector4 uv1;
     }
 
     public class Font : Object
@@ -103,7 +102,6 @@ namespace UnityEngine.UI
         private readonly List<int> _indices = new List<int>();
 
         public int currentVertCount => _verts.Count;
-        public int currentIndexCount => _indices.Count;
         public void Clear() { _verts.Clear(); _indices.Clear(); }
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = _verts[i];
         public void SetUIVertex(UIVertex vertex, int i) => _verts[i] = vertex;
@@ -120,16 +118,13 @@ namespace UnityEngine.UI
 
         public virtual Color color { get; set; } = Color.white;
         public virtual bool raycastTarget { get; set; } = true;
-        public virtual Material defaultMaterial => Canvas.GetDefaultCanvasMaterial();
-        public virtual Material material { get => _material ?? defaultMaterial; set => _material = value; }
+        public virtual Material material { get => _material ?? Canvas.GetDefaultCanvasMaterial(); set => _material = value; }
         public RectTransform rectTransform => _rectTransform ??= transform as RectTransform;
 
-        public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty()
         {
             if (IsActive() && rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
         }
-        public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
 
@@ -178,24 +173,7 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
         public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1, 1, 1, 1),
-            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1),
-            pressedColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 1),
-            selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1),
-            disabledColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 0.5019608f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f,
-        };
     }
 
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
@@ -206,7 +184,8 @@ namespace UnityEngine.UI
 
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        /// <summary>The engine's default tint for a disabled control.</summary>
+        public ColorBlock colors { get; set; } = new ColorBlock { disabledColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 0.5019608f) };
         private Graphic _targetGraphic;
 
         /// <summary>As the engine sets it up: the object's own Graphic unless another is given.</summary>

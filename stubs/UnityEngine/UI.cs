@@ -33,8 +33,6 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0;
     }
@@ -105,7 +103,6 @@ namespace UnityEngine.UI
         public void Clear() { _verts.Clear(); _indices.Clear(); }
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = _verts[i];
         public void SetUIVertex(UIVertex vertex, int i) => _verts[i] = vertex;
-        public void AddVert(UIVertex v) => _verts.Add(v);
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => _verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
         public void AddTriangle(int idx0, int idx1, int idx2) { _indices.Add(idx0); _indices.Add(idx1); _indices.Add(idx2); }
         public void Dispose() { }
@@ -132,7 +129,7 @@ namespace UnityEngine.UI
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
             var r = rectTransform != null ? rectTransform.rect : default;
-            var c = Texture2D.ToColor32(color);
+            Color32 c = color;
             vh.Clear();
             vh.AddVert(new Vector3(r.xMin, r.yMin, 0), c, new Vector4(0, 0, 0, 0));
             vh.AddVert(new Vector3(r.xMin, r.yMax, 0), c, new Vector4(0, 1, 0, 0));
@@ -291,17 +288,25 @@ namespace UnityEngine.UI
 
         private float Along(Vector2 v, int axis) => axis == 0 ? v.x : v.y;
 
-        // Content and viewport are compared in the viewport's space: content offset by its
-        // anchored position, both measured from their pivots.
+        // Content and viewport are compared in the viewport's space (the content is the viewport's
+        // child): the content's pivot sits at its anchor reference plus its anchored position.
         private void Extents(int axis, out float contentSize, out float viewSize, out float contentMin, out float viewMin)
         {
             var view = ViewRect;
             var vr = view != null ? view.rect : default;
-            var cr = content != null ? content.rect : default;
-            contentSize = axis == 0 ? cr.width : cr.height;
             viewSize = axis == 0 ? vr.width : vr.height;
             viewMin = axis == 0 ? vr.xMin : vr.yMin;
-            contentMin = (axis == 0 ? cr.xMin : cr.yMin) + (content != null ? Along(content.anchoredPosition, axis) : 0);
+            if (content == null)
+            {
+                contentSize = 0;
+                contentMin = viewMin;
+                return;
+            }
+            var cr = content.rect;
+            contentSize = axis == 0 ? cr.width : cr.height;
+            float aMin = Along(content.anchorMin, axis), aMax = Along(content.anchorMax, axis), pivot = Along(content.pivot, axis);
+            float pivotAt = viewMin + (aMin + (aMax - aMin) * pivot) * viewSize + Along(content.anchoredPosition, axis);
+            contentMin = pivotAt + (axis == 0 ? cr.xMin : cr.yMin);
         }
 
         private float GetNormalized(int axis)

@@ -191,9 +191,6 @@ namespace TMPro
         public void UpdateGeometry(Mesh mesh, int index) { }
 
         public Vector2 GetPreferredValues() => TMP_Layout.Measure(_text, _fontSize, margin);
-        public Vector2 GetPreferredValues(string text) => TMP_Layout.Measure(text, _fontSize, margin);
-        public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues();
-        public Vector2 GetPreferredValues(string text, float width, float height) => GetPreferredValues(text);
 
         public float preferredWidth => GetPreferredValues().x;
         public float preferredHeight => GetPreferredValues().y;
@@ -208,8 +205,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-
-    public class TextMeshPro : TMP_Text { }
 
     /// <summary>Turns a rich text string into the laid-out characters, links and quads of a TMP_TextInfo.</summary>
     internal static class TMP_Layout
@@ -405,10 +400,10 @@ namespace TMPro
         public string text
         {
             get => _text;
-            set => SetText(value, true);
+            set => SetText(value);
         }
 
-        private void SetText(string value, bool notify)
+        private void SetText(string value)
         {
             value ??= "";
             if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
@@ -416,7 +411,7 @@ namespace TMPro
             _text = value;
             _anchor = Math.Min(_anchor, _text.Length);
             _focus = Math.Min(_focus, _text.Length);
-            if (notify) onValueChanged.Invoke(_text);
+            onValueChanged.Invoke(_text);
         }
 
         public int caretPosition
@@ -428,9 +423,16 @@ namespace TMPro
         public int selectionAnchorPosition { get => _anchor; set => _anchor = Math.Clamp(value, 0, _text.Length); }
         public int selectionFocusPosition { get => _focus; set => _focus = Math.Clamp(value, 0, _text.Length); }
 
+        /// <summary>Focuses the field and makes it the selected object, which unfocuses the one selected before.</summary>
         public void ActivateInputField()
         {
             if (_focused) return;
+            var events = EventSystem.current;
+            if (!events.alreadySelecting)
+            {
+                events.SetSelectedGameObject(gameObject);
+                if (_focused) return;
+            }
             _focused = true;
             if (onFocusSelectAll) { _anchor = 0; _focus = _text.Length; }
             else _anchor = _focus;
@@ -519,7 +521,7 @@ namespace TMPro
         private void Replace(int start, int end, string with)
         {
             var next = _text.Substring(0, start) + with + _text.Substring(end);
-            SetText(next, true);
+            SetText(next);
             _anchor = _focus = Math.Min(start + with.Length, _text.Length);
         }
     }

@@ -1,0 +1,131 @@
+namespace Meve.Worlds {
+
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using Meve.Worlds.Events;
+	using Meve.Worlds.Models;
+	using Meve.Worlds.Services;
+
+	/// <summary>
+	/// Holds a scene's models (elements included) in the order they joined, finds them by type and
+	/// by ID, and owns the scene's event system. The world and its event system are services of
+	/// the registry it is made with.
+	/// </summary>
+	public class World {
+		private readonly List<Model> _models = new List<Model>();
+		private readonly Dictionary<string, Model> _byId = new Dictionary<string, Model>();
+		private readonly Dictionary<Type, List<Model>> _byType = new Dictionary<Type, List<Model>>();
+		private int _lastId;
+
+		public ServiceRegistry Services { get; }
+		public EventSystem EventSystem { get; }
+		public bool IsRestoring { get; private set; }
+
+		public World(ServiceRegistry services) {
+			Services = services;
+			EventSystem = new EventSystem();
+			services.Register(this);
+			services.Register(EventSystem);
+		}
+
+		/// <summary>
+		/// Brings a model into the world with its elements; a discarded model comes back to life.
+		/// </summary>
+		public T Add<T>(T model) where T : IModel {
+			var m = (Model)(object)model;
+			if (m.ModelState == ModelState.Discarded)
+				m.Enter(this, Model.Arrival.Revived);
+			else if (m.ModelState == ModelState.AboutToExist)
+				m.Enter(this, Model.Arrival.New);
+			else
+				throw new InvalidOperationException($"{m} is already in a world.");
+			return model;
+		}
+
+		/// <summary>
+		/// Brings back saved models, IDs kept: each runs OnRestore in place of OnCreate, and once all
+		/// are in, OnWorldRestored.
+		/// </summary>
+		public void Restore(IEnumerable<IModel> models) {
+			var restored = models.Cast<Model>().ToList();
+			var firstNew = _models.Count;
+			IsRestoring = true;
+			try {
+				foreach (var model in restored)
+					model.Enter(this, Model.Arrival.Restored);
+				// The restored models and the elements they brought, in the order they came in.
+				foreach (var model in _models.Skip(firstNew).ToArray())
+					if (!model.WasDiscarded)
+						model.WorldRestored();
+			}
+			finally {
+				IsRestoring = false;
+			}
+		}
+
+		/// <summary>
+		/// The one model of the type; anything else is an error.
+		/// </summary>
+		public T Only<T>() {
+			var found = Of(typeof(T));
+			if (found.Count != 1)
+				throw new InvalidOperationException($"Expected exactly one {typeof(T).Name} in the world, found {found.Count}.");
+			return (T)(object)found[0];
+		}
+
+		/// <summary>
+		/// The first model of the type, or null when there is none.
+		/// </summary>
+		public T Any<T>() {
+			var found = Of(typeof(T));
+			return found.Count > 0 ? (T)(object)found[0] : default;
+		}
+
+		public IEnumerable<T> All<T>() => Of(typeof(T)).Cast<T>().ToArray();
+
+		public IEnumerable<IModel> All() => _models.ToArray();
+
+		public int Count<T>() => Of(typeof(T)).Count;
+
+		public T ByID<T>(string id) where T : class =>
+			_byId.TryGetValue(id, out var model) ? model as T : null;
+
+		private List<Model> Of(Type type) {
+			if (!_byType.TryGetValue(type, out var list))
+				_byType[type] = list = _models.Where(type.IsInstanceOfType).ToList();
+			return list;
+		}
+
+		internal void Register(Model model) {
+			if (model.ID == null)
+				model.ID = $"{model.GetType().Name}#{++_lastId}";
+			else
+				NoteUsedId(model.ID);
+			if (_byId.TryGetValue(model.ID, out var holder) && holder != model)
+				throw new InvalidOperationException($"Two models with the ID '{model.ID}'.");
+			_byId[model.ID] = model;
+			_models.Add(model);
+			foreach (var (type, list) in _byType)
+				if (type.IsInstanceOfType(model))
+					list.Add(model);
+		}
+
+		internal void Unregister(Model model) {
+			_byId.Remove(model.ID);
+			_models.Remove(model);
+			foreach (var (type, list) in _byType)
+				if (type.IsInstanceOfType(model))
+					list.Remove(model);
+		}
+
+		/// <summary>
+		/// Keeps new IDs clear of the restored ones.
+		/// </summary>
+		private void NoteUsedId(string id) {
+			var hash = id.LastIndexOf('#');
+			if (hash >= 0 && int.TryParse(id.Substring(hash + 1), out var number))
+				_lastId = Math.Max(_lastId, number);
+		}
+	}
+}

@@ -2,7 +2,6 @@ namespace Meve.Worlds.Models {
 
 	using System.Collections.Generic;
 	using Meve.Worlds.CustomDatas;
-	using Meve.Worlds.Elements;
 	using Meve.Worlds.Events;
 	using Meve.Worlds.Relations;
 	using Meve.Worlds.Services;
@@ -23,7 +22,7 @@ namespace Meve.Worlds.Models {
 		void Trigger<T>(Event<T> evt, T data);
 		void TriggerChange();
 
-		T AddElement<T>(T element) where T : Element;
+		T AddElement<T>(T element) where T : IModel;
 		T Element<T>() where T : class;
 		T TryGetElement<T>() where T : class;
 		bool HasElement<T>() where T : class;

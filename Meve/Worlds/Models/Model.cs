@@ -158,13 +158,15 @@ namespace Meve.Worlds.Models {
 
 		#region Elements
 
-		public T AddElement<T>(T element) where T : Element {
-			if (element.Parent != null)
-				throw new InvalidOperationException($"{element} is already an element of {element.Parent}.");
-			element.Parent = this;
-			_elements.Add(element);
+		public T AddElement<T>(T element) where T : IModel {
+			var e = element as Element
+				?? throw new ArgumentException($"{element} is not an element, so it cannot be added to {this}.");
+			if (e.Parent != null)
+				throw new InvalidOperationException($"{e} is already an element of {e.Parent}.");
+			e.Parent = this;
+			_elements.Add(e);
 			if (IsInitialized && ModelState != ModelState.Discarded)
-				element.Enter(World, Arrival.New);
+				e.Enter(World, Arrival.New);
 			return element;
 		}
 

@@ -16,6 +16,8 @@ namespace Meve.Worlds {
 		private readonly List<Model> _models = new List<Model>();
 		private readonly Dictionary<string, Model> _byId = new Dictionary<string, Model>();
 		private readonly Dictionary<Type, List<Model>> _byType = new Dictionary<Type, List<Model>>();
+		// For each class of model, the lists in _byType it belongs in.
+		private readonly Dictionary<Type, List<List<Model>>> _listsFor = new Dictionary<Type, List<List<Model>>>();
 		private int _lastId;
 
 		public ServiceRegistry Services { get; }
@@ -82,6 +84,14 @@ namespace Meve.Worlds {
 			return found.Count > 0 ? (T)(object)found[0] : default;
 		}
 
+		/// <summary>
+		/// The first model of a type known only at run time, as T, or null.
+		/// </summary>
+		public T Any<T>(Type type) where T : class {
+			var found = Of(type);
+			return found.Count > 0 ? found[0] as T : null;
+		}
+
 		public IEnumerable<T> All<T>() => Of(typeof(T)).Cast<T>().ToArray();
 
 		public IEnumerable<IModel> All() => _models.ToArray();
@@ -92,9 +102,18 @@ namespace Meve.Worlds {
 			_byId.TryGetValue(id, out var model) ? model as T : null;
 
 		private List<Model> Of(Type type) {
-			if (!_byType.TryGetValue(type, out var list))
+			if (!_byType.TryGetValue(type, out var list)) {
 				_byType[type] = list = _models.Where(type.IsInstanceOfType).ToList();
+				_listsFor.Clear();
+			}
 			return list;
+		}
+
+		private List<List<Model>> ListsFor(Model model) {
+			var type = model.GetType();
+			if (!_listsFor.TryGetValue(type, out var lists))
+				_listsFor[type] = lists = _byType.Where(kv => kv.Key.IsAssignableFrom(type)).Select(kv => kv.Value).ToList();
+			return lists;
 		}
 
 		internal void Register(Model model) {
@@ -106,17 +125,15 @@ namespace Meve.Worlds {
 				throw new InvalidOperationException($"Two models with the ID '{model.ID}'.");
 			_byId[model.ID] = model;
 			_models.Add(model);
-			foreach (var (type, list) in _byType)
-				if (type.IsInstanceOfType(model))
-					list.Add(model);
+			foreach (var list in ListsFor(model))
+				list.Add(model);
 		}
 
 		internal void Unregister(Model model) {
 			_byId.Remove(model.ID);
 			_models.Remove(model);
-			foreach (var (type, list) in _byType)
-				if (type.IsInstanceOfType(model))
-					list.Remove(model);
+			foreach (var list in ListsFor(model))
+				list.Remove(model);
 		}
 
 		/// <summary>

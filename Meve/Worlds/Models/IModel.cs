@@ -19,7 +19,7 @@ namespace Meve.Worlds.Models {
 		CustomDataStore CustomData { get; }
 
 		void Discard();
-		void Trigger<T>(Event<T> evt, T data);
+		void Trigger<T>(Event<T> evt, T data = default);
 		void TriggerChange();
 
 		T AddElement<T>(T element) where T : IModel;

@@ -130,7 +130,7 @@ namespace Meve.Worlds.Models {
 
 		#region Events
 
-		public void Trigger<T>(Event<T> evt, T data) {
+		public void Trigger<T>(Event<T> evt, T data = default) {
 			// A model outside a world, or gone from it, has nobody to tell.
 			if (World == null || ModelState == ModelState.Discarded)
 				return;

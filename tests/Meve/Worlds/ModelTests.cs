@@ -61,6 +61,30 @@ namespace Tests.Worlds
             Assert.True(machine.IsFullyInitialized);
         }
 
+        private class Saved : Model
+        {
+            public readonly List<string> Log = new List<string>();
+
+            protected override void OnCreate() => Log.Add("OnCreate");
+            protected override void OnRestore() => Log.Add("OnRestore " + World.IsRestoring);
+            protected override void OnInitialize() => Log.Add("OnInitialize");
+            protected override void OnWorldRestored() => Log.Add("OnWorldRestored " + World.Count<Saved>());
+        }
+
+        [Fact]
+        public void RestoredModelsRunOnRestoreThenOnWorldRestoredOnceAllAreIn()
+        {
+            var world = new World(new ServiceRegistry());
+            var first = new Saved();
+            var second = new Saved();
+
+            world.Restore(new IModel[] { first, second });
+
+            Assert.Equal(new[] { "OnRestore True", "OnInitialize", "OnWorldRestored 2" }, first.Log);
+            Assert.Equal(first.Log, second.Log);
+            Assert.False(world.IsRestoring);
+        }
+
         [Fact]
         public void ElementAddedLaterJoinsAtOnce()
         {

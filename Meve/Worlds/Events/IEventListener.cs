@@ -5,7 +5,5 @@ namespace Meve.Worlds.Events {
 	/// stop listening.
 	/// </summary>
 	public interface IEventListener {
-		IListenerOwner Owner { get; }
-		bool IsRemoved { get; }
 	}
 }

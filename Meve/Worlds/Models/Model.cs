@@ -146,7 +146,7 @@ namespace Meve.Worlds.Models {
 			=> Listen(new EventSystem.Listener(evt, owner, handler, EventSystem.DefaultPriority));
 
 		private IEventListener Listen(EventSystem.Listener listener) {
-			if (ModelState == ModelState.AboutToExist) {
+			if (World == null) {
 				// Held until the model joins a world and gets its ID.
 				(_pendingListeners ??= new List<EventSystem.Listener>()).Add(listener);
 				return listener;

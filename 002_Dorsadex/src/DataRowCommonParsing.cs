@@ -10,6 +10,8 @@ namespace Dorsadex {
 	/// <summary>
 	/// Reads typed values out of data rows. The strict readers throw a ParseException naming the
 	/// row and column when the column is missing or the cell does not hold the expected value.
+	/// These are plain static methods, so a 'using static' of this class can call them by name;
+	/// DataRowParsingExtensions offers the same readers on rows.
 	/// </summary>
 	public static class DataRowCommonParsing {
 
@@ -18,7 +20,7 @@ namespace Dorsadex {
 		/// <summary>
 		/// The row's trimmed ID; a row without one is an error.
 		/// </summary>
-		public static string ID(this IDataRow row) {
+		public static string ID(IDataRow row) {
 			var id = String(row, IDColumn).Trim();
 			if (id.Length == 0) throw Error(row, IDColumn, "the row has no ID");
 			return id;
@@ -27,7 +29,7 @@ namespace Dorsadex {
 		/// <summary>
 		/// The cell's text as written, an empty string for an empty cell.
 		/// </summary>
-		public static string String(this IDataRow row, string column) {
+		public static string String(IDataRow row, string column) {
 			RequireColumn(row, column);
 			return row[column] ?? "";
 		}
@@ -35,7 +37,7 @@ namespace Dorsadex {
 		/// <summary>
 		/// The cell's text, or null when the cell is empty or blank.
 		/// </summary>
-		public static string StringWithNull(this IDataRow row, string column) {
+		public static string StringWithNull(IDataRow row, string column) {
 			RequireColumn(row, column);
 			return NullIfBlank(row[column]);
 		}
@@ -43,23 +45,23 @@ namespace Dorsadex {
 		/// <summary>
 		/// Like StringWithNull, but a missing column also gives null instead of an error.
 		/// </summary>
-		public static string SafeString(this IDataRow row, string column) {
+		public static string SafeString(IDataRow row, string column) {
 			if (!row.Has(column)) return null;
 			return NullIfBlank(row[column]);
 		}
 
-		public static bool IsNumber(this IDataRow row, string column) {
+		public static bool IsNumber(IDataRow row, string column) {
 			var text = SafeString(row, column);
 			return text != null && TryFloat(text, out _);
 		}
 
-		public static float Float(this IDataRow row, string column) {
+		public static float Float(IDataRow row, string column) {
 			var text = Required(row, column);
 			if (!TryFloat(text, out var value)) throw Error(row, column, $"'{text}' is not a number");
 			return value;
 		}
 
-		public static int Int(this IDataRow row, string column) {
+		public static int Int(IDataRow row, string column) {
 			var text = Required(row, column);
 			if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value)) return value;
 			// Spreadsheets store every number as a double, so "3.0" counts as a whole number.
@@ -72,7 +74,7 @@ namespace Dorsadex {
 		/// <summary>
 		/// An empty cell is false; otherwise the cell must hold a yes/no value.
 		/// </summary>
-		public static bool Bool(this IDataRow row, string column) {
+		public static bool Bool(IDataRow row, string column) {
 			RequireColumn(row, column);
 			var text = NullIfBlank(row[column]);
 			if (text == null) return false;
@@ -89,7 +91,7 @@ namespace Dorsadex {
 		/// <summary>
 		/// The cell split at commas, each entry trimmed; empty entries are dropped.
 		/// </summary>
-		public static IEnumerable<string> CommaSeparatedStrings(this IDataRow row, string column) {
+		public static IEnumerable<string> CommaSeparatedStrings(IDataRow row, string column) {
 			return SplitList(String(row, column));
 		}
 
@@ -97,7 +99,7 @@ namespace Dorsadex {
 		/// Runs a parser over the cell's text; whatever it raises comes back as a ParseException
 		/// naming the cell.
 		/// </summary>
-		public static IEnumerable<T> ParseWith<T>(this IDataRow row, string column, Func<string, IEnumerable<T>> parser) {
+		public static IEnumerable<T> ParseWith<T>(IDataRow row, string column, Func<string, IEnumerable<T>> parser) {
 			var text = String(row, column);
 			try {
 				// Materialized here, so errors of lazy parsers are raised inside the wrapper.
@@ -111,7 +113,7 @@ namespace Dorsadex {
 		/// The entry of 'all' named by the cell. An empty cell gives null unless the reference is
 		/// required; an ID that 'all' does not hold is always an error.
 		/// </summary>
-		public static T Ref<T>(this IDataRow row, string column, IReadOnlyDictionary<string, T> all, bool required) where T : class {
+		public static T Ref<T>(IDataRow row, string column, IReadOnlyDictionary<string, T> all, bool required) where T : class {
 			var id = SafeString(row, column)?.Trim();
 			if (id == null) {
 				if (required) throw Error(row, column, "a reference is required here");
@@ -124,14 +126,14 @@ namespace Dorsadex {
 		/// The entries of 'all' named by a comma-separated cell, in the cell's order; an empty cell
 		/// gives an empty list.
 		/// </summary>
-		public static List<T> RefList<T>(this IDataRow row, string column, IReadOnlyDictionary<string, T> all) where T : class {
+		public static List<T> RefList<T>(IDataRow row, string column, IReadOnlyDictionary<string, T> all) where T : class {
 			return SplitList(String(row, column)).Select(id => Lookup(row, column, id, all)).ToList();
 		}
 
 		/// <summary>
 		/// A colour written as hex: "#RRGGBB" or "#RRGGBBAA", the '#' optional.
 		/// </summary>
-		public static UnityEngine.Color Color(this IDataRow row, string column) {
+		public static UnityEngine.Color Color(IDataRow row, string column) {
 			var text = Required(row, column).Trim().TrimStart('#');
 			if ((text.Length != 6 && text.Length != 8) || !uint.TryParse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var rgba)) {
 				throw Error(row, column, $"'{text}' is not a hex colour (#RRGGBB or #RRGGBBAA)");
@@ -147,7 +149,7 @@ namespace Dorsadex {
 		/// missing column or empty cell gives an empty mapping, and a line without a colon is an
 		/// error.
 		/// </summary>
-		public static Dictionary<string, string> Mapping(this IDataRow row, string column) {
+		public static Dictionary<string, string> Mapping(IDataRow row, string column) {
 			var mapping = new Dictionary<string, string>();
 			var text = SafeString(row, column);
 			if (text == null) return mapping;

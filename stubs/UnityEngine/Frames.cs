@@ -160,7 +160,7 @@ namespace UnityEngine
     /// The engine's host: the player loop. run/Program.cs and the tests drive the stand-in engine through
     /// it: Setup(), LoadScene(name), RunFrame() / RunFrames(n) / Run(maxFrames), IsQuitting.
     /// One frame: Start for new behaviours, FixedUpdate (as many fixed steps as the frame's time holds),
-    /// Update, coroutines, LateUpdate, end-of-frame coroutines, then the deferred destroys and a scene
+    /// Update, coroutines, LateUpdate, OnGUI for each key event, end-of-frame coroutines, then the deferred destroys and a scene
     /// load asked for during the frame. An exception in a callback is logged and the frame goes on.
     /// </summary>
     public static class EngineHost
@@ -177,6 +177,7 @@ namespace UnityEngine
         /// <summary>Prepares the engine: the player log, and the keyboard (standard input unless a reader is given).</summary>
         public static void Setup(System.IO.TextReader keyboard = null)
         {
+            IsQuitting = false;
             Debug.OpenPlayerLog();
             Input.ReadStandardInput(keyboard ?? Console.In);
         }
@@ -265,6 +266,12 @@ namespace UnityEngine
                 SendToAll("Update", b => b.m_started && b.m_live);
                 ResumeCoroutines(IsReadyAfterUpdate);
                 SendToAll("LateUpdate", b => b.m_started && b.m_live);
+                foreach (var e in Input.s_events)
+                {
+                    Event.current = e;
+                    SendToAll("OnGUI", b => b.m_started && b.m_live);
+                }
+                Event.current = null;
                 ResumeCoroutines(c => c.m_waitingFor is WaitForEndOfFrame);
                 RunDestroys();
             }
@@ -288,7 +295,7 @@ namespace UnityEngine
 
             internal Messages(Type type)
             {
-                foreach (var name in new[] { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "FixedUpdate", "OnDisable", "OnDestroy", "OnApplicationFocus" })
+                foreach (var name in new[] { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "FixedUpdate", "OnDisable", "OnDestroy", "OnApplicationFocus", "OnGUI" })
                 {
                     int parameters = name == "OnApplicationFocus" ? 1 : 0;
                     // The engine finds messages by name, private ones of base classes too.
@@ -480,8 +487,8 @@ namespace UnityEngine
                 case GameObject go:
                     DestroyGameObject(go);
                     break;
-                case Transform t:
-                    DestroyGameObject(t.gameObject);
+                case Transform _:
+                    Debug.LogError("Can't destroy Transform component. Destroy the GameObject instead.");
                     break;
                 case Component c:
                     if (c is MonoBehaviour b) DestroyBehaviour(b);

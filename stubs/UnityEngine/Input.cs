@@ -1,6 +1,7 @@
 // Stand-in for the game engine's input (UnityEngine Input, KeyCode): standard input is the keyboard.
 // Each character typed is one key press, one per frame; a newline is Return and {Name} presses the
-// KeyCode of that name ({F5}, {Escape}). There is no mouse, no joystick and no touch.
+// KeyCode of that name ({F5}, {Escape}); each key going down or up is also an Event sent to OnGUI.
+// There is no mouse, no joystick and no touch.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -88,8 +89,15 @@ namespace UnityEngine
         }
 
         // A new frame: last frame's key goes up, the next typed key (if any) goes down.
+        internal static readonly List<Event> s_events = new List<Event>();
+
         internal static void BeginFrame()
         {
+            s_events.Clear();
+            foreach (var key in s_held)
+            {
+                if (key != KeyCode.LeftShift) s_events.Add(new Event { type = EventType.KeyUp, keyCode = key });
+            }
             s_up.Clear();
             s_up.UnionWith(s_held);
             s_held.Clear();
@@ -104,8 +112,64 @@ namespace UnityEngine
                     s_held.Add(press.key);
                 }
                 if (press.shift) s_held.Add(KeyCode.LeftShift);
+                s_events.Add(new Event
+                {
+                    type = EventType.KeyDown,
+                    keyCode = press.key,
+                    character = press.text.Length == 1 ? press.text[0] : '\0',
+                    modifiers = press.shift ? EventModifiers.Shift : EventModifiers.None,
+                });
             }
         }
+    }
+
+    public enum EventType
+    {
+        MouseDown = 0,
+        MouseUp = 1,
+        MouseMove = 2,
+        MouseDrag = 3,
+        KeyDown = 4,
+        KeyUp = 5,
+        ScrollWheel = 6,
+        Repaint = 7,
+        Layout = 8,
+        Used = 12,
+    }
+
+    [Flags]
+    public enum EventModifiers
+    {
+        None = 0,
+        Shift = 1,
+        Control = 2,
+        Alt = 4,
+        Command = 8,
+        Numeric = 16,
+        CapsLock = 32,
+        FunctionKey = 64,
+    }
+
+    /// <summary>
+    /// A user-interface event. The frame loop sends OnGUI to the live behaviours once for each key that
+    /// goes down or up in the frame, with the event in Event.current.
+    /// </summary>
+    public class Event
+    {
+        public static Event current { get; internal set; }
+
+        public EventType type { get; set; }
+        public KeyCode keyCode { get; set; }
+        public char character { get; set; }
+        public EventModifiers modifiers { get; set; }
+        public string commandName { get; set; } = "";
+
+        public bool shift => (modifiers & EventModifiers.Shift) != 0;
+        public bool control => (modifiers & EventModifiers.Control) != 0;
+        public bool alt => (modifiers & EventModifiers.Alt) != 0;
+        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
+
+        public void Use() => type = EventType.Used;
     }
 
     /// <summary>The engine's key codes, with its documented names and numbers.</summary>

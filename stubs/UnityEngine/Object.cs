@@ -311,7 +311,7 @@ namespace UnityEngine
                 }
                 foreach (var c in go.m_components.ToArray())
                 {
-                    if (type.IsInstanceOfType(c) && !c.m_destroyed && (!(c is Behaviour b) || b.m_enabled)) yield return c;
+                    if (type.IsInstanceOfType(c) && !c.m_destroyed) yield return c;
                 }
             }
         }

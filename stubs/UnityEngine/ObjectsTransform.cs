@@ -85,10 +85,12 @@ namespace UnityEngine
             {
                 if (p == this) throw new InvalidOperationException("A transform cannot become a child of itself.");
             }
+            // A child taken out of its parent stays in the scene it was in.
+            var scene = root.gameObject.m_scene;
             _parent?.m_children.Remove(this);
             _parent = parent;
             parent?.m_children.Add(this);
-            if (parent == null && !gameObject.m_isAsset) gameObject.m_scene = SceneManagement.SceneManager.GetActiveScene();
+            if (parent == null) gameObject.m_scene = scene;
         }
 
         public Transform Find(string path)

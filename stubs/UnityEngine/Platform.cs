@@ -1,5 +1,5 @@
 // Stand-in for the game engine's platform layer (UnityEngine Debug, Application, Screen, SystemInfo,
-// QualitySettings, serialization attributes): logs go to standard output and the player log; the rest
+// QualitySettings, clipboard, immediate-mode GUI, serialization attributes): logs go to standard output and the player log; the rest
 // holds what is set on it.
 using System;
 using System.IO;
@@ -231,6 +231,30 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
+    }
+
+    public enum CursorMode
+    {
+        Auto = 0,
+        ForceSoftware = 1,
+    }
+
+    /// <summary>The clipboard, held in memory.</summary>
+    public static class GUIUtility
+    {
+        public static string systemCopyBuffer { get; set; } = "";
+    }
+
+    public sealed class GUILayoutOption
+    {
+    }
+
+    // The immediate-mode interface draws nothing.
+    public static class GUILayout
+    {
+        public static void BeginVertical(params GUILayoutOption[] options) { }
+        public static void EndVertical() { }
+        public static void Label(string text, params GUILayoutOption[] options) { }
     }
 
     public class MissingReferenceException : Exception

@@ -171,6 +171,10 @@ namespace UnityEngine
         private static string s_pendingScene;
         private static bool s_inFrame;
 
+        private static int s_mainThread = Environment.CurrentManagedThreadId;
+
+        internal static bool IsMainThread => Environment.CurrentManagedThreadId == s_mainThread;
+
         /// <summary>Set by Application.Quit(): the loop ends after the current frame.</summary>
         public static bool IsQuitting { get; internal set; }
 
@@ -178,6 +182,7 @@ namespace UnityEngine
         public static void Setup(System.IO.TextReader keyboard = null)
         {
             IsQuitting = false;
+            s_mainThread = Environment.CurrentManagedThreadId;
             Debug.OpenPlayerLog();
             Input.ReadStandardInput(keyboard ?? Console.In);
         }
@@ -244,6 +249,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             if (IsQuitting) return;
+            s_mainThread = Environment.CurrentManagedThreadId;
             s_inFrame = true;
             try
             {

@@ -99,10 +99,11 @@ namespace UnityEngine
 
         private static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>();
 
-        // The type itself, or for an abstract engine type its first concrete subclass.
+        // The type itself, or for an abstract engine type its first concrete subclass in the stand-in.
         private static Type Concrete(Type type)
         {
             if (!type.IsAbstract) return type;
+            if (type.Assembly != typeof(Object).Assembly) return null;
             if (s_concrete.TryGetValue(type, out var found)) return found;
             found = type.Assembly.GetTypes().FirstOrDefault(t => !t.IsAbstract && type.IsAssignableFrom(t));
             return s_concrete[type] = found;

@@ -19,7 +19,7 @@ namespace UnityEngine
     {
         private static readonly object s_lock = new object();
         private static StreamWriter s_playerLog;
-        private static bool s_dispatching;
+        [ThreadStatic] private static bool s_dispatching;
 
         public static bool isDebugBuild => false;
 
@@ -157,7 +157,8 @@ namespace UnityEngine
             dispatching = true;
             try
             {
-                logMessageReceived?.Invoke(condition, stackTrace, type);
+                // As in the engine, logMessageReceived hears only the main thread (the frame loop's).
+                if (EngineHost.IsMainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
                 logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
             }
             catch (Exception e)

@@ -125,6 +125,11 @@ namespace UnityEngine
             {
                 blank = (Object)Activator.CreateInstance(concreteType, true);
             }
+            else if (concreteType.GetConstructor(new[] { typeof(int), typeof(int) }) != null)
+            {
+                // A texture: one blank pixel.
+                blank = (Object)Activator.CreateInstance(concreteType, 1, 1);
+            }
             else
             {
                 blank = (Object)RuntimeHelpers.GetUninitializedObject(concreteType);

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         internal virtual void CopyFrom(Transform other)
         {
-            _localPosition = other._localPosition;
             _localRotation = other._localRotation;
             _localScale = other._localScale;
             if (other.m_gameObject == m_gameObject)
@@ -35,6 +34,7 @@ namespace UnityEngine
                 m_children.AddRange(other.m_children);
                 foreach (var child in m_children) child._parent = this;
             }
+            localPosition = other.localPosition;
         }
 
         // --- Hierarchy ---
@@ -144,7 +144,7 @@ namespace UnityEngine
 
         // --- Local values ---
 
-        public Vector3 localPosition
+        public virtual Vector3 localPosition
         {
             get => _localPosition;
             set => _localPosition = value;
@@ -172,8 +172,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
-            set => _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
+            get => _parent == null ? localPosition : _parent.TransformPoint(localPosition);
+            set => localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
@@ -218,7 +218,7 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 point)
         {
-            Vector3 inParent = _localPosition + _localRotation * Vector3.Scale(_localScale, point);
+            Vector3 inParent = localPosition + _localRotation * Vector3.Scale(_localScale, point);
             return _parent == null ? inParent : _parent.TransformPoint(inParent);
         }
 
@@ -227,7 +227,7 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 inParent = _parent == null ? point : _parent.InverseTransformPoint(point);
-            Vector3 unrotated = Quaternion.Inverse(_localRotation) * (inParent - _localPosition);
+            Vector3 unrotated = Quaternion.Inverse(_localRotation) * (inParent - localPosition);
             return new Vector3(Divide(unrotated.x, _localScale.x), Divide(unrotated.y, _localScale.y), Divide(unrotated.z, _localScale.z));
         }
 
@@ -299,16 +299,38 @@ namespace UnityEngine
         private Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 _sizeDelta = new Vector2(100f, 100f);
         private Vector2 _pivot = new Vector2(0.5f, 0.5f);
+        // A rectangle keeps its place relative to its anchors: the local position follows from these.
+        private Vector2 _anchoredPosition;
+        private float _z;
 
         internal override void CopyFrom(Transform other)
         {
-            base.CopyFrom(other);
             if (other is RectTransform r)
             {
                 _anchorMin = r._anchorMin;
                 _anchorMax = r._anchorMax;
                 _sizeDelta = r._sizeDelta;
                 _pivot = r._pivot;
+            }
+            base.CopyFrom(other);
+            if (other is RectTransform same)
+            {
+                _anchoredPosition = same._anchoredPosition;
+                _z = same._z;
+            }
+        }
+
+        public override Vector3 localPosition
+        {
+            get
+            {
+                Vector2 p = _anchoredPosition + AnchorReference;
+                return new Vector3(p.x, p.y, _z);
+            }
+            set
+            {
+                _anchoredPosition = new Vector2(value.x, value.y) - AnchorReference;
+                _z = value.z;
             }
         }
 
@@ -361,25 +383,17 @@ namespace UnityEngine
 
         public Vector2 anchoredPosition
         {
-            get => (Vector2)localPosition - AnchorReference;
-            set
-            {
-                Vector2 p = value + AnchorReference;
-                localPosition = new Vector3(p.x, p.y, localPosition.z);
-            }
+            get => _anchoredPosition;
+            set => _anchoredPosition = value;
         }
 
         public Vector3 anchoredPosition3D
         {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector3(a.x, a.y, localPosition.z);
-            }
+            get => new Vector3(_anchoredPosition.x, _anchoredPosition.y, _z);
             set
             {
-                anchoredPosition = new Vector2(value.x, value.y);
-                localPosition = new Vector3(localPosition.x, localPosition.y, value.z);
+                _anchoredPosition = new Vector2(value.x, value.y);
+                _z = value.z;
             }
         }
 

@@ -208,6 +208,17 @@ namespace UnityEngine
             set => rotation = Quaternion.LookRotation(value);
         }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.Translate(localPosition) * Matrix4x4.Rotate(_localRotation) * Matrix4x4.Scale(_localScale);
+                return _parent == null ? local : _parent.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.position = position;

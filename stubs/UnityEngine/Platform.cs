@@ -281,6 +281,16 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteAlways : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class ColorUsageAttribute : PropertyAttribute
+    {
+        public readonly bool showAlpha;
+        public readonly bool hdr;
+
+        public ColorUsageAttribute(bool showAlpha) { this.showAlpha = showAlpha; }
+        public ColorUsageAttribute(bool showAlpha, bool hdr) : this(showAlpha) { this.hdr = hdr; }
+    }
 }
 
 namespace UnityEngine.Serialization

@@ -292,13 +292,3 @@ namespace UnityEngine
         public ColorUsageAttribute(bool showAlpha, bool hdr) : this(showAlpha) { this.hdr = hdr; }
     }
 }
-
-namespace UnityEngine.Serialization
-{
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class FormerlySerializedAsAttribute : Attribute
-    {
-        public string oldName { get; }
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-    }
-}

@@ -144,18 +144,22 @@ namespace DG.Tweening.Core
                 }
             }
             var wasComplete = t.isComplete;
-            var from = t.position;
             t.position = Math.Clamp(to, 0f, t.duration);
             t.isComplete = t.position >= t.duration;
             try
             {
-                t.Apply(from, withCallbacks);
+                t.Apply(withCallbacks);
             }
             catch (Exception e)
             {
                 // As the library's safe mode: the tween's target is gone, so the tween is dropped.
                 DOTween.LogWarning("Target or field is missing/null, the tween was killed: " + e.Message);
                 return false;
+            }
+            if (!t.active)
+            {
+                // Killed by a callback it ran.
+                return true;
             }
             if (t.isComplete && !wasComplete)
             {

@@ -45,8 +45,9 @@ namespace DG.Tweening
         /// False when there is nothing to run.</summary>
         internal abstract bool Startup();
 
-        /// <summary>Shows the tween at <see cref="position"/>, coming from <paramref name="fromPosition"/>.</summary>
-        internal abstract void Apply(float fromPosition, bool withCallbacks);
+        /// <summary>Shows the tween at <see cref="position"/>; sequences also fire the callbacks
+        /// they pass if <paramref name="withCallbacks"/>.</summary>
+        internal abstract void Apply(bool withCallbacks);
 
         /// <summary>Nested tweens this one kills with itself.</summary>
         internal virtual IEnumerable<Tween> Nested => Array.Empty<Tween>();
@@ -100,7 +101,7 @@ namespace DG.Tweening
 
         internal override bool Startup() => _items.Count > 0 || duration > 0 || onComplete != null || onKill != null;
 
-        internal override void Apply(float fromPosition, bool withCallbacks)
+        internal override void Apply(bool withCallbacks)
         {
             var pos = isComplete ? duration : EaseManager.Evaluate(this, position, duration) * duration;
             // In timeline order, so a tween that starts after a callback reads what the callback set.
@@ -118,6 +119,11 @@ namespace DG.Tweening
                         if (withCallbacks)
                         {
                             TweenManager.Invoke(item.callback);
+                            if (!active)
+                            {
+                                // The callback killed the sequence.
+                                return;
+                            }
                         }
                     }
                 }
@@ -126,6 +132,11 @@ namespace DG.Tweening
                     if (!TweenManager.Goto(item.tween, pos - item.position, withCallbacks))
                     {
                         TweenManager.Despawn(item.tween);
+                    }
+                    if (!active)
+                    {
+                        // The nested tween's OnComplete killed the sequence.
+                        return;
                     }
                 }
             }
@@ -177,7 +188,7 @@ namespace DG.Tweening.Core
             return true;
         }
 
-        internal override void Apply(float fromPosition, bool withCallbacks)
+        internal override void Apply(bool withCallbacks)
         {
             _apply(_startValue, _endValue, EaseManager.Evaluate(this, position, duration));
         }

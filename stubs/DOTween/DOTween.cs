@@ -55,6 +55,12 @@ namespace DG.Tweening
                 (s, e, k) => setter(Lerp(s, e, k))));
         }
 
+        public static TweenerCore<Vector4, Vector4, VectorOptions> To(DOGetter<Vector4> getter, DOSetter<Vector4> setter, Vector4 endValue, float duration)
+        {
+            return TweenManager.Add(new TweenerCore<Vector4, Vector4, VectorOptions>(() => getter(), endValue, duration,
+                (s, e, k) => setter(Lerp(s, e, k))));
+        }
+
         public static TweenerCore<Color, Color, ColorOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
         {
             return TweenManager.Add(new TweenerCore<Color, Color, ColorOptions>(() => getter(), endValue, duration,
@@ -66,6 +72,9 @@ namespace DG.Tweening
 
         internal static Vector3 Lerp(Vector3 a, Vector3 b, float k) =>
             new Vector3(a.x + (b.x - a.x) * k, a.y + (b.y - a.y) * k, a.z + (b.z - a.z) * k);
+
+        internal static Vector4 Lerp(Vector4 a, Vector4 b, float k) =>
+            new Vector4(a.x + (b.x - a.x) * k, a.y + (b.y - a.y) * k, a.z + (b.z - a.z) * k, a.w + (b.w - a.w) * k);
 
         internal static void LogWarning(string message)
         {

@@ -160,8 +160,8 @@ namespace UnityEngine
     /// The engine's host: the player loop. run/Program.cs and the tests drive the stand-in engine through
     /// it: Setup(), LoadScene(name), RunFrame() / RunFrames(n) / Run(maxFrames), IsQuitting.
     /// One frame: Start for new behaviours, FixedUpdate (as many fixed steps as the frame's time holds),
-    /// Update, coroutines, LateUpdate, OnGUI for each key event, end-of-frame coroutines, then the deferred destroys and a scene
-    /// load asked for during the frame. An exception in a callback is logged and the frame goes on.
+    /// Update, coroutines, tweens (DOTween), LateUpdate, OnGUI for each key event, end-of-frame coroutines,
+    /// then the deferred destroys and a scene load asked for during the frame. An exception in a callback is logged and the frame goes on.
     /// </summary>
     public static class EngineHost
     {
@@ -271,6 +271,14 @@ namespace UnityEngine
                 RunStarts();
                 SendToAll("Update", b => b.m_started && b.m_live);
                 ResumeCoroutines(IsReadyAfterUpdate);
+                try
+                {
+                    DG.Tweening.DOTween.ManualUpdate(Time.deltaTime, Time.unscaledDeltaTime);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
                 SendToAll("LateUpdate", b => b.m_started && b.m_live);
                 foreach (var e in Input.s_events)
                 {

@@ -447,7 +447,7 @@ namespace UnityEngine
                 foreach (var item in (System.Collections.IList)value) list.Add(CopyValue(item, map));
                 return list;
             }
-            if (type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 var copy = Activator.CreateInstance(type);
                 CopyFields(value, copy, map);
@@ -466,7 +466,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     // The stand-in's own components keep their state in private fields: all of it is copied.
                     bool standIn = t.Assembly == typeof(Object).Assembly;
                     if (standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), true)) list.Add(f);

@@ -88,7 +88,7 @@ namespace UnityEngine
                 }
                 return CreateBlank(type, name);
             }
-            if (type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 var value = Activator.CreateInstance(type);
                 Fill(value, owner);

@@ -161,7 +161,8 @@ namespace UnityEngine
     /// it: Setup(), LoadScene(name), RunFrame() / RunFrames(n) / Run(maxFrames), IsQuitting.
     /// One frame: Start for new behaviours, FixedUpdate (as many fixed steps as the frame's time holds),
     /// Update, coroutines, tweens (DOTween), LateUpdate, OnGUI for each key event, end-of-frame coroutines,
-    /// then the deferred destroys and a scene load asked for during the frame. An exception in a callback is logged and the frame goes on.
+    /// then the deferred destroys and a scene load asked for during the frame. An exception in a callback
+    /// is logged and the frame goes on.
     /// </summary>
     public static class EngineHost
     {
@@ -178,7 +179,8 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit(): the loop ends after the current frame.</summary>
         public static bool IsQuitting { get; internal set; }
 
-        /// <summary>Prepares the engine: the player log, and the keyboard (standard input unless a reader is given).</summary>
+        /// <summary>Prepares the engine: the player log, and the keyboard (standard input unless a reader
+        /// is given).</summary>
         public static void Setup(System.IO.TextReader keyboard = null)
         {
             IsQuitting = false;

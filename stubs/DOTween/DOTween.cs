@@ -78,7 +78,7 @@ namespace DG.Tweening
 
         internal static void LogWarning(string message)
         {
-            Console.WriteLine("DOTWEEN ► " + message);
+            Debug.LogWarning("DOTWEEN ► " + message);
         }
     }
 }

@@ -15,6 +15,8 @@ namespace Meve.Randomizing {
 		bool WithProbability(float probability);
 		T Pick<T>(IEnumerable<T> items);
 		void Shuffle<T>(IList<T> items);
+		/// <summary>Uniform inside the rectangle.</summary>
+		Vector2 PointIn(Rect area);
 		Vector3 PointInsideUnitSphere();
 		Vector3 PointOnUnitSphere();
 	}

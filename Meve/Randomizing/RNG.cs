@@ -64,6 +64,8 @@ namespace Meve.Randomizing {
 			}
 		}
 
+		public Vector2 PointIn(Rect area) => new Vector2(Float(area.xMin, area.xMax), Float(area.yMin, area.yMax));
+
 		public Vector3 PointInsideUnitSphere() {
 			while (true) {
 				float x = Float(-1f, 1f), y = Float(-1f, 1f), z = Float(-1f, 1f);

@@ -86,6 +86,15 @@ namespace Meve.Randomizing {
 			return pool.Take(count).ToList();
 		}
 
+		public static Vector2 PointIn(IRNG rng, Rect area) => rng.PointIn(area);
+
+		/// <summary>Uniform inside the box.</summary>
+		public static Vector3 PointIn(Bounds volume) {
+			var min = volume.min;
+			var max = volume.max;
+			return new Vector3(Float(min.x, max.x), Float(min.y, max.y), Float(min.z, max.z));
+		}
+
 		public static Vector2 PointInsideUnitCircle() {
 			while (true) {
 				float x = Float(-1f, 1f), y = Float(-1f, 1f);

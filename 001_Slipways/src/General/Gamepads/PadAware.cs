@@ -1,3 +1,4 @@
+using Meve.Worlds;
 using System;
 using System.Collections.Generic;
 using System.Linq;

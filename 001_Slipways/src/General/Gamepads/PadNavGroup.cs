@@ -206,7 +206,7 @@ namespace Slipways.General.Gamepads
             // When the selected item is removed while active, selection moves to the previous
             // item, or to the next one if it was first. If no neighbour exists, selection is
             // cleared. This happens before the removal so the index is still valid.
-            if (Selected == child && ModelState == ModelState.Active) {
+            if (Selected == child && ModelState == ModelState.Existing) {
                 // move the selection away!
                 var currentIndex = Children.IndexOf(child);
                 int nextIndex = (currentIndex > 0) ? currentIndex - 1 : currentIndex + 1;

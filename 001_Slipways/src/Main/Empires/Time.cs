@@ -72,7 +72,7 @@ namespace Slipways.Main.Empires {
             // While a revert is replaying commands, the TimePassed trigger is not fired, so
             // scripted reactions to time do not run again.
             if (!World.Only<CommandIssuer>().IsReverting) {
-                World.Only<Triggering>().Activate(Trigger.TimePassed, "months", months, "oldDate", oldDate, "newDate", newDate);
+                World.Only<Triggering>().Activate(global::Slipways.Main.Empires.Triggers.Trigger.TimePassed, "months", months, "oldDate", oldDate, "newDate", newDate);
             }
             TriggerChange();
         }

@@ -123,7 +123,7 @@ namespace Slipways.Main.Events
 		private void ApplyAction(object action)
 		{
 			// Late clicks after the operation ended or during a world reset are ignored.
-			if (Target.WasDiscarded || Target.ModelState == ModelState.PreReset)
+			if (Target.WasDiscarded || Target.ModelState == ModelState.Discarding)
 				return;
 			if (_regenerating)
 				return;

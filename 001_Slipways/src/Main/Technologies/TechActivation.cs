@@ -100,7 +100,7 @@ namespace Slipways.Main.Technologies
     {
       public static readonly RelationPair<TechActivation, TechActivation>
         Suppressing = new RelationPair<TechActivation, TechActivation>(typeof(Relations),
-          Arity.ManyPerItem, "Suppresses", Arity.ManyPerItem, "SuppressedBy");
+          Arity.Many, "Suppresses", Arity.Many, "SuppressedBy");
 
       /// <summary>
       /// The tech activation suppresses another tech.

@@ -1,3 +1,4 @@
+using Meve.Worlds;
 using System.Linq;
 using Meve.Extensions;
 using Meve.Worlds.Models;

@@ -46,7 +46,7 @@ namespace Slipways.General.UI.Views
         {
             World.EventSystem.ListenTo(
                 EventSelector.AllThings(), 
-                GameState.Events.UIDismissed, owner: this, Discard, layer: 0);
+                GameState.Events.UIDismissed, owner: this, Discard, priority: 0);
             Trigger(GameState.Events.TooltipsDismissed, this);
             SoundCue.PopupOpened.Play();
         }

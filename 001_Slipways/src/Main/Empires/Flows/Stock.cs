@@ -133,7 +133,7 @@ public class Stock : Element<Empire>
 
         // The snapshot must be taken before an explicit action so an action that lowers income
         // cannot reduce the next turn's payout.
-        World.Only<Triggering>().RespondTo(Trigger.BeforeExplicitAction, CapturePreActionIncomes, this);
+        World.Only<Triggering>().RespondTo(global::Slipways.Main.Empires.Triggers.Trigger.BeforeExplicitAction, CapturePreActionIncomes, this);
     }
 
     protected override void OnWorldRestored()

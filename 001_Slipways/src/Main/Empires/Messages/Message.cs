@@ -69,7 +69,7 @@ namespace Slipways.Main.Empires.Messages
                 // Every world state change re-evaluates the discard condition; this is how an undo
                 // removes messages posted after the undone commands.
                 World.Only<Triggering>().RespondTo(
-                    Trigger.WorldStateChanged,
+                    global::Slipways.Main.Empires.Triggers.Trigger.WorldStateChanged,
                     _ =>
                     {
                         CheckForDiscard();

@@ -106,7 +106,7 @@ namespace Slipways.Main.Empires.Races
     private void SetActive(bool active)
     {
       IsActive = active;
-      World.Only<Triggering>().Activate(Trigger.CouncilMemberStatusChanged, new object[]
+      World.Only<Triggering>().Activate(global::Slipways.Main.Empires.Triggers.Trigger.CouncilMemberStatusChanged, new object[]
       {
         "member", this, "status", active
       });

@@ -14,7 +14,7 @@ public class UIMTradeAnimations : Model
 	public void AttachListeners()
 	{
 		// Registered with this model as owner at priority 500.
-		World.Only<Triggering>().RespondTo(Trigger.TradeRouteEstablished, WhenRouteEstablished, this, 500);
+		World.Only<Triggering>().RespondTo(global::Slipways.Main.Empires.Triggers.Trigger.TradeRouteEstablished, WhenRouteEstablished, this, 500);
 	}
 	
 	private void WhenRouteEstablished(Dictionary<string, object> triggerData)

@@ -64,7 +64,7 @@ namespace Slipways.Main.Things.Maps
             Debug.Log("Starting map generation, seed: " + spec.Seed);
             
             var generator = new MapGenerator(World, spec.GameSeed, spec.SeedVersion);
-            World.Only<Triggering>().Activate(Trigger.MapSetup, "generation", generator);
+            World.Only<Triggering>().Activate(global::Slipways.Main.Empires.Triggers.Trigger.MapSetup, "generation", generator);
             Timing.Time("generation", () =>
             {
                 Scripting.RunGuarded(() =>
@@ -107,7 +107,7 @@ namespace Slipways.Main.Things.Maps
             InitializeAndIndexSignals();
 
             var wormhole = World.Add(new Wormhole(Vector2.zero));
-            World.Only<Triggering>().Activate(Trigger.MapGenerated);
+            World.Only<Triggering>().Activate(global::Slipways.Main.Empires.Triggers.Trigger.MapGenerated);
 
             if (!wormhole.WasDiscarded)
             {
@@ -193,7 +193,7 @@ namespace Slipways.Main.Things.Maps
             }
             
             World.Only<Triggering>().Activate(
-                Trigger.DiscoveringRegion, 
+                global::Slipways.Main.Empires.Triggers.Trigger.DiscoveringRegion, 
                 "remover", remover,
                 "center", center,
                 "radius", radius,

@@ -100,7 +100,7 @@ namespace Slipways.Main.Things.Nodes
         {
             // After a restore, the industry listener must be reattached, because subscriptions are
             // not part of the saved state.
-            Industry?.ListenTo(Events.AfterChanged, RefreshState, this);
+            Industry?.ListenTo(Model.Events.AfterChanged, RefreshState, this);
             Element<LabelWatchdog>().ScheduleUpdate();
             TriggerChange();
         }
@@ -181,7 +181,7 @@ namespace Slipways.Main.Things.Nodes
                 RefreshState();
                 // This subscribes on every initialized call. It is reached from OnInitialize
                 // through the deferred path and again from EstablishIndustry.
-                Industry?.ListenTo(Events.AfterChanged, () =>
+                Industry?.ListenTo(Model.Events.AfterChanged, () =>
                 {
                     RefreshState();
                 }, this);
@@ -189,7 +189,7 @@ namespace Slipways.Main.Things.Nodes
             }
             else
             {
-                ListenTo(Events.AfterFullyInitialized, InitializeIndustry, this);
+                ListenTo(Model.Events.AfterFullyInitialized, InitializeIndustry, this);
             }
         }
 
@@ -260,7 +260,7 @@ namespace Slipways.Main.Things.Nodes
             var ioChanged = UpdateInputsAndOutputs();
             
             if (ioChanged)
-                World.Only<Triggering>().Activate(Trigger.InputOutputChange, "node", this);
+                World.Only<Triggering>().Activate(global::Slipways.Main.Empires.Triggers.Trigger.InputOutputChange, "node", this);
             
             // All three refreshes always run, even when an earlier one reports no change. Change
             // notification and command re-examination happen at most once per call.

@@ -48,7 +48,7 @@ public class ProbePulse : Positioned, IRealtimeDependent, IStateSource, IBlocksE
 
     protected override void OnCreate()
     {
-        World.Only<Triggering>().Activate(Trigger.ProbeStarted);
+        World.Only<Triggering>().Activate(global::Slipways.Main.Empires.Triggers.Trigger.ProbeStarted);
     }
 
     public void RealtimePassed(float dt)

@@ -179,7 +179,7 @@ namespace Slipways.Main.Things.Routes
             {
                 // Not discarded while still being born or loaded, when relations may be set in any
                 // order.
-                if (ModelState != ModelState.WasBorn && ModelState != ModelState.Existed)
+                if (ModelState != ModelState.AboutToExist && ModelState != ModelState.Initializing)
                 {
                     Debug.Log(ID + " obsoleted.");
                     Discard();

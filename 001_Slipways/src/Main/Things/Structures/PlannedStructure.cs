@@ -197,7 +197,7 @@ public class PlannedStructure : Model, IPositionedModel, IRotatedModel, IPlanned
 
    public void Cancel() {
       // A plan still initializing has nothing to tear down, so cancelling it does nothing.
-      if (ModelState > ModelState.INITIALIZING) {
+      if (ModelState > ModelState.Initializing) {
          Discard();
       }
    }

@@ -29,8 +29,8 @@ namespace Slipways.Closeups.Scenes.ShipAndGate.Models
             /// </summary>
             public static readonly RelationPair<Gate, GateShip> Grabbing =
                 new RelationPair<Gate, GateShip>(
-                    typeof(Relations), Arity.ManyToMany, "Grabs",
-                    Arity.ManyToOne, "GrabbedBy"
+                    typeof(Relations), Arity.Many, "Grabs",
+                    Arity.One, "GrabbedBy"
                 );
 
             public static readonly Relation<Gate, GateShip> Grabs = Grabbing.LeftToRight;

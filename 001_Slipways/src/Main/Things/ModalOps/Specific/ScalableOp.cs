@@ -161,7 +161,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
 		{
 			// Actions arriving after the operation was discarded or destroyed are ignored, to
 			// avoid applying twice.
-			if (Target.WasDiscarded || Target.ModelState == Meve.Worlds.Models.Model.State.Destroyed)
+			if (Target.WasDiscarded || Target.ModelState == Meve.Worlds.Models.ModelState.Discarded)
 				return;
 			
 			if (action is string s && s == "apply")

@@ -53,8 +53,8 @@ namespace Slipways.Main.Things.Nodes.Progresses {
         }
 
         protected override void OnInitialize() {
-            World.Only<Triggering>().RespondTo(Trigger.NewTurn, TickUp, this, 500);
-            World.Only<Triggering>().RespondTo(Trigger.WorldStateChanged, CauseRefresh, this, 500);
+            World.Only<Triggering>().RespondTo(global::Slipways.Main.Empires.Triggers.Trigger.NewTurn, TickUp, this, 500);
+            World.Only<Triggering>().RespondTo(global::Slipways.Main.Empires.Triggers.Trigger.WorldStateChanged, CauseRefresh, this, 500);
         }
 
         protected override void OnRestore() {

@@ -14,8 +14,8 @@ public class QualityRegistry: Model {
         public static readonly RelationPair<INode, INodeQuality> Exhibiting = 
             new RelationPair<INode, INodeQuality>(
                 typeof(Relations),
-                Arity.OneToOne, "Exhibits",
-                Arity.OneToOne, "ExhibitedBy");
+                Arity.One, "Exhibits",
+                Arity.One, "ExhibitedBy");
         public static readonly Relation<INode, INodeQuality> 
             Exhibits = Exhibiting.LeftToRight;
         public static readonly Relation<INodeQuality, INode> 

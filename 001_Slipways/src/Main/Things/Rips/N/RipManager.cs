@@ -83,7 +83,7 @@ namespace Slipways.Main.Things.Rips.N {
 
             // Every reveal is issued as a child command of the one that cleared the fog, so
             // undoing that command also hides the rips again.
-            World.Only<Triggering>().RespondTo(Trigger.DiscoveringRegion, data => {
+            World.Only<Triggering>().RespondTo(global::Slipways.Main.Empires.Triggers.Trigger.DiscoveringRegion, data => {
                 ScanForSpawns(
                     (IFogRemover)data["remover"],
                     (Vector2)data["center"],

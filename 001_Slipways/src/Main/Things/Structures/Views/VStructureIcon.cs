@@ -1,3 +1,4 @@
+using Meve.Worlds.Models;
 using DG.Tweening;
 using Slipways.General.Alignments;
 using Meve.Worlds.Events;

@@ -1,3 +1,4 @@
+using Meve.Worlds;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds.Attributes;
@@ -62,7 +63,7 @@ public class UIMLoadOrStartPopup : Model
     {
         // Guards against a second start, for example a repeated click while the popup is already
         // discarding.
-        if (ModelState != ModelState.Alive)
+        if (ModelState != ModelState.Existing)
         {
             return;
         }

@@ -70,6 +70,17 @@ namespace DG.Tweening
             return WithTarget(TweenManager.Add(t), target);
         }
 
+        public static TweenerCore<Color, Color, ColorOptions> DOColor(this Light target, Color endValue, float duration)
+        {
+            return WithTarget(DOTween.To(() => target.color, x => target.color = x, endValue, duration), target);
+        }
+
+        /// <summary>Tweens the material's vector property named <paramref name="property"/>.</summary>
+        public static TweenerCore<Vector4, Vector4, VectorOptions> DOVector(this Material target, Vector4 endValue, string property, float duration)
+        {
+            return WithTarget(DOTween.To(() => target.GetVector(property), x => target.SetVector(property, x), endValue, duration), target);
+        }
+
         // As the library's Fast rotate mode: the end angles within 360, and each axis turns by at
         // most 180 degrees.
         private static Vector3 ShortestEnd(Vector3 start, Vector3 end)

@@ -15,7 +15,6 @@ using Meve.Metrics;
 using DG.Tweening;
 using UnityEngine.Events;
 using Meve.Tuples;
-using Meve.External.DOTween;
 using Slipways.Comm.Music;
 using Newtonsoft.Json;
 using Slipways.Models.Probes;

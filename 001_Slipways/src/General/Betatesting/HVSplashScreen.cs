@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Meve.Async;
-using Meve.Tweening;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Services;

@@ -1,3 +1,4 @@
+using DG.Tweening;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;

@@ -486,7 +486,9 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        /// <summary>A blank placeholder render target of one pixel.</summary>
+        private RenderTexture() : this(1, 1, 0, RenderTextureFormat.Default) { }
+
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             _width = width; _height = height;

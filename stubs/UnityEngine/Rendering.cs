@@ -9,7 +9,7 @@ using UnityEngine.Rendering;
 namespace UnityEngine
 {
     /// <summary>The named values a material or property block holds, keyed by property id.</summary>
-    public class ShaderProperties
+    internal sealed class ShaderProperties
     {
         internal readonly Dictionary<int, object> Values = new Dictionary<int, object>();
 

@@ -12,7 +12,6 @@ using Slipways.Main.Scripting.Specs;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Situations;
 using UnityEngine;
-using Logger = UnityEngine.Logger;
 
 namespace Slipways.Main.Commands.Implicit
 {

@@ -1,0 +1,98 @@
+# Menu pages. A page object is driven by the game's PageScriptedInteraction: bind() hands it its
+# page model, initialize() runs when the page becomes current, complete() returning None lets the
+# menu move on, back_out() returning True drops the page when the player goes back.
+# breadcrumb() lets a list of breadcrumbs (e.g. "first_game:no", "mode:standard", "start") walk
+# the pages without a pointer.
+
+CONSUMED = BreadcrumbResult.Consume
+CONSUMED_AND_SKIPPED = BreadcrumbResult.Consume | BreadcrumbResult.SkipPage
+
+
+class ScriptedPage:
+    def bind(self, page):
+        self.page = page
+
+    def initialize(self):
+        pass
+
+    def move_in(self):
+        pass
+
+    def reset(self):
+        pass
+
+    def complete(self):
+        return None
+
+    def back_out(self):
+        return True
+
+    def delay(self):
+        return f(0)
+
+    def auto_skip(self):
+        return False
+
+    def breadcrumb(self, crumb):
+        return BreadcrumbResult.DoNotConsume
+
+    def show_menu(self, header, options, comment=None):
+        menu = {"header": header, "options": options}
+        if comment is not None:
+            menu["comment"] = comment
+        prep.Views.ShowMenu(menu)
+
+
+class PageAskAboutFirstGame(ScriptedPage):
+    """Asked after 'New game': a first game goes straight to a standard game at an easier
+    difficulty, anyone else picks a game mode."""
+
+    def initialize(self):
+        self.show_menu(L("menu.first_game.header", "Have you played before?"), [
+            {"label": L("menu.first_game.yes", "This is my first game"), "callback": self.first_game},
+            {"label": L("menu.first_game.no", "I have played before"), "callback": self.played_before},
+        ])
+
+    def first_game(self):
+        self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow('reasonable')")
+
+    def played_before(self):
+        self.page.PagedUI.PushAndGoTo("PageSelectGameMode()")
+
+    def breadcrumb(self, crumb):
+        if crumb == "first_game:yes":
+            self.first_game()
+            return CONSUMED_AND_SKIPPED
+        if crumb == "first_game:no":
+            self.played_before()
+            return CONSUMED_AND_SKIPPED
+        return BreadcrumbResult.DoNotConsume
+
+
+class PageSelectGameMode(ScriptedPage):
+    """The game modes this content offers: the standard game."""
+
+    def initialize(self):
+        self.show_menu(L("menu.game_mode.header", "Choose a game mode"), [
+            {"label": L("mode.standard", "Standard game"), "callback": self.standard},
+        ])
+
+    def buttons(self):
+        return [self.page.PagedUI.BackButton()]
+
+    def standard(self):
+        self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow()")
+
+    def breadcrumb(self, crumb):
+        if crumb == "mode:standard":
+            self.standard()
+            return CONSUMED_AND_SKIPPED
+        return BreadcrumbResult.DoNotConsume
+
+
+class PageCredits(ScriptedPage):
+    def initialize(self):
+        prep.Views.ShowCredits()
+
+    def buttons(self):
+        return [self.page.PagedUI.BackButton()]

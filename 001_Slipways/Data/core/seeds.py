@@ -1,0 +1,93 @@
+# Sector seeds. A seed reads "STD-0123ABCD": a sector type code, then eight base-36 digits that
+# carry a 40-bit number. The number, offset so it always needs more than 32 bits, is the game
+# seed the map generator starts from; the same seed text always gives the same sector.
+
+SEED_VERSION = 3
+SEED_DIGITS = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ"
+SEED_NUMBER_DIGITS = 8
+SEED_NUMBER_LIMIT = 1 << 40
+NUMERIC_SEED_OFFSET = 1 << 40
+
+
+def standard_sector_mutator():
+    return {
+        "id": "sector.standard",
+        "kind": "sector_type",
+        "label": LS("mutator.sector.standard", "Standard sector"),
+        "description": LS("mutator.sector.standard.desc", "A sector without peculiarities."),
+        "hidden": False,
+        "score_modifier": 0,
+        "packages": [],
+        "conditions": [],
+        "effects": [],
+    }
+
+
+# Sector types by seed index: the code that starts their seeds, the mutator describing them and
+# the area of the galaxy map (normalized coordinates) they occupy.
+SECTOR_TYPES = [
+    {"code": "STD", "mutator": standard_sector_mutator, "center": (0.0, 0.0), "radius": 0.5},
+]
+
+
+def encode_seed_number(number):
+    digits = ""
+    for _ in range(SEED_NUMBER_DIGITS):
+        digits = SEED_DIGITS[number % 36] + digits
+        number = number // 36
+    return digits
+
+
+def decode_seed_number(text):
+    number = 0
+    for char in text:
+        digit = SEED_DIGITS.find(char)
+        if digit < 0:
+            return None
+        number = number * 36 + digit
+    return number
+
+
+class Seeds:
+    def generate_seed(self, options):
+        index = 0
+        if options is not None and "sector_type_index" in options:
+            index = options["sector_type_index"]
+        number = int(Randomness.Long(SEED_NUMBER_LIMIT))
+        return SECTOR_TYPES[index]["code"] + "-" + encode_seed_number(number)
+
+    def sector_data_for(self, seed):
+        """The sector a seed stands for, or None when the text is not a valid seed."""
+        text = str(seed).strip().upper()
+        parts = text.split("-")
+        if len(parts) != 2 or len(parts[1]) != SEED_NUMBER_DIGITS:
+            return None
+        index = next((i for i, t in enumerate(SECTOR_TYPES) if t["code"] == parts[0]), None)
+        number = decode_seed_number(parts[1])
+        if index is None or number is None or number >= SEED_NUMBER_LIMIT:
+            return None
+        return {
+            "seed": text,
+            "seed_version": SEED_VERSION,
+            "sector_type_index": index,
+            "numeric_seed": NUMERIC_SEED_OFFSET + number,
+            "mutators": [SECTOR_TYPES[index]["mutator"]()],
+        }
+
+    def sector_types(self):
+        return [
+            {
+                "seed_index": i,
+                "seed_version": SEED_VERSION,
+                "area_center": Vector2(f(t["center"][0]), f(t["center"][1])),
+                "area_radius": t["radius"],
+                "shaping_offset": Vector2.zero,
+                "permission": Permission.Yes(),
+                "mutator": t["mutator"](),
+            }
+            for i, t in enumerate(SECTOR_TYPES)
+        ]
+
+    def ui_available_mutators(self):
+        """Quirks a player may add to a sector; this content offers none."""
+        return []

@@ -1,6 +1,6 @@
 // Stand-in for the game engine's platform layer (UnityEngine Debug, Application, Screen, SystemInfo,
-// QualitySettings, clipboard, immediate-mode GUI, serialization attributes): logs go to standard output and the player log; the rest
-// holds what is set on it.
+// QualitySettings, Cursor, clipboard, immediate-mode GUI, serialization attributes): logs go to standard
+// output and the player log; the rest holds what is set on it.
 using System;
 using System.IO;
 
@@ -238,6 +238,14 @@ namespace UnityEngine
     {
         Auto = 0,
         ForceSoftware = 1,
+    }
+
+    /// <summary>The mouse cursor: there is no mouse, so it holds the image it is given.</summary>
+    public static class Cursor
+    {
+        internal static Texture2D s_texture;
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => s_texture = texture;
     }
 
     /// <summary>The clipboard, held in memory.</summary>

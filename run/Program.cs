@@ -1,9 +1,9 @@
 // The start: does the engine's part and no more. It sets up the stand-in engine, loads the first scene
 // (InitializerScene, or the scene named as the first argument) and runs frames until the game calls
 // Application.Quit() or --frames N frames have passed. The game reads its own arguments (-load, -quit ...)
-// from Environment.GetCommandLineArgs(), the whole command line, as it does under the engine: it skips
-// what comes before its first known option, so the scene name and --frames N go first.
-// Usage: dotnet run --project run -- [SceneName] [--frames N] [game arguments...]
+// from Environment.GetCommandLineArgs(), the whole command line, as it does under the engine: it picks
+// out its own options and their values and passes over the scene name and --frames N.
+// Usage: dotnet run --project run -- [SceneName] [game arguments...] [--frames N]
 using System;
 using UnityEngine;
 

@@ -13,7 +13,7 @@ namespace Slipways.General.Animations
     public static class Tweening
     {
         
-        public static Pollable WaitFor(Tween tween)
+        public static Pollable WaitFor(this Tween tween)
         {
             var fin = new Pollable();
             // An already complete tween would never fire OnComplete, so it is marked done at once.

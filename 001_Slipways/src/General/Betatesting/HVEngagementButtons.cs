@@ -1,3 +1,4 @@
+using Meve.Utilities;
 using Meve.Worlds.Views;
 using UnityEngine;
 using UnityEngine.UI;

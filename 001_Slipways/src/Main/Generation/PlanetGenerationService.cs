@@ -100,7 +100,7 @@ namespace Slipways.Main.Generation
 			{
 				// Once the cap is reached no new generation happens; callers may get the same
 				// planet instance as an earlier call.
-				if (_previouslyGenerated.GetValues(kind, dontThrow: false)?.Count >= _limitPerKind)
+				if (_previouslyGenerated.GetValues(kind, required: false)?.Count >= _limitPerKind)
 				{
 					return _previouslyGenerated[kind].Pick();
 				}

@@ -1,3 +1,4 @@
+using Meve.Utilities;
 using Microsoft.Scripting.Runtime;
 using Slipways.General.Localizations;
 using Slipways.General.UI.BlockLists;

@@ -7,7 +7,6 @@ using Slipways.Main.Empires;
 using Meve.Worlds.UI;
 using Slipways.Toplevel.Governing;
 using Meve.Worlds.Views.Systems;
-using Meve.Extensions.Flow;
 using Slipways.General.UI;
 
 namespace Slipways.Main.Stats {

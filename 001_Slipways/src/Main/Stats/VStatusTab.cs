@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Extensions;
-using Meve.Extensions.Unity_Extensions;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;

@@ -121,7 +121,7 @@ public class HVUndoBanner : HeadlessView
 		_anchor = null;
 
 		_command = command;
-		string str = Localization.LS("menus.undo.banner").WithColor(UIColors.TextSubduedHighlight) + " " + _command.UndoDescription;
+		string str = ((string) Localization.LS("menus.undo.banner")).WithColor(UIColors.TextSubduedHighlight) + " " + _command.UndoDescription;
 		str = "<smallcaps>" + str;
 
 		// Kills the running tweens without completing them; completing them would fire OnComplete

@@ -1,3 +1,4 @@
+using Meve.Utilities;
 using System.Collections.Generic;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;

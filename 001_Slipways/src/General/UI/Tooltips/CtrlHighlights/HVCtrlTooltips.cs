@@ -71,7 +71,7 @@ namespace Slipways.General.UI.Tooltips.CtrlHighlights {
         /// <summary>
         /// Entries may be null after an emptied refresh, hence the null-conditional.
         /// </summary>
-        protected override Async.Pollable OnDiscard() {
+        protected override Meve.Async.Pollable OnDiscard() {
             foreach (HVTooltip tooltipView in _tooltipViews.Values) {
                 tooltipView?.Discard();
             }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Utilities;
-using Meve.Utilities.New;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Localizations;

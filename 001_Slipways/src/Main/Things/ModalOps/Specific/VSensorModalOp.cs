@@ -1,3 +1,4 @@
+using Meve.Async;
 using System;
 using Meve.BuiltinServices;
 using Meve.Worlds.Attributes;

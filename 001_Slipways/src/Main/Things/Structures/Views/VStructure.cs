@@ -1,3 +1,4 @@
+using Meve.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -19,7 +19,6 @@ using Slipways.General.Maths;
 using System.Linq;
 using Slipways.General.Audio;
 using Slipways.General.Modding;
-using Meve.Utilities.Datas;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.UI.Extensions.Drags;
 using Slipways.General.UI;

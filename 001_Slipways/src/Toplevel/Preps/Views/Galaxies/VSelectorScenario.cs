@@ -1,3 +1,4 @@
+using Meve.Async;
 using DG.Tweening;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;

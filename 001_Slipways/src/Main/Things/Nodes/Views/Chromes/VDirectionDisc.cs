@@ -92,7 +92,7 @@ public class VInfluencesChrome: View<Node>, IChromeView {
     
     VNodeInfluences _subview;
         
-    protected override Async.Pollable OnDiscard()
+    protected override Meve.Async.Pollable OnDiscard()
     {
         _subview?.Discard();
         return null;

@@ -35,7 +35,7 @@ public class VSpacetimeWarping: View<INode>, IChromeView {
     /// Discarding waits for the fade-out tween, so the quad stays visible until the warp reaches
     /// zero.
     /// </summary>
-    protected override Async.Pollable OnDiscard() =>
+    protected override Meve.Async.Pollable OnDiscard() =>
         Tweening.WaitFor(AnimateOut());
 
     public void InitializeChromeFrom(IDictionary<object, object> dict) {

@@ -52,6 +52,18 @@ class OrbitalFarmQuality:
         return [ChangeProducts.AddOne(Resource.All["Fo"])]
 
 
+# Trade routes ##############################################################
+
+class InduceNeed:
+    """Attached by a trade route that no need asked for: while the route lasts, the consumer
+    needs the route's resource."""
+    def __init__(self, resource_id):
+        self.resource_id = resource_id
+
+    def effects(self, node):
+        return [ChangeNeeds.AddOne(Resource.All[self.resource_id], True)]
+
+
 # Races (Races sheet) #######################################################
 
 class RaceRules:

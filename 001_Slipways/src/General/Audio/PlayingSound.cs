@@ -3,7 +3,6 @@ using Meve.BuiltinServices;
 using Meve.Worlds.Events;
 using Meve.Worlds.Services;
 using UnityEngine;
-using Slipways.General.Scenes.Services;
 using System.Collections.Generic;
 using Slipways.General.Timing;
 

@@ -15,11 +15,7 @@ using Meve.Metrics;
 using DG.Tweening;
 using UnityEngine.Events;
 using Meve.Tuples;
-using Slipways.Comm.Music;
 using Newtonsoft.Json;
-using Slipways.Models.Probes;
-using Slipways.Models.Artefacts;
-using Slipways.Comm.Music.Campaign;
 
 namespace Slipways.General.Audio
 {
@@ -85,7 +81,7 @@ namespace Slipways.General.Audio
             return new SoundRequest(cue);
         }
 
-        public SoundRequest Exclude(string groupId, int priority)
+        public SoundRequest Exclude(string groupId, int priority = 0)
         {
             this.exclusionGroup = groupId;
             this.exclusionPriority = priority;

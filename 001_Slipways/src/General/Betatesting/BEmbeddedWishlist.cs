@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
-using Slipways.General.UI.Shortcuts;
-using Slipways.Main.Project;
 
 namespace Slipways.General.Betatesting
 {

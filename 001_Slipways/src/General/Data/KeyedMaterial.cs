@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Slipways.Main.UI.Spaceview;
 using UnityEngine;
 using UnityEngine.U2D;
 

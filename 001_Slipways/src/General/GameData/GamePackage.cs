@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds;
 using Microsoft.Scripting.Hosting;
-using Slipways.General.AssetBundles;
 using Slipways.General.GameData.Files;
 using Slipways.General.Modding;
 using Slipways.Main.Empires.Mutators;

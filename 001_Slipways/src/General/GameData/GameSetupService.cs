@@ -82,6 +82,7 @@ using Slipways.Main.Commands.Implicit;
 using Slipways.Main.Things.Structures.Placing;
 using Slipways.Main.Things.Structures.Placing.Decorations;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 namespace Slipways.General.GameData;
 

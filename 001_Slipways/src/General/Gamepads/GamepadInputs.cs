@@ -8,12 +8,9 @@ using Slipways.General.InputMethods;
 using Slipways.General.Localizations;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Slipways.General.Localizations.Formatters;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.Gamepads.Hints;
-using Slipways.General.Steamworks;
 using Slipways.General.UI.Paged;
-using Slipways.General.UI.Extensions;
 using Slipways.General.UI.Tooltips;
 
 namespace Slipways.General.Gamepads

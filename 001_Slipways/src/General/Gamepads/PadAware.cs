@@ -12,7 +12,6 @@ using Meve.Worlds.Views;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.Localizations;
-using Slipways.General.Steamworks;
 using Slipways.General.UI.Paged;
 using Slipways.General.UI.Tooltips;
 using UnityEngine;

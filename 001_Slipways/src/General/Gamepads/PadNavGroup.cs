@@ -14,7 +14,6 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
 using Slipways.General.Gamepads;
-using Slipways.General.Gamepads.ExtensionMethods;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.Gamepads.Views;

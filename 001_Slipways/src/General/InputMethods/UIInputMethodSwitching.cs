@@ -14,7 +14,6 @@ namespace Slipways.General.InputMethods
     using Main.States;
     using Meve.Worlds;
     using Meve.Worlds.Persistence.Attributes;
-    using Slipways.Toplevel.Sound;
     using Timing;
     using UnityEngine;
     using UnityEngine.UI;

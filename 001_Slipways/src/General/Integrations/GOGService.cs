@@ -5,6 +5,7 @@ using Galaxy.Api;
 using Meve.Extensions;
 using Meve.Worlds.Services;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Slipways.General.Integrations {
     /// <summary>
@@ -215,7 +216,7 @@ namespace Slipways.General.Integrations {
         }
 
         /// <inheritdoc cref="IStoreIntegration.OpenURL"/>
-        public void OpenURL(string url) => Process.Start(url);
+        public void OpenURL(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 
         /// <inheritdoc cref="IStoreIntegration.AddScreenshot"/>
         public void AddScreenshot(string jpegFilename) {

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using Meve.Worlds.Services;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Slipways.General.Integrations {
     /// <summary>
@@ -28,7 +29,7 @@ namespace Slipways.General.Integrations {
         }
 
         /// <inheritdoc cref="IStoreIntegration.OpenURL"/>
-        public void OpenURL(string url) => Process.Start(url);
+        public void OpenURL(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 
         /// <inheritdoc cref="IStoreIntegration.UnlockAchievement"/>
         public void UnlockAchievement(string achievementId) {

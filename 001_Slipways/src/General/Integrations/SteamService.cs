@@ -1,4 +1,3 @@
-using App;
 using Meve.Worlds.Services;
 using System;
 using System.Threading.Tasks;
@@ -8,8 +7,6 @@ using Random = UnityEngine.Random;
 namespace Slipways.General.Integrations
 {
     using System.Diagnostics;
-    using Achievements;
-    using Facepunch.Steamworks;
     using Features;
     using Main.Achievements;
     using Meve.Worlds;
@@ -156,7 +153,7 @@ namespace Slipways.General.Integrations
             }
             else
             {
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
         }
         

@@ -2,18 +2,10 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Modding.API;
-using Slipways.Main.Elements;
 using System.Collections;
-using Slipways.Main.Things.Buildings;
-using Slipways.Main.Things.Ships;
 using UnityEngine;
-using Slipways.General.Services;
-using Slipways.Main.Things.Buildings.Views;
-using Slipways.Main.Things.Belts.Views;
-using Slipways.Main.Things.Ships.Views;
 using Meve;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Pickups.Views;
 
 namespace Slipways.General.Modding
 {

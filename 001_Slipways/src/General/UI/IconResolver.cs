@@ -5,7 +5,6 @@ using Meve.Extensions;
 using Meve.Worlds.Services;
 using Slipways.General.Data;
 using Slipways.General.GameData;
-using Slipways.General.Patterns;
 using Slipways.General.Strings;
 using Slipways.Main.Empires.Races;
 using UnityEngine;

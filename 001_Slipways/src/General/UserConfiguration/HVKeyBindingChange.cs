@@ -11,7 +11,6 @@ using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
-using Slipways.General.UI.DumbElements.Buttons;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.States.Interactions;
 using TMPro;

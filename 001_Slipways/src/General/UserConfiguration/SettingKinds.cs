@@ -9,7 +9,6 @@ namespace Slipways.General.UserConfiguration
     using Slipways.General.Audio;
     using Slipways.General.Audio.Highlights;
     using Slipways.General.Canvases;
-    using Slipways.General.Constraints;
     using Slipways.General.GameData;
     using Slipways.General.Keybindings;
     using Slipways.General.Localizations;

@@ -9,7 +9,6 @@ using Meve.Worlds.UI.Sources;
 using Meve.Worlds.Views;
 using NaughtyAttributes;
 using Slipways.General.Canvases;
-using Slipways.General.Rendering;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.Rendering.Generators;

@@ -2,8 +2,6 @@ using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.Paged;
 using Slipways.General.UserConfiguration.Blocks;
-using Slipways.General.Views;
-using Slipways.General.Views.DumbElements;
 using Slipways.Main.Persistence;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,7 @@
 using System.Linq;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.GameData;
 using Slipways.General.UI.Paged;
 using Slipways.Main.Scripts;

@@ -1,7 +1,7 @@
 using Meve.Randomizing;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.UI.Paged;
 using Slipways.Main.Rules.Attributes;
 using Slipways.Toplevel.Governing;

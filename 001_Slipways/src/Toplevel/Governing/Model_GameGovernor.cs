@@ -6,20 +6,9 @@ using Meve.Serializing;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Newtonsoft.Json;
-using Slipways.General.Constants;
-using Slipways.General.Exceptions;
 using Slipways.General.GameData;
-using Slipways.General.GameData.Names;
-using Slipways.General.Misc.Constants;
-using Slipways.General.Multitasking;
-using Slipways.General.UI.Views.Modals;
 using Slipways.Main.Indexing;
-using Slipways.Main.Things.Labs;
 using Slipways.Main.Things.Planets;
-using Slipways.Main.Things.Terr;
-using Slipways.Main.Tuning;
-using Slipways.Main.Serializing;
-using Slipways.General.Title;
 
 namespace Slipways.Toplevel.Governing
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Slipways.Main.Empires.Mutators;
-using Slipways.Main.Specialized.Assets;
 using Slipways.Main.Things.Maps.Generation;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Meve.Randomizing;
 using Slipways.Main.Empires.Mutators;
 using Slipways.Main.Scripts;
-using Slipways.Main.Specialized.Assets;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -99,11 +99,11 @@ namespace Slipways.General.Modding.Mods
 
         public static IFileResolver WrapResolverWithModSources(IFileResolver main)
         {
-            var modsResolver = new FolderListFileResolver(FeatureFlags.ModPath);
+            var modsResolver = new FolderListFileResolver(new[] { FeatureFlags.ModPath });
 
             return BranchedFileResolver.Make()
-                .Delegate("mods/", modsResolver, exclusively: true)
-                .Delegate("", main, exclusively: false);
+                .Delegate("mods/", modsResolver, removePrefix: true)
+                .Delegate("", main, removePrefix: false);
         }
 
         public static ModList LoadOrCreate(World world, IFileResolver resolver)

@@ -35,7 +35,7 @@ namespace Slipways.General.Modding.Mods
 
             try
             {
-                var package = new GamePackage(scripting, resolver, packageId);
+                var package = new GamePackage(scripting, resolver, packageId, new string[0]);
 
                 mod.Name = package.GetVariableOr<string>("name", null);
                 mod.Description = package.GetVariableOr<string>("description", "");

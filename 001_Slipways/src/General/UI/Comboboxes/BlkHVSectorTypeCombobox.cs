@@ -1,7 +1,6 @@
 using Meve.Enums;
 using Meve.Worlds.Views;
 using Slipways.General.Audio;
-using Slipways.General.IO;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;

@@ -9,7 +9,6 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
 using Slipways.General.UI.Tooltips;
-using Slipways.Main.States.Communication.Messages;
 using System.Collections;
 using Slipways.Main.States.Interactions;
 using UnityEngine;

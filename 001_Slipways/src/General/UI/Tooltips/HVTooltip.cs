@@ -4,7 +4,6 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Services;
 using Meve.Worlds.Views;
-using Slipways.General.Audio.SFX;
 using Slipways.General.Canvases;
 using Slipways.General.Gamepads;
 using Slipways.General.UI.BlockLists;

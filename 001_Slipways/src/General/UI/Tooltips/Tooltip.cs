@@ -7,7 +7,6 @@ using Meve.Worlds.Views;
 using Slipways.General.Localizations;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.General.UI.Clicks;
 using UnityEngine;
 
 namespace Slipways.General.UI.Tooltips;

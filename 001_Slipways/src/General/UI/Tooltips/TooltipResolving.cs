@@ -22,7 +22,6 @@ using Slipways.Main.Things.Nodes.Qualities;
 using Slipways.Main.Things.Routes;
 using Slipways.Main.Things.Structures;
 using Slipways.Main.Zooms.Information;
-using Slipways.Main.Zooms.Orbital;
 using UnityEngine;
 
 namespace Slipways.General.UI.Tooltips;

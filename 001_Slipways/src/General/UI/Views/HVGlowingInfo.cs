@@ -5,7 +5,6 @@ using Meve.Worlds.Views;
 using Slipways.General.Canvases;
 using UnityEngine;
 using TMPro;
-using Slipways.General.Extensions;
 
 namespace Slipways.General.UI.Views
 {

@@ -1,6 +1,6 @@
 using Meve.Extensions;
 using Slipways.General.Cursors;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;

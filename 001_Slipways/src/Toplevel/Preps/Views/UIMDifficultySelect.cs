@@ -10,7 +10,6 @@ using Slipways.General.Persistence;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.Comboboxes;
-using Slipways.Main.Clients;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Difficulties;
 using Slipways.Main.Scripts;

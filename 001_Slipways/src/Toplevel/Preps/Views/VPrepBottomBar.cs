@@ -7,7 +7,6 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Sources;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
-using Slipways.General.Animations.Easings;
 using Slipways.General.Canvases;
 using Slipways.General.InputMethods;
 using Slipways.General.UI;
@@ -20,7 +19,6 @@ using Meve.Utilities;
 using Meve.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
-using Slipways.General.Canvases.Screenshots;
 using Meve.Worlds.Models;
 
 namespace Slipways.Toplevel.Preps.Views

@@ -9,7 +9,6 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.Paged;
 using Slipways.Main.States.Interactions;
 using Slipways.Main.Scripts;
-using Slipways.Main.UI.Positioning;
 using UnityEngine;
 
 namespace Slipways.Toplevel.Ranked.Views {

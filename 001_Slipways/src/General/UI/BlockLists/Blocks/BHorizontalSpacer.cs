@@ -1,5 +1,4 @@
 using Meve.Collections;
-using Slipways.Main.UI.BlockLists.Options;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using Meve.IO;
 using Slipways.General.Data;
 using Slipways.General.Gamepads;
 using Slipways.General.UI.LayoutExtensions;
-using Slipways.Main.UI.BlockLists.Options;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Slipways.Main.Costs;
 using Slipways.Main.GameActions;
-using Slipways.Main.Processes;
-using Slipways.Main.UI;
-using Slipways.Main.UI.BlockLists.Options;
 
 namespace Slipways.General.UI.BlockLists.Blocks
 {

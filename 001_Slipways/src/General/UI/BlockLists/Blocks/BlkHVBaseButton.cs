@@ -16,8 +16,6 @@ using Slipways.General.Gamepads.Emulation;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.InputMethods;
-using Slipways.Main.Markup.Nodes;
-using Slipways.Main.Processes;
 using Slipways.Main.States;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,17 +5,12 @@ using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.InputMethods;
-using Slipways.General.SFX;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI.Views;
-using Slipways.Main.Campaign.Tasks;
 using Slipways.Main.States;
 using Slipways.Main.Tutorials;
-using Slipways.Main.UI.Necrologs;
-using Slipways.Main.UI.Views.CosmicMap;
-using Slipways.Main.UI.Views.VoidCore;
 using UnityEngine;
 using UnityEngine.UI;
 

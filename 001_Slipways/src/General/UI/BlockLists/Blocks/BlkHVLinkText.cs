@@ -6,9 +6,6 @@ using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.Main.UI.Supports;
-using Slipways.Main.UI.Supports.ATs;
-using Slipways.Main.UI.Views.Dialogs.Notifications;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,8 +14,6 @@ using System;
 using Meve.Worlds.UI.Extensions;
 using System.Text.RegularExpressions;
 using Meve.Worlds.State;
-using Slipways.Main.UI.Views.VoidCore;
-using Slipways.Main.UI.Views.FirstPerson;
 
 namespace Slipways.General.UI.BlockLists.Blocks {
 	// A clickable link of Text.

@@ -1,10 +1,7 @@
 using DG.Tweening;
 using Meve.UI.Effects.Morphers.BG;
 using Slipways.General.Animations;
-using Slipways.General.Sprites;
-using Slipways.General.Textures;
 using Slipways.General.UI.Views;
-using Slipways.Main.Techs;
 using System.Linq;
 using TMPro;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Linq;
 using Slipways.General.Templates.Processors;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.General.UI.TextFx;
 using Meve.Utilities;
 using UnityEngine;
 using Meve.Extensions;

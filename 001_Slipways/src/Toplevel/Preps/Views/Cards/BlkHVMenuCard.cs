@@ -1,6 +1,5 @@
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Inputs;
-using Slipways.General.LiNGU;
 using Slipways.General.UI.BlockLists.Blocks;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using DG.Tweening;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Meve.Utilities;
-using Slipways.General.AssetManagement;
 using Slipways.General.Animations;
 using Slipways.General.GameData.Seeds;
 using Slipways.Main.Things.Indicators;

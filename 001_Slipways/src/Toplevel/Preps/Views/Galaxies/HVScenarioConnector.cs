@@ -4,8 +4,6 @@ using Meve.Async;
 using Meve.Utilities;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
-using Slipways.General.AssetManagement;
-using Slipways.Main.Things.Stars;
 using Slipways.Rendering.Meshes;
 using UnityEngine;
 

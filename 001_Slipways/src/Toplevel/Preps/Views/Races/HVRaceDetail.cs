@@ -12,7 +12,6 @@ using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Views;
 using Slipways.General.Modding;
 using Slipways.General.UI;
-using Slipways.General.UI.Buttons;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;

@@ -11,7 +11,6 @@ using Slipways.General.Canvases;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Views;
 using Slipways.General.Lists;
-using Slipways.General.UI.Blockies;
 using Slipways.General.UI.LayoutExtensions;
 using Slipways.General.UI.Views;
 using UnityEngine;

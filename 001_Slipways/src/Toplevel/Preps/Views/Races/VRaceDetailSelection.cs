@@ -7,7 +7,7 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;

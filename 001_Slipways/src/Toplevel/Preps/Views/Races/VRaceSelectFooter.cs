@@ -17,7 +17,6 @@ using Slipways.General.UI.Tooltips;
 using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.General.UI.Paged;
-using Slipways.General.UI.Blockies;
 using Slipways.General.UI.Views;
 using Slipways.Main.Empires.Races.Perks;
 using Slipways.Toplevel.Governing;

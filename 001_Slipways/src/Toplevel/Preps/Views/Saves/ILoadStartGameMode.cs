@@ -1,7 +1,5 @@
 using System;
 using Meve.Worlds;
-using Slipways.General.Saves;
-using Slipways.General.UI.Views.Modals;
 using UnityEngine;
 
 namespace Slipways.Toplevel.Preps.Views.Saves{

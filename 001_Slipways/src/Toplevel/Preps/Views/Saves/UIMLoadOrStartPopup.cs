@@ -5,11 +5,9 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views.Prefabs;
-using Slipways.General.AudioSystem;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Main.Persistence;
 using Slipways.Main.States.Interactions;
-using Slipways.Toplevel.GameModes.Main;
 
 namespace Slipways.Toplevel.Preps.Views.Saves;
 

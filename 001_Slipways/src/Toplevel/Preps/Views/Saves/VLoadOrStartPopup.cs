@@ -12,7 +12,6 @@ using Meve.Worlds.Views;
 using Meve.Worlds.Views.Prefabs;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
-using Slipways.General.Define;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;

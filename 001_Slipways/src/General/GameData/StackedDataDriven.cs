@@ -147,11 +147,11 @@ namespace Slipways.General.GameData
         }
 
         /// <summary>
-        /// T must declare a static non-public CreateRowReader taking either no arguments or the
+        /// T must declare a static CreateRowReader taking either no arguments or the
         /// service registry.
         /// </summary>
         private static Func<IDataRow, T?> GetRowReaderFromSubclass(ServiceRegistry services) {
-            const BindingFlags BIND_FLAGS = BindingFlags.Static | BindingFlags.NonPublic;
+            const BindingFlags BIND_FLAGS = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             var reader = typeof(T).GetMethod(
                 "CreateRowReader", BIND_FLAGS
             );
@@ -167,7 +167,7 @@ namespace Slipways.General.GameData
         }
         
         private static string GetSheetNameFromSubclass() {
-            const BindingFlags BIND_FLAGS = BindingFlags.Static | BindingFlags.NonPublic;
+            const BindingFlags BIND_FLAGS = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             var reader = typeof(T).GetProperty(
                 "SheetName", BIND_FLAGS
             );

@@ -5,7 +5,6 @@ using Slipways.General.UserConfiguration.Blocks;
 using Slipways.Main.Persistence;
 using UnityEngine;
 using UnityEngine.UI;
-using VerticalAlignment = Slipways.General.UI.VerticalAlignment;
 
 namespace Slipways.Menus.InteractivePages;
 [Transient]

@@ -1,8 +1,6 @@
-using Meve.Attributes;
 using Meve.Collections;
 using Meve.Enums;
 using Meve.Extensions;
-using Meve.Maths;
 using Meve.Worlds;
 using System;
 using System.Collections.Generic;

@@ -1,20 +1,12 @@
 using UnityEngine;
 using UnityEngine.Audio;
 using System;
-using Meve.Fs;
 using System.Collections.Generic;
-using Meve.Prefs;
 using UnityEngine.SceneManagement;
 using Meve.Worlds;
-using Meve.Events;
-using Meve.Maths;
-using Meve.Models;
-using Meve.Attributes;
 using Meve.Worlds.Views;
-using Meve.Metrics;
 using DG.Tweening;
 using UnityEngine.Events;
-using Meve.Tuples;
 using Newtonsoft.Json;
 
 namespace Slipways.General.Audio

@@ -6,7 +6,6 @@ using Meve.Extensions;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.UI;

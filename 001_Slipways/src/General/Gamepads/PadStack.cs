@@ -3,7 +3,6 @@ using System.Linq;
 using Meve.Worlds;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Events;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.UI;

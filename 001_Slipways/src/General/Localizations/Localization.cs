@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Meve.Extensions;
-using Meve.Worlds.Scripting;
 using Slipways.Main.Rules.Attributes;
 using Slipways.Main.Scripts;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Meve.Attributes;
 using Meve.Collections;
 using Meve.Worlds.Services;
 using Slipways.General.Modding.API;
@@ -14,7 +13,6 @@ using System.Linq;
 using Meve.Worlds.Views;
 using Meve.Utilities;
 using System.Text.RegularExpressions;
-using Meve.Scripting.Python;
 using Slipways.Main.Things.Structures;
 using Slipways.Main;
 using TMPro;

@@ -1,8 +1,4 @@
-using Meve.Exceptions;
-using Meve.Multitasking;
-using Meve.Profiling;
 using Meve.Randomizing;
-using Meve.Serializing;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.Core;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Views;

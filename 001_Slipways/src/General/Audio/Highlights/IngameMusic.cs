@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Meve.Worlds.Queries;
 using Meve.Worlds.Views;
 using Slipways.General.Audio.Multitracks;
 using Slipways.General.UserConfiguration;

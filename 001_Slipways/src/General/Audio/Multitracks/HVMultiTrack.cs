@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Meve.Fs;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using UnityEngine;

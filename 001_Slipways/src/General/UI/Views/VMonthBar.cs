@@ -8,7 +8,6 @@ using Meve.Extensions;
 using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.Structures;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.Main.Costs;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Interactions.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.General;

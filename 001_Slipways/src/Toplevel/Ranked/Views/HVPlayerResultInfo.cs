@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Interactions.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.General.Localizations;

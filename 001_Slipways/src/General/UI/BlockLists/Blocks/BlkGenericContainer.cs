@@ -1,6 +1,5 @@
 using System.Linq;
 using DG.Tweening;
-using Meve.IO;
 using Slipways.General.Data;
 using Slipways.General.Gamepads;
 using Slipways.General.UI.LayoutExtensions;

@@ -13,7 +13,6 @@ using Slipways.General.Animations;
 using System;
 using Meve.Worlds.UI.Extensions;
 using System.Text.RegularExpressions;
-using Meve.Worlds.State;
 
 namespace Slipways.General.UI.BlockLists.Blocks {
 	// A clickable link of Text.

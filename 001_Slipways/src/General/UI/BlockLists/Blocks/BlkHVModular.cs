@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Meve.Worlds.Events;
-using Meve.Worlds.State;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions.Hovers;

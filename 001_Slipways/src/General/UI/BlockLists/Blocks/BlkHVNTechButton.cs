@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.UI.Effects.Morphers.BG;
 using Slipways.General.Animations;
 using Slipways.General.UI.Views;
 using System.Linq;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.UI.Effects.Necessities;
 using Meve.Utilities;
 using Meve.Worlds.Views;
 using Slipways.General.Gamepads;

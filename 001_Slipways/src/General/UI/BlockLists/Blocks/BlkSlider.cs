@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.Timers;
 using Meve.Worlds;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Extensions.Hovers;

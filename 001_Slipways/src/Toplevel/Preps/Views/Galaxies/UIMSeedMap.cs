@@ -1,13 +1,11 @@
 using DG.Tweening;
 using Meve.Async;
-using Meve.General.LogEmitters;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Attributes;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.GameData.Seeds;

@@ -11,7 +11,6 @@ using UnityEngine;
 using Slipways.General.GameData;
 using Slipways.Main.Scripts;
 using Meve.Extensions;
-using Meve.Init;
 using Meve.Worlds.Events;
 using Slipways.Main.Empires.Races.Perks;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Meve.Worlds.Views.Prefabs;
 using static Slipways.General.G;
 using Slipways.Main.Persistence;
 using Slipways.Main.States.Interactions;

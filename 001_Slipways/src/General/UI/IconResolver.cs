@@ -10,7 +10,6 @@ using Slipways.Main.Empires.Races;
 using UnityEngine;
 using UnityEngine.U2D;
 using UnityEngine.UI;
-using IO = Meve.IO;
 
 namespace Slipways.General.UI;
 

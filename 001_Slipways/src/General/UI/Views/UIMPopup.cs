@@ -4,6 +4,7 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
+using Meve.Worlds.Views;
 using Slipways.Main.States;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.Audio;

@@ -17,7 +17,6 @@ using Slipways.General.UI.DumbElements;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Views = Meve.Worlds.Views.Views;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;
 

@@ -1,7 +1,8 @@
 namespace Slipways.General
 {
     /// <summary>
-    /// Common constants of the game, imported with "using static".
+    /// Imported with "using static" by views; none of its members is called by the game, so it
+    /// declares none.
     /// </summary>
     public static class C
     {

@@ -1,7 +1,8 @@
 namespace Slipways.General
 {
     /// <summary>
-    /// Stages in the life of a view, imported with "using static".
+    /// Imported with "using static" by views; none of its members is called by the game, so it
+    /// declares none.
     /// </summary>
     public static class LifetimeStage
     {

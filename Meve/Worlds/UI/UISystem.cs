@@ -1,0 +1,248 @@
+namespace Meve.Worlds.UI {
+
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using Meve.Worlds.Models;
+	using Meve.Worlds.UI.Events;
+	using Meve.Worlds.UI.Extensions;
+	using Meve.Worlds.UI.Extensions.Drags;
+	using Meve.Worlds.UI.Extensions.Gamepads;
+	using Meve.Worlds.UI.Extensions.Hovers;
+	using Meve.Worlds.UI.Sources;
+	using UnityEngine;
+
+	/// <summary>
+	/// A scene's user interface. Each frame of the engine it reads the keyboard, the mouse and the
+	/// gamepads and delivers what happened as UI events. Its elements do the rest: handler sources
+	/// (IHandlerSource) offer the handlers for an event, asked in the order of their contexts;
+	/// UI extensions (IUIExtension) watch and steer each delivery; Dragging, Hovering and the
+	/// gamepad elements keep their state from frame to frame. An event goes to the handlers in
+	/// order until one returns a result that stops it (Handled or NotHandledPreventFurther).
+	/// </summary>
+	public class UISystem : Model {
+		private static readonly KeyCode[] s_keys = Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>()
+			.Where(k => k != KeyCode.None && k < KeyCode.Mouse0)
+			.Distinct()
+			.ToArray();
+
+		// Keys whose press was eaten (UIEKeyDown.EatPaired): their held and up events are not delivered.
+		private readonly HashSet<KeyCode> _eaten = new HashSet<KeyCode>();
+		private UIFrameDriver _driver;
+		private Vector2? _lastPointer;
+		private IReadOnlyList<IUIAware> _mouseStack = Array.Empty<IUIAware>();
+
+		/// <summary>The handlers under the pointer in this frame, the front-most first.</summary>
+		public IReadOnlyList<IUIAware> MouseInteractionStack => _mouseStack;
+
+		public Vector2 PointerPosition => Input.mousePosition;
+
+		public override bool ShouldBePersisted() => false;
+
+		protected override void OnInitialize() {
+			_driver = new GameObject(nameof(UISystem)).AddComponent<UIFrameDriver>();
+			_driver.System = this;
+		}
+
+		protected override void OnDiscard() {
+			if (_driver != null)
+				UnityEngine.Object.Destroy(_driver.gameObject);
+			_driver = null;
+		}
+
+		/// <summary>
+		/// Asks the pointer afresh what it points at, without waiting for the next frame.
+		/// </summary>
+		public void ForceHoverRefresh() {
+			if (WasDiscarded)
+				return;
+			_mouseStack = HandlersUnderPointer();
+			TryGetElement<Hovering>()?.Refresh(false);
+		}
+
+		#region Frames
+
+		/// <summary>
+		/// One frame of input: keys, mouse buttons and wheel, gamepads, the drag in progress, and
+		/// the hover.
+		/// </summary>
+		internal void RunFrame() {
+			if (WasDiscarded)
+				return;
+			var pointer = PointerPosition;
+			var pointerMoved = _lastPointer != pointer;
+			_lastPointer = pointer;
+			_mouseStack = HandlersUnderPointer();
+
+			ReadKeyboard();
+			ReadMouse(pointer);
+			foreach (var pad in Elements<GamepadSupport>())
+				pad.ReadPads();
+			if (pointerMoved)
+				TryGetElement<Dragging>()?.PointerMovedTo(pointer);
+			TryGetElement<Dragging>()?.CheckPending();
+			TryGetElement<Hovering>()?.Refresh(pointerMoved);
+		}
+
+		public static KeyModifiers CurrentModifiers() {
+			var modifiers = KeyModifiers.None;
+			if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
+				modifiers |= KeyModifiers.Shift;
+			if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
+				modifiers |= KeyModifiers.Control;
+			if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt) || Input.GetKey(KeyCode.AltGr))
+				modifiers |= KeyModifiers.Alt;
+			if (Input.GetKey(KeyCode.LeftCommand) || Input.GetKey(KeyCode.RightCommand))
+				modifiers |= KeyModifiers.Command;
+			return modifiers;
+		}
+
+		private void ReadKeyboard() {
+			var modifiers = CurrentModifiers();
+			var position = PointerPosition;
+			foreach (var key in s_keys) {
+				if (Input.GetKeyDown(key)) {
+					_eaten.Remove(key);
+					var down = new UIEKeyDown { Key = key, Modifiers = modifiers, Position = position };
+					Deliver(down);
+					if (down.PairedEaten)
+						_eaten.Add(key);
+				}
+				else if (Input.GetKey(key)) {
+					if (!_eaten.Contains(key))
+						Deliver(new UIEKeyHeld { Key = key, Modifiers = modifiers, Position = position });
+				}
+				if (Input.GetKeyUp(key)) {
+					if (!_eaten.Remove(key))
+						Deliver(new UIEKeyUp { Key = key, Modifiers = modifiers, Position = position });
+				}
+			}
+		}
+
+		private void ReadMouse(Vector2 pointer) {
+			var modifiers = CurrentModifiers();
+			for (var button = 0; button < 3; button++) {
+				if (Input.GetMouseButtonDown(button))
+					Deliver(new UIEMouseDown { Button = button, Position = pointer, Modifiers = modifiers, InteractionStack = _mouseStack, UISystem = this });
+				if (Input.GetMouseButtonUp(button))
+					Deliver(new UIEMouseUp { Button = button, Position = pointer, Modifiers = modifiers, InteractionStack = _mouseStack, UISystem = this });
+			}
+			var scroll = Input.mouseScrollDelta.y;
+			if (scroll != 0f)
+				Deliver(new UIEMouseScroll { Delta = scroll, Position = pointer, Modifiers = modifiers, InteractionStack = _mouseStack, UISystem = this });
+		}
+
+		private IReadOnlyList<IUIAware> HandlersUnderPointer() {
+			var position = PointerPosition;
+			return Elements<RaycastHandlerSource>()
+				.SelectMany(source => source.HandlersAt(position))
+				.Where(IsAlive)
+				.Distinct()
+				.ToArray();
+		}
+
+		#endregion
+
+		#region Delivery
+
+		/// <summary>
+		/// Delivers an event to the handlers the sources offer, in order, until one stops it.
+		/// </summary>
+		public UIEventDelivery Deliver(UIEvent evt) => Deliver(evt, HandlersFor(evt));
+
+		/// <summary>
+		/// Delivers an event to the given handlers, in order, with the extensions watching.
+		/// </summary>
+		public UIEventDelivery Deliver(UIEvent evt, IEnumerable<IUIAware> handlers) {
+			var delivery = new UIEventDelivery(evt);
+			var extensions = Elements<IUIExtension>().ToArray();
+			foreach (var extension in extensions) {
+				var before = Ask(() => extension.BeforeDelivery(evt));
+				if (before.StopsDelivery()) {
+					delivery.Result = before;
+					return After(extensions, delivery);
+				}
+			}
+
+			var asked = new HashSet<IUIAware>(ReferenceEqualityComparer.Instance);
+			foreach (var handler in handlers.ToArray()) {
+				if (!IsAlive(handler) || !asked.Add(handler))
+					continue;
+				var result = UIResult.Ignored;
+				foreach (var extension in extensions) {
+					result = Ask(() => extension.BeforeHandlingBy(handler, evt));
+					if (result != UIResult.Ignored)
+						break;
+				}
+				if (result == UIResult.Ignored)
+					result = Ask(() => handler.Handle(evt));
+				foreach (var extension in extensions) {
+					var after = Ask(() => extension.AfterHandlingBy(handler, evt));
+					if (after != UIResult.Ignored)
+						result = after;
+				}
+				delivery.Add(handler, result);
+				if (result.StopsDelivery()) {
+					delivery.Result = result;
+					return After(extensions, delivery);
+				}
+			}
+			delivery.Result = delivery.WasHandled ? UIResult.HandledButDontStop : UIResult.Ignored;
+			return After(extensions, delivery);
+		}
+
+		/// <summary>
+		/// The handlers for an event: the sources' offers, by context, then in the order the
+		/// sources were added.
+		/// </summary>
+		public IReadOnlyList<IUIAware> HandlersFor(UIEvent evt) {
+			return Elements<IHandlerSource>()
+				.OrderBy(source => source.Context)
+				.SelectMany(source => source.ProvideHandlers(evt) ?? Enumerable.Empty<IUIAware>())
+				.ToArray();
+		}
+
+		private static UIEventDelivery After(IEnumerable<IUIExtension> extensions, UIEventDelivery delivery) {
+			foreach (var extension in extensions) {
+				try {
+					delivery = extension.AfterDelivery(delivery) ?? delivery;
+				}
+				catch (Exception e) {
+					Debug.LogException(e);
+				}
+			}
+			return delivery;
+		}
+
+		// A failing handler is logged, as the engine logs a failing callback, and counts as having
+		// ignored the event.
+		private static UIResult Ask(Func<UIResult> question) {
+			try {
+				return question();
+			}
+			catch (Exception e) {
+				Debug.LogException(e);
+				return UIResult.Ignored;
+			}
+		}
+
+		/// <summary>
+		/// A handler that is a destroyed engine object is gone and gets no more events.
+		/// </summary>
+		internal static bool IsAlive(IUIAware handler) =>
+			handler != null && !(handler is UnityEngine.Object unityObject && unityObject == null);
+
+		#endregion
+	}
+
+	/// <summary>
+	/// Runs the UI system's frame from the engine's frame loop.
+	/// </summary>
+	public class UIFrameDriver : MonoBehaviour {
+		internal UISystem System { get; set; }
+
+		private void Update() {
+			System?.RunFrame();
+		}
+	}
+}

@@ -47,10 +47,10 @@ namespace Slipways.Debugging
                     World.All<Potential>().ToList().ForEach(p => p.Discard());
                 }
 
-                return UIResult.Stop;
+                return UIResult.Handled;
             }
 
-            return UIResult.Continue;
+            return UIResult.Ignored;
         }
 
         public void RealtimePassed(float dt)

@@ -121,7 +121,7 @@ namespace Slipways.Menus {
                         // icon so a stray press does not confirm.
                         png.SetDefault(png.Children.Last());
                         // Hook the [Back] button to scroll it closed instead
-                        png.Button(PadButton.X)
+                        png.Button(PadBtn.Secondary)
                             .Hint("back", HintPriority.Cancel)
                             .Do(() => {
                                 ApplyAction($"unscroll:{id}");

@@ -13,19 +13,15 @@ namespace Meve.Worlds.UI {
 	using UnityEngine;
 
 	/// <summary>
-	/// A scene's user interface. Each frame of the engine it reads the keyboard, the mouse and the
-	/// gamepads and delivers what happened as UI events. Its elements do the rest: handler sources
+	/// A scene's user interface. From the engine's frame loop it takes the keyboard, the mouse and
+	/// the gamepads and delivers what happened as UI events. Its elements do the rest: handler sources
 	/// (IHandlerSource) offer the handlers for an event, asked in the order of their contexts;
 	/// UI extensions (IUIExtension) watch and steer each delivery; Dragging, Hovering and the
 	/// gamepad elements keep their state from frame to frame. An event goes to the handlers in
 	/// order until one returns a result that stops it (Handled or NotHandledPreventFurther).
 	/// </summary>
 	public class UISystem : Model {
-		private static readonly KeyCode[] s_keys = Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>()
-			.Where(k => k != KeyCode.None && k < KeyCode.Mouse0)
-			.Distinct()
-			.ToArray();
-
+		private readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
 		// Keys whose press was eaten (UIEKeyDown.EatPaired): their held and up events are not delivered.
 		private readonly HashSet<KeyCode> _eaten = new HashSet<KeyCode>();
 		private UIFrameDriver _driver;
@@ -36,6 +32,9 @@ namespace Meve.Worlds.UI {
 		public IReadOnlyList<IUIAware> MouseInteractionStack => _mouseStack;
 
 		public Vector2 PointerPosition => Input.mousePosition;
+
+		/// <summary>The keys down, as the key events delivered so far tell.</summary>
+		public IReadOnlyCollection<KeyCode> HeldKeys => _held;
 
 		public override bool ShouldBePersisted() => false;
 
@@ -63,8 +62,9 @@ namespace Meve.Worlds.UI {
 		#region Frames
 
 		/// <summary>
-		/// One frame of input: keys, mouse buttons and wheel, gamepads, the drag in progress, and
-		/// the hover.
+		/// One frame of input, run in the engine's Update: held keys, mouse buttons and wheel,
+		/// gamepad sticks and axes, the drag in progress, and the hover. Keys going down and up
+		/// come through HandleEvent.
 		/// </summary>
 		internal void RunFrame() {
 			if (WasDiscarded)
@@ -74,7 +74,7 @@ namespace Meve.Worlds.UI {
 			_lastPointer = pointer;
 			_mouseStack = HandlersUnderPointer();
 
-			ReadKeyboard();
+			DeliverHeldKeys();
 			ReadMouse(pointer);
 			foreach (var pad in Elements<GamepadSupport>())
 				pad.ReadPads();
@@ -97,26 +97,64 @@ namespace Meve.Worlds.UI {
 			return modifiers;
 		}
 
-		private void ReadKeyboard() {
-			var modifiers = CurrentModifiers();
+		/// <summary>
+		/// Takes in one event of the engine's immediate-mode UI (the frame loop hands each to
+		/// OnGUI; UI elements may inject synthetic ones): a key going down or up is delivered as
+		/// UIEKeyDown/UIEKeyUp, a joystick button's as UIEPadButtonDown/Up (while a gamepad
+		/// support element is enabled), and a mouse button's as UIEMouseDown/Up.
+		/// </summary>
+		public void HandleEvent(UnityEngine.Event e) {
+			if (e == null || WasDiscarded || e.keyCode == KeyCode.None)
+				return;
+			var down = e.type == UnityEngine.EventType.KeyDown;
+			if (!down && e.type != UnityEngine.EventType.KeyUp)
+				return;
+			var key = e.keyCode;
 			var position = PointerPosition;
-			foreach (var key in s_keys) {
-				if (Input.GetKeyDown(key)) {
-					_eaten.Remove(key);
-					var down = new UIEKeyDown { Key = key, Modifiers = modifiers, Position = position };
-					Deliver(down);
-					if (down.PairedEaten)
-						_eaten.Add(key);
-				}
-				else if (Input.GetKey(key)) {
-					if (!_eaten.Contains(key))
-						Deliver(new UIEKeyHeld { Key = key, Modifiers = modifiers, Position = position });
-				}
-				if (Input.GetKeyUp(key)) {
-					if (!_eaten.Remove(key))
-						Deliver(new UIEKeyUp { Key = key, Modifiers = modifiers, Position = position });
-				}
+			if (key >= KeyCode.JoystickButton0) {
+				if (!Elements<GamepadSupport>().Any(pad => pad.IsEnabled))
+					return;
+				var button = (key - KeyCode.JoystickButton0) % GamepadSupport.ButtonCount;
+				if (down)
+					Deliver(new UIEPadButtonDown { Button = button, Position = position });
+				else
+					Deliver(new UIEPadButtonUp { Button = button, Position = position });
+				return;
 			}
+			if (key >= KeyCode.Mouse0) {
+				var button = key - KeyCode.Mouse0;
+				var modifiers = CurrentModifiers();
+				if (down)
+					Deliver(new UIEMouseDown { Button = button, Position = position, Modifiers = modifiers, InteractionStack = _mouseStack, UISystem = this });
+				else
+					Deliver(new UIEMouseUp { Button = button, Position = position, Modifiers = modifiers, InteractionStack = _mouseStack, UISystem = this });
+				return;
+			}
+			var held = (KeyModifiers)e.modifiers & KeyModifiers.All;
+			if (down) {
+				// A key already down is not pressed again (the engine repeats held keys).
+				if (!_held.Add(key))
+					return;
+				_eaten.Remove(key);
+				var keyDown = new UIEKeyDown { Key = key, Modifiers = held, Position = position };
+				Deliver(keyDown);
+				if (keyDown.PairedEaten)
+					_eaten.Add(key);
+			}
+			else {
+				_held.Remove(key);
+				if (!_eaten.Remove(key))
+					Deliver(new UIEKeyUp { Key = key, Modifiers = held, Position = position });
+			}
+		}
+
+		private void DeliverHeldKeys() {
+			if (_held.Count == 0)
+				return;
+			var modifiers = CurrentModifiers();
+			foreach (var key in _held.ToArray())
+				if (!_eaten.Contains(key))
+					Deliver(new UIEKeyHeld { Key = key, Modifiers = modifiers, Position = PointerPosition });
 		}
 
 		private void ReadMouse(Vector2 pointer) {
@@ -236,13 +274,18 @@ namespace Meve.Worlds.UI {
 	}
 
 	/// <summary>
-	/// Runs the UI system's frame from the engine's frame loop.
+	/// Runs the UI system's frame from the engine's frame loop, and hands it the engine's
+	/// immediate-mode UI events.
 	/// </summary>
 	public class UIFrameDriver : MonoBehaviour {
 		internal UISystem System { get; set; }
 
 		private void Update() {
 			System?.RunFrame();
+		}
+
+		private void OnGUI() {
+			System?.HandleEvent(UnityEngine.Event.current);
 		}
 	}
 }

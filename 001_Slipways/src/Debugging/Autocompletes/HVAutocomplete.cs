@@ -211,7 +211,7 @@ namespace Slipways.Debugging.Autocompletes
                             Discard();
                         }
 
-                        return UIResult.Absorb;
+                        return UIResult.Handled;
                     }
 
                     if (down.Key == KeyCode.Escape)
@@ -221,10 +221,10 @@ namespace Slipways.Debugging.Autocompletes
                 }
 
                 // Key events never get past the palette. Only non-key events propagate.
-                return UIResult.Drop;
+                return UIResult.Handled;
             }
 
-            return UIResult.Propagate;
+            return UIResult.Ignored;
         }
     }
 }

@@ -539,7 +539,7 @@ namespace Slipways.General.Bugs
             {
                 Debug.Log("Making manual report.");
                 BugCatcher.Get().MakeManualReport();
-                return UIResult.Acknowledge;
+                return UIResult.Handled;
             }
 
             return UIResult.Ignored;

@@ -287,7 +287,7 @@ namespace Slipways.General.Gamepads
         {
             // Inactive groups, meaning those not on top of the PadStack, let every event pass
             // through untouched.
-            if (!IsActive) return UIResult.NotHandledProceed;
+            if (!IsActive) return UIResult.Ignored;
 
             var input = this.InputFor(evt);
             if (input != null)
@@ -299,7 +299,7 @@ namespace Slipways.General.Gamepads
                 // stack.
                 return UIResult.NotHandledPreventFurther;
             } else {
-                return UIResult.NotHandledProceed;
+                return UIResult.Ignored;
             }
         }
 
@@ -377,7 +377,7 @@ namespace Slipways.General.Gamepads
         private UIResult PerformPadScrolling(UIEPadStick evt) {
             // This lookup happens later to avoid premature team errors..
             var scroller = FindActiveScroller();
-            if (scroller == null) return UIResult.NotHandledProceed;
+            if (scroller == null) return UIResult.Ignored;
             
             var yMove = evt.StickPosition.y;
             // Dead zone

@@ -23,8 +23,8 @@ namespace Slipways.General.UI
         {
             switch (evt)
             {
-                case UIEPointTo: return UIResult.Accept;
-                default: return UIResult.Indeterminate;
+                case UIEPointTo: return UIResult.Handled;
+                default: return UIResult.Ignored;
             }
         }
 

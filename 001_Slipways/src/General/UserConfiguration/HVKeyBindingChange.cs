@@ -160,15 +160,15 @@ namespace Slipways.General.UserConfiguration
                 }
 
                 ChangeToNewKey(newKey);
-                return UIResult.Consumed;
+                return UIResult.Handled;
             }
             else if (evt is UIKeyEvent)
             {
                 // Other key events are locked out while the prompt is open, so hotkeys cannot fire
                 // mid-rebind.
-                return UIResult.LockedOut;
+                return UIResult.Handled;
             }
-            return UIResult.NA;
+            return UIResult.Ignored;
         }
         /// <summary>
         /// With no referenceID the text goes to this prompt's own button. A color, when given, is

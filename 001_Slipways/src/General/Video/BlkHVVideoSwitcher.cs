@@ -248,15 +248,15 @@ namespace Slipways.General.Video
                 if (keyDown.Key == KeyCode.RightArrow)
                 {
                     blockList.TriggerAction("video_next");
-                    return UIResult.Block;
+                    return UIResult.Handled;
                 }
                 if (keyDown.Key == KeyCode.LeftArrow)
                 {
                     blockList.TriggerAction("video_previous");
-                    return UIResult.Block;
+                    return UIResult.Handled;
                 }
             }
-            return UIResult.Skip;
+            return UIResult.Ignored;
         }
     }
 }

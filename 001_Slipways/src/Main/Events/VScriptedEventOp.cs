@@ -152,7 +152,7 @@ namespace Slipways.Main.Events
 				{
 					// B works as a close button only when a leave choice exists, matching the
 					// popup's dismissible setting.
-					png.Button(PadButton.B).Hint("close", HintPriority.Cancel).Do(() => ApplyAction(null));
+					png.Button(PadBtn.Cancel).Hint("close", HintPriority.Cancel).Do(() => ApplyAction(null));
 				}
 			});
 		}

@@ -416,20 +416,20 @@ namespace Slipways.Main.Persistence
                         if (World.Any<Empire>() == null)
                         {
                             // no info about the game, probably can't save yet
-                            return UIResult.Denied;
+                            return UIResult.NotHandledPreventFurther;
                         }
                         
                         HVQuickSavesWindow.Spawn(Services.Get<Meve.Worlds.Views.ViewSystem>(),
                             new HVQuickSavesWindow.Settings() { service = this, saving = true }
                         );
-                        return UIResult.Accepted;
+                        return UIResult.Handled;
                     }
                     case KeyCode.F9:
                     {
                         HVQuickSavesWindow.Spawn(Services.Get<Meve.Worlds.Views.ViewSystem>(),
                             new HVQuickSavesWindow.Settings() { service = this, loading = true }
                         );
-                        return UIResult.Accepted;
+                        return UIResult.Handled;
                     }
                 }
             }

@@ -273,10 +273,10 @@ namespace Slipways.Main.RunResults
                 // required: true makes its absence an error.
                 png.MoveInsideScroller(tabContentList?.FindBlock<BlkScroller>("tabScroller", required: true), "main", 50f);
 
-                png.Button(PadButton.Select).Hint("close", Slipways.General.Gamepads.Hints.HintPriority.Cancel).Do(() => WhenModalDismissed(HVModalBlocker.EventTypes.Escape));
+                png.Button(PadBtn.Select).Hint("close", Slipways.General.Gamepads.Hints.HintPriority.Cancel).Do(() => WhenModalDismissed(HVModalBlocker.EventTypes.Escape));
                 // The right shoulder raises GamepadRefreshNeeded on this window, which this window
                 // itself listens for.
-                png.Button(PadButton.RightShoulder).Do(() => {
+                png.Button(PadBtn.RightShoulder).Do(() => {
                     Trigger<IEventSource>(Events.GamepadRefreshNeeded, this);
                 });
                 if (selectedIndex >= 0 && png.Children.Count > selectedIndex) {

@@ -36,12 +36,12 @@ public class VShelf : View<UIMShelf>, IGlobalKeyHandler
                 if (item.HotKey is not null && item.HotKey.Grab(World).MatchesEvent(keyDown))
                 {
                     _buttonViews.First(v => v.Target == item).SimulatePress();
-                    return UIResult.Accept;
+                    return UIResult.Handled;
                 }
             }
         }
         
-        return UIResult.Ignore;
+        return UIResult.Ignored;
     }
     
     private void UpdateShelfContents()

@@ -55,7 +55,7 @@ namespace Slipways.Main.Shelves {
                 Target.Reaction(md);
                 AnimateDepress();
 
-                return UIResult.StopHandling;
+                return UIResult.Handled;
             } else if (Target.HasSecondaryAction) {
                 if (evt is UIEMouseDown md2 && md2.IsRight && md2.WithoutModifiers) {
                     Target.SecondaryReaction(md2);
@@ -177,7 +177,7 @@ namespace Slipways.Main.Shelves {
             PadLogic = PadAware.Setup(this, pa => {
                 pa.SupportsHover();
                 pa.Transform(mainTransform);
-                pa.Button(PadButton.South).Hint("select", HintPriority.Action).Do(SimulatePress);
+                pa.Button(PadBtn.Accept).Hint("select", HintPriority.Action).Do(SimulatePress);
             });
         }
     }

@@ -41,7 +41,7 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
 
     public UIResult BeforeHandlingBy(IUIAware handler, UIEvent evt)
     {
-        if (!IsEnabled) return UIResult.Ignore;
+        if (!IsEnabled) return UIResult.Ignored;
         
         // Ctrl plus left-click on a node view begins a manual drag. The node is remembered so that
         // later drag events can move it.
@@ -53,7 +53,7 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
             World.Only<IGameGovernor>().CustomData.Set("tweaks", true);
             World.Only<Dragging>().InitiateDrag(nodeView, mouseDown, true, null, false);
             _dragged = nodeView;
-            return UIResult.Accept;
+            return UIResult.Handled;
         }
 
         // Drag events only move the node when the remembered view is still on the interaction
@@ -75,18 +75,18 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
         }
         
         // Drag moves return Ignore so the normal drag handling still receives the event.
-        return UIResult.Ignore;
+        return UIResult.Ignored;
     }
 
-    public UIResult BeforeDelivery(UIEvent evt) => UIResult.Ignore;
+    public UIResult BeforeDelivery(UIEvent evt) => UIResult.Ignored;
 
-    public UIResult AfterHandlingBy(IUIAware handler, UIEvent evt) => UIResult.Ignore;
+    public UIResult AfterHandlingBy(IUIAware handler, UIEvent evt) => UIResult.Ignored;
 
     public UIEventDelivery AfterDelivery(UIEventDelivery delivery) => delivery;
 
     public UIResult Handle(UIEvent evt)
     {
-        if (!IsEnabled) return UIResult.Ignore;
+        if (!IsEnabled) return UIResult.Ignored;
         
         var vs = Services.Get<ViewSystem>();
         if (evt is UIEKeyDown keyDown)
@@ -101,11 +101,11 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
                 case KeyCode.Equals or KeyCode.KeypadPlus:
                     World.Only<Stock>().Receive(Resource.Cash, 25);
                     World.Only<Stock>().Receive(Resource.Science, 10);
-                    return UIResult.Accept;
+                    return UIResult.Handled;
                 case KeyCode.Minus or KeyCode.KeypadMinus:
                     World.Only<Stock>().Receive(Resource.Cash, -5);
                     World.Only<Stock>().Receive(Resource.Science, -3);
-                    return UIResult.Accept;
+                    return UIResult.Handled;
                 // Unlocks every structure kind globally and then breaks instead of returning, so
                 // the editor-only keys below are still checked.
                 case KeyCode.RightBracket:
@@ -123,7 +123,7 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
                     // Eats the paired key event as well, so the key press that opened the prompt
                     // does not also reach it.
                     keyDown.EatPaired();
-                    return UIResult.Accept;
+                    return UIResult.Handled;
                 }
             }
 
@@ -136,13 +136,13 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
                         if (FeatureFlags.InEditor)
                         {
                             World.Only<NebulaBackground>().GenerateNewRandom();
-                            return UIResult.Accept;
+                            return UIResult.Handled;
                         }
                         break;
                     case KeyCode.Slash:
                         var concatenated = World.Only<UISystem>().MouseInteractionStack.Select(e => e.ToString()).JoinToString("//");
                         Debug.Log("Interaction stack: " + concatenated);
-                        return UIResult.Accept;
+                        return UIResult.Handled;
                     case KeyCode.V:
                         // The first press adds a fog remover and zooms out to 2.5. Later presses
                         // reveal every potential whose signal is not "nothing".
@@ -162,11 +162,11 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
                                 e.Reveal();
                             }
                         }
-                        return UIResult.Accept;
+                        return UIResult.Handled;
                     case KeyCode.Y:
                         bool didRedo = World.Only<CommandIssuer>().AttemptRedo();
                         Debug.Log($"Redo: {didRedo}.");
-                        return UIResult.Accept;
+                        return UIResult.Handled;
                     // Alpha1 to Alpha3 map to indexes 0 to 2, e.g. Alpha3 - Alpha1 = 2. With fewer
                     // active quests than that, the index runs past the end of the array.
                     case KeyCode.Alpha1 or KeyCode.Alpha2 or KeyCode.Alpha3:
@@ -176,12 +176,12 @@ public class UISpecialOps : Element<UISystem>, IUIExtension
                         // Calls the Python condition's trigger_fake_advance to push the quest
                         // forward.
                         Services.Get<ScriptingService>().GetMethodOf<Action>(condition, "trigger_fake_advance")();
-                        return UIResult.Accept;
+                        return UIResult.Handled;
                 }
             }
         }
         
-        return UIResult.Ignore;
+        return UIResult.Ignored;
     }
 
     private INodeView? _dragged;

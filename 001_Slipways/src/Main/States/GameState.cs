@@ -119,10 +119,10 @@ namespace Slipways.Main.States
             foreach (var handler in handlers)
             {
                 var result = handler(evt);
-                if (result != UIResult.Ignore) return result;
+                if (result != UIResult.Ignored) return result;
             }
 
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
 
         public bool ScreenTransitionsLocked() => Get("transitions.locked", false);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds.Services;
+using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
 using Slipways.General.Audio;

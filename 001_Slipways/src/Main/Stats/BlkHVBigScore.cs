@@ -35,7 +35,7 @@ namespace Slipways.Main.Stats {
 		/// </summary>
 		public UIResult Handle(UIEvent evt) => evt switch 
 		{
-			UIEPointTo _ => UIResult.Accepted,
+			UIEPointTo _ => UIResult.Handled,
 			_ => UIResult.Ignored,
 		};
 

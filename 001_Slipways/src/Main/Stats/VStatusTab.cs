@@ -119,8 +119,8 @@ namespace Slipways.Main.Stats
                 }
 
                 png.ScanItemsFrom(contents);
-                png.Button(PadButton.East).Hint("close", HintPriority.Cancel).Do(() => Target.Discard());
-                png.Button(PadButton.L).Do(() =>
+                png.Button(PadBtn.Cancel).Hint("close", HintPriority.Cancel).Do(() => Target.Discard());
+                png.Button(PadBtn.LeftShoulder).Do(() =>
                 {
                     // At the first page, MoveSelection returns -1 and leaves the selection alone,
                     // so L opens HUD tab 2 instead. R at the last page does nothing.
@@ -129,7 +129,7 @@ namespace Slipways.Main.Stats
                         tabHud.Open(2);
                     }
                 });
-                png.Button(PadButton.R).Do(() =>
+                png.Button(PadBtn.RightShoulder).Do(() =>
                 {
                     _tabs.MoveSelection(+1);
                 });

@@ -197,7 +197,7 @@ public class PageIngameMenu : Page, IStateSource
         {
             png.ScanItemsFrom(_window.BlockList.initialContainer, "main");
             // Cancel and Pause both close the menu, so the pause button toggles it.
-            png.Button(PadButton.Cancel, PadButton.Pause).Hint("close", HintPriority.Cancel)
+            png.Button(PadBtn.Cancel, PadBtn.Start).Hint("close", HintPriority.Cancel)
                 .Do(() => PagedUI.ResetAndGoBack());
         });
     }

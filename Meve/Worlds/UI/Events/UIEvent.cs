@@ -14,16 +14,15 @@ namespace Meve.Worlds.UI.Events {
 		Control = 2,
 		Alt = 4,
 		Command = 8,
+		All = Shift | Control | Alt | Command,
 	}
 
 	public static class KeyModifiersExtensions {
-		private const KeyModifiers Keys = KeyModifiers.Shift | KeyModifiers.Control | KeyModifiers.Alt | KeyModifiers.Command;
-
 		/// <summary>
 		/// True when exactly these modifier keys are held: Are(Shift) is false while Shift and
 		/// Control are both down.
 		/// </summary>
-		public static bool Are(this KeyModifiers held, KeyModifiers expected) => (held & Keys) == (expected & Keys);
+		public static bool Are(this KeyModifiers held, KeyModifiers expected) => (held & KeyModifiers.All) == (expected & KeyModifiers.All);
 	}
 
 	/// <summary>

@@ -245,7 +245,7 @@ namespace Slipways.General.Gamepads.Emulation
                 _inputStrength = Mathf.Clamp01(input.magnitude * 3.0f);
             }
 
-            return UIResult.Consumed;
+            return UIResult.Handled;
         }
 
         public void MoveCursor(UIEPadStick evt, Vector2 moveDelta)

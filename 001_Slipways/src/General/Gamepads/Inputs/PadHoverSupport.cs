@@ -25,7 +25,7 @@ namespace Slipways.General.Gamepads.Inputs {
             // IUIAware.
             if (Owner!.Owner is Meve.Worlds.UI.IUIAware aware)
                 evt.OverrideResponder = aware;
-            return Meve.Worlds.UI.UIResult.Expected;
+            return Meve.Worlds.UI.UIResult.Handled;
         }
     }
 }

@@ -104,7 +104,7 @@ namespace Slipways.General.UI.Accordions
 
 		public UIResult Handle(UIEvent evt)
 		{
-			return UIResult.Blocked;
+			return UIResult.Handled;
 		}
 	}
 }

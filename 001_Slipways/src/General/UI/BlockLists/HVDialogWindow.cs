@@ -159,7 +159,7 @@ public class HVDialogWindow : HeadlessView, IUIAware, IInteractionLayerMember
 	}
 	
 	// Just to absorb missed clicks
-	public UIResult Handle(UIEvent evt) => UIResult.Stop;
+	public UIResult Handle(UIEvent evt) => UIResult.Handled;
 
 	#endregion
 

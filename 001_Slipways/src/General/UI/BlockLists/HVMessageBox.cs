@@ -84,7 +84,7 @@ public class HVMessageBox : HeadlessView
 	{
 		if (_settings.DismissButton != null)
 		{
-			png.Button(PadInputs.Cancel)
+			png.Button(PadBtn.Cancel)
 				.Do(() => React(_settings.DismissButton));
 		}
 	}

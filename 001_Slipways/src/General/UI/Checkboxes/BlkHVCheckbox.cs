@@ -45,7 +45,7 @@ namespace Slipways.General.UI.Checkboxes;
 		/// <summary>
 		/// Returning Continue lets UI events pass through to whatever lies beneath.
 		/// </summary>
-		public UIResult Handle(UIEvent evt) => UIResult.Continue;
+		public UIResult Handle(UIEvent evt) => UIResult.Ignored;
 		
 		public void OnClick(Action action)
 		{
@@ -80,7 +80,7 @@ namespace Slipways.General.UI.Checkboxes;
 			{
 				pa.Transform(gamepadArea);
 				pa.SupportsHover();
-				pa.Button(PadInputs.Confirm)
+				pa.Button(PadBtn.Accept)
 					.Hint("toggle", HintPriority.Action)
 					.Do(() => unityButton.onClick.Invoke());
 			});

@@ -4,6 +4,7 @@ using Meve.Worlds.Views;
 using UnityEngine;
 using Slipways.General.Cursors;
 using Slipways.General.Audio;
+using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Inputs;
 using Meve.Utilities;
 
@@ -45,7 +46,7 @@ namespace Slipways.General.UI.Comboboxes
             {
                 // The left shoulder icon goes before the first tab and the right shoulder icon
                 // after the last, matching the side each button would move toward.
-                var icon = new BGamepadIcon(PadInput.Button(PadButton.PadLeftShoulder), 
+                var icon = new BGamepadIcon(PadInput.Button(PadBtn.LeftShoulder), 
                                             "padding", new UnityEngine.Vector4(3, 15, 0, 0), 
                                             "width", 36);
                 icon.AddTo(list);
@@ -74,7 +75,7 @@ namespace Slipways.General.UI.Comboboxes
             }
             if (includeGamepadIcons)
             {
-                var icon = new BGamepadIcon(PadInput.Button(PadButton.PadRightShoulder),
+                var icon = new BGamepadIcon(PadInput.Button(PadBtn.RightShoulder),
                                             "padding", new UnityEngine.Vector4(3, 0, 0, 15),
                                             "width", 36);
                 icon.AddTo(list);

@@ -99,14 +99,14 @@ namespace Slipways.General.UI.Comboboxes
         {
             if (evt is UIEPointTo)
             {
-                return UIResult.Allow;
+                return UIResult.Handled;
             }
             else if (evt is UIEMouseDown)
             {
-                return UIResult.NoostopMyFellowTroops;
+                return UIResult.Handled;
             }
 
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
         /// <summary>
         /// A disabled button shows the plain arrow so it does not look clickable.
@@ -134,7 +134,7 @@ namespace Slipways.General.UI.Comboboxes
             PadLogic = PadAware.Setup(this, (pa) => {
                 pa.Transform(unityButton.transform);
                 pa.SupportsHover();
-                pa.Button(PadButton.PadA)
+                pa.Button(PadBtn.Accept)
                   .Hint("select", HintPriority.Action)
                   .Do(Popup);
             });

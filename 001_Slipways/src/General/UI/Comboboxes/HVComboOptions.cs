@@ -173,7 +173,7 @@ namespace Slipways.General.UI.Comboboxes
                 {
                     png.ScanItemsFrom(_list.Contents, "main", false);
                 }
-                png.Button(PadButton.PadB).Hint("close", HintPriority.Cancel).Do(() =>
+                png.Button(PadBtn.Cancel).Hint("close", HintPriority.Cancel).Do(() =>
                 {
                     Dismiss();
                 });
@@ -186,7 +186,7 @@ namespace Slipways.General.UI.Comboboxes
         /// </summary>
         public UIResult Handle(UIEvent evt)
         {
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
 
         public InteractionLayer InteractionLayer => InteractionLayer.AlwaysAvailable;

@@ -15,6 +15,6 @@ public class DVSendInteractionToUnity : MonoBehaviour, IUIAware
     {
         // Only pointing is intercepted, so Unity hover keeps working; clicks and other events pass
         // through.
-        return evt is UIEPointTo ? UIResult.Intercept : UIResult.PassThrough;
+        return evt is UIEPointTo ? UIResult.Handled : UIResult.Ignored;
     }
 }

@@ -101,7 +101,7 @@ public class HVModalBlocker : HeadlessView, IUIAware, IGlobalKeyHandler, IIntera
     public UIResult Handle(UIEvent evt)
     {
         // Pointing is intercepted only with blockHover; otherwise hover reaches the views below.
-        if (evt is UIEPointTo && _settings.blockHover) return UIResult.Intercept;
+        if (evt is UIEPointTo && _settings.blockHover) return UIResult.Handled;
         if (evt is UIEMouseDown { IsLeft:  true }  && _settings.dismissalEvents.HasFlag(EventTypes.LeftClick)) {
             return HandleDismissalAttempt(EventTypes.LeftClick);
         }
@@ -115,7 +115,7 @@ public class HVModalBlocker : HeadlessView, IUIAware, IGlobalKeyHandler, IIntera
         if (evt is UIEKeyDown { Key: KeyCode.Escape } && _settings.dismissalEvents.HasFlag(EventTypes.Escape)) {
             return HandleDismissalAttempt(EventTypes.Escape);
         }
-        return UIResult.Ignore;
+        return UIResult.Ignored;
     }
 
     private UIResult HandleDismissalAttempt(EventTypes type)
@@ -126,7 +126,7 @@ public class HVModalBlocker : HeadlessView, IUIAware, IGlobalKeyHandler, IIntera
         }
         // The event is intercepted unless its type is in passthroughEvents, whether or not the
         // dismissal went through.
-        return _settings.passthroughEvents.HasFlag(type) ? UIResult.Ignore : UIResult.Intercept;
+        return _settings.passthroughEvents.HasFlag(type) ? UIResult.Ignored : UIResult.Handled;
     }
 
     private Tween? AnimateIn()

@@ -66,8 +66,8 @@ namespace Slipways.General.UI.Views
         {
             switch (evt)
             {
-                case UIEPointTo: return UIResult.Accept;
-                default: return UIResult.Passive;
+                case UIEPointTo: return UIResult.Handled;
+                default: return UIResult.Ignored;
             }
         }
 

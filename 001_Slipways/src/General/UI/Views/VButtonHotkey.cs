@@ -38,12 +38,12 @@ namespace Slipways.General.UI.Views
             {
                 // A matching key is rejected while hotkeys are disabled in the current game state.
                 if (!GameState.Current.LayerEnabled(InteractionLayer.Hotkeys))
-                    return UIResult.Reject;
+                    return UIResult.NotHandledPreventFurther;
                 _button.SimulateClick();
-                return UIResult.Accept;
+                return UIResult.Handled;
             }
             
-            return UIResult.Passive;
+            return UIResult.Ignored;
         }
     }
 }

@@ -72,8 +72,8 @@ public class VResourceDisplay : View<Empire>, ITooltipped, ISupportsPad
 
   public UIResult Handle(UIEvent evt) => evt switch
   {
-    UIEPointTo point => UIResult.RelevantStop,
-    _ => UIResult.Relevant,
+    UIEPointTo point => UIResult.Handled,
+    _ => UIResult.Ignored,
   };
 
   public Tooltip GenerateTooltip()

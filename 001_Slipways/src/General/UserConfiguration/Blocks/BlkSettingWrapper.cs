@@ -26,7 +26,7 @@ namespace Slipways.General.UserConfiguration.Blocks
 
         public UIResult Handle(UIEvent evt)
         {
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
 
         public Tooltip GenerateTooltip()

@@ -121,7 +121,7 @@ namespace Slipways.Main.Achievements.Views
 
         public UIResult Handle(UIEvent evt)
         {
-            return UIResult.Pass;
+            return UIResult.Ignored;
         }
 
         public Tooltip? GenerateTooltip()

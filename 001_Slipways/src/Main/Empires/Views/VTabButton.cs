@@ -203,7 +203,7 @@ namespace Slipways.Main.Empires.Views
       if (evt is UIEMouseDown mouseDownEvent && mouseDownEvent.IsLeft)
       {
         ProcessClick();
-        return UIResult.Stop;
+        return UIResult.Handled;
       }
 
       if (evt is UIEKeyDown keyDownEvent)
@@ -217,15 +217,15 @@ namespace Slipways.Main.Empires.Views
             // The key matched but hotkeys are disabled, so Abort is returned rather than Continue,
             // which would let other handlers see the key.
             if (!GameState.Current.LayerEnabled(InteractionLayer.Hotkeys))
-              return UIResult.Abort;
+              return UIResult.NotHandledPreventFurther;
               
             ProcessClick();
-            return UIResult.Stop;
+            return UIResult.Handled;
           }
         }
       }
 
-      return UIResult.Continue;
+      return UIResult.Ignored;
     }
 
     private void ProcessClick()

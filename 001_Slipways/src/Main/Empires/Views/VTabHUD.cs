@@ -1,8 +1,6 @@
 using Meve.Worlds.Events;
 using Meve.Worlds.Sources;
 using Meve.Worlds.UI;
-using Meve.Worlds.UI.Layers;
-using Meve.Worlds.UI.Tracking;
 using Meve.Worlds.Views;
 using Meve.Worlds.Views.Aggregated;
 using Slipways.General.Animations;

@@ -73,9 +73,9 @@ namespace Slipways.Main.Empires.Views
       // Pointing at the button is consumed so the pointer does not also target the map beneath;
       // other events are ignored.
       if (evt is UIEPointTo)
-        return UIResult.Stop;
+        return UIResult.Handled;
 
-      return UIResult.Ignore;
+      return UIResult.Ignored;
     }
 
     public Tooltip GenerateTooltip()

@@ -49,9 +49,9 @@ namespace Slipways.Main.Empires.Views
     public UIResult Handle(UIEvent evt)
     {
       if (evt is UIEPointTo)
-        return UIResult.Stop;
+        return UIResult.Handled;
 
-      return UIResult.Ignore;
+      return UIResult.Ignored;
     }
     
     /// <summary>

@@ -168,7 +168,7 @@ public class VAnimatedScoreDisplay : View<GameEnd>, ITooltipped, IUIAware, IHove
 
     public UIResult Handle(UIEvent evt)
     {
-        return UIResult.Undefined;
+        return UIResult.Ignored;
     }
 
     public Slipways.General.UI.Tooltips.Tooltip GenerateTooltip()

@@ -461,7 +461,7 @@ namespace Slipways.Main.RunResults.RunViewing
                 return UIResult.Handled;
             }
 
-            return UIResult.Pass;
+            return UIResult.Ignored;
         }
 
         public MouseCursor Cursor => MouseCursor.PointyHand;

@@ -20,12 +20,12 @@ namespace Slipways.Main.Scripts.Consoles
             if (evt is UIEMouseDown mouseDown && mouseDown.IsLeft)
             {
                 if (!World.Only<UISpecialOps>().IsEnabled)
-                    return UIResult.Nothing;
+                    return UIResult.Ignored;
 
                 // Are() is taken as an exact modifier match, so the two checks don't both hold for
                 // one click.
-                bool isDebug = mouseDown.Modifiers.Are(UIModifiers.CTRL | UIModifiers.SHIFT);
-                bool isMentionInConsole = mouseDown.Modifiers.Are(UIModifiers.SHIFT);
+                bool isDebug = mouseDown.Modifiers.Are(KeyModifiers.Control | KeyModifiers.Shift);
+                bool isMentionInConsole = mouseDown.Modifiers.Are(KeyModifiers.Shift);
                 if (isDebug || isMentionInConsole)
                 {
                     if (handler is View view)
@@ -36,15 +36,15 @@ namespace Slipways.Main.Scripts.Consoles
                     }
                     // A debug click on a handler that isn't a View is swallowed so it doesn't
                     // reach normal handling.
-                    return UIResult.Blocked;
+                    return UIResult.Handled;
                 }
             }
-            return UIResult.Nothing;
+            return UIResult.Ignored;
         }
 
-        public UIResult BeforeDelivery(UIEvent evt) => UIResult.Nothing;
+        public UIResult BeforeDelivery(UIEvent evt) => UIResult.Ignored;
 
-        public UIResult AfterHandlingBy(IUIAware handler, UIEvent evt) => UIResult.Nothing;
+        public UIResult AfterHandlingBy(IUIAware handler, UIEvent evt) => UIResult.Ignored;
 
         public UIEventDelivery AfterDelivery(UIEventDelivery delivery) => delivery;
     }

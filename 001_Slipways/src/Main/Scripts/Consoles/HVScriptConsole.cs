@@ -371,7 +371,7 @@ namespace Slipways.Main.Scripts.Consoles
                 if (!IsVisible) return Meve.Worlds.UI.UIResult.Ignored;
                 if (kd.Key == KeyCode.Return || kd.Key == KeyCode.KeypadEnter)
                     SubmitCommand();
-                else if (kd.Key == KeyCode.Escape || (kd.Key == KeyCode.L && kd.Modifiers.Are(Modifiers.Ctrl)))
+                else if (kd.Key == KeyCode.Escape || (kd.Key == KeyCode.L && kd.Modifiers.Are(KeyModifiers.Control)))
                     ClearBuffer();
                 else if (kd.Key == KeyCode.UpArrow)
                 {
@@ -391,7 +391,7 @@ namespace Slipways.Main.Scripts.Consoles
 
                 // Other keys are captured while the console is open so that typing does not
                 // trigger game shortcuts; F-keys are let through.
-                return Meve.Worlds.UI.UIResult.Captured;
+                return Meve.Worlds.UI.UIResult.Handled;
             }
 
             if (!IsVisible)
@@ -399,11 +399,11 @@ namespace Slipways.Main.Scripts.Consoles
 
             // When the console is visible, we actively capture ALL mouse and keyboard events. NOTHING ELSE SHALL HAPPEN!
             if (evt is Meve.Worlds.UI.Events.UIEKeyHeld || evt is Meve.Worlds.UI.Events.UIEKeyUp)
-                return Meve.Worlds.UI.UIResult.Captured;
+                return Meve.Worlds.UI.UIResult.Handled;
             if (evt is Meve.Worlds.UI.Events.UIMouseButtonEvent)
-                return Meve.Worlds.UI.UIResult.Absorbed;
+                return Meve.Worlds.UI.UIResult.Handled;
             if (evt is Meve.Worlds.UI.Events.UIEMouseScroll)
-                return Meve.Worlds.UI.UIResult.Absorbed;
+                return Meve.Worlds.UI.UIResult.Handled;
 
             return Meve.Worlds.UI.UIResult.Ignored;
         }

@@ -133,7 +133,7 @@ namespace Slipways.Main.Shelves.Views {
                 // Last() throw.
                 pa.SetDefault(pa.Children.Last());
 
-                pa.Button(PadButton.Cancel).Do(() => Discard());
+                pa.Button(PadBtn.Cancel).Do(() => Discard());
             });
         }
     }

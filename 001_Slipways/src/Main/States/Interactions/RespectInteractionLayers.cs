@@ -34,14 +34,14 @@ namespace Slipways.Main.States.Interactions
 
         public UIResult BeforeDelivery(UIEvent evt)
         {
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
 
         public UIResult BeforeHandlingBy(IUIAware handler, UIEvent evt)
         {
             if (handler is IView view)
             {
-                if (view.WasDestroyed) return UIResult.Abort;
+                if (view.WasDestroyed) return UIResult.NotHandledPreventFurther;
 
                 // Non-UI transforms count as MapObjects and RectTransforms as Dialogs.
                 // IInteractionLayerMember overrides both.
@@ -56,16 +56,16 @@ namespace Slipways.Main.States.Interactions
                     interactionLayer = layerMember.InteractionLayer;
                 }
 
-                if (!_currentState.LayerEnabled(interactionLayer)) return UIResult.Abort;
+                if (!_currentState.LayerEnabled(interactionLayer)) return UIResult.NotHandledPreventFurther;
             }
 
             // Handlers that are not views are never filtered.
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
 
         public UIResult AfterHandlingBy(IUIAware handler, UIEvent evt)
         {
-            return UIResult.Ignore;
+            return UIResult.Ignored;
         }
 
         public UIEventDelivery AfterDelivery(UIEventDelivery delivery)

@@ -67,7 +67,7 @@ public class VTechPreview : View<UIMTechnologyTab>, IUIAware
   /// </summary>
   public float EffectiveWidth => container.rect.width + container.anchoredPosition.x;
 
-  public UIResult Handle(UIEvent evt) => UIResult.NeedsRebuilding;
+  public UIResult Handle(UIEvent evt) => UIResult.Handled;
   
   private void UpdateView()
   {

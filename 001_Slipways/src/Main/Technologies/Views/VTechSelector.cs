@@ -151,12 +151,12 @@ public class VTechSelector : View<UIMTechnologyTab>
       group.NavigationRule(LeftGoesBackToSelectedTech);
 
       group
-        .Button(PadButton.West)
+        .Button(PadBtn.Secondary)
         .Hint("close", Hints.HintPriority.Cancel)
         .Do(() => Target.Discard());
         
       group
-        .Button(PadButton.RightShoulder)
+        .Button(PadBtn.RightShoulder)
         .Do(() =>
         {
           // The status tab's page is reset to 0 before that tab opens.
@@ -165,7 +165,7 @@ public class VTechSelector : View<UIMTechnologyTab>
         });
         
       group
-        .Button(PadButton.LeftShoulder)
+        .Button(PadBtn.LeftShoulder)
         .Do(() =>
         {
           tabHud.Open(1);

@@ -41,7 +41,7 @@ namespace Slipways.Main.Things.Connections
             var requiresModifier
                 = UserConfiguration.SettingKinds.MinimizeDrags.Grab(World);
 
-            if (node == (object) null) return UIResult.Undetermined;
+            if (node == (object) null) return UIResult.Ignored;
 
             // A plain left press consumes the event even when it neither drags nor opens a popup,
             // so the node view never receives it.
@@ -58,7 +58,7 @@ namespace Slipways.Main.Things.Connections
                     // active is swallowed.
                     if (World.Any<IPlannedOperation>() != null)
                     {
-                        return UIResult.Treated;
+                        return UIResult.Handled;
                     }
 
                     World.Only<Dragging>().InitiateDrag(
@@ -80,7 +80,7 @@ namespace Slipways.Main.Things.Connections
                 {
                     World.Only<UIMNodePopups>().TogglePopup(node);
                 }
-                return UIResult.IsConsumed;
+                return UIResult.Handled;
             }
 
             // With the modifier setting on, right press is swallowed here so that the matching
@@ -89,7 +89,7 @@ namespace Slipways.Main.Things.Connections
             {
                 if (evt is UIEMouseDown mr && mr.IsRight && mr.WithoutModifiers)
                 {
-                    return UIResult.IsConsumed;
+                    return UIResult.Handled;
                 }
             }
 
@@ -98,20 +98,20 @@ namespace Slipways.Main.Things.Connections
             if (evt is UIEMouseUp up && (up.IsLeft || (requiresModifier && up.IsRight)) && up.WithoutModifiers && node.Situation != null)
             {
                 node.World.Only<CommandIssuer>().Issue(new StartSituation(node.World, node));
-                return UIResult.IsConsumed;
+                return UIResult.Handled;
             }
 
-            return UIResult.Undetermined;
+            return UIResult.Ignored;
         }
         
         public UIResult BeforeDelivery(UIEvent evt)
         {
-            return UIResult.Undetermined;
+            return UIResult.Ignored;
         }
         
         public UIResult AfterHandlingBy(IUIAware handler, UIEvent evt)
         {
-            return UIResult.Undetermined;
+            return UIResult.Ignored;
         }
 
 
@@ -128,7 +128,7 @@ namespace Slipways.Main.Things.Connections
         public UIResult HandleGamepadButton(INode node, UIEPadButtonDown evt)
         {
             PlannedConnection planned;
-            if (evt.Button == PadButton.Confirm)
+            if (evt.Button == PadBtn.Accept)
             {
                 if (node.Industry == null && node.SupportsActions && node.Situation == null)
                 {
@@ -138,26 +138,26 @@ namespace Slipways.Main.Things.Connections
                     if (existing != null && existing.IsPinned)
                     {
                         existing.ReactivateForGamepad();
-                        return UIResult.IsConsumed;
+                        return UIResult.Handled;
                     }
                     World.Only<UIMNodePopups>().TogglePopup(node);
-                    return UIResult.IsConsumed;
+                    return UIResult.Handled;
                 }
 
                 if (node.Situation != null)
                 {
                     node.World.Only<CommandIssuer>().Issue(new StartSituation(node.World, node));
-                    return UIResult.IsConsumed;
+                    return UIResult.Handled;
                 }
             }
 
-            if (evt.Button == PadButton.Building)
+            if (evt.Button == PadBtn.Secondary)
             {
                 // Building on a node that cannot connect is still consumed so the press does
                 // nothing else.
                 if (node.GetConnectivity().status == ConnectivityStatus.IgnoresConnections || node.Industry == null)
                 {
-                    return UIResult.IsConsumed;
+                    return UIResult.Handled;
                 }
 
                 Vector2 screenPosition = Services.Get<CameraService>().Camera.WorldToScreenPoint(node.Position);
@@ -165,7 +165,7 @@ namespace Slipways.Main.Things.Connections
                 planned = null;
                 if (World.Any<IPlannedOperation>() != null)
                 {
-                    return UIResult.IsConsumed;
+                    return UIResult.Handled;
                 }
 
                 // The plan is created before the drag; if the drag cannot start it is discarded so
@@ -178,7 +178,7 @@ namespace Slipways.Main.Things.Connections
                     {
                         cancelButtons = new[]
                         {
-                            PadButton.Cancel, PadButton.Confirm, PadButton.Compatibility
+                            PadBtn.Cancel, PadBtn.Accept, PadBtn.Tertiary
                         },
                         additionalPadLogic = pcc =>
                         {
@@ -187,7 +187,7 @@ namespace Slipways.Main.Things.Connections
                             pcc.SnapToObjectsWith(Snapping(2.4f, node));
                             if (planned.HasMoreKindsAvailable)
                             {
-                                pcc.Button(PadButton.Navigation).Hint("change_connection_type", HintPriority.Contextual1)
+                                pcc.Button(PadBtn.RightShoulder).Hint("change_connection_type", HintPriority.Contextual1)
                                     .Do(planned.ChangeToNextKind);
                             }
                         }
@@ -197,10 +197,10 @@ namespace Slipways.Main.Things.Connections
                 {
                     planned.Discard();
                 }
-                return UIResult.IsConsumed;
+                return UIResult.Handled;
             }
 
-            if (evt.Button == PadButton.Cancel)
+            if (evt.Button == PadBtn.Cancel)
             {
                 var popups = World.Only<UIMNodePopups>();
                 var existing = popups.PopupsFor(node).FirstOrDefault();
@@ -209,11 +209,11 @@ namespace Slipways.Main.Things.Connections
                     popups.TogglePopup(node);
                     // Refresh so hints reflect the popup no longer being pinned.
                     Trigger(PadStack.Events.RefreshNeeded, this);
-                    return UIResult.IsConsumed;
+                    return UIResult.Handled;
                 }
             }
 
-            return UIResult.Undetermined;
+            return UIResult.Ignored;
         }
 
         /// <summary>

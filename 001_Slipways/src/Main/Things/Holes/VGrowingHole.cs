@@ -110,7 +110,7 @@ public class VGrowingHole : View<IHoleModel>, INodeView, IViewWithRadius, IToolt
 
     public UIResult Handle(UIEvent evt)
     {
-        return UIResult.Pass;
+        return UIResult.Ignored;
     }
 
     public Tooltip GenerateTooltip()

@@ -91,7 +91,7 @@ public class VHowToPlay : View<UIMHowToPlay>, IUIAware, IInteractionLayerMember
         });
     }
 
-    public UIResult Handle(UIEvent evt) => UIResult.Rejected;
+    public UIResult Handle(UIEvent evt) => UIResult.NotHandledPreventFurther;
 
     /// <summary>
     /// Button 1 closes the dialog, and buttons 4 and 5 go through React, so pad and on-screen

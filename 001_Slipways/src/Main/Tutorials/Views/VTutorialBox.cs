@@ -480,7 +480,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
     public UIResult Handle(UIEvent evt)
     {
         if (evt is UIEMouseDown)
-            return UIResult.StopHere;
+            return UIResult.Handled;
 
         return UIResult.Ignored;
     }
@@ -491,7 +491,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
         {
             png.ScanItemsFrom(_blockList, "main", true);
 
-            png.Button(PadButton.N)
+            png.Button(PadBtn.Tertiary)
                .Hint("close", hintPrio: Slipways.General.Gamepads.Hints.HintPriority.Cancel)
                .Do(() => React("advance"));
         });

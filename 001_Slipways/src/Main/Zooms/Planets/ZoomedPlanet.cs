@@ -127,7 +127,7 @@ namespace Slipways.Main.Zooms.Planets
 				if (evt is UIEKeyDown {Key: KeyCode.S})
 					SpawnShip();
 
-			return UIResult.Acknowledged;
+			return UIResult.Ignored;
 		}
 
 		private void SpawnShip(bool prewarm = false)

@@ -94,7 +94,7 @@ namespace Slipways.Toplevel.Preps.Views
                 }
                 return UIResult.Handled;
             }
-            return UIResult.Unhandled;
+            return UIResult.Ignored;
         }
 
         void ChangeButtons(IEnumerable<PageBarButton> buttons)

@@ -133,9 +133,9 @@ namespace Slipways.Toplevel.Ranked.Views
             // Gamepad left and right run the same code as the arrows; React is reached even when
             // the arrow is disabled.
             if (List != null) png.ScanItemsFrom(List);
-            png.Button(PadCommonButtons.Left).Shortcut().Hint("previous", Slipways.General.Gamepads.Hints.HintPriority.Previous)
+            png.Button(PadBtn.LeftShoulder).Shortcut().Hint("previous", Slipways.General.Gamepads.Hints.HintPriority.Previous)
                 .Do(() => React("left"));
-            png.Button(PadCommonButtons.Right).Shortcut().Hint("next", Slipways.General.Gamepads.Hints.HintPriority.Next)
+            png.Button(PadBtn.RightShoulder).Shortcut().Hint("next", Slipways.General.Gamepads.Hints.HintPriority.Next)
                 .Do(() => React("right"));
             _padManager = mpn;
         }

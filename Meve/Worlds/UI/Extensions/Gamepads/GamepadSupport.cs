@@ -6,9 +6,10 @@ namespace Meve.Worlds.UI.Extensions.Gamepads {
 	using UnityEngine;
 
 	/// <summary>
-	/// Reads the gamepads each frame and delivers what they do: UIEPadButtonDown/Up for the
-	/// buttons, UIEPadStick for each mapped stick and UIEPadAxis for each mapped axis while away
-	/// from rest. Sticks and axes are read from the engine's named input axes.
+	/// Reads the gamepads' sticks and axes each frame and delivers UIEPadStick for each mapped
+	/// stick and UIEPadAxis for each mapped axis while away from rest, from the engine's named
+	/// input axes. While it is enabled, the UI system also turns joystick button events into
+	/// UIEPadButtonDown/Up.
 	/// </summary>
 	public class GamepadSupport : Element<UISystem> {
 		public const int ButtonCount = 20;
@@ -31,7 +32,7 @@ namespace Meve.Worlds.UI.Extensions.Gamepads {
 			_axes.Add((axis, pad, number));
 		}
 
-		/// <summary>The pad stays in the UI, but reads nothing.</summary>
+		/// <summary>The pad stays in the UI, but nothing of the gamepads is read.</summary>
 		public void Disable() {
 			IsEnabled = false;
 		}
@@ -40,13 +41,6 @@ namespace Meve.Worlds.UI.Extensions.Gamepads {
 			if (!IsEnabled)
 				return;
 			var ui = ParentModel;
-			for (var button = 0; button < ButtonCount; button++) {
-				var key = KeyCode.JoystickButton0 + button;
-				if (Input.GetKeyDown(key))
-					ui.Deliver(new UIEPadButtonDown { Button = button, Position = ui.PointerPosition });
-				if (Input.GetKeyUp(key))
-					ui.Deliver(new UIEPadButtonUp { Button = button, Position = ui.PointerPosition });
-			}
 			foreach (var (x, y, _, stick, invertY) in _sticks) {
 				var position = new Vector2(Input.GetAxisRaw(x), Input.GetAxisRaw(y) * (invertY ? -1f : 1f));
 				if (position.magnitude > DeadZone)

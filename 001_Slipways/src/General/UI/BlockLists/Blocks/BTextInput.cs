@@ -26,16 +26,16 @@ namespace Slipways.General.UI.BlockLists.Blocks
             if (evt is UIKeyEvent && inputField.isFocused)
             {
                 
-                return UIResult.Intercept;
+                return UIResult.Handled;
             }
             
             // All mouse events are intercepted, whether or not the field is focused.
             if (evt is UIMouseEvent)
             {
-                return UIResult.Intercept;
+                return UIResult.Handled;
             }
             
-            return UIResult.Pass;
+            return UIResult.Ignored;
         }
     }
     

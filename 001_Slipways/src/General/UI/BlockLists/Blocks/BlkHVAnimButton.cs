@@ -147,7 +147,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
                         ReactToStateChange();
                         if (_rightClickEvent is not null)
                             StartCoroutine(CoTapAndHoldTriggersRightClick());
-                        return UIResult.Consumed;
+                        return UIResult.Handled;
                     }
 
                     if (mouseDown.IsRight && mouseDown.WithoutModifiers)
@@ -155,7 +155,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
                         _rightClickEvent?.Invoke();
                         // Reports Handled rather than Consumed when there is no right-click
                         // handler, so the event is not marked as consumed.
-                        return _rightClickEvent is null ? UIResult.Handled : UIResult.Consumed;
+                        return _rightClickEvent is null ? UIResult.Handled : UIResult.Handled;
                     }
 
                     break;
@@ -163,7 +163,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
                 case UIEMouseUp {IsLeft: true} mouseUp:
                     _held = false;
                     ReactToStateChange();
-                    return UIResult.Consumed;
+                    return UIResult.Handled;
             }
 
             return base.Handle(evt);

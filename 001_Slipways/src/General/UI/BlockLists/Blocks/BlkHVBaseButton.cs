@@ -198,10 +198,10 @@ namespace Slipways.General.UI.BlockLists.Blocks
                     if (SecondaryAction is not null || _onSecondaryCallbacks.Count > 0)
                     {
                         if (mouseDown.IsRight && mouseDown.WithoutModifiers ||
-                            (mouseDown.IsLeft && mouseDown.Modifiers.Are(UIModifier.Shift)))
+                            (mouseDown.IsLeft && mouseDown.Modifiers.Are(KeyModifiers.Shift)))
                         {
                             PerformSecondary();
-                            return UIResult.Consumed;
+                            return UIResult.Handled;
                         }
                         else
                         {
@@ -212,14 +212,14 @@ namespace Slipways.General.UI.BlockLists.Blocks
                     }
 
                     // Passed lets Unity's Button receive the press and run its normal click.
-                    return UIResult.Passed;
+                    return UIResult.Ignored;
                 }
                 // If RejectHoverWhenDisabled is true, reject the PointTo event, even though
                 // we request it, to prevent hover from actually changing.
                 case UIEPointTo _ when RejectHoverWhenDisabled:
-                    return button.IsInteractable() ? UIResult.Consumed : UIResult.Rejected;
+                    return button.IsInteractable() ? UIResult.Handled : UIResult.NotHandledPreventFurther;
                 case UIEPointTo _:
-                    return UIResult.Consumed;
+                    return UIResult.Handled;
             }
             return base.Handle(evt);
         }

@@ -19,10 +19,10 @@ namespace Slipways.General.UI.BlockLists.Blocks
             if (evt is UIEMouseDown { IsLeft: true } mouseDown && mouseDown.WithoutModifiers)
             {
                 GUIUtility.systemCopyBuffer = textInput.text;
-                return UIResult.Passed;
+                return UIResult.Ignored;
             }
 
-            return UIResult.Rejected;
+            return UIResult.Ignored;
         }
 
         public MouseCursor Cursor => MouseCursor.PointyHand;

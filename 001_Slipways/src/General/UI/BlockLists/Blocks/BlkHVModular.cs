@@ -240,7 +240,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
 		public virtual UIResult Handle(UIEvent evt) {
 			// Accepting pointing makes this block a hover target, which drives the hover callback
 			// and tooltip.
-			if (evt is UIEPointTo pt) return UIResult.Accepted;
+			if (evt is UIEPointTo pt) return UIResult.Handled;
 
 			return UIResult.Ignored;
 		}

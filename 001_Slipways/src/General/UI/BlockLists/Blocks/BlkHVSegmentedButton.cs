@@ -174,10 +174,10 @@ namespace Slipways.General.UI.BlockLists.Blocks
 			// lies beneath.
 			if (evt is UIEPointTo)
 			{
-				return UIResult.Accept;
+				return UIResult.Handled;
 			}
 			
-			return UIResult.Pass;
+			return UIResult.Ignored;
 		}
 
 		private void WhenHoverChanges(bool hovered)

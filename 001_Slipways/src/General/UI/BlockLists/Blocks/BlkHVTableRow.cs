@@ -139,12 +139,12 @@ namespace Slipways.General.UI.BlockLists.Blocks
 		{
 			if (evt is UIEPointTo)
 			{
-				return UIResult.Accept;
+				return UIResult.Handled;
 			}
 			
 			// Unlike buttons, rows block any event other than pointing, so nothing under a row
 			// receives it.
-			return UIResult.Block;
+			return UIResult.Handled;
 		}
 		
 		public Tooltip GenerateTooltip()

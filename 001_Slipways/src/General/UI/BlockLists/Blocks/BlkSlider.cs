@@ -61,7 +61,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 
 		public UIResult Handle(UIEvent evt)
 		{
-			return UIResult.NotUsed;
+			return UIResult.Ignored;
 		}
 
 		#endregion
@@ -97,7 +97,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 					if (Mathf.Abs(evt.StickPosition.x) <= 0.8f)
 					{
 						_lastGamepadTick = Time.time;
-						return UIResult.NotUsed;
+						return UIResult.Ignored;
 					}
 
 					int delta = (evt.StickPosition.x > 0.8f ? 1 : 0) +
@@ -113,7 +113,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 					
 					// Reports Used even when no tick fires, so a held stick is not passed on to
 					// other handlers between ticks.
-					return UIResult.Used;
+					return UIResult.Handled;
 				});
 			});
 		}

@@ -47,7 +47,7 @@ public UIResult Handle(UIEvent evt)
 			{
 				case UIEMouseDown md when md.IsLeft && md.WithoutModifiers:
 					DispatchClick(md.Position);
-					return UIResult.Used;
+					return UIResult.Handled;
 				case UIEPointTo pt:
 					int newLink;
 					// If the link lookup throws, this is treated as "no link" so the pointer
@@ -69,10 +69,10 @@ public UIResult Handle(UIEvent evt)
 						ParentView.Trigger<ICursorOnHover>(MouseCursor.Events.CursorChanged, this);
 					}
 
-					return UIResult.Used;
+					return UIResult.Handled;
 			}
 
-			return UIResult.NotUsed;
+			return UIResult.Ignored;
 		}
 		
 		#endregion

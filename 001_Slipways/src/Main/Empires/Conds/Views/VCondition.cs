@@ -103,15 +103,15 @@ namespace Slipways.Main.Empires.Conds.Views
                 && mDown.WithoutModifiers)
             {
                 HandleClick();
-                return UIResult.Halted;
+                return UIResult.Handled;
             }
 
             // Other mouse-downs, such as right clicks or clicks with modifiers, are captured so
             // they do not fall through the HUD.
             if (evt is UIEMouseDown)
-                return UIResult.Captured;
+                return UIResult.Handled;
 
-            return UIResult.Unchanged;
+            return UIResult.Ignored;
         }
 
         private void HandleClick() {

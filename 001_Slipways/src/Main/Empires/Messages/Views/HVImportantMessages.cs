@@ -1,7 +1,6 @@
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.UI.Extensions.Animations;
 using Meve.Worlds.Views;
 using Slipways.General.UI.Portraits;
 using Slipways.General.UI.TMPro;

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Meve.BuiltinServices;
 using Meve.Extensions;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.UI.Extensions.Animations;
 using Meve.Worlds.Views;
 using Slipways.General.Audio;
 using Slipways.General.Canvases;

@@ -348,11 +348,11 @@ namespace Slipways.Main.Empires.Messages.Views
 						return;
 					png.ScanItemsFrom(buttonHolder, "main");
 
-					png.Button(PadButton.A)
+					png.Button(PadBtn.Accept)
 						.Hint("open", HintPriority.Action)
 						.Do(WhenClicked);
 
-					png.Button(PadButton.B)
+					png.Button(PadBtn.Cancel)
 						.Hint(CanBeDowngraded() ? "dismiss" : null, HintPriority.Cancel)
 						.Do(() =>
 						{

@@ -73,7 +73,7 @@ namespace Slipways.Main.Empires.Messages.Views
 					Target.RespondToClick(0);
 				else if (me.IsRight)
 					Target.RespondToClick(1);
-				return UIResult.Used;
+				return UIResult.Handled;
 			}
 
 			return UIResult.Ignored;
@@ -173,10 +173,10 @@ namespace Slipways.Main.Empires.Messages.Views
 					pa.SupportsHover();
 					pa.Transform(textHolder);
 
-					pa.Button(PadButton.A)
+					pa.Button(PadBtn.Accept)
 						.Hint(c?.WhenClicked != null ? "open" : null, HintPriority.Action)
 						.Do(() => Target.RespondToClick(0));
-					pa.Button(PadButton.B)
+					pa.Button(PadBtn.Cancel)
 						.Hint(c?.WhenDismissed != null ? "dismiss" : null, HintPriority.Cancel)
 						.Do(() => Target.RespondToClick(1));
 				}

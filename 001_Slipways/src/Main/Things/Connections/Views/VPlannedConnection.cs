@@ -77,21 +77,21 @@ namespace Slipways.Main.Things.Connections.Views
                 {
                     Plan.Cancel();
                 }
-                return UIResult.IsConsumed;
+                return UIResult.Handled;
             }
 
             // Right click and Space both cycle the connection kind during a drag.
             if (evt is UIEMouseDown mdr && mdr.IsRight)
             {
                 Plan.ChangeToNextKind();
-                return UIResult.IsConsumed;
+                return UIResult.Handled;
             }
             if (evt is UIEKeyDown kd && kd.Key == KeyCode.Space)
             {
                 Plan.ChangeToNextKind();
-                return UIResult.IsConsumed;
+                return UIResult.Handled;
             }
-            return UIResult.Undetermined;
+            return UIResult.Ignored;
         }
     }
 }

@@ -212,7 +212,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
                 return UIResult.Ignored;
             }
             World.Only<Dragging>().InitiateDrag(this, evt, false, ProbeMouseHoldTime, false, null);
-            return UIResult.Captured;
+            return UIResult.Handled;
         }
 
         if (ReferenceEquals(binding, DragBinding.LaunchProbe))
@@ -251,7 +251,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
                     World.Add(new PlannedProbe(worldPosition)).MainView
                 );
             }
-            return UIResult.Captured;
+            return UIResult.Handled;
         }
 
         return UIResult.Ignored;
@@ -290,7 +290,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
                             cam.ZoomBy(action.zoom);
                         }
 
-                        return UIResult.Captured;
+                        return UIResult.Handled;
                     }
                 }
 
@@ -302,7 +302,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
                 var now = _cameraService.WorldPositionFromScreenAtZ(evt.Position, 0);
                 var delta = now - last;
                 DraggedBy(delta);
-                return UIResult.Captured;
+                return UIResult.Handled;
             }
             case UIEMouseScroll scroll:
             {
@@ -314,7 +314,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
                     cam.ZoomBy(scroll.Delta > 0 ? 1 : -1);
                     _mouseZoomFrame = Time.frameCount;
                 }
-                return UIResult.Captured;
+                return UIResult.Handled;
             }
             case UIEMouseUp { IsLeft: true, WithoutModifiers: true } mouseUp:
             {
@@ -452,7 +452,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
         }
 
         World.Only<UIMTabHUD>().Open(typeof(UIMIngameMenuTab));
-        return UIResult.Captured;
+        return UIResult.Handled;
     }
 
     private UIResult HandlePadProbe(UIEPadButtonDown evt)
@@ -504,7 +504,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
             );
         }
 
-        return UIResult.Captured;
+        return UIResult.Handled;
     }
     
     private void ZoomWithGamepad(int direction, UIEPadAxis evt)

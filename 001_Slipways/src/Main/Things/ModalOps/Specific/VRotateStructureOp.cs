@@ -85,7 +85,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
                 return UIResult.Handled;
             }
 
-            return UIResult.Unhandled;
+            return UIResult.Ignored;
         }
         
         private void WhenCursorMoves(IPositionedModel pos) => Point(pos.Position - Target.Structure.Position);

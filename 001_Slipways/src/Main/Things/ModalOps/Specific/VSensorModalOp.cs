@@ -112,7 +112,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
             }
            
 
-            return UIResult.Unhandled;
+            return UIResult.Ignored;
         }
         
         private void WhenCursorMoves(IPositionedModel pos) => Point(pos.Position - Target.Node.Position);

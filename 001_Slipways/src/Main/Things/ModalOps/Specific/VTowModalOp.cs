@@ -10,7 +10,6 @@ using Meve.Worlds.Relations.Related;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions.Hovers;
-using Meve.Worlds.UI.Interaction;
 using Meve.Worlds.UI.Sources;
 using Meve.Worlds.Views;
 using Slipways.General.Cursors;
@@ -128,7 +127,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
             PadAware.Setup(this, pa => {
                 pa.StackMember();
 
-                pa.Stick(PadStick.Left)
+                pa.Stick(Stick.Left)
                     .Hint("move")
                     .Do(
                         evt => {
@@ -138,10 +137,10 @@ namespace Slipways.Main.Things.ModalOps.Specific
                         }
                     );
 
-                pa.Button(PadButton.South)
+                pa.Button(PadBtn.Accept)
                     .Hint("complete", HintPriority.Action)
                     .Do(Target.Finish);
-                pa.Button(PadButton.East)
+                pa.Button(PadBtn.Cancel)
                     .Hint("cancel", HintPriority.Cancel)
                     .Do(() => Target.Cancel());
             });
@@ -387,18 +386,18 @@ namespace Slipways.Main.Things.ModalOps.Specific
                         Vector2.Distance(_cameraSrv.WorldPositionFromScreenAtZ(pointTo.Position), Target.Node.Position) <=
                         Target.Node.NodeView.ObjectRadius * 1.6f + 0.5f ||
                         FuelLeft <= 0f;
-                    return abort ? UIResult.Pass : UIResult.Act;
+                    return abort ? UIResult.Ignored : UIResult.Handled;
                 }
                 // Towing starts only on a plain left press. A release always stops it, even if
                 // modifiers were held.
                 case UIEMouseDown mouseDown when mouseDown.IsLeft && mouseDown.WithoutModifiers:
                     _holding = true;
-                    return UIResult.Act;
+                    return UIResult.Handled;
                 case UIEMouseUp mouseUp when mouseUp.IsLeft:
                     _holding = false;
-                    return UIResult.Act;
+                    return UIResult.Handled;
                 default:
-                    return UIResult.Pass;
+                    return UIResult.Ignored;
             }
         }
     }

@@ -72,7 +72,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
 
         private void SetupInteractions(PadCursorControl pcc)
         {
-            pcc.Button(PadButton.East)
+            pcc.Button(PadBtn.Cancel)
                 .Hint("cancel", HintPriority.Cancel)
                 .Do(() => Target.Cancel());
         }

@@ -83,10 +83,10 @@ namespace Slipways.Main.Things.ModalOps.Views
 		public UIResult Handle (UIEvent evt) {
 			if (evt is UIEKeyDown keyDown && keyDown.Key == KeyCode.Escape) {
 				// Escape is consumed only when cancellation actually succeeds.
-				return Target.Cancel () ? UIResult.Interrupted : UIResult.Continue;
+				return Target.Cancel () ? UIResult.Handled : UIResult.Ignored;
 			}
 
-			return UIResult.Continue;
+			return UIResult.Ignored;
 		}
 
 		void UpdateActive () {

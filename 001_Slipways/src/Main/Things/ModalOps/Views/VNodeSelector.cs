@@ -4,7 +4,6 @@ using DG.Tweening;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.UI;
-using Meve.Worlds.UI.Colliders;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
@@ -141,12 +140,12 @@ namespace Slipways.Main.Things.ModalOps.Views {
     public UIResult Handle(UIEvent evt) {
       switch (evt) {
         case UIEPointTo hover: {
-          if (!_settings.respondsToHover) return UIResult.NotHandled;
+          if (!_settings.respondsToHover) return UIResult.Ignored;
           // Hit test in world space at z 0, comparing planar distance to the ring radius.
           var position = Services.Get<Meve.BuiltinServices.CameraService>().WorldPositionFromScreenAtZ(hover.Position, 0);
           var isHit = Vector2.Distance(position, Target.Position) <= _radius;
           // HandledButDontStop lets other layers still see the hover.
-          return isHit ? UIResult.HandledButDontStop : UIResult.NotHandled;
+          return isHit ? UIResult.HandledButDontStop : UIResult.Ignored;
         }
         // Left click and pad button 0 share the same click path.
         case UIEMouseDown { IsLeft: true }: case UIEPadButtonDown { Button: 0 }: {
@@ -157,7 +156,7 @@ namespace Slipways.Main.Things.ModalOps.Views {
           break;
         }
       }
-      return UIResult.NotHandled;
+      return UIResult.Ignored;
     }
 
     public PadAware PadLogic { get; private set; }

@@ -59,10 +59,10 @@ public class ViewModes : Model, IGlobalKeyHandler
                 if (mode.HotKey.Grab(World).MatchesEvent(kd))
                 {
                     SwitchTo(mode);
-                    return UIResult.StopPropagation;
+                    return UIResult.Handled;
                 }
             }
         }
-        return UIResult.Ignore;
+        return UIResult.Ignored;
     }
 }

@@ -98,10 +98,10 @@ namespace Slipways.Main.Things.Nodes.Views
             {
                 // Point-to events are claimed so the icon receives hover and the pointing-hand
                 // cursor.
-                return Meve.Worlds.UI.UIResult.Act;
+                return Meve.Worlds.UI.UIResult.Handled;
             }
 
-            return Meve.Worlds.UI.UIResult.Ignore;
+            return Meve.Worlds.UI.UIResult.Ignored;
         }
 
         public MouseCursor Cursor => MouseCursor.PointyHand;

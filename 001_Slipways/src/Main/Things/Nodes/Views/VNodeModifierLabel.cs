@@ -78,13 +78,13 @@ public class VNodeModifierLabel : View<INode>,
     public UIResult Handle(UIEvent evt)
     {
         if (evt is UIEPointTo)
-            return UIResult.Hijack; // to enable tooltips
+            return UIResult.Handled; // to enable tooltips
             
         // Clicks are forwarded to the node, so the badge does not block node interaction.
         if (evt is UIEMouseDown)
             return Node.NodeView.Handle(evt);
             
-        return UIResult.Pass;
+        return UIResult.Ignored;
     }
 
     public Tooltip GenerateTooltip()

@@ -8,6 +8,7 @@ using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Planes;
+using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Slipways.General;
 using Slipways.General.Animations;
@@ -269,7 +270,7 @@ namespace Slipways.Main.Things.Planets.Views
             // lies beneath.
             if (evt is UIEPointTo)
             {
-                return UIResult.Blocked;
+                return UIResult.Handled;
             }
             
             if (evt is UIEMouseUp mouseUp && mouseUp.WithoutModifiers)
@@ -280,7 +281,7 @@ namespace Slipways.Main.Things.Planets.Views
                 if (zoomButtonKind)
                 {
                     StartZoomIfPossible();
-                    return UIResult.Blocked;
+                    return UIResult.Handled;
                 }
             }
             else if (evt is UIEPadButtonDown padBtnEvent && padBtnEvent.Button == 0)
@@ -288,7 +289,7 @@ namespace Slipways.Main.Things.Planets.Views
                 StartZoomIfPossible();
             }
 
-            return UIResult.Acceptable;
+            return UIResult.Ignored;
         }
 
         /// <summary>

@@ -211,16 +211,16 @@ public class VPotential : View<Potential>, IViewWithRadius, ITooltipped, IUIAwar
 
     public UIResult Handle(UIEvent evt)
     {
-        if (evt is UIEPointTo) return UIResult.StopHandlingConsumeEvent;
+        if (evt is UIEPointTo) return UIResult.Handled;
         // Ctrl plus left click moves the potential only while special ops are enabled.
         if (evt is UIEMouseDown { IsLeft: true } md)
         {
-            if (md.Modifiers.Are(EventModifiers.Control) 
+            if (md.Modifiers.Are(KeyModifiers.Control) 
                 && World.Only<UISpecialOps>().IsEnabled)
             {
                 // grab to move
                 World.Only<Dragging>().InitiateDrag(this, md);
-                return UIResult.StopHandlingConsumeEvent;
+                return UIResult.Handled;
             }
         }
 
@@ -228,10 +228,10 @@ public class VPotential : View<Potential>, IViewWithRadius, ITooltipped, IUIAwar
         {
             var pos = Services.Get<CameraService>().WorldPositionFromScreenAtZ(d.Position);
             Target.Move(pos);
-            return UIResult.StopHandlingConsumeEvent;
+            return UIResult.Handled;
         }
         
-        return UIResult.Continue;
+        return UIResult.Ignored;
     }
 
     public Tooltip GenerateTooltip()

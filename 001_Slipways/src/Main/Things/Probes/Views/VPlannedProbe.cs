@@ -149,13 +149,13 @@ public class VPlannedProbe : View<PlannedProbe>, IUIAware, IGlobalKeyHandler
             if (evt is UIEEndDrag)
                 Target.Scan();
             
-            return UIResult.StopHandlingConsumeEvent;
+            return UIResult.Handled;
         }
 
         // Outside an active drag there is no button to compare against, so the abort checks below
         // are skipped.
         if (World.Only<Dragging>().Current?.Button is not { } btn)
-            return UIResult.Continue;
+            return UIResult.Ignored;
         
         // Pressing any mouse button other than the one driving the drag, or Escape, aborts
         // placement.
@@ -164,9 +164,9 @@ public class VPlannedProbe : View<PlannedProbe>, IUIAware, IGlobalKeyHandler
         {
             // remove ourselves if we've been aborted
             World.Only<Dragging>().CancelDrag(this);
-            return UIResult.StopHandlingConsumeEvent;
+            return UIResult.Handled;
         }
         
-        return UIResult.Continue;
+        return UIResult.Ignored;
     }
 }

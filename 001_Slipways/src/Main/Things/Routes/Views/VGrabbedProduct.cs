@@ -127,7 +127,7 @@ public class VGrabbedProduct : View<GrabbedProduct>, IUIAware {
                 Target.Cancel();
             }
 
-            return UIResult.Acted;
+            return UIResult.Handled;
         }
 
         // Right click discards the grab outright, ending the drag first so the drag system no
@@ -135,7 +135,7 @@ public class VGrabbedProduct : View<GrabbedProduct>, IUIAware {
         if (evt is UIEMouseDown { IsRight: true }) {
             World.Only<Dragging>().CancelDrag(this);
             Target.Discard();
-            return UIResult.Acted;
+            return UIResult.Handled;
         }
 
         return UIResult.Ignored;

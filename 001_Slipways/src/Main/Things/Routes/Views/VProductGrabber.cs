@@ -151,7 +151,7 @@ public class VProductGrabber : View<Product>, IHoverableView, IUIAware, ICursorO
     public UIResult Handle(UIEvent evt) {
         if (evt is UIEMouseDown down && down.IsLeft && down.WithoutModifiers) {
             StartDrag(down);
-            return UIResult.Acted;
+            return UIResult.Handled;
         }
 
         return UIResult.Ignored;

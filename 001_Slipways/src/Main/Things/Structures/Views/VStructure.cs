@@ -131,13 +131,13 @@ namespace Slipways.Main.Things.Structures.Views
         {
             if (!_prepared)
             {
-                return UIResult.Uninterested;
+                return UIResult.Ignored;
             }
             
             switch (evt)
             {
                 case UIEPointTo:
-                    return UIResult.Act;
+                    return UIResult.Handled;
                 case UIEMouseUp {IsLeft: true, WithoutModifiers: true}:
                     return StartZoomIfPossible();
                 // With MinimizeDrags on, a right click also opens the zoom. It falls through to
@@ -152,16 +152,16 @@ namespace Slipways.Main.Things.Structures.Views
                 // With MinimizeDrags on, the right press is claimed here so that no pickup drag
                 // ever starts.
                 case UIEMouseDown {IsRight: true, WithoutModifiers: true} when UserConfiguration.SettingKinds.MinimizeDrags.Grab(World):
-                    return UIResult.Act;
+                    return UIResult.Handled;
                 case UIEMouseDown {IsRight: true, WithoutModifiers: true} when !Target.IsEligibleForPickup:
-                    return UIResult.Uninterested;
+                    return UIResult.Ignored;
                 case UIEMouseDown {IsRight: true, WithoutModifiers: true}:
                 {
                     // Only one drag can run at a time, so a pickup is refused while another drag
                     // is active.
                     if (World.Only<Dragging>().Current != null)
                     {
-                        return UIResult.Resist;
+                        return UIResult.NotHandledPreventFurther;
                     }
                     // Kind and position are read first because the undo below changes this
                     // structure.
@@ -175,12 +175,12 @@ namespace Slipways.Main.Things.Structures.Views
                     World.Add(replacement);
                     var replacementView = replacement.View<VPlannedStructure>();
                     World.Only<Dragging>().InitiateSyntheticDrag(replacementView, 0, point: position);
-                    return UIResult.Act;
+                    return UIResult.Handled;
                 }
-                case UIEPadButtonDown {Button: (int) PadButton.A}:
+                case UIEPadButtonDown {Button: (int) PadBtn.Accept}:
                     return StartZoomIfPossible();
                 default:
-                    return UIResult.Uninterested;
+                    return UIResult.Ignored;
             }
         }
 
@@ -190,9 +190,9 @@ namespace Slipways.Main.Things.Structures.Views
             if (Target.HasIndustry && !Target.Industry.Kind.IsHidden)
             {
                 World.Add(new StructureZoom(Target));
-                return UIResult.Act;
+                return UIResult.Handled;
             }
-            return UIResult.Uninterested;
+            return UIResult.Ignored;
         }
         
         public MouseCursor Cursor => Target.Situation == null ? MouseCursor.DefaultArrow : MouseCursor.PointyHand;

@@ -89,10 +89,10 @@ namespace Slipways.Main.Things.Structures.Views
                     World.Only<Dragging>().InitiateDrag(updatedView, (UIEMouseDown) evt);
                     Target.Owner.Discard();
                 }
-                return UIResult.Act;
+                return UIResult.Handled;
             }
 
-            return UIResult.Uninterested;
+            return UIResult.Ignored;
         }
 
         public Tooltip GenerateTooltip()
@@ -124,7 +124,7 @@ namespace Slipways.Main.Things.Structures.Views
                 pa.Transform(iconImage.transform);
                 pa.SupportsHover();
                 // Plan a structure of this kind at the pad cursor and continue its drag from there.
-                pa.Button((int) PadButton.A).Hint("build", HintPriority.Action).Do(evt =>
+                pa.Button((int) PadBtn.Accept).Hint("build", HintPriority.Action).Do(evt =>
                 {
                     if (!Target.CanBeBuilt())
                     {
@@ -143,7 +143,7 @@ namespace Slipways.Main.Things.Structures.Views
                     {
                         World.Add(new PadDragHandler(drag, new PadDragHandler.Settings
                         {
-                            cancelButtons = new[] {(int) PadButton.B},
+                            cancelButtons = new[] {(int) PadBtn.Cancel},
                             helpOverlayLabel = "show_connections"
                         }));
                     }

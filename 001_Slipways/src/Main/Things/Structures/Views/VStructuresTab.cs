@@ -90,8 +90,8 @@ namespace Slipways.Main.Things.Structures.Views
             _nav = PadNavGroup.Setup(this, pa =>
             {
                 pa.ScanItemsFrom(iconContainer, "main", false);
-                pa.Button((int) PadButton.B, (int) PadButton.X).Hint("close", HintPriority.Cancel).Do(Target.Discard);
-                pa.Button((int) PadButton.View).Do(() => World.Only<UIMTabHUD>().Open(2));
+                pa.Button((int) PadBtn.Cancel, (int) PadBtn.Secondary).Hint("close", HintPriority.Cancel).Do(Target.Discard);
+                pa.Button((int) PadBtn.Select).Do(() => World.Only<UIMTabHUD>().Open(2));
             });
         }
     }

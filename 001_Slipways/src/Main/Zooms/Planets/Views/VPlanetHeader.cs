@@ -109,13 +109,13 @@ namespace Slipways.Main.Zooms.Planets.Views
 		{
 			// While typing, key events are held here so global shortcuts do not fire.
 			if (evt is UIKeyEvent && nameInput.isFocused)
-				return UIResult.UseThisForStuckControl;
+				return UIResult.Handled;
 			if (evt is UIEMouseDown)
 				// For the sake of deselecting text in the text field if the player
 				// clicks outside of it.
-				return UIResult.UseThisForFeedback;
+				return UIResult.Handled;
 
-			return UIResult.Acknowledged;
+			return UIResult.Ignored;
 		}
 	}
 }

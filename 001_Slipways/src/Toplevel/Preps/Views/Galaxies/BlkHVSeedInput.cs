@@ -69,7 +69,7 @@ public class BlkHVSeedInput : HeadlessView, IFindableComponent, IGlobalKeyHandle
 
   public UIResult Handle(UIEvent evt) {
     // Key events are swallowed while typing so global shortcuts don't fire on text input.
-    return evt is UIKeyEvent && textInput.isFocused ? UIResult.StopPropagation : UIResult.Ignore;
+    return evt is UIKeyEvent && textInput.isFocused ? UIResult.Handled : UIResult.Ignored;
   }
   
   public MouseCursor Cursor => MouseCursor.PointyHand;

@@ -108,7 +108,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
                 else
                     World.Only<Dragging>().InitiateDrag(this, (UIEMouseDown) evt);
                 
-                return UIResult.Captured;
+                return UIResult.Handled;
             }
 
             if (evt is UIEDrag drag)
@@ -126,7 +126,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
                 if (drag is UIEEndDrag)
                     _lastPosition = Vector2.one * 10000;
                 
-                return UIResult.Captured;
+                return UIResult.Handled;
             }
             
             return UIResult.Ignored;

@@ -192,7 +192,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
         /// Every UI event stops here, so input over the panel never reaches the views behind it.
         /// </summary>
         public UIResult Handle(UIEvent evt)
-            => UIResult.Stop;
+            => UIResult.Handled;
 
         #region Behaviours
 

@@ -182,16 +182,16 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
             // A view that has finished discarding lets the event pass through, so it cannot be
             // selected after it is gone.
             if ((int)ViewState >= (int)ViewSystemState.DiscardComplete)
-                return UIResult.Continue;
+                return UIResult.Ignored;
             if (evt is UIEMouseDown mouseDown && mouseDown.IsLeft && mouseDown.WithoutModifiers)
             {
                 // A click on a locked scenario is swallowed without selecting anything.
                 if (!Scenario.Available)
-                    return UIResult.Stop;
+                    return UIResult.Handled;
                 SelectThis();
-                return UIResult.Consume;
+                return UIResult.Handled;
             }
-            return UIResult.Continue;
+            return UIResult.Ignored;
         }
 
         private void SelectThis()

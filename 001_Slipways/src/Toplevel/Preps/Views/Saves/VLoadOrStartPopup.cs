@@ -194,7 +194,7 @@ public class VLoadOrStartPopup : View<UIMLoadOrStartPopup>, IInteractionLayerMem
     /// </summary>
     public UIResult Handle(UIEvent evt)
     {
-        return UIResult.Stop;
+        return UIResult.Handled;
     }
 
     private void React(object action)

@@ -21,7 +21,6 @@ using Slipways.Closeups.Scenes.PlanetCloseup.Models;
 using Slipways.Main.Things.Nodes.World.Planets.Behaviors.Defense;
 using Slipways.Main.Things.Structures.Views;
 using Slipways.Closeups.Scenes.PlanetCloseup.Views;
-using Meve.Worlds.UI.ViewLogic;
 using Slipways.General.Guiding;
 using TMPro;
 

@@ -148,6 +148,9 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 				Send(drag, new UIEDraggedTo { PreviousPosition = drag.StartPosition });
 		}
 
+		/// <summary>
+		/// Delivers a drag event to the dragged handler alone, with the UI extensions watching.
+		/// </summary>
 		private void Send(DragInProgress drag, UIEDrag evt) {
 			if (!UISystem.IsAlive(drag.Handler))
 				return;
@@ -156,12 +159,7 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 			evt.Modifiers = UISystem.CurrentModifiers();
 			evt.InteractionStack = ParentModel.MouseInteractionStack;
 			evt.UISystem = ParentModel;
-			try {
-				drag.Handler.Handle(evt);
-			}
-			catch (Exception e) {
-				Debug.LogException(e);
-			}
+			ParentModel.Deliver(evt, new[] { drag.Handler });
 		}
 
 		#region Watching the buttons

@@ -10,11 +10,10 @@ namespace Meve.Worlds.UI.Extensions.Hovers {
 	/// <summary>
 	/// Keeps track of what the pointer hovers. Each frame it delivers a UIEPointTo to the handlers
 	/// under the pointer (or to the candidates an ICustomHoverLogic element names in their place)
-	/// and to the always-present handlers, by the order of their sources' contexts; the hovered
-	/// one is the first that handled it or that is an
-	/// IHoverableView not refusing it, unless a handler named another (OverrideResponder). When
-	/// the hover moves, HoverChanged goes to the one left (false) and the one entered (true), and
-	/// this model triggers AfterChanged.
+	/// and to the always-present handlers, by the order of their sources' contexts. The hovered
+	/// one is the first that handled it, or that is an IHoverableView not refusing it, unless a
+	/// handler named another (OverrideResponder). When the hover moves, HoverChanged goes to the
+	/// one left (false) and the one entered (true), and this model triggers AfterChanged.
 	/// </summary>
 	public class Hovering : Element<UISystem> {
 		public static class Events {

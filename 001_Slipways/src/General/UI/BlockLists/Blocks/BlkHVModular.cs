@@ -12,7 +12,6 @@ using Slipways.General.Inputs.MouseInput;
 using Slipways.General.SFX;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.General.UI.Dragging;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI.Tooltips.Delayed;
 using Slipways.General.UI.Views;

@@ -31,8 +31,8 @@ namespace Meve.Worlds.Models {
 			Revived,
 		}
 
-		private readonly List<Element> _elements = new List<Element>();
-		private readonly Dictionary<Relation, IRelatedList> _relations = new Dictionary<Relation, IRelatedList>();
+		private List<Element> _elements = new List<Element>();
+		private Dictionary<Relation, IRelatedList> _relations = new Dictionary<Relation, IRelatedList>();
 		private List<EventSystem.Listener> _pendingListeners;
 		private CustomDataStore _customData;
 
@@ -54,6 +54,16 @@ namespace Meve.Worlds.Models {
 		protected virtual void OnDiscard() { }
 
 		public virtual bool ShouldBePersisted() => true;
+
+		/// <summary>
+		/// For a model restored from a save without running a constructor: what the field
+		/// initializers give.
+		/// </summary>
+		internal void PrepareUnconstructed() {
+			_elements = new List<Element>();
+			_relations = new Dictionary<Relation, IRelatedList>();
+			ModelState = ModelState.AboutToExist;
+		}
 
 		#region Life
 
@@ -200,6 +210,8 @@ namespace Meve.Worlds.Models {
 		public RelatedList<T> RelatedList<T>(RelationTo<T> relation) => (RelatedList<T>)ListFor(relation);
 
 		public RelatedValue<T> RelatedValue<T>(RelationTo<T> relation) => new RelatedValue<T>(RelatedList(relation));
+
+		internal IEnumerable<KeyValuePair<Relation, IRelatedList>> RelationLists => _relations;
 
 		internal IRelatedList ListFor(Relation relation) {
 			if (!_relations.TryGetValue(relation, out var list))

@@ -9,8 +9,9 @@ namespace Meve.Worlds.Persistence.Serializeds {
 
 	/// <summary>
 	/// Writes a value held as a plain object so that it reads back as the same type: strings,
-	/// booleans, longs and doubles as they are; a model as {"$ref": id}; an object as its JSON with
-	/// "$type" first; anything else (other numbers, enums, lists ...) as {"$type": name, "$value": json}.
+	/// booleans, longs, doubles and big integers as they are; a model as {"$ref": id}; an object as
+	/// its JSON with "$type" first; anything else (other numbers, enums, lists ...) as
+	/// {"$type": name, "$value": json}.
 	/// Converters that hold such values (Python dictionaries ...) are given one to use.
 	/// </summary>
 	public class TypedSerializer {
@@ -33,6 +34,9 @@ namespace Meve.Worlds.Persistence.Serializeds {
 				case long _:
 				case double _:
 					return new JValue(value);
+				case System.Numerics.BigInteger big:
+					// Read back as a long where it fits (scripts treat both as integers).
+					return new JValue(big);
 				case Model model:
 					return Reference(model);
 			}

@@ -6,10 +6,14 @@ namespace Meve.Worlds.Persistence {
 	using System.IO;
 	using System.Linq;
 	using System.Reflection;
+	using Meve.Worlds.CustomDatas;
+	using Meve.Worlds.Elements;
 	using Meve.Worlds.Models;
+	using Meve.Worlds.Persistence.Attributes;
 	using Meve.Worlds.Persistence.Serializeds;
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;
+	using Newtonsoft.Json.Serialization;
 
 	/// <summary>
 	/// Turns models and plain data into JSON and back. A world (or some of its models with their
@@ -129,7 +133,7 @@ namespace Meve.Worlds.Persistence {
 		/// A scene's save: its configuration and every model of the world that is persisted.
 		/// </summary>
 		public void SaveWorld(World world, object configuration, TextWriter writer) {
-			var roots = world.All().Where(m => !(m is Elements.Element));
+			var roots = world.All().Where(m => !(m is Element));
 			Write(writer, new JObject {
 				[ConfigurationKey] = configuration == null ? JValue.CreateNull() : JToken.FromObject(configuration, Serializer(world)),
 				[ModelsKey] = ModelsSection(world, Subtrees(world, roots)),
@@ -187,7 +191,7 @@ namespace Meve.Worlds.Persistence {
 						throw new PersistenceException($"Two saved models with the ID '{id}'.");
 					var model = (Model)SavedValues.Construct(type);
 					// Elements made by the constructor come from the save instead (transient ones stay).
-					foreach (var fromConstructor in model.Elements<Elements.Element>())
+					foreach (var fromConstructor in model.Elements<Element>())
 						if (IsPersisted(fromConstructor))
 							model.RemoveElement(fromConstructor);
 					restored[id] = model;
@@ -211,7 +215,7 @@ namespace Meve.Worlds.Persistence {
 			}
 			// Elements come in with their parents; an element whose parent is missing stays out.
 			var made = order.Select(o => o.model).ToList();
-			world.Restore(made.Where(m => !(m is Elements.Element)));
+			world.Restore(made.Where(m => !(m is Element)));
 			return made.Where(m => m.World == world).Cast<IModel>().ToList();
 		}
 
@@ -221,7 +225,7 @@ namespace Meve.Worlds.Persistence {
 
 		private static bool IsPersisted(Model model) =>
 			!model.WasDiscarded
-			&& !model.GetType().IsDefined(typeof(Attributes.TransientAttribute), true)
+			&& !model.GetType().IsDefined(typeof(TransientAttribute), true)
 			&& model.ShouldBePersisted();
 
 		/// <summary>
@@ -232,7 +236,7 @@ namespace Meve.Worlds.Persistence {
 			void Take(Model model) {
 				if (!IsPersisted(model) || !chosen.Add(model))
 					return;
-				foreach (var element in model.Elements<Elements.Element>())
+				foreach (var element in model.Elements<Element>())
 					Take(element);
 			}
 			foreach (var root in roots)
@@ -249,7 +253,7 @@ namespace Meve.Worlds.Persistence {
 			var relations = new JObject();
 			foreach (var model in models) {
 				data[$"{_names.NameOf(model.GetType())}:{model.ID}"] = Entry(model, serializer);
-				var children = model.Elements<Elements.Element>().Where(saved.Contains).Select(e => e.ID).ToArray();
+				var children = model.Elements<Element>().Where(saved.Contains).Select(e => e.ID).ToArray();
 				if (children.Length > 0)
 					elements[model.ID] = new JArray(children);
 				var lists = new JObject();
@@ -292,11 +296,11 @@ namespace Meve.Worlds.Persistence {
 				property.ValueProvider.SetValue(model, SavedValues.Read(token, property.PropertyType, property.Converter, existing, serializer));
 			}
 			if (entry.TryGetValue(CustomDataKey, out var custom))
-				SavedValues.Read(custom, typeof(Meve.Worlds.CustomDatas.CustomDataStore), _customData, model.CustomData, serializer);
+				SavedValues.Read(custom, typeof(CustomDataStore), _customData, model.CustomData, serializer);
 		}
 
 		private static void Attach(World world, Dictionary<string, Model> restored, string parentId, string childId) {
-			if (!restored.TryGetValue(childId, out var child) || !(child is Elements.Element element))
+			if (!restored.TryGetValue(childId, out var child) || !(child is Element element))
 				throw new PersistenceException($"'{childId}' is not a saved element.");
 			var parent = restored.TryGetValue(parentId, out var p) ? p : world.ByID<Model>(parentId);
 			parent?.AddElement(element);
@@ -313,8 +317,8 @@ namespace Meve.Worlds.Persistence {
 
 		#endregion
 
-		private Newtonsoft.Json.Serialization.JsonObjectContract Contract(Model model) =>
-			(Newtonsoft.Json.Serialization.JsonObjectContract)_contracts.ResolveContract(model.GetType());
+		private JsonObjectContract Contract(Model model) =>
+			(JsonObjectContract)_contracts.ResolveContract(model.GetType());
 
 		private JsonSerializer Serializer(World world, Dictionary<string, Model> restored = null) {
 			var serializer = new JsonSerializer {

@@ -11,8 +11,9 @@ namespace Meve.Worlds.Persistence {
 	using Newtonsoft.Json.Serialization;
 
 	/// <summary>
-	/// Decides what of an object is written: a model, or any class with [Saved] members, by those
-	/// members alone (fields and properties of any visibility, base classes included); the engine's
+	/// Decides what of an object is written: a model, or any class with [Saved] (or [JsonProperty])
+	/// members, by those members alone (fields and properties of any visibility, base classes
+	/// included); the engine's
 	/// value types (vectors, colours, rects ...) by their fields, never their computed properties;
 	/// anything else as Newtonsoft does. Models met inside saved values are written as references.
 	/// Values held as plain objects go through the TypedSerializer, so they come back as the type
@@ -65,18 +66,19 @@ namespace Meve.Worlds.Persistence {
 				return base.CreateProperties(type, memberSerialization);
 			var properties = new List<JsonProperty>();
 			foreach (var (member, name) in saved) {
-				if (properties.Any(p => p.PropertyName == name))
-					continue;
-				properties.Add(Writable(CreateProperty(member, MemberSerialization.Fields), member, name));
+				var property = Writable(CreateProperty(member, MemberSerialization.Fields), member, name);
+				if (properties.All(p => p.PropertyName != property.PropertyName))
+					properties.Add(property);
 			}
 			return properties;
 		}
 
 		private static JsonProperty Writable(JsonProperty property, MemberInfo member, string name) {
-			property.PropertyName = name;
-			property.UnderlyingName = name;
+			if (member.GetCustomAttribute<JsonPropertyAttribute>()?.PropertyName == null)
+				property.PropertyName = name;
 			property.Readable = true;
-			property.Writable = true;
+			// A computed property marked [JsonProperty] is written only.
+			property.Writable = !(member is PropertyInfo p) || p.GetSetMethod(true) != null;
 			property.Ignored = false;
 			// Reflection sets private setters and readonly fields alike.
 			property.ValueProvider = new ReflectionValueProvider(member);
@@ -84,26 +86,23 @@ namespace Meve.Worlds.Persistence {
 		}
 
 		/// <summary>
-		/// The [Saved] members, the class's own before its bases'; a saved property without a setter
-		/// is reached through its backing field.
+		/// The [Saved] and [JsonProperty] members, the class's own before its bases'; a saved
+		/// property without a setter is reached through its backing field.
 		/// </summary>
 		private static IEnumerable<(MemberInfo member, string name)> SavedMembers(Type type) {
 			for (var t = type; t != null && t != typeof(object); t = t.BaseType) {
 				foreach (var member in t.GetMembers(Members)) {
-					if (!member.IsDefined(typeof(SavedAttribute), true))
+					if (!member.IsDefined(typeof(SavedAttribute), true) && !member.IsDefined(typeof(JsonPropertyAttribute), true))
 						continue;
 					if (member is FieldInfo field) {
 						yield return (field, field.Name);
 					} else if (member is PropertyInfo property) {
 						if (property.GetIndexParameters().Length > 0)
 							continue;
-						if (property.GetSetMethod(true) != null) {
-							yield return (property, property.Name);
-						} else {
-							var backing = t.GetField($"<{property.Name}>k__BackingField", Members)
-								?? throw new PersistenceException($"{t.Name}.{property.Name} is [Saved] but has no setter and no backing field.");
-							yield return (backing, property.Name);
-						}
+						var backing = property.GetSetMethod(true) == null ? t.GetField($"<{property.Name}>k__BackingField", Members) : null;
+						if (backing == null && property.GetSetMethod(true) == null && property.IsDefined(typeof(SavedAttribute), true))
+							throw new PersistenceException($"{t.Name}.{property.Name} is [Saved] but has no setter and no backing field.");
+						yield return (backing ?? (MemberInfo)property, property.Name);
 					}
 				}
 			}

@@ -290,7 +290,7 @@ namespace Meve.Worlds.Persistence {
 
 		private void Fill(Model model, JObject entry, JsonSerializer serializer) {
 			foreach (var property in Contract(model).Properties) {
-				if (!entry.TryGetValue(property.PropertyName, out var token))
+				if (!property.Writable || !entry.TryGetValue(property.PropertyName, out var token))
 					continue;
 				var existing = property.ValueProvider.GetValue(model);
 				property.ValueProvider.SetValue(model, SavedValues.Read(token, property.PropertyType, property.Converter, existing, serializer));

@@ -36,7 +36,7 @@ public static class PersistenceHelpers
 	{
 		knownTypeAssemblies =
 		{
-			typeof(List).Assembly,
+			typeof(PythonList).Assembly,
 			typeof(MainScene).Assembly,
 			typeof(World).Assembly,
 			typeof(float).Assembly,
@@ -45,7 +45,7 @@ public static class PersistenceHelpers
 		serializeAs =
 		{
 			[typeof(ShList)] = "list",
-			[typeof(List)] = "list"
+			[typeof(PythonList)] = "list"
 		},
 		deserializeAs =
 		{

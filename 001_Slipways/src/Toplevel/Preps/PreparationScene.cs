@@ -174,7 +174,7 @@ namespace Slipways.Toplevel.Preps {
 
             World.Add(new ScriptableStorage());
             World.Add(new Odometer());
-            World.Add(new AchievementList(loadInitial: false));
+            World.Add(new AchievementList(oldSaveMode: false));
             // Starting conditions come from GameSetupService, so this has to run after
             // OnCreateServices has set up the game data.
             CreateInitialConditions();
@@ -235,7 +235,7 @@ namespace Slipways.Toplevel.Preps {
             // Audio is cleaned up before the title music starts, so sounds from the previous scene
             // don't overlap it.
             Services.Get<AudioService>().CleanUp();
-            World.Add(new IngameMusic("MusicTitle", fadeInBars: 1)).StartPlaying();
+            World.Add(new IngameMusic("MusicTitle", startLevel: 1)).StartPlaying();
             if (World.Only<ModList>().DeveloperMode) {
                 Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnHeadless<HVScriptConsole>();
             }

@@ -12,7 +12,7 @@ namespace Slipways.General.Strings
         /// "mining_rig" and "mining-rig" become "MiningRig"; a name already in UpperCamelCase stays
         /// as it is.
         /// </summary>
-        public static string ToUpperCamel(string identifier)
+        public static string ToUpperCamel(this string identifier)
         {
             var result = new StringBuilder(identifier.Length);
             bool startOfWord = true;
@@ -33,7 +33,7 @@ namespace Slipways.General.Strings
         /// "RoutingDefault" becomes "routing_default"; a run of capitals counts as one word, so
         /// "UIScale" becomes "ui_scale". Separators already present become single underscores.
         /// </summary>
-        public static string ToSnake(string identifier)
+        public static string ToSnake(this string identifier)
         {
             var result = new StringBuilder(identifier.Length + 8);
             for (int i = 0; i < identifier.Length; i++)

@@ -4,6 +4,7 @@ using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.GameData;
+using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;

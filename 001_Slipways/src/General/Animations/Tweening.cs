@@ -70,7 +70,7 @@ namespace Slipways.General.Animations
             return DOTween.To(() => graphic.color, v => graphic.color = v, target, duration);
         }
         
-        public static Tweener DoAlpha(this Graphic graphic, float target, float duration, float? setStarting = null)
+        public static Tweener DoAlpha(this Graphic graphic, float target, float duration = 0.3f, float? setStarting = null)
         {
             if (setStarting != null)
             {
@@ -81,7 +81,7 @@ namespace Slipways.General.Animations
             return DOTween.To(() => graphic.color.a, v => graphic.color = graphic.color.WithAlpha(v), target, duration);
         }
         
-        public static Tweener DoAlpha(this CanvasGroup grp, float target, float duration, float? setStarting = null)
+        public static Tweener DoAlpha(this CanvasGroup grp, float target, float duration = 0.3f, float? setStarting = null)
         {
             if (setStarting != null)
             {

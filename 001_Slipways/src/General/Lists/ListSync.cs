@@ -26,7 +26,7 @@ namespace Slipways.General.Lists
         /// </remarks>
         public static bool Sync<TElem, TRef>
         (
-            IList<TElem>                    actualList,
+            this IList<TElem>                    actualList,
             IEnumerable<TRef>               reference,
             Func<TElem, TRef, bool>         compareFn,
             Func<TRef, TElem>               createFn,
@@ -55,7 +55,7 @@ namespace Slipways.General.Lists
         /// </remarks>
         public static bool Sync<TElem, TRef>
         (
-            IList<TElem>                    actualList,
+            this IList<TElem>                    actualList,
             IReadOnlyList<TRef>             referenceList,
             Func<TElem, TRef, bool>         compareFn,
             Func<TRef, TElem>               createFn,
@@ -367,7 +367,7 @@ namespace Slipways.General.Lists
         /// </summary>
         public static bool SafeSync<TElem, TRef>
         (
-            IList<TElem>                actualList,
+            this IList<TElem>                actualList,
             IReadOnlyList<TRef>         referenceList,
             Func<TElem, TRef, bool>     compareFn,
             Func<TRef, TElem>           createFn,

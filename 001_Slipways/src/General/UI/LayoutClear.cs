@@ -14,7 +14,7 @@ public static class LayoutClear
         typeof(LayoutExtensions.ContentFit)
     };
 
-    public static void RemoveLayoutComponents(Component rootComponent)
+    public static void RemoveLayoutComponents(this Component rootComponent)
     {
         var root = rootComponent.GetComponent<RectTransform>();
         

@@ -12,6 +12,7 @@ using Slipways.Menus.TechnicalPages;
 using UnityEngine;
 using Slipways.General.Features;
 using Slipways.General.Gamepads;
+using static Slipways.General.G;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.UI;
@@ -153,7 +154,7 @@ public class PageIngameMenu : Page, IStateSource
     public IEnumerable<IUIBlock> GenerateExtras()
     {
         yield return Block.Space(0f);
-        var saveMessage = "menus.progress_saved".LS();
+        string saveMessage = "menus.progress_saved".LS();
         // No save yet means only the base message is shown.
         var savedOn = World.Any<AutoSaver>()?.LastSavedOn;
         if (savedOn is { } sv)
@@ -188,7 +189,7 @@ public class PageIngameMenu : Page, IStateSource
         var gm = cfg.CustomGameMode ?? cfg.GameMode;
         
         HVFullscreenTabbedWindow.Spawn(Services.Get<Meve.Worlds.Views.ViewSystem>(),
-        StatsAchievementsWindow.WindowSpec(World, gm, showClose: true));
+        StatsAchievementsWindow.WindowSpec(World, gm, ingame: true));
     }
 
     private PadNavGroup SetupGamepad()

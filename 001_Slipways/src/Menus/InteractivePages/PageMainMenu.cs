@@ -4,6 +4,7 @@ using Meve.Utilities;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Audio;
 using Slipways.General.Betatesting;
+using Slipways.General.Gamepads;
 using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.General.Modding.Mods;

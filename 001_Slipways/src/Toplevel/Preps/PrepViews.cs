@@ -310,7 +310,7 @@ namespace Slipways.Toplevel.Preps
 			// A custom game mode, when set, takes priority over the base game mode.
 			var	scenario= config.CustomGameMode ?? config.GameMode;
 			return HVFullscreenTabbedWindow.Spawn(Services.Get<ViewSystem>(),
-				StatsAchievementsWindow.WindowSpec(World, scenario));
+				StatsAchievementsWindow.WindowSpec(World, scenario, ingame: false));
 		}
 
 		public HVMultiPadGroup SetupGamepadSupport(IDictionary<object, object> settingsDict)

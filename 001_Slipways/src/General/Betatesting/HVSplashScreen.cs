@@ -85,7 +85,7 @@ namespace Slipways.General.Betatesting
 
 		IEnumerable<IUIBlock> GenerateBlocks()
 		{
-			yield return new BText(_messageText, style: "BlkTextSplashScreen");
+			yield return new BText(_messageText, prefabOverride: "BlkTextSplashScreen");
 
 			if (_settings.ExtraBlocks != null)
 			{

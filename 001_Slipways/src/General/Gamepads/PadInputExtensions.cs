@@ -71,7 +71,7 @@ namespace Slipways.General.Gamepads
 			return input;
 		}
 		
-		public static T Hint<T>(this T input, string label, HintPriority priority, string icon = null) where T : PadInput {
+		public static T Hint<T>(this T input, string label, HintPriority priority = HintPriority.Action, string icon = null) where T : PadInput {
 			// A null label leaves the input with no hint rather than throwing.
 			if (label is null)
 				return input;

@@ -369,7 +369,7 @@ namespace Slipways.General.Gamepads
             var scroller = FindActiveScroller();
             if (scroller == null || !scroller.IsScrollable) return;
 
-            pi.Hint("scroll", HintPriority.Scrolling, imageUrl: null);
+            pi.Hint("scroll", HintPriority.Scrolling, icon: null);
         }
         
         private UIResult PerformPadScrolling(UIEPadStick evt) {

@@ -2,6 +2,7 @@ namespace Slipways.General.InputMethods
 {
     using System.Collections.Generic;
     using Canvases;
+    using Features;
     using Gamepads;
     using Meve.Utilities;
     using Meve.Worlds.Elements;

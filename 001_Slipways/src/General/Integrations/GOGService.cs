@@ -90,8 +90,8 @@ namespace Slipways.General.Integrations {
         private void OneTimeSetup(ServiceRegistry services) {
             try {
                 // The stored constants are kept reversed and are flipped back here before Init.
-                var id = ClientId.Reverse().JoinToString();
-                var secret = ClientSecret.Reverse().JoinToString();
+                var id = ClientId.Reverse().JoinToString("");
+                var secret = ClientSecret.Reverse().JoinToString("");
 
                 GalaxyInstance.Init(new InitParams(id, secret));
                 // Set before the listeners and sign-in so that a failure after Init still resets

@@ -71,7 +71,7 @@ namespace Slipways.General.Integrations {
             if (SteamWorkshopService.Get() == null) {
                 // Integration not possible, so return a dummy result.
                 settings.whenComplete?.Invoke(new SteamWorkshopService.DownloadResult {
-                    updatedMods = new(),
+                    updatedMods = new System.Collections.Generic.List<string>(),
                 });
                 return null;
             }

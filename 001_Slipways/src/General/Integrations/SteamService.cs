@@ -81,7 +81,7 @@ namespace Slipways.General.Integrations
                 {
                     // Wait returns true for a faulted task too, so the fault has to be rethrown
                     // here to reach the catch.
-                    if (t.IsFaulted) throw t.Exception ?? new IntegrationException("Steam integration failed to initialize.");
+                    if (t.IsFaulted) throw (Exception)t.Exception ?? new IntegrationException("Steam integration failed to initialize.");
 
                     // In beta builds a running client is not enough; the user must also own the
                     // app, otherwise integration stays off.

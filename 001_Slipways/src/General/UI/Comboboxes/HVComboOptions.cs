@@ -103,7 +103,7 @@ namespace Slipways.General.UI.Comboboxes
                 mainTransform.pivot = Vector2.up;
                 mainTransform.sizeDelta = br - tl;
             }
-            else if (_settings.PopDirection == Tooltip.Direction.Right)
+            else if (_settings.PopDirection == Tooltip.Direction.RightWithTopsAligned)
             {
                 // Right: anchored at the owner's top-left, sized by the difference to the
                 // top-right corner, with a bottom-left pivot.

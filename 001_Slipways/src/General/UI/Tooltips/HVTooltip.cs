@@ -15,6 +15,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Time = UnityEngine.Time;
 
 namespace Slipways.General.UI.Tooltips;
 

@@ -11,6 +11,7 @@ using Slipways.General.UI.BlockLists.Blocks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using EventSystem = UnityEngine.EventSystems.EventSystem;
 using Ease = DG.Tweening.Ease;
 
 namespace Slipways.General.UI.BlockLists.Blocks
@@ -60,7 +61,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 
         public void AddTo(HVBlockList list)
         {
-            var blk = list.ViewSystem.SpawnHeadless<BlkHVTextInput>(null, _opts.GetOr<string>("prefab"));
+            var blk = list.ViewSystem.SpawnHeadless<BlkHVTextInput>(null, _opts.GetOr<string>("prefab", null));
             blk.ReferenceId = _reference;
 
             // Options that aren't set keep the prefab's own settings.

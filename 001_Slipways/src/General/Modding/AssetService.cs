@@ -175,7 +175,7 @@ namespace Slipways.General.Modding
         public SWStructureVisual InstantiateStructureVisual(StructureKind kind, string id, Transform parent, Meve.Worlds.Models.IModel onBehalfOf = null)
         {
             string capsIdentifier = IdentifierStyles.ToUpperCamel(id);
-            UnityEngine.GameObject prefab = FindIndexed<UnityEngine.GameObject>(AssetKind.GameObject, id);
+            UnityEngine.GameObject prefab = FindIndexed<UnityEngine.GameObject>(AssetKind.StructureVisual, id);
 
             if (prefab == null)
             {
@@ -222,7 +222,7 @@ namespace Slipways.General.Modding
 
         public UnityEngine.AudioClip GetSound(string soundName)
         {
-            return FindIndexed<UnityEngine.AudioClip>(AssetKind.Audio, soundName);
+            return FindIndexed<UnityEngine.AudioClip>(AssetKind.Sound, soundName);
         }
 
         public void HandleScriptedView(Meve.Worlds.Models.IModel model, UnityEngine.GameObject gob)
@@ -247,13 +247,13 @@ namespace Slipways.General.Modding
         /// </summary>
         private void AugmentRootTMPSpriteAsset(TMP_SpriteAsset rootAsset)
         {
-            string modNames = _indexedAssets.GetOrDefault(AssetKind.DecoratedSprite)?.Keys.Select((string name) => $"  {name}").JoinToString("\n");
+            string modNames = _indexedAssets.GetOrDefault(AssetKind.TMPSpriteAsset)?.Keys.Select((string name) => $"  {name}").JoinToString("\n");
             if (modNames != null)
             {
                 UnityEngine.Debug.Log("Utilizing bundled TMP sprite assets:\n" + modNames);
             }
 
-            IEnumerable<object> assets = (_indexedAssets.GetOrDefault(AssetKind.DecoratedSprite)?.Values) ?? Enumerable.Empty<object>();
+            IEnumerable<object> assets = (_indexedAssets.GetOrDefault(AssetKind.TMPSpriteAsset)?.Values) ?? Enumerable.Empty<object>();
             // Cast throws if any DecoratedSprite entry is not a TMP_SpriteAsset.
             rootAsset.fallbackSpriteAssets = assets.Cast<TMP_SpriteAsset>().ToList();
         }
@@ -297,7 +297,7 @@ namespace Slipways.General.Modding
         /// </summary>
         private static IEnumerable<IndexEntry> AssetContents(AssetBundle bundle, AssetKind detectedKind, UnityEngine.Object loadedAsset, string assetPath)
         {
-            if (detectedKind == AssetKind.Spritesheet) return IndexSpritesheet(bundle, assetPath);
+            if (detectedKind == AssetKind.SpriteSheet) return IndexSpritesheet(bundle, assetPath);
             else return IndexSelf(detectedKind, loadedAsset, assetPath);
         }
 

@@ -161,9 +161,9 @@ namespace Slipways.General.Audio.Highlights
                 // Level 0 with an intro reads index -1 and throws, so intro music needs Level of
                 // at least 1.
                 var hl = music.parts[(Level * 2) - 1];
-                _mt.SchedulePlay(Highlight, hl.clip, _mt.Now, hl.volume, looping: false);
+                _mt.SchedulePlay(Highlight, hl.clip, _mt.Now, hl.volume, loop: false);
                 // Ambience is queued to begin exactly when the one-shot highlight ends.
-                _mt.SchedulePlay(Ambience, amb.clip, _mt.Now + hl.clip.length, amb.volume, looping: true);
+                _mt.SchedulePlay(Ambience, amb.clip, _mt.Now + hl.clip.length, amb.volume, loop: true);
             }
             else
             {
@@ -243,14 +243,14 @@ namespace Slipways.General.Audio.Highlights
                 SoundCue.MusicTransition.Trigger().PlayScheduled(transitionSoundTime);
             }
 
-            _mt.SchedulePlay(Highlight, singleHighlight.clip, transitionStart, singleHighlight.volume, looping: false);
+            _mt.SchedulePlay(Highlight, singleHighlight.clip, transitionStart, singleHighlight.volume, loop: false);
 
             // The next ambience starts bridgeHl seconds before the highlight ends, so the two
             // overlap while it fades in; e.g. a 10 s clip with outTime 2 starts it 8 s after
             // transitionStart.
             var nextAmbStartsAt = transitionStart + singleHighlight.clip.length - bridgeHl;
             // The ambience is played at the highlight's volume, not its own part volume.
-            _mt.SchedulePlay(Ambience, nextAmb.clip, nextAmbStartsAt, singleHighlight.volume, looping: looping);
+            _mt.SchedulePlay(Ambience, nextAmb.clip, nextAmbStartsAt, singleHighlight.volume, loop: looping);
             _mt.ScheduleEffect(Ambience, nextAmbStartsAt, bridgeHl, new FadeIn(1));
 
             _playingID = musicID;

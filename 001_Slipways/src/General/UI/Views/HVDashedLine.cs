@@ -44,9 +44,9 @@ namespace Slipways.General.UI.Views
             _settings = settings;
 
             var mesh = MeshGeneration.GenerateLineQuad(MeshGeneration.BorrowMesh("Line", this),
-                width: _settings.width);
+                width: _settings.width, length: 1f);
             var gob = MeshGeneration.CreateGameObjectForRendering(mesh, _settings.material, layer: 0, 
-                parentTransform: transform);
+                parent: transform);
             _line = gob.GetComponent<MeshRenderer>();
             _props = new MaterialPropertyBlock();
 

@@ -47,7 +47,7 @@ public class VTimeDisplay : View<Empire>, ITooltipped, ISupportsPad
     // Falls back to month names when no user settings exist.
     var useNumbers = World.Any<UserSettings>()?.Get<bool>(SettingKinds.NumberedMonths) ?? false;
     // Tags are stripped because the header applies its own style around the text.
-    var months = RichText.StripTags(date.LDisplayString(useNumbers));
+    var months = RichText.StripTags(date.LDisplayString(useNumbers, showAsTimeLeft: false, turnLimit: 0));
     var title = Localization.L("menus.hud.date.header", "Current date: {1}", months);
     title = TextStyle.TooltipHeader.Apply(title);
     blocks.Add(Block.Text(title));

@@ -119,7 +119,7 @@ namespace Slipways.General.UserConfiguration.Blocks
         private bool Dismiss(HVModalBlocker.EventTypes blockedEvents = HVModalBlocker.EventTypes.None)
         {
             Target.Commit();
-            Discard(skipAnimation: false);
+            Discard(animated: true);
             return true;
         }
 

@@ -128,6 +128,22 @@ namespace Slipways.General.Gamepads
 			SetupModel(owner, new PadAware(), setup);
 
 		/// <summary>
+		/// The model belongs to the view or model that sets it up: that owner is recorded, and the
+		/// model is discarded together with it.
+		/// </summary>
+		public static T SetupModel<T>(IView owner, T model, Action<T> setup) where T : PadAware {
+			model._owner = owner;
+			owner.ListenTo<Meve.Worlds.Views.View>(Meve.Worlds.Views.View.Events.BeforeViewDiscarded, () => model.Discard(), model);
+			return DoSetup(owner.World, model, setup);
+		}
+
+		public static T SetupModel<T>(IModel owner, T model, Action<T> setup) where T : PadAware {
+			model._owner = owner;
+			owner.ListenTo<Model>(Model.Events.BeforeDiscarded, () => model.Discard(), model);
+			return DoSetup(owner.World, model, setup);
+		}
+
+		/// <summary>
 		/// Setup runs before the model is added to the world, so StackMember must be called inside
 		/// the setup callback for the push to happen.
 		/// </summary>

@@ -130,7 +130,7 @@ namespace Slipways.Toplevel.Preps.Views
             public static Settings From(System.Collections.Generic.IDictionary<object,object> dict)
             {
                 return ScriptHelpers.FillFieldsFromPythonDict(new Settings(), dict,
-                    mappers: new()
+                    conversions: new()
                     {
                         ["positioning"] = o => UIPositioning.From((System.Collections.Generic.IDictionary<object, object>)o),
                     }

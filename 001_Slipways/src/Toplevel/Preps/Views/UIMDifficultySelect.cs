@@ -34,7 +34,7 @@ namespace Slipways.Toplevel.Preps.Views
         public static UIMDifficultySelect From(System.Collections.Generic.IDictionary<object, object> dict)
         {
             var h = ScriptHelpers.FillFieldsFromPythonDict(new UIMDifficultySelect(), dict, true,
-                mappers: new()
+                conversions: new()
                 {
                     ["positioning"] = o => UIPositioning.From((System.Collections.Generic.IDictionary<object, object>)o),
                 }

@@ -73,7 +73,7 @@ namespace Slipways.Toplevel.Ranked.Views {
 
 			public static Settings From(IDictionary<object, object> dict) {
 				return ScriptHelpers.FillFieldsFromPythonDict(new Settings(), dict,
-					customFills: new() {{
+					conversions: new() {{
 						"positioning", o => UIPositioning.From((IDictionary<object, object>) o)
 					}});
 			}

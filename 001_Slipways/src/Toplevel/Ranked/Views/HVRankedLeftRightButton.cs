@@ -31,7 +31,7 @@ namespace Slipways.Toplevel.Ranked.Views
             /// </summary>
             public static Settings From(IDictionary<object, object> dict) => 
                 ScriptHelpers.FillFieldsFromPythonDict(new Settings(), dict,
-                    cryForUnknownKeys: false, dictType: null, overrides: new Dictionary<string, System.Func<object, object>>
+                    ignoreMissingFields: true, conversions: new Dictionary<string, System.Func<object, object>>
                     {
                         {"positioning", o => UIPositioning.From((IDictionary<object, object>) o)}
                     });

@@ -93,7 +93,7 @@ namespace Slipways.Toplevel.Preps.Views.Cards
         {
             var model = ScriptHelpers.FillFieldsFromPythonDict<UIMModeSelection>(
                 new UIMModeSelection(),
-                dict, excludeFieldNames: new[] { "Modes" },
+                dict, skippedFields: new[] { "Modes" },
                 conversions: new()
                 {
                     {"positioning", o => UIPositioning.From((IDictionary<object, object>) o)},

@@ -30,7 +30,7 @@ public class HVButtonFooter : HeadlessView, ISupportsPadNavigation {
       var o = new Settings();
       // The buttons entry arrives from Python as a plain list; entries that are not dictionaries
       // are dropped.
-      return o.FillFieldsFromPythonDict(dict, optionalFields:new() {
+      return o.FillFieldsFromPythonDict(dict, conversions:new() {
         ["buttons"] = o => ((System.Collections.IList)o).OfType<IDictionary<object, object>>().Select(Button.From).ToList()
       });
     }

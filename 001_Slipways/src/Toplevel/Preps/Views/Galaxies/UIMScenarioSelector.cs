@@ -44,7 +44,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
         public static UIMScenarioSelector From(IDictionary<object, object?> dict) {
             // Scenarios are left out of the generic field fill because they need per-entry
             // conversion to SelectorScenario.
-            var instance = ScriptHelpers.FillFieldsFromPythonDict(new UIMScenarioSelector(), dict, skipNulls: true, exceptFor: ["scenarios"]);
+            var instance = ScriptHelpers.FillFieldsFromPythonDict(new UIMScenarioSelector(), dict, skipNulls: true, skippedFields: ["scenarios"]);
             // The "scenarios" key is required; if it is missing, the indexer throws.
             instance.Scenarios = ((IList)dict["scenarios"]).Cast<IDictionary<object, object?>>().Select(SelectorScenario.From).ToList();
             return instance;
@@ -106,7 +106,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
         public static SelectorScenario From(IDictionary<object, object?> dict) => ScriptHelpers
             .FillFieldsFromPythonDict(
                 new SelectorScenario(), dict, skipNulls: true,
-                mappings: new Dictionary<string, string> {
+                fieldMap: new Dictionary<string, string> {
                     {"id", nameof(ID)}
                 },
                 specialMappings: new Dictionary<string, Func<object?, object?>> {

@@ -43,7 +43,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
         private UIMSeedMap() { }
 
         public static UIMSeedMap From(IDictionary<object, object?> dict) => ScriptHelpers
-            .FillFieldsFromPythonDict(new UIMSeedMap(), dict, skipNulls: true, exceptFor: ["scenarios"]);
+            .FillFieldsFromPythonDict(new UIMSeedMap(), dict, skipNulls: true, skippedFields: ["scenarios"]);
         
         protected override void OnInitialize() {
             // Configuration changes are re-raised as this model's change, which in turn refreshes

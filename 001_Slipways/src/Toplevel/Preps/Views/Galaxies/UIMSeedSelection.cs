@@ -37,7 +37,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
 
 			public static Settings From(IDictionary<object, object> dict)
 			{
-				return ScriptHelpers.FillFieldsFromPythonDict(new Settings(), dict, true, null, convertSpecialFields: new()
+				return ScriptHelpers.FillFieldsFromPythonDict(new Settings(), dict, true, null, conversions: new()
 				{
 					["view_positioning"] = (o) => UIPositioning.From((IDictionary<object, object>)o)
 				});

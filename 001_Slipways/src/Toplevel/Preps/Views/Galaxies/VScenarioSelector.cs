@@ -145,7 +145,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
         }
 
         public void SetupGamepadControls(PadNavGroup png, IManagesPadNavigation mpn) {
-            png.AddItems(_scenarioButtons, group: "scenarios");
+            png.AddItems(_scenarioButtons, groupName: "scenarios");
             _padManager = mpn;
         }
         

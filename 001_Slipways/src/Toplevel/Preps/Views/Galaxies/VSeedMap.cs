@@ -163,7 +163,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
 
         public void SetupGamepadControls(PadNavGroup png, IManagesPadNavigation mpn) {
             // The array may hold a null entry when the pointer or its preview is missing.
-            png.AddItems(new IPadAware[] { _pointerView?.PreviewView?.PadLogic }, group: "pointer");
+            png.AddItems(new IPadAware[] { _pointerView?.PreviewView?.PadLogic }, groupName: "pointer");
         }
         
         private void AnimateIn()

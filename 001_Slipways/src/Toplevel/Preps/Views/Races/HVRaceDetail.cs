@@ -186,7 +186,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             _padManager = mpn;
             // The group is keyed per race so several detail panels can coexist. The panel's own
             // object is left out of the navigation items.
-            png.ScanItemsFrom(_blockList, $"details:{Race.ID}", includeSelf: false);
+            png.ScanItemsFrom(_blockList, $"details:{Race.ID}");
         }
 
         /// <summary>

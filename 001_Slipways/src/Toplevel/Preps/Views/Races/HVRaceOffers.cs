@@ -39,7 +39,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             /// </summary>
             public static Settings From(IDictionary<object, object> settingsDict) {
                 return ScriptHelpers.FillFieldsFromPythonDict(new Settings(), settingsDict,
-                    customHandlers: new() {
+                    conversions: new() {
                         ["positioning"] = dict => UIPositioning.From((IDictionary<object, object>)dict),
                     });
             }

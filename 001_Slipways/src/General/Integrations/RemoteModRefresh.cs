@@ -148,7 +148,7 @@ namespace Slipways.General.Integrations {
                 // 1/3 second until we start to emit the loading screen label
                 if (framesSpent == 15 && _settings.loadingLabel != null) {
                     World.Any<LoadingCover>()?.PushLabel(
-                        "mods", _settings.loadingLabel, autoPopPriority: 100
+                        "mods", _settings.loadingLabel, priority: 100
                     );
                 }
 

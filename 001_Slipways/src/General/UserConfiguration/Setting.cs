@@ -41,8 +41,8 @@ namespace Slipways.General.UserConfiguration
             if (Localization.IsTranslated(tipID))
             {
                 return Tooltip.With(TextStyle.TooltipLight.Apply(Localization.LS(tipID)), 250,
-                    defaultDirection: Tooltip.Direction.RightWithTopsAligned,
-                    extraPadding: Vector2.right * 5f);
+                    dir: Tooltip.Direction.RightWithTopsAligned,
+                    offset: Vector2.right * 5f);
             }
             return Tooltip.Empty;
         };

@@ -55,7 +55,7 @@ namespace Slipways.General.UserConfiguration
             DefaultValue = () => 1.0f,
             Applier = (world, f) => world.Services.Get<CanvasService>().UIScale = f,
             Groups = new[] { SettingGroup.UI, SettingGroup.Accessibility },
-            Scope = new SettingScope.NumberRange(start: 0.7f, end: 1.25f, steps: 11) { ValueFormat = SettingScope.NumberRange.PercentageFormat }
+            Scope = new SettingScope.NumberRange(minimum: 0.7f, maximum: 1.25f, steps: 11) { ValueFormat = SettingScope.NumberRange.PercentageFormat }
         };
 
         /// <summary>Language setting.</summary>
@@ -448,8 +448,8 @@ namespace Slipways.General.UserConfiguration
                 Group = SettingGroup.Audio,
                 DefaultValue = () => 0.90f,
                 Scope = new SettingScope.NumberRange(
-                    start: 0f,
-                    end: 1f,
+                    minimum: 0f,
+                    maximum: 1f,
                     steps: 20)
                 {
                     ValueFormat = SettingScope.NumberRange.PercentageFormat

@@ -365,8 +365,8 @@ namespace Slipways.General.Modding.Views
 
         private void RefreshDescription()
         {
-            var descriptionBlk = _dialog.BlockList.FindBlock<BlkText>("description", throwIfMissing: false);
-            var uploadButtonContainer = _dialog.BlockList.FindBlock<BlkGenericContainer>("uploadButtons", throwIfMissing: false);
+            var descriptionBlk = _dialog.BlockList.FindBlock<BlkText>("description", allowMissing: true);
+            var uploadButtonContainer = _dialog.BlockList.FindBlock<BlkGenericContainer>("uploadButtons", allowMissing: true);
 
             // The previous buttons are always dropped first so each description refresh has at
             // most one button list.

@@ -108,7 +108,7 @@ namespace Slipways.Toplevel.Preps.Views
 					label_text += contents;
 				}
 				yield return new BText(label_text,
-					alignment: TMPro.TextAlignmentOptions.Center,
+					align: TMPro.TextAlignmentOptions.Center,
 					linespacing: 19
 				);
 			}

@@ -56,7 +56,7 @@ namespace Slipways.Toplevel.Preps.Views
             // Heading
             string title = Localization.LS("menus.main_menu.difficulty");
             var titleStyle = TextStyle.CenteredMenuHeading;
-            yield return Block.Text(title, s: titleStyle);
+            yield return Block.Text(title, style: titleStyle);
             // Negative space pulls the tabs up toward the heading.
             yield return Block.Space(-2f);
             
@@ -119,7 +119,7 @@ namespace Slipways.Toplevel.Preps.Views
                 tt += RichText.ParagraphSpacer(0.6f);
                 tt += quoted;
             }
-            return Tooltip.With(tt, 400, direction: Tooltip.Direction.Down, offset: Vector2.down*5);
+            return Tooltip.With(tt, 400, dir: Tooltip.Direction.Down, offset: Vector2.down*5);
         }
         
         void WhenDifficultySet(object d)

@@ -60,7 +60,7 @@ namespace Slipways.Toplevel.Ranked.Views {
 
 			yield return Block.Window(Localization.L("menus.ranked.change_your_display_name"), BWindow.Big);
 
-			yield return Block.Text(Localization.L("ui.ranked.enter_your_display_name"), textStyle: TextStyle.Light);
+			yield return Block.Text(Localization.L("ui.ranked.enter_your_display_name"), style: TextStyle.Light);
 			yield return new BTextInput("newName", new object[] {
 				"characterCount", 24,
 				"initialText", currentName,

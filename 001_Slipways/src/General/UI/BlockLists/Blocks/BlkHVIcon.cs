@@ -61,7 +61,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
 			_options.IfSet<Tooltip>("tooltip", tt => blk.ProvidedTooltip = tt);
 
 
-			list.Add(this, blk: blk);
+			list.Add(this, component: blk);
 		}
 	}
 

@@ -170,7 +170,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
 				blk.contents.fontSize = textSize;
 			}
 
-			list.Add(this, blk: blk);
+			list.Add(this, component: blk);
 
 		}
 	}

@@ -180,7 +180,7 @@ namespace Slipways.General.UI.Tooltips.CtrlHighlights {
             Tooltip tooltip = Tooltip.With(
                 GenerateTooltipBlocks(node, industries),
                 delay: -1,
-                direction: Tooltip.Direction.Up,
+                dir: Tooltip.Direction.Up,
                 offset: Vector2.up * (((IViewWithRadius) nodeView).ObjectRadius * 1.1f)
             );
             tooltip.padding = new Vector4(9, 8, 4, 8);

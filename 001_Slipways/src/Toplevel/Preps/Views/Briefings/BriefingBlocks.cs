@@ -107,7 +107,7 @@ namespace Slipways.Toplevel.Preps.Views.Briefings
                         ? TextStyle.BriefingScreenTextSmall
                         : TextStyle.BriefingScreenText;
 
-                    yield return new BText(text, style: textStyle, name: "main_text");
+                    yield return new BText(text, style: textStyle, reference: "main_text");
                     // Leaves 12 units of space after the text in the smaller layout and 20
                     // otherwise.
                     yield return Block.Space(smaller ? 12 : 20);

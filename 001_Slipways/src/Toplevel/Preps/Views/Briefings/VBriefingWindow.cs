@@ -56,7 +56,7 @@ public class VBriefingWindow: View<UIMBriefingWindow>
 		Delayed.After(0.016f, () =>
 		{
 			if (WasDestroyed || WasDiscarded) return;
-			scroller.ScrollToTop(instant: false);
+			scroller.ScrollToTop(animate: true);
 		});
 
 		var mainText = _dialog.BlockList.FindBlock<BlkText>("main_text").contents;

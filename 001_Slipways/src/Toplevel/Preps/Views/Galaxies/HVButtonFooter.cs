@@ -85,8 +85,8 @@ public class HVButtonFooter : HeadlessView, ISupportsPadNavigation {
       if (buttonSpec.Tooltip != null) {
         button.Tooltip = () => Tooltip.With(
           buttonSpec.Tooltip, 
-          topOffset: -1,
-          direction: Tooltip.Direction.Up,
+          dir: Tooltip.Direction.Up,
+          offset: new Vector2(0f, -1f),
           style: TextStyle.TooltipLight
         );
       }

@@ -213,8 +213,8 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             public void AddTo(HVBlockList list) {
                 // Always uses the "unavailable" variant and hides the source image and label. The
                 // activation payload is the TechKind itself.
-                var component = list.ViewSystem.SpawnHeadless<BlkHVTechButton>(variant: "BlkHVTechButtonUnavailable");
-                component.SetFlexibleSize(width: 1);
+                var component = list.ViewSystem.SpawnHeadless<BlkHVTechButton>(prefabName: "BlkHVTechButtonUnavailable");
+                component.SetFlexibleSize(w: 1);
                 component.SetText("MainText", _tech.LName);
                 component.SetText("Cost", _tech.Cost.Description());
                 component.HideImage("Source");
@@ -243,7 +243,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             }
 
             public void AddTo(HVBlockList list) {
-                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(variant: "BlkHVPerkButton");
+                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(prefabName: "BlkHVPerkButton");
                 // Prefers a "perk_<id>" icon; without one, the short text is shown and the image
                 // hidden.
                 var iconSprite = G.IconResolver.Resolve($"perk_{_perk.ID}");
@@ -259,9 +259,9 @@ namespace Slipways.Toplevel.Preps.Views.Races {
                     string firstLine = TooltipResolving.PerkTooltip(_perk);
                     if (_tooltipAdditions != null) {
                         // Additions follow the perk's own tooltip line, which is always first.
-                        return Tooltip.With(_tooltipAdditions.Prepend(firstLine).ToList(), 360f, Tooltip.Direction.Up, anchorOffset: Vector2.down * 5);
+                        return Tooltip.With(_tooltipAdditions.Prepend(firstLine).ToList(), 360f, Tooltip.Direction.Up, offset: Vector2.down * 5);
                     } else {
-                        return Tooltip.With(firstLine, 360f, Tooltip.Direction.Up, anchorOffset: Vector2.down * 5);
+                        return Tooltip.With(firstLine, 360f, Tooltip.Direction.Up, offset: Vector2.down * 5);
                     }
                 });
                 if (_secondaryClick != null) {
@@ -279,7 +279,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
 
         public class BRaceRemoveButton: IUIBlock {
             public void AddTo(HVBlockList list) {
-                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(variant: "BlkHVRaceRemoveButton");
+                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(prefabName: "BlkHVRaceRemoveButton");
                 // Emits the bare "remove" action, which React expands with the race ID.
                 component.SetAction(list, "remove");
                 component.SetCursor(MouseCursor.PointyHand);

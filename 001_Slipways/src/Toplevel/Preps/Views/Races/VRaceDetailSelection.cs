@@ -110,7 +110,7 @@ namespace Slipways.Toplevel.Preps.Views.Races
 				tb.HideImage("Source");
 				tb.Hide("Source");
 				tb.SetAction(list, _tech);
-				tb.SetTooltip(()=> Tooltip.With(TechTooltips.Offered(_tech), direction: Tooltip.Direction.Up));
+				tb.SetTooltip(()=> Tooltip.With(TechTooltips.Offered(_tech), dir: Tooltip.Direction.Up));
 				list.Add(this, tb);
 			}
 		}

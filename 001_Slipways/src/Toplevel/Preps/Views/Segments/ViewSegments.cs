@@ -116,7 +116,7 @@ namespace Slipways.Toplevel.Preps.Views.Segments
                 var postFix = RaceDetailSegments.PostFixes[name];
                 // The post-fix runs after a short delay rather than at once, acting on the freshly
                 // spawned list.
-                Delayed.After(delay: 0.01f, () => postFix(newList));
+                Delayed.After(time: 0.01f, () => postFix(newList));
             }
         }
 

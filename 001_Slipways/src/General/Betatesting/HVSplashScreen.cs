@@ -101,7 +101,7 @@ namespace Slipways.General.Betatesting
 					"ok",
 					200,
 					_settings.ButtonText,
-					btnEnable: _settings.ButtonTimeout == null
+					enabled: _settings.ButtonTimeout == null
 				);
 
 			yield return buttonPanel;

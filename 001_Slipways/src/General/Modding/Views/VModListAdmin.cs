@@ -184,13 +184,13 @@ namespace Slipways.General.Modding.Views
             // Passing a null action id to Button is how the workshop button is left out when there
             // is no workshop service.
             foreach (var block in BButtonPanel.Make()
-                .Button(workshop == null ? null : "find_more", hotkey: -15,
-                    text: L("mods.button.find_more_mods"))
-                .Button("refresh", hotkey: -15,
-                    text: L("mods.button.refresh_mod_list"))
+                .Button(workshop == null ? null : "find_more", width: -15,
+                    label: L("mods.button.find_more_mods"))
+                .Button("refresh", width: -15,
+                    label: L("mods.button.refresh_mod_list"))
                 .FullWidthSpacer()
-                .Button("dismiss", hotkey: -15,
-                    text: L("mods.button.save_changes"))
+                .Button("dismiss", width: -15,
+                    label: L("mods.button.save_changes"))
                 .WrapForWindowBottom())
             {
                 yield return block;
@@ -450,8 +450,8 @@ namespace Slipways.General.Modding.Views
                     .Make()
                     .ButtonHeight(0.7f)
                     .TextSize(0.7f)
-                    .Button("upload", hotkey: -15,
-                        text: buttonText);
+                    .Button("upload", width: -15,
+                        label: buttonText);
             }
         }
     }

@@ -69,7 +69,7 @@ public class HVMessageBox : HeadlessView
 		foreach (var buttonId in _settings.Buttons)
 		{
 			btns.Button(
-				buttonId, -20, text: (string)LS.LS($"button.{buttonId}"), dismissView: true);
+				buttonId, -20, label: (string)LS.LS($"button.{buttonId}"));
 		}
 		foreach (var b in btns.WrapForWindowBottom())
 		{

@@ -50,7 +50,7 @@ namespace Slipways.General.UI.Views
         {
             var rt = GetComponent<RectTransform>();
             Services.Get<CanvasService>().StickTogether(rt,
-                transform, Vector3.up * offset, worldOffset: false);
+                transform, Vector3.up * offset);
             return this;
         }
 

@@ -69,7 +69,7 @@ namespace Slipways.Toplevel.Ranked.Views {
 
 			foreach (var block in BButtonPanel.Make()
 				         .FullWidthSpacer()
-				         .Button("ok", text: Localization.L("button.okay"), isDefaultSelected: true)
+				         .Button("ok", -15, label: Localization.L("button.okay"))
 				         .WrapForWindowBottom()) {
 				yield return block;
 			}

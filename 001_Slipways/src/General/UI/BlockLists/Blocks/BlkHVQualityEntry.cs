@@ -31,7 +31,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
                     pa.SupportsHover();
                     // Asks to be the default gamepad focus without forcing it, so focus held
                     // elsewhere is kept.
-                    pa.WantsDefaultFocus(forceFocus: false);
+                    pa.WantsDefaultFocus(wantsIt: true);
                     // Gamepad navigation uses this block's own transform as its position.
                     pa.Transform(transform);
                 }

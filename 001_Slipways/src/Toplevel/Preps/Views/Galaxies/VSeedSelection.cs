@@ -162,7 +162,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
                     var disableButton = BButtonPanel.Make()
                         .ButtonHeight(0.6f)
                         .TextSize(0.75f)
-                        .Button("quirks", id: -15, label: ":cross:  " + (string)Localization.LS("mutator.disable_quirks", null));
+                        .Button("quirks", width: -15, label: ":cross:  " + (string)Localization.LS("mutator.disable_quirks", null));
                     yield return disableButton;
                 }
             }
@@ -180,7 +180,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
                     enableButton.Button("quirks", -15, ":plus:  " + (string)Localization.LS("mutator.enable_quirks", null), null, null, disableReason, false);
                 } else
                 {
-                    enableButton.Button("quirks", id: -15, label: ":plus:  " + (string)Localization.LS("mutator.enable_quirks", null));
+                    enableButton.Button("quirks", width: -15, label: ":plus:  " + (string)Localization.LS("mutator.enable_quirks", null));
                 }
                 yield return enableButton;
             }

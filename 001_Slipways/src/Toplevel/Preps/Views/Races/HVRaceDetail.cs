@@ -109,7 +109,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             
             // The "window" reference is looked up by AnimateIn; renaming it breaks the intro
             // animation.
-            yield return new BWindow(variant: BWindow.Shaded, reference: "window");
+            yield return new BWindow(null, "variant", BWindow.Shaded, "reference", "window");
             foreach (var block in _segments.RenderSegments()) {
                 yield return block;
             }
@@ -199,7 +199,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             var origColor = bg.transparencyPanel.color;
 
             root.localScale = new Vector3(1, 0, 1);
-            bg.transparencyPanel.DoColor(origColor, duration: 0.15f, to: Color.white);
+            bg.transparencyPanel.DoColor(origColor, duration: 0.15f, setStarting: Color.white);
             return root.DoScale(1, duration: 0.2f).SetEase(Tweening.OutOvershoot(0.07f));
         }
 

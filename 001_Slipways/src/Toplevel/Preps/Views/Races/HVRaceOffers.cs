@@ -71,9 +71,9 @@ namespace Slipways.Toplevel.Preps.Views.Races {
 
             // Negative spacing overlaps the two badge rows; the negative paddings and spacings
             // overlap the badges within each row.
-            yield return new BGenericContainer(padding: Vector4.zero, spacing: -21f);
+            yield return new BGenericContainer("padding", Vector4.zero, "spacing", -21f);
             {
-                yield return new BHorizontal(padding: new Vector4(0, 0, -11, 0), spacing: -31);
+                yield return new BHorizontal("padding", new Vector4(0, 0, -11, 0), "spacing", -31);
                 // The key is built from the race object's string form. GetAs is used without a
                 // fallback, so the data is expected to exist for every race shown.
                 foreach (var techId in game.CustomData.GetAs<IList>($"potential_techs_{race}")) {
@@ -84,17 +84,17 @@ namespace Slipways.Toplevel.Preps.Views.Races {
                     if (knownTech == null) {
                         throw new Exception($"Unspawned tech on the potential tech list: {race}/{techId}.");
                     }
-                    yield return new BKnownTechBadge(knownTech, size: 0.7f, iconScale: 0.9f);
+                    yield return new BKnownTechBadge(knownTech, "size", 0.7f, "iconScale", 0.9f);
                 }
                 // Each BHorizontal and the outer container need a matching Block.End, or later
                 // blocks nest wrongly.
                 yield return Block.End();
             }
             {
-                yield return new BHorizontal(padding: new Vector4(0, 0, -11, 0), spacing: -31);
+                yield return new BHorizontal("padding", new Vector4(0, 0, -11, 0), "spacing", -31);
                 foreach (var perkId in game.CustomData.GetAs<IList>($"potential_perks_{race}")) {
                     var perk = StackedDataDriven<PerkKind>.All[perkId.ToString()];
-                    yield return new BPerkBadge(perk, size: 0.8f);
+                    yield return new BPerkBadge(perk, "size", 0.8f);
                 }
                 yield return Block.End();
             }

@@ -166,7 +166,7 @@ public class VLoadOrStartPopup : View<UIMLoadOrStartPopup>, IInteractionLayerMem
         yield return new WaitForEndOfFrame();
         _blockList.FindBlock<BlkScroller>(
                 "scroller",
-                searchChildren: true)
+                allowMissing: true)
             ?.ScrollToBottom();
     }
 
@@ -273,7 +273,7 @@ public class VLoadOrStartPopup : View<UIMLoadOrStartPopup>, IInteractionLayerMem
             png.ScanItemsFrom(_blockList, "main", true);
             png.MoveInsideScroller(
                 _blockList.FindBlock<BlkScroller>("scroller",
-                    searchChildren: true),
+                    allowMissing: true),
                 "main");
             png.Button(1)
                 .Hint("back", HintPriority.Cancel)

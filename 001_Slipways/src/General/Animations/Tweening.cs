@@ -238,7 +238,7 @@ namespace Slipways.General.Animations
         }
         
         
-        public static EaseFunction OutOvershoot(float amount)
+        public static EaseFunction OutOvershoot(float amount = 0.2f)
         {
             return (time, duration, overshootOrAmplitude, period) =>
             {

@@ -64,6 +64,6 @@ namespace Slipways.Loading.Views
         /// While the cover exists it disables all actions, notifications and map scrolling.
         /// </summary>
         public GameStateOverrides DesiredGameState() => 
-            GameStateOverrides.Make(DisableNotifications: 100).DisableAllActions().Disable(InteractionLayer.MapScrolling);
+            GameStateOverrides.Make(priority: 100).DisableAllActions().Disable(InteractionLayer.MapScrolling);
     }
 }

@@ -148,7 +148,7 @@ namespace Slipways.Toplevel.Ranked.Views
 
         private void FigureLengthsOut()
         {
-            var uiScale = UserConfiguration.SettingKinds.UIScale.Grab(World);
+            var uiScale = General.UserConfiguration.SettingKinds.UIScale.Grab(World);
             
             var (_, top, around, _) = AvailableLengths
                 .Last(al => al.minScale < uiScale);

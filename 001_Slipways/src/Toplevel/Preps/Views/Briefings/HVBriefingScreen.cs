@@ -100,13 +100,13 @@ public class HVBriefingScreen :
 
 	private IEnumerable<IUIBlock> GenerateBlocks()
 	{
-		var uiScale = UserConfiguration.SettingKinds.UIScale.Grab(World);
+		var uiScale = General.UserConfiguration.SettingKinds.UIScale.Grab(World);
 		// Height is divided by the UI scale so the scroller keeps the same on-screen size, e.g.
 		// 740 at scale 2 gives 370.
 		yield return new BScroller(740f / uiScale, 
 			"padding", new Vector4(0f, 10f, 0f, 0f),
 			"reference", "scroller");
-		foreach (var block in BriefingBlocks.Generate(_settings.Contents, itemTypes))
+		foreach (var block in BriefingBlocks.Generate(_settings.Contents, itemTypes, smaller: false))
 		{
 			yield return block;
 		}

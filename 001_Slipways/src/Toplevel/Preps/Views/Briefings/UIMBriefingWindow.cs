@@ -25,7 +25,7 @@ public class UIMBriefingWindow : Model, IStateSource
 	}
 
 	public GameStateOverrides DesiredGameState() => GameStateOverrides
-		.Make(GameStates.Paused)
+		.Make(GameStatePriority.Paused)
 		.DisableAllActions()
 		.BlockSaving();
 }

@@ -73,8 +73,8 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
             // Each allowed seed gets a marker when the choice is limited to fixed seeds.
             if (Target.IsLockedDown) {
                 foreach (var seed in World.Only<UIMSeedSelection>().CurrentSettings.LockedToSeeds) {
-                    var sector = World.Only<Seeding>().SectorForSeed(seed);
-                    Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnHeadless<HVLockedSeed>(transform).Setup(this, sector);
+                    var sector = World.Only<Seeding>().SectorForSeed(seed, true);
+                    Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnHeadless<HVLockedSeed>(transform).Setup(this, sector, 0f);
                 }
             }
             

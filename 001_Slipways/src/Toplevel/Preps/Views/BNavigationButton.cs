@@ -38,7 +38,7 @@ internal class BNavigationButton : IUIBlock
         if (_gamepad)
         {
             var iconName = $"pad_btn{_button.PadButton}";
-            button.SetImage("GamepadIcon", IconResolver.Resolve(iconName), null, true, 32f);
+            button.SetImage("GamepadIcon", General.G.IconResolver.Resolve(iconName), null, true, 32f);
             // The pad icon is dimmed to quarter alpha when the button is unavailable, so it
             // matches the disabled button state.
             var col = _button.Available ? Color.white : Color.white.WithAlpha(0.25f);

@@ -86,9 +86,9 @@ namespace Slipways.Toplevel.Preps.Views.Races
             // Keeps one detail view per shown race, reusing matching views and discarding ones for
             // races no longer shown.
             _detailViews.Sync(Target.ShownRaces,
-                matches: (view, race) => view.Race == race,
-                create: CreateView,
-                discard: view => view.Discard(false)
+                compareFn: (view, race) => view.Race == race,
+                createFn: CreateView,
+                disposeFn: view => view.Discard(false)
             );
         }
 

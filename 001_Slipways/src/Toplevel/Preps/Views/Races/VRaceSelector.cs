@@ -90,9 +90,9 @@ namespace Slipways.Toplevel.Preps.Views.Races
             }
 
             var didSomething = _detailViews.Sync(Target.Council.Members,
-                matches: (view, member) => view.Race == member.Race,
-                create: CreateView,
-                discard: view => view.Discard(false));
+                compareFn: (view, member) => view.Race == member.Race,
+                createFn: CreateView,
+                disposeFn: view => view.Discard(false));
             // The selector is rebuilt only when membership changed, so it moves behind the detail
             // views and reflects the free slots.
             if (didSomething || updateSelector)

@@ -18,7 +18,7 @@ namespace Slipways.General.Gamepads
     /// </summary>
     /// <see cref="Slipways.General.Gamepads.PadAware"/>
     /// <see cref="Slipways.General.Gamepads.PadCursorControl"/>
-    public interface IPadAware : IUIAware
+    public interface IPadAware : IUIAware, IListenerOwner
     {
         /// <summary>
         /// Children of this PadAware.

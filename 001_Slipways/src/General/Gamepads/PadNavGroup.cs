@@ -61,7 +61,7 @@ namespace Slipways.General.Gamepads
         private float _scrollerPadding;
 
         private DefaultDict<string, BlkScroller?> _scrollerForGroup =
-            new DefaultDict<string, BlkScroller?>(null);
+            new DefaultDict<string, BlkScroller?>((BlkScroller?)null);
         
         private List<NavigationRuleFn> _navRules = new List<NavigationRuleFn>();
         private Dictionary<IPadAware, string> _groupMapping = new Dictionary<IPadAware, string>();
@@ -171,7 +171,7 @@ namespace Slipways.General.Gamepads
                     
                     // If it has one, we include that one and not it's children
                     if (!supportsPad.WasDestroyed && supportsPad.PadLogic != null
-                        && supportsPad.PadLogic.Area != null && supportsPad.ViewState <= ViewState.Visible) {
+                        && supportsPad.PadLogic.Area != null && supportsPad.ViewState <= ViewState.Active) {
                         children.Add(supportsPad.PadLogic);
                     }
 

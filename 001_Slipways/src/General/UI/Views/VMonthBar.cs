@@ -98,8 +98,8 @@ public class VMonthBar : View<Empire>
 		World.EventSystem.ListenTo<Model>(cost, Model.Events.AfterDiscarded, this, RefreshBlockState);
 		// The 500 is passed as a priority to RespondTo; reverted actions and new techs can change
 		// time and costs without the events above.
-		World.Only<Triggering>().RespondTo(Trigger.ActionReverted, _ => RefreshBlockState(), this, 500);
-		World.Only<Triggering>().RespondTo(Trigger.TechInvented, _ => RefreshBlockState(), this, 500);
+		World.Only<Triggering>().RespondTo(Main.Empires.Triggers.Trigger.ActionReverted, _ => RefreshBlockState(), this, 500);
+		World.Only<Triggering>().RespondTo(Main.Empires.Triggers.Trigger.TechInvented, _ => RefreshBlockState(), this, 500);
 	}
 
 	private void SetupBlocks()

@@ -40,7 +40,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 
         public object Action { get; private set; }
         public Action SecondaryAction { get; private set; }
-        public DefaultDict<string, string> _gamepadLabels = new(null);
+        public DefaultDict<string, string> _gamepadLabels = new((string)null);
         public bool RejectHoverWhenDisabled { get; set; }
 
         public object ReferenceId => Action;

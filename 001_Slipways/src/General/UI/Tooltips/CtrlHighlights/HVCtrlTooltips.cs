@@ -61,11 +61,11 @@ namespace Slipways.General.UI.Tooltips.CtrlHighlights {
 
             // A discovered planet gets Level 0 or higher and must drop out at once, so this syncs
             // immediately.
-            World.Only<Triggering>().RespondTo(Trigger.AfterNodeDiscovered, _ => SyncViews(), this, 999);
+            World.Only<Triggering>().RespondTo(Main.Empires.Triggers.Trigger.AfterNodeDiscovered, _ => SyncViews(), this, 999);
             // Actions and undos only schedule a refresh, so the tooltips are rebuilt once after
             // the action's changes have settled rather than mid-action.
-            World.Only<Triggering>().RespondTo(Trigger.ActionTaken, _ => ScheduleRefresh(), this, 999);
-            World.Only<Triggering>().RespondTo(Trigger.ActionReverted, _ => ScheduleRefresh(), this, 999);
+            World.Only<Triggering>().RespondTo(Main.Empires.Triggers.Trigger.ActionTaken, _ => ScheduleRefresh(), this, 999);
+            World.Only<Triggering>().RespondTo(Main.Empires.Triggers.Trigger.ActionReverted, _ => ScheduleRefresh(), this, 999);
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
             Services.Get<CanvasService>().StickTogether(_preview.mainTransform, transform);
             
             // The preview is discarded together with the pointer, since it is not parented to it.
-            ListenTo<View>(View.Events.BeforeViewDiscarded, delegate
+            ListenTo<View>(View.Events.BeforeViewDiscarded, () =>
             {
                 _preview.Discard(false);
             }, this);
@@ -74,7 +74,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
                 MoveToNewSeed, this);
             // The pointer has no lifetime of its own and goes away when the seed map view is
             // discarded.
-            _settings.owner.ListenTo<View>(View.Events.BeforeViewDiscarded, delegate { Discard(false); }, this);
+            _settings.owner.ListenTo<View>(View.Events.BeforeViewDiscarded, () => Discard(false), this);
             MoveToNewSeed();
             AnimateIn();
         }

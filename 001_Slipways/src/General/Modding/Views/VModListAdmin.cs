@@ -92,9 +92,7 @@ namespace Slipways.General.Modding.Views
         private static void ShowWindow(World world)
         {
             ModList list = world.Only<ModList>();
-            world.Services.Get<ViewSystem>().SpawnView<VModListAdmin>(list,
-                showResolveEffect: false,
-                discardOnSceneChange: true);
+            world.Services.Get<ViewSystem>().SpawnView<VModListAdmin>(list);
         }
 
 

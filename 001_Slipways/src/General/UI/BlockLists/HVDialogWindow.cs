@@ -108,7 +108,7 @@ public class HVDialogWindow : HeadlessView, IUIAware, IInteractionLayerMember
 		{
 			modal.moveUnder = rt;
 			// The blocker uses the owner's interaction layer, or Dim when the owner has none.
-			modal.interactionLayer = (owner as IInteractionLayerMember)?.InteractionLayer ?? InteractionLayer.Dim;
+			modal.interactionLayer = (owner as IInteractionLayerMember)?.InteractionLayer ?? InteractionLayer.Dialogs;
 			modal.owner = hv;
 			HVModalBlocker.Spawn(owner.ViewSystem, owner.transform.parent as RectTransform, modal);
 		}

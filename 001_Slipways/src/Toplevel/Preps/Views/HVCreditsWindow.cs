@@ -108,8 +108,7 @@ namespace Slipways.Toplevel.Preps.Views
 					label_text += contents;
 				}
 				yield return new BText(label_text,
-					align: TMPro.TextAlignmentOptions.Center,
-					linespacing: 19
+					align: TMPro.TextAlignmentOptions.Center
 				);
 			}
 			yield return Block.End();

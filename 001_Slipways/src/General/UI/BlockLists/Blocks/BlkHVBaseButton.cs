@@ -278,7 +278,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
             if (GameState.Current.InputMethod == InputMethod.Gamepad)
             {
                 var icon = G.IconResolver.Resolve(_shortcut.Icon);
-                SetImage("MainImage", icon, iconPadding: 32);
+                SetImage("MainImage", icon);
             }
             else
             {

@@ -13,6 +13,7 @@ namespace Meve.Worlds.Views {
 		ViewSystem ViewSystem { get; }
 		World World { get; }
 		IModel GenericTarget { get; }
+		ViewState ViewState { get; }
 		bool WasDestroyed { get; }
 
 		void Discard(bool forceNow = false);

@@ -16,7 +16,7 @@ namespace Meve.Worlds.Views {
 		ViewState ViewState { get; }
 		bool WasDestroyed { get; }
 
-		void Discard(bool forceNow = false);
+		void Discard(bool animated = true);
 		void DiscardIfNeeded();
 	}
 }

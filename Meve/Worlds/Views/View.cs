@@ -84,11 +84,12 @@ namespace Meve.Worlds.Views {
 		}
 
 		/// <summary>
-		/// Unbinds the view and destroys it once what OnDiscard returned is done. With forceNow the
-		/// discard finishes at once and the object is left to the caller (a pool keeps it for the
-		/// next binding). Discarding again changes nothing.
+		/// Unbinds the view and destroys its object once what OnDiscard returned is done; not
+		/// animated, the discard finishes at once. An object deactivated before the discard
+		/// finishes is kept, not destroyed: whoever deactivated it (a pool) reuses it. Discarding
+		/// again changes nothing.
 		/// </summary>
-		public void Discard(bool forceNow = false) {
+		public void Discard(bool animated = true) {
 			if (!this || _state >= ViewState.Discarding)
 				return;
 			if (ViewSystem == null) {
@@ -101,8 +102,8 @@ namespace Meve.Worlds.Views {
 			Trigger(Events.BeforeViewDiscarded, this);
 			var wait = OnDiscard();
 			ViewSystem.Unbind(this);
-			if (forceNow || wait == null || wait.IsDone)
-				FinishDiscard(destroy: !forceNow);
+			if (!animated || wait == null || wait.IsDone)
+				FinishDiscard();
 			else
 				ViewSystem.FinishWhenDone(this, wait);
 		}
@@ -112,7 +113,7 @@ namespace Meve.Worlds.Views {
 				Discard();
 		}
 
-		internal void FinishDiscard(bool destroy) {
+		internal void FinishDiscard() {
 			if (_state >= ViewState.Discarded)
 				return;
 			_state = ViewState.Discarded;
@@ -125,7 +126,7 @@ namespace Meve.Worlds.Views {
 						events.Forget(component);
 				}
 			}
-			if (destroy && this)
+			if (this && gameObject.activeSelf)
 				Destroy(gameObject);
 		}
 

@@ -131,7 +131,9 @@ namespace Meve.Worlds.Views {
 
 		private static IEnumerator FinishAfter(View view, Pollable wait) {
 			yield return wait;
-			view.FinishDiscard(destroy: true);
+			// A view bound again meanwhile (by a pool) is not finished.
+			if (view.ViewState == ViewState.Discarding)
+				view.FinishDiscard();
 		}
 
 		#endregion

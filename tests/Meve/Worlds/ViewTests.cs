@@ -83,6 +83,38 @@ namespace Tests.Worlds
         }
 
         [Fact]
+        public void ADiscardWithoutAnimationFinishesAtOnce()
+        {
+            var (world, _) = NewScene();
+            var gadget = world.Add(new Gadget());
+            var view = (VGadget)gadget.MainView;
+
+            view.Discard(animated: false);
+
+            Assert.Equal(ViewState.Discarded, view.ViewState);
+            EngineHost.RunFrame();
+            Assert.True(view.WasDestroyed);
+        }
+
+        [Fact]
+        public void ADeactivatedViewIsKeptForTheNextBinding()
+        {
+            var (world, views) = NewScene();
+            var first = world.Add(new Gadget());
+            var label = first.View<VGadgetLabel>();
+
+            label.gameObject.SetActive(false);
+            label.Discard(animated: false);
+            EngineHost.RunFrame();
+            Assert.False(label.WasDestroyed);
+
+            var second = world.Add(new Gadget());
+            views.BindView(second, label);
+            Assert.Equal(ViewState.Active, label.ViewState);
+            Assert.Same(second, label.Target);
+        }
+
+        [Fact]
         public void AHeadlessViewWithoutPrefabIsLiveOnANewObject()
         {
             var (_, views) = NewScene();

@@ -141,7 +141,10 @@ namespace Meve.Worlds.Views {
 		#region Models
 
 		private void SpawnDeclaredViews(Model model) {
-			foreach (SpawnsView spawns in model.GetType().GetCustomAttributes(typeof(SpawnsView), true))
+			// A class's own attributes come before those it inherits; a view type named on both
+			// is spawned once, as the class says.
+			var declared = model.GetType().GetCustomAttributes(typeof(SpawnsView), true).Cast<SpawnsView>();
+			foreach (var spawns in declared.GroupBy(s => s.ViewType).Select(g => g.First()))
 				SpawnView(model, spawns.ViewType, spawns.isMainView, true, null, spawns.prefabOverride);
 		}
 

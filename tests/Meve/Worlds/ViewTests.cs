@@ -22,6 +22,11 @@ namespace Tests.Worlds
             public readonly Pollable FadeOut = new Pollable();
         }
 
+        [SpawnsView(typeof(VGadget))]
+        private class SubGadget : Gadget
+        {
+        }
+
         [NoPrefab]
         private class VGadget : View<Gadget>
         {
@@ -149,6 +154,17 @@ namespace Tests.Worlds
             Assert.IsType<VGadget>(gadget.MainView);
             Assert.Same(gadget.AllViews.OfType<VGadgetLabel>().Single(), gadget.View<VGadgetLabel>());
             Assert.Null(gadget.View<HVPlain>());
+        }
+
+        [Fact]
+        public void AViewNamedByAClassAndItsBaseIsSpawnedOnce()
+        {
+            var (world, _) = NewScene();
+
+            var gadget = world.Add(new SubGadget());
+
+            Assert.Single(gadget.AllViews.OfType<VGadget>());
+            Assert.Single(gadget.AllViews.OfType<VGadgetLabel>());
         }
     }
 }

@@ -1,3 +1,4 @@
+using Meve.Utilities;
 using Microsoft.Scripting.Runtime;
 using Slipways.General.Localizations;
 using Slipways.General.UI.BlockLists;
@@ -35,7 +36,7 @@ namespace Slipways.Main.Stats {
 		/// </summary>
 		public UIResult Handle(UIEvent evt) => evt switch 
 		{
-			UIEPointTo _ => UIResult.Accepted,
+			UIEPointTo _ => UIResult.Handled,
 			_ => UIResult.Ignored,
 		};
 

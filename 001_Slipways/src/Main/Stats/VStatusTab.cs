@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Extensions;
-using Meve.Extensions.Unity_Extensions;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
@@ -119,8 +118,8 @@ namespace Slipways.Main.Stats
                 }
 
                 png.ScanItemsFrom(contents);
-                png.Button(PadButton.East).Hint("close", HintPriority.Cancel).Do(() => Target.Discard());
-                png.Button(PadButton.L).Do(() =>
+                png.Button(PadBtn.Cancel).Hint("close", HintPriority.Cancel).Do(() => Target.Discard());
+                png.Button(PadBtn.LeftShoulder).Do(() =>
                 {
                     // At the first page, MoveSelection returns -1 and leaves the selection alone,
                     // so L opens HUD tab 2 instead. R at the last page does nothing.
@@ -129,7 +128,7 @@ namespace Slipways.Main.Stats
                         tabHud.Open(2);
                     }
                 });
-                png.Button(PadButton.R).Do(() =>
+                png.Button(PadBtn.RightShoulder).Do(() =>
                 {
                     _tabs.MoveSelection(+1);
                 });

@@ -1,3 +1,4 @@
+using Meve.Async;
 using System;
 using Meve.BuiltinServices;
 using Meve.Worlds.Attributes;
@@ -112,7 +113,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
             }
            
 
-            return UIResult.Unhandled;
+            return UIResult.Ignored;
         }
         
         private void WhenCursorMoves(IPositionedModel pos) => Point(pos.Position - Target.Node.Position);

@@ -505,7 +505,7 @@ namespace Slipways.General.Bugs
         {
             if (_owner is IView view)
             {
-                view.ListenTo(View.Events.AfterViewDiscarded, Discard, this);
+                view.ListenTo(Meve.Worlds.Views.View.Events.AfterViewDiscarded, Discard, this);
             }
             else if (_owner is IModel model)
             {

@@ -173,7 +173,7 @@ namespace Slipways.General.Gamepads
                     
                     // If it has one, we include that one and not it's children
                     if (!supportsPad.WasDestroyed && supportsPad.PadLogic != null
-                        && supportsPad.PadLogic.Area != null && supportsPad.ViewState <= ViewState.Visible) {
+                        && supportsPad.PadLogic.Area != null && supportsPad.ViewState <= ViewState.Active) {
                         children.Add(supportsPad.PadLogic);
                     }
 

@@ -26,7 +26,7 @@ namespace Slipways.General.Video
         private void SetText(string text)
         {
             // The old block list discards gently rather than at once, so it can leave smoothly.
-            _list?.Discard(forceNow:false);
+            _list?.Discard();
             _list = HVBlockList.Spawn(this, container, GenerateBlocks(text));
         }
 

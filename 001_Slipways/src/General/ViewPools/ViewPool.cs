@@ -102,7 +102,7 @@ namespace Slipways.General.ViewPools
             poolable.gameObject.SetActive(false);
             if (poolable is IView view)
             {
-                view.Discard(forceNow:true);
+                view.Discard(animated: false);
             }
             _free[poolable.GetType()].Add(poolable);
         }

@@ -23,7 +23,7 @@ namespace Slipways.General.Gamepads.Emulation
 
         public static HVPadAreaSticker Spawn(ViewSystem views, Settings settings)
         {
-            var view = views.SpawnHeadless<HVPadAreaSticker>(stickToMe: null);
+            var view = views.SpawnHeadless<HVPadAreaSticker>(parent: null);
             view.Setup(settings);
             return view;
         }

@@ -28,7 +28,7 @@ namespace Slipways.General.UI.Accordions
 
 		public static VWindowAccordion Spawn(ViewSystem views, IAccordionModel dataSource, BlkWindow window)
 		{
-			var result = views.SpawnView<VWindowAccordion>(dataSource, target: window.accordionHost);
+			var result = views.SpawnView<VWindowAccordion>(dataSource, container: window.accordionHost);
 			result.Setup();
 			return result;
 		}

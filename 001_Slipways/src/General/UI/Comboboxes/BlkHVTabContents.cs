@@ -2,7 +2,6 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Meve.Worlds.Views;
 using UnityEngine;
-using Meve.Worlds.Views.Extensions;
 using DG.Tweening;
 using UnityEngine.UI;
 using Meve.Utilities;

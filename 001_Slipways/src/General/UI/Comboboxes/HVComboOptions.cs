@@ -3,7 +3,6 @@ using Meve.Worlds.Events;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Communication;
 using Slipways.General.Canvases;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;

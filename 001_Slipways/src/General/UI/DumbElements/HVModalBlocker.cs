@@ -78,7 +78,7 @@ public class HVModalBlocker : HeadlessView, IUIAware, IGlobalKeyHandler, IIntera
         
     public void Dismiss()
     {
-        Discard(intendedToLinger: false);
+        Discard(false);
     }
     
     public class Settings

@@ -1,3 +1,4 @@
+using Meve.Worlds.Views;
 using System;
 using System.Collections.Generic;
 using Meve.Worlds.Attributes;

@@ -24,7 +24,7 @@ namespace Slipways.General.UserConfiguration.Blocks
         
         public void AddTo(HVBlockList list)
         {
-            var promise = list.ViewSystem.SpawnHeadless<BlkSlider>(prefabPath: "Settings/BlkSettingSlider");
+            var promise = list.ViewSystem.SpawnHeadless<BlkSlider>(prefabName: "Settings/BlkSettingSlider");
 
             var settings = new BSlider.Settings
             {

@@ -16,7 +16,7 @@ namespace Slipways.General.UserConfiguration.Blocks
 
         public void AddTo(HVBlockList list)
         {
-            var promise = list.ViewSystem.SpawnHeadless<BlkSettingWrapper>(prefabPath: "Settings/BlkSettingWrapper");
+            var promise = list.ViewSystem.SpawnHeadless<BlkSettingWrapper>(prefabName: "Settings/BlkSettingWrapper");
             promise.Setup(Setting);
             list.Add(this, promise);
             // The blocks that follow nest inside the wrapper's container until the matching End.

@@ -118,7 +118,7 @@ namespace Slipways.General.UserConfiguration.Blocks
         private bool Dismiss(HVModalBlocker.EventTypes blockedEvents = HVModalBlocker.EventTypes.None)
         {
             Target.Commit();
-            Discard(skipAnimation: false);
+            Discard();
             return true;
         }
 

@@ -52,7 +52,7 @@ namespace Slipways.Main.Achievements.Views
                 {
                     // Skips popups already discarded by a dismissal, so Discard does not run
                     // twice.
-                    if (ViewState == ViewState.Mounted) Discard(false);
+                    if (ViewState == ViewState.Active) Discard(false);
                 });
             }
             

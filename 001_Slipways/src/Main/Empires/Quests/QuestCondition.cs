@@ -14,7 +14,6 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Values;
 using Meve.Worlds.Values.ValueXedges;
-using Meve.Worlds.Visibility;
 using Slipways.General.Animations;
 using Slipways.General.Drawing;
 using Slipways.General.GameData;

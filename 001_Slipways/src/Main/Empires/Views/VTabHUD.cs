@@ -2,7 +2,6 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Sources;
 using Meve.Worlds.UI;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Aggregated;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
 using Slipways.General.UserConfiguration;

@@ -18,7 +18,7 @@ namespace Slipways.Main.Things.Rips
     /// average of the original points.
     /// </summary>
     [Transient]
-    [SpawnsView(typeof(VRipSegment), rigorous: true)]
+    [SpawnsView(typeof(VRipSegment))]
     public class RipSegment : Model, IPositionedModel
     {
         private RipPoint[] _points;

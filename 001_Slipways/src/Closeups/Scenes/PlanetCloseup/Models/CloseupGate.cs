@@ -69,7 +69,7 @@ public class CloseupGate : ViewBackingModel<VCloseupGate>, IStateSource, IConnec
 
     protected override void OnInitialize()
     {
-        Services.Get<ViewSystem>().SpawnView<VCloseupGate>(this, viewPrefab: ViewPrefabs[Channel]);
+        Services.Get<ViewSystem>().SpawnView<VCloseupGate>(this, prefabName: ViewPrefabs[Channel]);
     }
 
     public void Punch()

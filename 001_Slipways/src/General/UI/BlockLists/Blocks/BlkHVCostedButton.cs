@@ -108,7 +108,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
         public void AddTo(HVBlockList list) {
             // Spawned without a parent or prefab override; the block list places it when it is
             // added.
-            var blk = list.ViewSystem.SpawnHeadless<BlkHVGamepadIcon>((Transform)null, prefab: null);
+            var blk = list.ViewSystem.SpawnHeadless<BlkHVGamepadIcon>((Transform)null, prefabName: null);
             _options.ApplyPadding(blk.layoutGroup);
             _options.ApplySizes(blk.layoutElement);
             blk.SetIcon(_icon);

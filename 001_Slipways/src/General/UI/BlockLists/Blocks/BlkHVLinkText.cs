@@ -139,7 +139,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
 		}
 
 		public void AddTo(HVBlockList list) {
-			var blk = list.ViewSystem.SpawnHeadless<BlkHVLinkText>((Transform)null, prefab: this._prefab);
+			var blk = list.ViewSystem.SpawnHeadless<BlkHVLinkText>((Transform)null, prefabName: this._prefab);
 
 			// The dispatcher must be bound to the list before the text is set, so clicked links
 			// reach this list.

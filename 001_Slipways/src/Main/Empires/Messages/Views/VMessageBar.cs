@@ -34,7 +34,7 @@ namespace Slipways.Main.Empires.Messages.Views
 				msg =>
 				{
 					VMessage view = Services.Get<ViewSystem>()
-						.SpawnView<VMessage>(msg, host: messageHost);
+						.SpawnView<VMessage>(msg, container: messageHost);
 					return new ViewInfo
 					{
 						lastPosition = null,

@@ -35,7 +35,7 @@ namespace Slipways.Main.Things.GameCameras.Control
         }
 
         protected override void OnInitialize() {
-            Owner.ListenTo(View.Events.AfterViewDiscarded, Discard);
+            Owner.ListenTo(Meve.Worlds.Views.View.Events.AfterViewDiscarded, Discard);
             // Zooms in by five levels for the duration of the focus.
             Controller.ZoomBy(-5);
             // Over 0.25 s this eases the main camera from its current target position to the focus

@@ -20,7 +20,6 @@ using Slipways.Main.Things.Processes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Views = Meve.Worlds.Views.Views;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;
 

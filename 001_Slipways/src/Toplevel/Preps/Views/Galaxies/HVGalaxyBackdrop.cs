@@ -9,7 +9,6 @@ using Slipways.General.Scripting;
 using Slipways.Main.Empires.Races.Views;
 using Slipways.Main.Scripts;
 using UnityEngine;
-using Views = Meve.Worlds.Views.Views;
 using Object = UnityEngine.Object;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;

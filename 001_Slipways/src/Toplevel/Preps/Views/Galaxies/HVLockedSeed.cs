@@ -10,7 +10,6 @@ using Slipways.Main.Things.Indicators;
 using Slipways.Main.Things.Planets;
 using Slipways.Rendering.Meshes;
 using UnityEngine;
-using Views = Meve.Worlds.Views.Views;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;
 

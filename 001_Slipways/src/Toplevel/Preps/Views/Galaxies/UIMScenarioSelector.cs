@@ -7,7 +7,6 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Attributes;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.Coordinates;

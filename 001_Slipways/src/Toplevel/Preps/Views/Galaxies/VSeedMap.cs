@@ -95,7 +95,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
         public UIResult Handle(UIEvent evt)
         {
             // Input is ignored during the entry and exit animations.
-            if (ViewState != ViewState.Visible)
+            if (ViewState != ViewState.Active)
                 return UIResult.Ignored;
             if (Target.ReadOnly)
                 return UIResult.Ignored;

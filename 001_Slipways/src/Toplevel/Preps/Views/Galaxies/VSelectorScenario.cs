@@ -182,7 +182,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
         {
             // A view that has finished discarding lets the event pass through, so it cannot be
             // selected after it is gone.
-            if ((int)ViewState >= (int)ViewSystemState.DiscardComplete)
+            if (ViewState >= ViewState.Discarded)
                 return UIResult.Ignored;
             if (evt is UIEMouseDown mouseDown && mouseDown.IsLeft && mouseDown.WithoutModifiers)
             {
@@ -313,7 +313,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
             {
                 // The delayed callback can fire after discard, so it returns early to avoid
                 // spawning a tag on a dead view.
-                if ((int)ViewState >= (int)ViewSystemState.DiscardComplete)
+                if (ViewState >= ViewState.Discarded)
                     return;
 
                 BumpIcon(0.1f);

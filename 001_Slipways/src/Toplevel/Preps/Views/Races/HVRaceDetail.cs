@@ -214,7 +214,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             public void AddTo(HVBlockList list) {
                 // Always uses the "unavailable" variant and hides the source image and label. The
                 // activation payload is the TechKind itself.
-                var component = list.ViewSystem.SpawnHeadless<BlkHVTechButton>(variant: "BlkHVTechButtonUnavailable");
+                var component = list.ViewSystem.SpawnHeadless<BlkHVTechButton>(prefabName: "BlkHVTechButtonUnavailable");
                 component.SetFlexibleSize(width: 1);
                 component.SetText("MainText", _tech.LName);
                 component.SetText("Cost", _tech.Cost.Description());
@@ -244,7 +244,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             }
 
             public void AddTo(HVBlockList list) {
-                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(variant: "BlkHVPerkButton");
+                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(prefabName: "BlkHVPerkButton");
                 // Prefers a "perk_<id>" icon; without one, the short text is shown and the image
                 // hidden.
                 var iconSprite = G.IconResolver.Resolve($"perk_{_perk.ID}");
@@ -280,7 +280,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
 
         public class BRaceRemoveButton: IUIBlock {
             public void AddTo(HVBlockList list) {
-                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(variant: "BlkHVRaceRemoveButton");
+                var component = list.ViewSystem.SpawnHeadless<BlkHVBaseButton>(prefabName: "BlkHVRaceRemoveButton");
                 // Emits the bare "remove" action, which React expands with the race ID.
                 component.SetAction(list, "remove");
                 component.SetCursor(MouseCursor.PointyHand);

@@ -4,7 +4,6 @@ using System.Linq;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Meve.Worlds.Views.Prefabs;
 using Slipways.General.AudioSystem;
 using Slipways.General.G;
 using Slipways.Main.Persistence;

@@ -9,7 +9,6 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Prefabs;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
 using Slipways.General.Define;

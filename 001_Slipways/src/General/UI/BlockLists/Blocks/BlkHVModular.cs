@@ -12,7 +12,6 @@ using Slipways.General.Inputs.MouseInput;
 using Slipways.General.SFX;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.General.UI.Dragging;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI.Tooltips.Delayed;
 using Slipways.General.UI.Views;
@@ -240,7 +239,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
 		public virtual UIResult Handle(UIEvent evt) {
 			// Accepting pointing makes this block a hover target, which drives the hover callback
 			// and tooltip.
-			if (evt is UIEPointTo pt) return UIResult.Accepted;
+			if (evt is UIEPointTo pt) return UIResult.Handled;
 
 			return UIResult.Ignored;
 		}

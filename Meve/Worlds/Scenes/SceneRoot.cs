@@ -6,7 +6,9 @@ namespace Meve.Worlds.Scenes {
 	using System.IO;
 	using System.Linq;
 	using Meve.Worlds.Models;
+	using Meve.Worlds.Persistence;
 	using Meve.Worlds.Services;
+	using Meve.Worlds.UI;
 	using Newtonsoft.Json.Linq;
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
@@ -48,6 +50,7 @@ namespace Meve.Worlds.Scenes {
 
 		private Func<Exception, bool> _rescue;
 		private object _launchConfiguration;
+		private Persister _persister;
 		private JObject _saveData;
 
 		public World World { get; private set; }
@@ -90,6 +93,13 @@ namespace Meve.Worlds.Scenes {
 		/// </summary>
 		public static T GetCurrentRoot<T>() where T : SceneRoot => s_current as T;
 
+		/// <summary>
+		/// Writes the scene's configuration and every persisted model of its world.
+		/// </summary>
+		public void SaveTo(TextWriter writer) {
+			Persister.SaveWorld(World, SavedConfiguration, writer);
+		}
+
 		#endregion
 
 		#region Overrides
@@ -97,6 +107,11 @@ namespace Meve.Worlds.Scenes {
 		protected virtual void OnEarlyInit() { }
 
 		protected virtual void OnCreateServices() { }
+
+		/// <summary>
+		/// The scene's user interface, added to the world; null for none.
+		/// </summary>
+		protected virtual UISystem SetupUI() => null;
 
 		protected virtual IEnumerable<IModel> OnMakeNewWorld() => Enumerable.Empty<IModel>();
 
@@ -109,6 +124,18 @@ namespace Meve.Worlds.Scenes {
 
 		protected virtual IEnumerable<IModel> OnAfterRestore() => Enumerable.Empty<IModel>();
 
+		/// <summary>
+		/// Reads and writes the scene's saves; by default it knows the types of the scene's
+		/// assembly and of the framework's.
+		/// </summary>
+		protected virtual Persister CreatePersister() {
+			var settings = new Persister.Settings();
+			settings.knownTypeAssemblies.Add(GetType().Assembly);
+			if (typeof(World).Assembly != GetType().Assembly)
+				settings.knownTypeAssemblies.Add(typeof(World).Assembly);
+			return new Persister(settings);
+		}
+
 		protected virtual IEnumerable<IModel> OnFinishUp() => Enumerable.Empty<IModel>();
 
 		protected virtual void OnEndFrame() { }
@@ -118,6 +145,14 @@ namespace Meve.Worlds.Scenes {
 		/// OnConfigure.
 		/// </summary>
 		private protected abstract void TakeConfiguration(object launched);
+
+		/// <summary>
+		/// Sets the configuration from a save (CreateDefaultConfiguration when it holds none), then
+		/// calls OnConfigure.
+		/// </summary>
+		private protected abstract void ReadConfiguration(Persister persister, JObject saveData);
+
+		private protected abstract object SavedConfiguration { get; }
 
 		#endregion
 
@@ -146,6 +181,9 @@ namespace Meve.Worlds.Scenes {
 				TakeConfiguration(_launchConfiguration);
 			}
 			OnCreateServices();
+			var ui = SetupUI();
+			if (ui != null)
+				World.Add(ui);
 
 			List<IModel> awaited = null;
 			if (RestoringFromSavedData) {
@@ -192,12 +230,16 @@ namespace Meve.Worlds.Scenes {
 			}
 		}
 
+		private Persister Persister => _persister ??= CreatePersister();
+
 		private void ReadSave() {
-			_saveData = OnFixupSaveData(JObject.Parse(_restoreFrom.ReadToEnd()));
+			_saveData = OnFixupSaveData(Persister.ReadDocument(_restoreFrom));
+			ReadConfiguration(Persister, _saveData);
 		}
 
 		private List<IModel> RestoreWorld() {
 			OnBeforeRestore();
+			Persister.RestoreWorld(World, _saveData);
 			return OnAfterRestore()?.ToList();
 		}
 
@@ -235,5 +277,12 @@ namespace Meve.Worlds.Scenes {
 					?? throw new ArgumentException($"{GetType().Name} takes a {typeof(T).Name} as its configuration, not a {launched.GetType().Name}.");
 			OnConfigure();
 		}
+
+		private protected override void ReadConfiguration(Persister persister, JObject saveData) {
+			Configuration = persister.ReadConfiguration<T>(saveData) ?? CreateDefaultConfiguration();
+			OnConfigure();
+		}
+
+		private protected override object SavedConfiguration => Configuration;
 	}
 }

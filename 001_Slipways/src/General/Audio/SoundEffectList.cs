@@ -1,25 +1,13 @@
 using UnityEngine;
 using UnityEngine.Audio;
 using System;
-using Meve.Fs;
 using System.Collections.Generic;
-using Meve.Prefs;
 using UnityEngine.SceneManagement;
 using Meve.Worlds;
-using Meve.Events;
-using Meve.Maths;
-using Meve.Models;
-using Meve.Attributes;
 using Meve.Worlds.Views;
-using Meve.Metrics;
 using DG.Tweening;
 using UnityEngine.Events;
-using Meve.Tuples;
-using Slipways.Comm.Music;
 using Newtonsoft.Json;
-using Slipways.Models.Probes;
-using Slipways.Models.Artefacts;
-using Slipways.Comm.Music.Campaign;
 
 namespace Slipways.General.Audio
 {
@@ -85,7 +73,7 @@ namespace Slipways.General.Audio
             return new SoundRequest(cue);
         }
 
-        public SoundRequest Exclude(string groupId, int priority)
+        public SoundRequest Exclude(string groupId, int priority = 0)
         {
             this.exclusionGroup = groupId;
             this.exclusionPriority = priority;

@@ -2,12 +2,9 @@ using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.Paged;
 using Slipways.General.UserConfiguration.Blocks;
-using Slipways.General.Views;
-using Slipways.General.Views.DumbElements;
 using Slipways.Main.Persistence;
 using UnityEngine;
 using UnityEngine.UI;
-using VerticalAlignment = Slipways.General.UI.VerticalAlignment;
 
 namespace Slipways.Menus.InteractivePages;
 [Transient]

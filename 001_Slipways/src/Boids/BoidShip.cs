@@ -1,7 +1,6 @@
 using Meve.Randomizing;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
-using Slipways.Main.Teams;
 using UnityEngine;
 
 namespace Slipways.Boids

@@ -14,7 +14,6 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
 using Slipways.Main.Persistence;
-using Slipways.Main.UI.BlockListsExtra;
 using UnityEngine;
 
 namespace Slipways.Debugging.Quicksaves

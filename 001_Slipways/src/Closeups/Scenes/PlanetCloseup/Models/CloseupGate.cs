@@ -12,15 +12,12 @@ using Meve.Worlds.Views;
 using Slipways.Closeups.Gates;
 using Slipways.Closeups.Guiding;
 using Slipways.General.Animations;
-using Slipways.General.Attributes;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Sounds;
 using Slipways.General.Models;
 using Slipways.Main.States;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Connections.Kinds;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Utilities;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

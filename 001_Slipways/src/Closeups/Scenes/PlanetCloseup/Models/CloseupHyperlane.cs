@@ -8,7 +8,6 @@ using Meve.Randomizing;
 using Meve.Utilities;
 using Meve.Worlds.Views;
 using Slipways.Closeups.Guiding;
-using Slipways.General.Attributes;
 using Slipways.General.Models;
 using Slipways.Main.States;
 using Slipways.Main.Things.Connections;

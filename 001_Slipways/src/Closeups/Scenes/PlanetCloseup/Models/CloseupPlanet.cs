@@ -6,7 +6,6 @@ using Meve.Worlds.Views;
 using Meve.Worlds.Worlds;
 using Slipways.General.Models;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Utilities;
 using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.PlanetCloseup.Models;

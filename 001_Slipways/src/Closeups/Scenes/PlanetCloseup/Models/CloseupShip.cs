@@ -1,6 +1,5 @@
 using Meve.Worlds.Attributes;
 using Slipways.Closeups.Guiding;
-using Slipways.Closeups.Ships;
 using Slipways.General.Models;
 using UnityEngine;
 

@@ -3,9 +3,7 @@ using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Worlds;
-using Slipways.General.Attributes;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Sounds;
 using Slipways.Main.Zooms.Planets;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using Meve.Worlds.Views;
 using Slipways.Closeups.Gates;
 using Slipways.Main.Things.Nodes;
 using Slipways.Rendering.Meshes;
-using Slipways.Rendering.Meshes.MeshHandles;
 using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.PlanetCloseup.Models;

@@ -4,7 +4,6 @@ using Meve.Worlds.Views;
 using Slipways.Closeups.Gates;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Sounds;
 using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.PlanetCloseup.Models;

@@ -6,6 +6,7 @@ using Meve.Worlds.Elements;
 using Slipways.Main.Empires.Races;
 using Slipways.General.Data;
 using Slipways.General.GameData;
+using GameData = Slipways.General.GameData;
 using Slipways.Main.Technologies;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Meve.BuiltinServices;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using NaughtyAttributes;

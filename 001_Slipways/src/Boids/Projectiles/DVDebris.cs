@@ -1,6 +1,5 @@
 using System.Linq;
 using Meve.Randomizing;
-using Meve.Worlds.Extensions;
 using Slipways.General.ViewPools;
 using UnityEngine;
 

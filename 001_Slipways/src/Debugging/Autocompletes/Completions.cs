@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Enums;
 using Meve.Extensions;
-using Meve.Sim;
 using Meve.Worlds;
 using Meve.Worlds.Models;
 using Meve.Worlds.Services;

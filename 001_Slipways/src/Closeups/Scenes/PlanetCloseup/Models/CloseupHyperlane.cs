@@ -3,7 +3,6 @@ using System.Linq;
 using DG.Tweening;
 using Meve.BuiltinServices;
 using Meve.Extensions;
-using Meve.Geometry;
 using Meve.Randomizing;
 using Meve.Utilities;
 using Meve.Worlds.Views;

@@ -1,9 +1,6 @@
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Extensions;
-using Meve.Worlds.Meshes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
-using Meve.Worlds.Worlds;
 using Slipways.General.Models;
 using Slipways.Main.Things.Nodes;
 using UnityEngine;

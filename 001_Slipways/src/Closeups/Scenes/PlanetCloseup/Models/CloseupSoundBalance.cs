@@ -1,8 +1,6 @@
 using Meve.Worlds.Events;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Meve.Worlds.Worlds;
 using Slipways.General.Audio;
 using Slipways.Main.Zooms.Planets;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Meve.BuiltinServices;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Views;
 using Slipways.Closeups.Gates;
 using Slipways.General.Animations;

@@ -1,7 +1,5 @@
 using Meve.BuiltinServices;
 using Meve.Async;
-using Meve.Dbg;
-using Meve.Timing;
 using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.Services;

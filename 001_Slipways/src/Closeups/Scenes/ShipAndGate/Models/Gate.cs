@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
-using Meve.Logging;
 using Meve.Utilities;
 using Meve.Worlds.Models;
 using Meve.Worlds.Relations;

@@ -1,8 +1,6 @@
 using Slipways.Closeups.Scenes.ShipAndGate.Views;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
-using Meve.Logging;
-using Meve.Time;
 using Meve.Worlds.Models;
 using Meve.Worlds.Relations;
 using UnityEngine;

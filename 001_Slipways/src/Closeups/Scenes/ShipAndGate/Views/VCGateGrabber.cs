@@ -1,7 +1,5 @@
 using Meve.Worlds.Models;
 using Meve.Worlds.Events;
-using Meve.Logging;
-using Meve.StateTracking;
 using Meve.Worlds.Views;
 using Slipways.Closeups.Scenes.ShipAndGate.Models;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Meve.Logging;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;

@@ -11,7 +11,7 @@ using G = Slipways.General.G;
 
 namespace Slipways.Closeups.Scenes.ShipAndGate.Models
 {
-    [SpawnsView(typeof(VGate), makeHeadless: true)]
+    [SpawnsView(typeof(VGate))]
     public class Gate : Model, IStateSource
     {
         public Vector3 Position { get; }

@@ -1,12 +1,8 @@
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Extensions;
-using Meve.Worlds.Meshes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
-using Meve.Worlds.Worlds;
 using Slipways.General.Models;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Utilities;
 using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.PlanetCloseup.Models;

@@ -48,12 +48,12 @@ namespace Slipways.Main.Costs
                 unit = match2.Groups[1].Value;
                 // An unknown resource in an upkeep unit throws from the dictionary lookup instead
                 // of producing a ParseException.
-                return new UpkeepCost(GameData.StackedDataDriven<Resource>.All[unit], amount);
+                return new UpkeepCost(General.GameData.StackedDataDriven<Resource>.All[unit], amount);
             }
 
-            if (GameData.StackedDataDriven<Resource>.All.ContainsKey(unit))
+            if (General.GameData.StackedDataDriven<Resource>.All.ContainsKey(unit))
             {
-                return new ResourceCost(GameData.StackedDataDriven<Resource>.All[unit], amount);
+                return new ResourceCost(General.GameData.StackedDataDriven<Resource>.All[unit], amount);
             }
 
             throw new ParseException($"'{costString}' is not a valid cost - don't know what '{unit}' is.");

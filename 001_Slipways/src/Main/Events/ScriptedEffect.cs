@@ -3,7 +3,6 @@ using Meve.Extensions;
 using Meve.Worlds;
 using Slipways.General;
 using Slipways.General.Localizations;
-using Slipways.General.Reaction_chains;
 using Slipways.General.Strings;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.Commands;

@@ -1,6 +1,5 @@
 using System;
 using Slipways.General.Configs;
-using Slipways.Rendering.Planets.TerrainTypes;
 using Slipways.Main.Things.Planets;
 using UnityEngine;
 using Random = System.Random;

@@ -1,5 +1,4 @@
 using Slipways.Rendering.Meshes;
-using Slipways.Rendering.Planets.TerrainTypes;
 using Slipways.Main.Things.Planets;
 using UnityEngine;
 

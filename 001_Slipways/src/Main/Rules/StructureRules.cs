@@ -1,4 +1,3 @@
-using Meve.Worlds.Extensions;
 using Slipways.General.Localizations;
 using Slipways.Main.Scripts.Attributes;
 using Slipways.Main.Things.Connections;

@@ -13,7 +13,7 @@ using Method = IronPython.Runtime.Method;
 namespace Slipways.Main.Scripts {
   public static class ScriptHelpers {
     // converts a python object into a C# object of a requested type, and put it into the matching field in the C# object
-    public static T FillFieldsFromPythonDict<T>(T settingsObject, IDictionary<object, object> pythonDict,
+    public static T FillFieldsFromPythonDict<T>(this T settingsObject, IDictionary<object, object> pythonDict,
                                                 bool ignoreMissingFields = false,
                                                 IEnumerable<string> skippedFields = null,
                                                 Dictionary<string, string> fieldMap = null,

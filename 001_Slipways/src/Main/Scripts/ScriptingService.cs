@@ -16,7 +16,6 @@ using Slipways.General.GameData;
 using Slipways.General.GameData.Files;
 using Slipways.Main.Rules.Attributes;
 using Slipways.Main.Scripts.Exceptions;
-using Slipways.Main.Scripts.Rules;
 
 namespace Slipways.Main.Scripts
 {

@@ -1,7 +1,6 @@
 using Meve.Extensions;
-using Meve.Worlds.Lifecycle;
 using Meve.Worlds.Models;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Projects;
@@ -16,10 +15,6 @@ using System.Linq;
 using Slipways.General.Localizations;
 using Slipways.Main.Rules.Attributes;
 using Meve.Worlds;
-using Slipways.Main.Scripting;
-using Slipways.Main.Things.Nodes.RuntimeQualities;
-using Slipways.Main.Things.Constants.Helpers;
-using Slipways.Main.GameEvents;
 using static Slipways.General.Localizations.Localization;
 
 namespace Slipways.Main.Technologies

@@ -5,7 +5,6 @@ using UnityEngine;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.Utilities;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.States;
 using Slipways.Main.Things.Connections.Kinds;

@@ -8,7 +8,6 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Data;
 using Slipways.Main.Empires.Dates;
-using Slipways.Main.Empires.Flows.Planets;
 using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;

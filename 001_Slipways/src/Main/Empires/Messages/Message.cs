@@ -1,6 +1,6 @@
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires.Dates;
 using Slipways.Main.Empires.Triggers;

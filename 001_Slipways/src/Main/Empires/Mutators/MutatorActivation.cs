@@ -9,8 +9,6 @@ using Slipways.General.GameData.Effects;
 using Slipways.Main.Technologies;
 
 using Meve.Extensions;
-using Slipways.Main.Empires.Races.Components;
-using Slipways.Main.TheGalaxy.Leaders.Views;
 using Dorsadex.DataDrivens;
 
 namespace Slipways.Main.Empires.Mutators {

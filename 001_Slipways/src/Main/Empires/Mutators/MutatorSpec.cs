@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Slipways.General.Entity;
-using Slipways.General.Loading;
 using Slipways.General.Localizations;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI;

@@ -9,44 +9,22 @@ using Meve.Worlds.Elements;
 using Meve.Worlds.Persistence;
 using Meve.Worlds.Persistence.Attributes;
 using UnityEngine;
-using Meve.UI;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.Values;
-using Meve.Worlds.Values.ValueXedges;
-using Meve.Worlds.Visibility;
 using Slipways.General.Animations;
-using Slipways.General.Drawing;
 using Slipways.General.GameData;
-using Slipways.General.GameData.Casting;
 using Slipways.General.GameData.Effects;
-using Slipways.General.G;
-using Slipways.General.Scripting.Helpers;
+using static Slipways.General.G;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.Views;
-using Slipways.General.UI.Views.Lists;
-using Slipways.General.UI.Views.Popups;
-using Slipways.General.UI.Views.TableBars;
-using Slipways.Main.Drawings;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Races;
 using Slipways.Main.Empires.Races.NewViews;
-using Slipways.Main.Empires.Stars;
-using Slipways.Main.Random;
 using Slipways.Main.Technologies;
-using Slipways.Main.TheGalaxy.Conditions.Components;
-using Slipways.Main.TheGalaxy.Leaders;
-using Slipways.Main.Views;
-using Slipways.Main.Views.Blocks;
-using Slipways.Main.Views.TechPreview.DrawModelSystems;
 
-using Slipways.Main.Empires.Races.DrawModelSystems;
-using Slipways.Main.Languages;
 using Meve.Randomizing;
-using Slipways.Main.Empires.Races.Traits;
 using Slipways.Main.Empires.Races.Views;
-using Slipways.Main.TheGalaxy.ObjectLinks;
 using Dorsadex.DataDrivens;
 
 namespace Slipways.Main.Empires.Quests {
@@ -86,7 +64,7 @@ namespace Slipways.Main.Empires.Quests {
         protected override void OnInitialize() {
             // The member is read from the Python object's "_member" property when the element
             // initializes.
-            Member = QuestCondition.PythonObject.GetPropertyOf<CouncilMember>("_member");
+            Member = Scripting.GetPropertyOf<CouncilMember>(QuestCondition.PythonObject, "_member");
         }
     }
 

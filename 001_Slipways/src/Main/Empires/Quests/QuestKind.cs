@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.GameData;
-using Slipways.General.GameData.Casting;
-using Slipways.General.Scripting.Helpers;
-using Slipways.General.UI.Views.Popups.RandomEvents;
 using Slipways.Main.Empires.Races;
 using UnityEngine;
 
@@ -53,7 +50,7 @@ namespace Slipways.Main.Empires.Quests {
         
         public object InstantiateLogic() {
             // Each call runs the rules expression again, so every quest gets its own logic object.
-            return Expression.RunCommand();
+            return Scripting.RunCommand(Expression);
         }
 
         public static IEnumerable<QuestKind> AllForRace(Race race) {

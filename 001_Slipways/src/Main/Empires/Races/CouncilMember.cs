@@ -1,9 +1,7 @@
-using Meve.Geometry;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Persistence.Attributes;
 using Newtonsoft.Json;
-using Slipways.General.Binds.Surveys;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Implicit;
 using Slipways.Main.Empires.Races.Perks;
@@ -13,7 +11,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Extensions;
-using Slipways.Main.Empires.Culture.Agents;
 
 namespace Slipways.Main.Empires.Races
 {

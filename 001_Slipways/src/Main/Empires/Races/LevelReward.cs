@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Slipways.DotNet;
 using Slipways.General;
 using Slipways.General.GameData.Effects;
 using Slipways.General.Localizations;

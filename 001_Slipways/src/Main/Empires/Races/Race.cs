@@ -1,5 +1,4 @@
 using Meve.Extensions;
-using Meve.Geometry;
 using Meve.Utilities;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Services;
@@ -8,9 +7,6 @@ using Slipways.General.GameData;
 using Slipways.General.Localizations;
 using Slipways.General.Modding.API;
 using Slipways.General.Strings;
-using Slipways.General.UI.Icons;
-using Slipways.General.UI.ReferenceTables;
-using Slipways.Main.Buildings;
 using Slipways.Main.Empires.Races.Perks;
 using Slipways.Main.Scripts;
 using System;
@@ -19,8 +15,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Dorsadex;
-using Slipways.Main.Trades;
-using Slipways.Main.Scenes;
 
 namespace Slipways.Main.Empires.Races
 {

@@ -17,7 +17,6 @@ using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Huds;
 using Slipways.Main.Empires.Races;
 using Slipways.Main.Empires.Triggers;
-using Slipways.Rules.Extras;
 using TMPro;
 using UI = Slipways.General.UI;
 using UnityEngine;

@@ -9,7 +9,6 @@ using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Rules.Attributes;
 using Slipways.Main.Scripts;
 using Slipways.General.Localizations;
-using Slipways.Rules.Traits;
 using UnityEngine;
 
 

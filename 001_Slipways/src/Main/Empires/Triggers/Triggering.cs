@@ -9,9 +9,7 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Slipways.General;
 using Slipways.General.Localizations;
-using Slipways.General.Scripting;
 using Slipways.Main.Rules.Attributes;
-using Slipways.Rules.Extras;
 using UnityEngine.Playables;
 
 

@@ -7,7 +7,7 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.General.UserConfiguration;

@@ -3,10 +3,6 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;
 using Slipways.Main.Empires.Messages;
-using Slipways.Main.Places.Views;
-using Slipways.Main.Places.Views.Ambience;
-using Slipways.Main.Places.Views.Borders;
-using Slipways.Main.Things.Views;
 using UnityEngine;
 
 namespace Slipways.Main.Empires.Views;

@@ -24,7 +24,6 @@ using Slipways.General.UI;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Empires.HUDs;
-using Slipways.Main.Options;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
 using TMPro;

@@ -1,20 +1,12 @@
 using Meve.Worlds.Events;
-using Meve.Worlds.Sources;
 using Meve.Worlds.UI;
-using Meve.Worlds.UI.Layers;
-using Meve.Worlds.UI.Tracking;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Aggregated;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
 using Slipways.General.UserConfiguration;
-using Slipways.General.Utilities;
 using Slipways.Main.Commands;
-using Slipways.Main.Empires.Factions;
 using Slipways.Main.Empires.HUDs;
-using Slipways.Main.Empires.Views.HUDs;
 using Slipways.Main.States;
-using Slipways.Special.Actions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -20,7 +20,6 @@ using Slipways.General.UserConfiguration;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Costs;
-using Slipways.Main.HUDs.Views;
 using Slipways.Main.States;
 using UnityEngine;
 using UnityEngine.UI;

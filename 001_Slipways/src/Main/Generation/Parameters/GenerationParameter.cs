@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Meve.Extensions;
 using Slipways.General.Data;
 using Slipways.Main.Things.Planets;
-using Slipways.Main.Things.Planets.Modifiers;
 using UnityEngine;
 
 namespace Slipways.Main.Generation.Parameters

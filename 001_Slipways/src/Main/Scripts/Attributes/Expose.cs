@@ -1,5 +1,4 @@
 using System;
-using Slipways.Main.States.Sublevels;
 
 namespace Slipways.Main.Scripts.Attributes
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using IronPython.Runtime;
 using IronPython.Runtime.Operations;
 using Meve.Extensions;
-using Slipways.General.Tapestry;
 using Slipways.Main.Scripts.Consoles;
 using UnityEngine;
 
@@ -47,7 +46,7 @@ namespace Slipways.Main.Scripts.Compat
         public static ShDict Dict(params object[] pairs) => new ShDict(pairs);
     }
 
-    public class ShList : List
+    public class ShList : PythonList
     {
         public ShList()
         {

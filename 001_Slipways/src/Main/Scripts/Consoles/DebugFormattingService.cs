@@ -7,7 +7,7 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Services;
 using Meve.Worlds.Views;
 using Meve.Extensions;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.UI;
 
 namespace Slipways.Main.Scripts.Consoles

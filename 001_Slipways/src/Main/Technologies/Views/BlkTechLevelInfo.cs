@@ -5,7 +5,7 @@ using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.UI;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.States.Interactions;

@@ -1,6 +1,6 @@
 using System.Linq;
 using Meve.Extensions;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.Main.Costs;

@@ -1,16 +1,12 @@
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.UI.Extensions.Animations;
 using Meve.Worlds.Views;
-using Slipways.General.UI.Portraits;
-using Slipways.General.UI.TMPro;
 using Meve.Worlds.UI.Extensions.Hovers;
 using UnityEngine.EventSystems;
 using UnityEngine;
 using Slipways.General.UI.Tooltips;
-using Slipways.General.InputSystems;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires.Views;
 using Slipways.Main.Empires.Races;

@@ -13,7 +13,7 @@ using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.Canvases;
 using Slipways.General.Cursors;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;

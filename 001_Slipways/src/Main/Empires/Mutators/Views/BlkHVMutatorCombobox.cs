@@ -1,7 +1,6 @@
 using Meve.Worlds.UI.Extensions.Hovers;
 using Slipways.General.Audio;
-using Slipways.General.G;
-using Slipways.General.UI.TMPro;
+using static Slipways.General.G;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI;
 using UnityEngine;

@@ -5,7 +5,7 @@ using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using UnityEngine;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.General.Animations;
 using Slipways.General.Audio;

@@ -6,15 +6,11 @@ using Meve.Worlds.Views;
 using Slipways.General.Audio;
 using Slipways.General.Modding;
 using Slipways.General.Modding.API;
-using Slipways.General.UI.Widgets;
 using Slipways.Main.Empires.Races.Perks;
-using Slipways.Main.Materials;
-using Slipways.Main.Scenes;
 using Slipways.Main.Technologies;
 using UnityEngine;
 using UnityEngine.UI;
 using Slipways.Toplevel.Persistent;
-using Slipways.Main.Terms;
 
 namespace Slipways.Main.Empires.Races.Views
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Extensions;
 using Meve.Utilities;
-using Meve.Worlds.Elements.Collections;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.Localizations;

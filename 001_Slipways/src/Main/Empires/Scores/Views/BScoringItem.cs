@@ -1,5 +1,4 @@
 using Meve.Extensions;
-using Slipways.General.Scripting;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;

@@ -320,9 +320,8 @@ namespace Slipways.Main.Things.Planets.Views
             {
                 // Only flows whose type is shown are listed, merged per resource, separated by
                 // spaces.
-                var flowText = string.Join(" ", Planet.GetCurrentFlows()
-                    .Where(f => f.Type.IsShown)
-                    .AggregatePerResource()
+                var flowText = string.Join(" ", ResourceFlow.AggregatePerResource(Planet.GetCurrentFlows()
+                    .Where(f => f.Type.IsShown))
                     .Select(flow => flow.ShortText));
                 // An industry's infoTooltip rule can replace the plain flow text with its own
                 // lines.

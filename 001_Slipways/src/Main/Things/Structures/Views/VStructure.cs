@@ -205,7 +205,7 @@ namespace Slipways.Main.Things.Structures.Views
             {
                 return Tooltip.Empty;
             }
-            var resourcesText = Target.GetCurrentFlows().Where(f => f.Type.IsShown).AggregatePerResource().Select(flow => flow.ShortText).JoinToString(" ");
+            var resourcesText = ResourceFlow.AggregatePerResource(Target.GetCurrentFlows().Where(f => f.Type.IsShown)).Select(flow => flow.ShortText).JoinToString(" ");
             var ruleTooltip = Target.Kind.Rules.tooltip;
             var industryTooltip = Target.Industry?.Kind.Rules.infoTooltip;
             // The structure rule runs first, then the industry rule, which gets the text the

@@ -249,7 +249,7 @@ public class VTechPreview : View<UIMTechnologyTab>, IUIAware
       // Base techs that are still locked are left out of the list.
       foreach (var kind in tech.Kind.UpgradeFor)
       {
-        if (technology.Status(kind) > TechStatus.Locked)
+        if (technology.Status(kind) > TechStatus.Unknown)
         {
           yield return new BTechLink(technology.Tech(kind));
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using Meve.Async;
 using DG.Tweening;
 using Meve.Extensions;
-using Meve.Tables;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Persistence;
 using Meve.Worlds.Persistence.Attributes;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using IronPython.Runtime.Exceptions;
-using Meve.Events;
 using Meve.Extensions;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;

@@ -61,7 +61,7 @@ namespace Slipways.Main.Empires
         {
             // Added as an element so scripts can resolve it like a real event, but it is discarded
             // right after the action instead of being issued as a command.
-            var evt = AddElement(new ScriptedEvent(eventId, location));
+            var evt = AddElement(new ScriptedEvent(eventId, location, null));
             action.Invoke(evt);
             evt.Discard();
         }

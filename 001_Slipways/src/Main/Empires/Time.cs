@@ -50,7 +50,7 @@ namespace Slipways.Main.Empires {
         /// zero.
         /// </summary>
         protected override void OnCreate() {
-            StartDate = new GameDate(this, World.Only<ConstantRegistry>().Int("starting.year"));
+            StartDate = new GameDate(this, World.Only<ConstantRegistry>().Int("starting.year"), 0);
             Date = StartDate;
         }
 

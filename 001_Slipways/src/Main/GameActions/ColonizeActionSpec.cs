@@ -85,7 +85,7 @@ namespace Slipways.Main.GameActions {
 			
 			var c1 = TextStyle.TooltipHeader.Apply(IndustryKind.LName);
 			// Zero-cost parts are left out; parts are joined with the separator sprite.
-			var costs = action.Cost.Description(descFlags: CostDescriptionFlags.SkipZero, separator: " <sprite name=\"separator\"> ");
+			var costs = action.Cost.Description(flags: CostDescriptionFlags.SkipZero, separator: " <sprite name=\"separator\"> ");
 			
 			c1 += "\n" + TextStyle.TooltipLightComment.Apply(costs);
 
@@ -109,7 +109,7 @@ namespace Slipways.Main.GameActions {
 				iconSize = 1f,
 				iconVOffset = -0.2f,
 			});
-			s = s.WithSize(literalSize: 0.8f);
+			s = s.WithSize(0.8f);
 
 			var x = new BColumns();
 			x.Height(-1f).Padding(-3f, 0f, 4f, 0f)

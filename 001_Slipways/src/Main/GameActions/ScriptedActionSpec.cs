@@ -254,7 +254,7 @@ namespace Slipways.Main.GameActions
                 tt += TextStyle.TooltipLightComment.Apply(description);
             }
 
-            yield return Block.Text(tt, offset: new Vector2(8, 8));
+            yield return Block.Text(tt, marginsXY: new Vector2(8, 8));
         }
 
         /// <summary>

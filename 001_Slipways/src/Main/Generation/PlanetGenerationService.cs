@@ -89,7 +89,7 @@ namespace Slipways.Main.Generation
 		{
 			// Throws if the engine was registered without a spec, since only non-null specs are
 			// stored.
-			return _specs[engineName].parameters.ToDictionary(cv => cv.name, cv => cv.value);
+			return _specs[engineName].parameters.ToDictionary(cv => cv.name, cv => (object) cv.value);
 		}
 
 		public async Task<GeneratedPlanet> Generate(PlanetKind kind, Vector3? seed = null)

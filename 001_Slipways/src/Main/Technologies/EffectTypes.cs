@@ -1,6 +1,7 @@
 using Meve.Extensions;
 using Meve.Worlds.Models;
 using static Slipways.General.G;
+using Slipways.General;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Projects;

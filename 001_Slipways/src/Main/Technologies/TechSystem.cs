@@ -382,7 +382,7 @@ namespace Slipways.Main.Technologies
     void ReactToTechChange(Model techModel)
     {
       // Outside a campaign no activations are made, so tech effects never apply there.
-      if (World.Only<IGameGovernor>().GameContext != GameContext.Campaign)
+      if (World.Only<IGameGovernor>().GameContext != GameContext.PlayingScenario)
         return;
 
       var tech = (KnownTech) techModel;

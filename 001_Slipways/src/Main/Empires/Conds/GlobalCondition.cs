@@ -128,7 +128,7 @@ public class GlobalCondition : Element<GlobalConditions>
             AddElement(new RealtimeConditionRunner(ConditionScript.realtimeUpdate));
         }
 
-        ListenTo(Models.Model.Events.AfterChanged, WhenChanged);
+        ListenTo(Meve.Worlds.Models.Model.Events.AfterChanged, WhenChanged);
         TriggerChange();
     }
 

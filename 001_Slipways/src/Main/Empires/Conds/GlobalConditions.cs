@@ -53,7 +53,7 @@ namespace Slipways.Main.Empires.Conds
         protected override void OnWorldRestored()
         {
             TriggerChange();
-            World.Only<Stock>().UpdateInfluences(World.Only<GlobalFlows>());
+            World.Only<Stock>().UpdateInfluences(new IFlowSource[] { World.Only<GlobalFlows>() });
         }
 
         public IEnumerable<GlobalCondition> AllActive

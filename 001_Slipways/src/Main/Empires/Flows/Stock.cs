@@ -127,8 +127,8 @@ public class Stock : Element<Empire>
         UpdateAllInfluences();
         World.EventSystem.ListenTo(
             EventSelector.ThingsOfType<INode>(),
-            Models.Model.Events.AfterDiscarded, this,
-            (Models.Model node) => UpdateInfluence((IFlowSource)node));
+            Meve.Worlds.Models.Model.Events.AfterDiscarded, this,
+            (Meve.Worlds.Models.Model node) => UpdateInfluence((IFlowSource)node));
 
         // The snapshot must be taken before an explicit action so an action that lowers income
         // cannot reduce the next turn's payout.

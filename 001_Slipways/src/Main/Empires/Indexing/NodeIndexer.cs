@@ -179,11 +179,11 @@ namespace Slipways.Main.Empires.Indexing
         
         events.ListenTo<Model>(EventSelector.ThingsOfType<T>(),
           Model.Events.AfterFullyInitialized, owner,
-          m => _index.Add((T)m));
+          m => _index.Add((T)(object)m));
 
         events.ListenTo<Model>(EventSelector.ThingsOfType<T>(),
           Model.Events.AfterDiscarded, owner,
-          m => _index.Remove((T)m));
+          m => _index.Remove((T)(object)m));
 
         // Moved models must be re-placed, or range queries would find them at their old position.
         events.ListenTo<IPositionedModel>(EventSelector.ThingsOfType<T>(),

@@ -1,6 +1,7 @@
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using static Slipways.General.G;
+using Slipways.General;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires.Dates;
 using Slipways.Main.Empires.Triggers;

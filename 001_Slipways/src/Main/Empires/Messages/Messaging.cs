@@ -3,6 +3,7 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Slipways.General.Audio;
 using static Slipways.General.G;
+using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires.Dates;

@@ -87,12 +87,12 @@ namespace Slipways.Main.Empires.Mutators
             if (ScoreModifier > 0)
             {
                 text += RichText.ParagraphSpacer();
-                text += Localization.LS("mutator.score_increase", args: ScoreModifier);
+                text += Localization.LS("mutator.score_increase", parameters: ScoreModifier);
             }
             else if (ScoreModifier < 0)
             {
                 text += RichText.ParagraphSpacer();
-                text += Localization.LS("mutator.score_decrease", args: Math.Abs(ScoreModifier));
+                text += Localization.LS("mutator.score_decrease", parameters: Math.Abs(ScoreModifier));
             }
 
             // Make the tooltip appear in the Up direction.

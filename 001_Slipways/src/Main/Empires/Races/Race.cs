@@ -56,7 +56,7 @@ namespace Slipways.Main.Empires.Races
         // the words together.
         var assetPackPath = $"Aliens/{DataRowCommonParsing.ID(row).ToUpperCamel()}Assets";
         var id = DataRowCommonParsing.ID(row);
-        var prefab = G.Assets.FindBundledOrLoadResource<GameObject>(AssetKind.Prefab, id, assetPackPath);
+        var prefab = G.Assets.FindBundledOrLoadResource<GameObject>(AssetKind.RaceAssets, id, assetPackPath);
         if (prefab == null)
         {
           Debug.LogWarning($"Asset pack for race '{DataRowCommonParsing.ID(row)}' not found at 'race_{id}' or '{assetPackPath}'.");

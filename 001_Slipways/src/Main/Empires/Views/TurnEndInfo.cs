@@ -42,7 +42,7 @@ public class TurnEndInfo
 			.Only<GlobalConditions>()
 			.Supporting("turn_end_message")
 			.Select(gc => gc.GetMethod<Func<string>>("turn_end_message"))
-			.Select(m => m.RunGuarded(null))
+			.Select(m => Scripting.RunGuarded(m, null))
 			.NotNull();
 		foreach (string msg in msgs)
 		{

@@ -23,7 +23,7 @@ public class UIMBanner : Model
 	/// Time actually visible: the queueing delay and the banner's own delay are subtracted from the
 	/// age. For example, created at t=10 with 2s queued and a 0.5s delay, at t=14 it gives 1.5.
 	/// </summary>
-	public float ShownDuration => Time.time - CreationTime - QueueingDelay - Banner.Delay;
+	public float ShownDuration => UnityEngine.Time.time - CreationTime - QueueingDelay - Banner.Delay;
 
 	public UIMBanner(Messaging.Banner banner, float queueDelay)
 	{
@@ -33,7 +33,7 @@ public class UIMBanner : Model
 
 	protected override void OnCreate()
 	{
-		CreationTime = Time.time;
+		CreationTime = UnityEngine.Time.time;
 
 		// The prefab is picked by style name, so every Banner.Style needs a matching "UI/VBanner"
 		// prefab.

@@ -23,8 +23,6 @@ using Slipways.General.UI.Views;
 using Slipways.Main.Empires.Races.Views;
 using static UnityEngine.Object;
 using static Slipways.General.G;
-using static Slipways.General.LifetimeStage;
-using static Slipways.Main.Empires.Timelines.Daytimes;
 
 namespace Slipways.Main.Empires.Views {
 	/// <summary>
@@ -109,7 +107,7 @@ namespace Slipways.Main.Empires.Views {
 		private IEnumerator CoWatchDelays() {
 			var musicTransitioned = false;
 			while (true) {
-				var now = Time.time;
+				var now = UnityEngine.Time.time;
 				// The music transition is applied once, after only the queueing delay, so the
 				// music can rise before the banner shows.
 				if (Target.Banner.MusicTransition is { } targetLevel) {
@@ -155,7 +153,7 @@ namespace Slipways.Main.Empires.Views {
 			
 			var message = Target.Banner;
 			if (message.Sound != null) {
-				SoundRequest.For(message.Sound).Exclude("ui").Play();
+				SoundRequest.For(message.Sound).Exclude("ui", 0).Play();
 			}
 
 			BarScroll(backgroundBar, 1);
@@ -233,7 +231,7 @@ namespace Slipways.Main.Empires.Views {
 			var fadeStart = max * .66f;
 			// Curve time is normalised from 0 to 1 over 2.5 s plus lingerTime.
 			while (curveTime < 1) {
-				curveTime += Time.deltaTime / duration;
+				curveTime += UnityEngine.Time.deltaTime / duration;
 				var progress = grungeCurve.Evaluate(curveTime);
 				var fade = Mathf.InverseLerp(fadeStart, max, progress);
 				_grungeMaterial.SetFloat(TransitionP, progress);

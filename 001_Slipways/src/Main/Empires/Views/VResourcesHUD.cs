@@ -21,8 +21,6 @@ using Slipways.Main.Empires.Dates;
 using Slipways.Main.Things;
 using Slipways.Main.Things.Nodes;
 using static Slipways.General.G;
-using static Slipways.General.LifetimeStage;
-using static Slipways.Main.Empires.Conds.CondContext;
 
 namespace Slipways.Main.Empires.Views {
 	/// <summary>

@@ -88,7 +88,7 @@ public class WinningLosing : Element<Empire>
 		World.Only<SavingLoading>().DeleteAutosave();
 		World.Only<Odometer>().CommitToDisk();
 		// Locks further actions while the outro transition plays.
-		World.Add(new ActionLock(locked: true));
+		World.Add(new ActionLock(lockUI: true));
 
 		GameConfig cfg = World.Only<Empire>().GameConfig;
 		var breadcrumbs = cfg.Breadcrumbs.ToList();

@@ -56,7 +56,7 @@ public class CustomEngine : IPlanetGenerationEngine
 	{
 		// A bundled material is tried first, then the resource under "TexturePacks/" plus the
 		// name.
-		var clientMaterial = G.Assets.FindBundledOrLoadResource<Material>(AssetKind.ClientMaterial, _materialName, "TexturePacks/" + _materialName);
+		var clientMaterial = G.Assets.FindBundledOrLoadResource<Material>(AssetKind.PlanetMaterial, _materialName, "TexturePacks/" + _materialName);
 		if (clientMaterial == null)
 		{
 			// A missing material throws instead of yielding a planet.
@@ -70,7 +70,7 @@ public class CustomEngine : IPlanetGenerationEngine
 			mainMaterial = material,
 			engine = this,
 			globeSize = 1,
-			data = new(this, new() { material = material, size = 1f }),
+			data = new GlobesData(this, new() { material = material, size = 1f }),
 		});
 	}
 

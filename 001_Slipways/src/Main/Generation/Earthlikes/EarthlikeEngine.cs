@@ -71,7 +71,7 @@ public class EarthlikeEngine : PlanetEngineBase<EarthlikeEngineConfig>
 			mainMaterial = material,
 			engine = this,
 			globeSize = 1,
-			data = new(this, new() { material = material, size = 1f }),
+			data = new GlobesData(this, new() { material = material, size = 1f }),
 		};
 	}
 
@@ -91,7 +91,7 @@ public class EarthlikeEngine : PlanetEngineBase<EarthlikeEngineConfig>
 			.UseMap("height", heightMap)
 			.UseMap("fluct", fluctMap)
 			.UseParameters(_parameters, "temp")
-			.Generate(makeReadable: false, mipmaps: true, filterMode: FilterMode.Bilinear);
+			.Generate(mipmaps: true, filtering: FilterMode.Bilinear);
 	}
 
 	private Task<Texture> GenerateTerrain(Texture heightMap, Texture vegeMap, Texture tempMap)
@@ -103,7 +103,7 @@ public class EarthlikeEngine : PlanetEngineBase<EarthlikeEngineConfig>
 			.UseMap("vege", vegeMap)
 			.UseMap("temp", tempMap)
 			.UseParameters(_parameters, "terrain")
-			.Generate(makeReadable: true, mipmaps: true);
+			.Generate(mipmaps: true);
 	}
 }
 

@@ -68,7 +68,7 @@ public class ForgeworldEngine : PlanetEngineBase<ForgeEngineConfig>
 			mainMaterial = material,
 			engine = this,
 			globeSize = 1,
-			data = new(this, new() { material = material, size = 1f }),
+			data = new GlobesData(this, new() { material = material, size = 1f }),
 		};
 	}
 
@@ -114,7 +114,7 @@ public class ForgeworldEngine : PlanetEngineBase<ForgeEngineConfig>
 			.UseParameters(_parameters, "terrain");
 		G.Collector.Collect(gen);
 
-		return gen.Generate(makeReadable: true, mipmaps: true);
+		return gen.Generate(mipmaps: true);
 	}
 
 	protected void ApplyStamps(IEnumerable<Stamp> generated, Material mat, RenderTexture target)

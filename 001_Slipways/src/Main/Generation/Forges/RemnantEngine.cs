@@ -56,7 +56,7 @@ public class RemnantEngine : ForgeworldEngine
 			mainMaterial = material,
 			engine = this,
 			globeSize = 1,
-			data = new(this, new() { material = material, size = 1f }),
+			data = new GlobesData(this, new() { material = material, size = 1f }),
 		};
 	}
 
@@ -96,7 +96,7 @@ public class RemnantEngine : ForgeworldEngine
 			.UseParameters(_parameters, "flatten");
 		G.Collector.Collect(gen);
 
-		return gen.Generate(makeReadable: true, mipmaps: true);
+		return gen.Generate(mipmaps: true);
 	}
 
 	protected Texture GenerateSandMap(IRNG rng)

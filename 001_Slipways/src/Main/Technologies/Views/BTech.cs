@@ -85,7 +85,7 @@ namespace Slipways.Main.Technologies.Views
                 name = ut.LName,
                 costs = ut.CurrentCost.ColoredDescription(ut.World.Only<Empire>(), ut.BaseCost),
                 enabled = true,
-                padlock = inventability != Inventability.Known ? ut.BaseTier.ToString() : null,
+                padlock = inventability != Inventability.Available ? ut.BaseTier.ToString() : null,
                 prefab = ut.CanBeInvented() ? "BlkHVTechButtonSmall" : "BlkHVTechButtonUnavailable",
                 upgrade = ut.IsUpgrade,
                 invented = false,
@@ -158,7 +158,7 @@ namespace Slipways.Main.Technologies.Views
             block.SetTooltip(() =>
             {
                 var tooltip = Tooltip.With(_props.tooltip, 400, Tooltip.Direction.RightWithTopsAligned,
-                    pos: Vector3.right * 5);
+                    offset: Vector3.right * 5);
                 // The container is read when the tooltip is built, not when the button is added.
                 tooltip.limitBottom = list.CurrentContainer;
                 return tooltip;

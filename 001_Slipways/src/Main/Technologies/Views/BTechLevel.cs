@@ -65,7 +65,7 @@ namespace Slipways.Main.Technologies.Views
                     list.DrillDown(row.GetComponent<RectTransform>());
                     if (!isFirstLine)
                     {
-                        var hov = row.GetComponent<LayoutExtensions.ExtendedHOrVLayoutGroup>();
+                        var hov = row.GetComponent<Slipways.General.UI.LayoutExtensions.ExtendedHOrVLayoutGroup>();
                         // A negative top padding pulls every row after the first up, closer to the
                         // row above it.
                         hov.padding.top = -18;

@@ -122,7 +122,7 @@ namespace Slipways.Main.Technologies.Views
             block.SetTooltip(() =>
             {
                 var tooltip = Tooltip.With(_props.tooltip, 400, Tooltip.Direction.RightWithTopsAligned,
-                    pos: Vector3.right * 5);
+                    offset: Vector3.right * 5);
                 tooltip.limitBottom = list.CurrentContainer;
                 return tooltip;
             });

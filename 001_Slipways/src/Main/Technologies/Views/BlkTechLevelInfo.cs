@@ -46,7 +46,7 @@ namespace Slipways.Main.Technologies.Views
         public Tooltip GenerateTooltip()
         {
             return Tooltip.With(Info.Tooltip, 300, Tooltip.Direction.Up,
-                textStyle: TextStyle.TooltipLight);
+                style: TextStyle.TooltipLight);
         }
     }
 

@@ -229,7 +229,7 @@ public class VTechPreview : View<UIMTechnologyTab>, IUIAware
       discounts = tech.GetDiscounts().Select(d => Localization.MakeSentence(d.Reason)).JoinToString("\n");
     }
 
-    yield return new BWindow();
+    yield return new BWindow(null);
     yield return DetailHeader(costText, costItself);
     if (discounts != null)
     {
@@ -286,7 +286,7 @@ public class VTechPreview : View<UIMTechnologyTab>, IUIAware
     var raceString = races.Select(r => r.LReference).JoinToString(", ");
     if (raceString == "") yield break;
 
-    yield return new BWindow();
+    yield return new BWindow(null);
     yield return DetailHeader(availability, "");
     yield return Block.Text(raceString, style: TextStyle.TechDetail);
   }
@@ -383,7 +383,7 @@ public class BTechLink : IUIBlock
     // is still shown.
     if (resource != null && !_tech.IsInvented)
     {
-      button.SetImage("Source", resource, scale: 42);
+      button.SetImage("Source", resource, size: Vector2.one * 42);
     }
     else
     {

@@ -152,7 +152,7 @@ public class VTechSelector : View<UIMTechnologyTab>
 
       group
         .Button(PadBtn.Secondary)
-        .Hint("close", Hints.HintPriority.Cancel)
+        .Hint("close", Slipways.General.Gamepads.Hints.HintPriority.Cancel)
         .Do(() => Target.Discard());
         
       group

@@ -5,6 +5,7 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
 using static Slipways.General.G;
+using Slipways.General;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

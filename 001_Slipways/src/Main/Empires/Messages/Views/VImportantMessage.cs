@@ -14,6 +14,7 @@ using Slipways.General.Audio;
 using Slipways.General.Canvases;
 using Slipways.General.Cursors;
 using static Slipways.General.G;
+using Slipways.General;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
@@ -132,7 +133,7 @@ namespace Slipways.Main.Empires.Messages.Views
 			button.SetLayer(InteractionLayer.HUD);
 			button.SetText("MainText", Target.Content.ShortText);
 			Sprite icon = Services.Get<IconResolver>().Resolve(Target.Content.Picture);
-			button.SetImage("Icon", icon, iconSize: 45);
+			button.SetImage("Icon", icon, size: Vector2.one * 45);
 
 			button.SetCursor(MouseCursor.PointyHand);
 			button.OnClick(WhenClicked);
@@ -311,7 +312,7 @@ namespace Slipways.Main.Empires.Messages.Views
 		{
 			// Dismissing is allowed only while the button is Neutral, so B does nothing mid-press
 			// or while highlighted.
-			if (button.CurrentState != BlkHVAnimButton.State.Neutral)
+			if (button.CurrentState != BlkHVAnimButton.ButtonState.Normal)
 				return false;
 			return true;
 		}

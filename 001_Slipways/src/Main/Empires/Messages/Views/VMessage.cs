@@ -61,7 +61,7 @@ namespace Slipways.Main.Empires.Messages.Views
 
 			messageText.text = Templating.ProcessString(Target.Content.ShortText, null)
 				.WithColor(UIColors.Text);
-			Services.Get<IconResolver>().SetOnImage(iconImage, Target.Content.Picture, iconSize: 45f);
+			Services.Get<IconResolver>().SetOnImage(iconImage, Target.Content.Picture, referenceSize: 45f);
 		}
 
 		public UIResult Handle(UIEvent evt)

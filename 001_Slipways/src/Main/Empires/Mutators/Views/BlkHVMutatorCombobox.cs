@@ -1,6 +1,7 @@
 using Meve.Worlds.UI.Extensions.Hovers;
 using Slipways.General.Audio;
 using static Slipways.General.G;
+using Slipways.General;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI;
 using UnityEngine;

@@ -101,7 +101,7 @@ namespace Slipways.Main.Empires.Races.NewViews
             // character's glow ends, glowRange*2 past the end.
             while (front < affected.Count + glowRange * 2)
             {
-                front += Time.deltaTime * textSpeed;
+                front += UnityEngine.Time.deltaTime * textSpeed;
                 
                 for (int i = 0; i < affected.Count; i++)
                 {

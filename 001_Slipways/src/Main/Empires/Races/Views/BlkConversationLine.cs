@@ -64,7 +64,7 @@ namespace Slipways.Main.Empires.Races.Views
       // The 50 extra steps let the last characters finish: character i starts at front = i + 20
       // and is fully opaque at i + 40.
       while (front < affected.Count + 50) {
-        front += Time.deltaTime * textSpeed;
+        front += UnityEngine.Time.deltaTime * textSpeed;
         for(int i = 0; i < affected.Count; i++)
         {
           // At 0.05 per unit, the fade takes 20 units of front; at the default 50 per second, that

@@ -59,7 +59,7 @@ namespace Slipways.Main.Empires.Races.Views
       }
 
       (float offset, float duration) = OffsetAndLength(clip, text);
-      StartTime = Time.time;
+      StartTime = UnityEngine.Time.time;
       Duration = duration;
       var cue = SoundCue.Hardwired(new SoundEffectData
       {
@@ -119,7 +119,7 @@ namespace Slipways.Main.Empires.Races.Views
         Discard(); return;
       }
 
-      var time = Time.time - StartTime;
+      var time = UnityEngine.Time.time - StartTime;
       var fadeInPortion = Mathf.InverseLerp(0, fadeIn, time);
       // Volume drops from 1 to 0 over the last fadeOut seconds before Duration. The pitch then
       // falls from 1.0 toward 0.7.

@@ -44,15 +44,15 @@ public class VScenarioEndWindow : View<UIMScenarioEndWindow>
 		yield return Block.Window(result.LTitle);
 		yield return Block.Space(7);
 		yield return Block.Text(
-			message: result.LMessage.Center(),
-			innerPadding: new Vector2(30, 0)
+			text: result.LMessage.Center(),
+			marginsXY: new Vector2(30, 0)
 		);
 
 		// Scores are read when the blocks are enumerated, so they reflect the state at mount time.
 		Scoring scoring = World.Only<Scoring>();
 
 		yield return Block.Space(10);
-		foreach (var block in Slipways.Main.Empires.Scores.ScoringViews.GenerateScoreBlocks(scoring))
+		foreach (var block in Slipways.Main.Empires.Scores.ScoringViews.GenerateScoreBlocks(scoring, true))
 		{
 			yield return block;
 		}

@@ -39,8 +39,8 @@ public class VWarningWindow : View<UIMWarningWindow>
 		yield return Block.Window(result.LTitle);
 		yield return Block.Space(7);
 		yield return Block.Text(
-			message: result.LMessage.Center(),
-			innerPadding: new Vector2(30, 0)
+			text: result.LMessage.Center(),
+			marginsXY: new Vector2(30, 0)
 		);
 
 		yield return Block.Space(10);

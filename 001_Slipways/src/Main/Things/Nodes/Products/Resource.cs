@@ -136,6 +136,10 @@ namespace Slipways.Main.Things.Nodes {
 		public string LDescription => Localization.L($"resource.{ID}.desc", null);
 		public string Icon => $"res_{ID.ToLowerInvariant()}";
 		public string SpriteText => $"<sprite name=\"{Icon}\">";
+		/// <summary>
+		/// The resource's place in the order the Resources sheets listed them.
+		/// </summary>
+		public int Ordinal => AllList.ToList().IndexOf(this);
 
 		private RuleAccess Rules {
 			get;

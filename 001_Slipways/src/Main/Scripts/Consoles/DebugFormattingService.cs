@@ -134,7 +134,7 @@ namespace Slipways.Main.Scripts.Consoles
             trace = RRethrow.Replace(trace, match => TextStyle.ConsoleErrorHeader.Wrap(match.Value));
             trace = RPyError.Replace(trace,  match => TextStyle.ConsoleErrorHeader.Wrap(match.Value));
             trace = RPyStack.Replace(trace, match => TextStyle.ConsoleErrorHeader.Wrap(match.Value));
-            trace = trace.ProcessString();
+            trace = Templating.ProcessString(trace);
             return trace;
         }
 
@@ -149,7 +149,7 @@ namespace Slipways.Main.Scripts.Consoles
             trace = RPyFileAndLine.Replace(trace,
                 match => $"!!!{TextStyle.ConsoleErrorHeader.Apply(match.Groups[1].Value)}{match.Groups[2].Value}");
             trace = trace.Split('\n').Where(line => line.StartsWith("!!!")).Select(line => line.Substring(3)).JoinToString("\n");
-            trace = trace.ProcessString();
+            trace = Templating.ProcessString(trace);
             return trace;
         }
     }

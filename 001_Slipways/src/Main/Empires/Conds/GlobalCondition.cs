@@ -213,8 +213,8 @@ public class GlobalCondition : Element<GlobalConditions>
         // Effects that match an applied one via IsSame stay untouched; only removed ones are
         // reverted and new ones applied.
         _currentlyAppliedEffects.Sync(newEffects, (e1, e2) => e1.IsSame(e2),
-            revert: e => e.Revert(this),
-            apply: e =>
+            disposeFn: e => e.Revert(this),
+            createFn: e =>
             {
                 e.Apply(this);
                 return e;

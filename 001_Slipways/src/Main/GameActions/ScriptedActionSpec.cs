@@ -11,32 +11,16 @@ using Newtonsoft.Json.Serialization;
 using Slipways.General;
 using Slipways.General.Animations;
 using Slipways.General.GameData;
-using Slipways.General.Graphs.Resolving.ResolveSteps;
-using Slipways.General.Graphs.Resolving.ResolveSteps.StepGroups;
 using Slipways.General.Localizations;
 using Slipways.General.Permissions;
-using Slipways.General.Resolving;
-using Slipways.General.Scripting.Stacking;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.Main.Commands;
 using Slipways.Main.Costs;
 using Slipways.Main.Rules;
-using Slipways.Main.Rules.Actions;
 using Slipways.Main.Rules.Attributes;
-using Slipways.Main.Rules.Grid;
-using Slipways.Main.Rules.Influence;
-using Slipways.Main.Rules.Influence.Legacy;
-using Slipways.Main.Rules.Node_domains;
-using Slipways.Main.Rules.Node_domains.Select_call;
-using Slipways.Main.Rules.Nodes;
-using Slipways.Main.Rules.Permission;
-using Slipways.Main.Rules.Printing;
-using Slipways.Main.Rules.Top_level_state;
-using Slipways.Main.Rules.World;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Nodes.Ops;
 using UnityEngine;
 using Dorsadex;
 
@@ -270,7 +254,7 @@ namespace Slipways.Main.GameActions
                 tt += TextStyle.TooltipLightComment.Apply(description);
             }
 
-            yield return Block.Text(tt, offset: new Vector2(8, 8));
+            yield return Block.Text(tt, marginsXY: new Vector2(8, 8));
         }
 
         /// <summary>

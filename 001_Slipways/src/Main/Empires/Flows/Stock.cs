@@ -8,7 +8,6 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Data;
 using Slipways.Main.Empires.Dates;
-using Slipways.Main.Empires.Flows.Planets;
 using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;
@@ -128,8 +127,8 @@ public class Stock : Element<Empire>
         UpdateAllInfluences();
         World.EventSystem.ListenTo(
             EventSelector.ThingsOfType<INode>(),
-            Models.Model.Events.AfterDiscarded, this,
-            (Models.Model node) => UpdateInfluence((IFlowSource)node));
+            Meve.Worlds.Models.Model.Events.AfterDiscarded, this,
+            (Meve.Worlds.Models.Model node) => UpdateInfluence((IFlowSource)node));
 
         // The snapshot must be taken before an explicit action so an action that lowers income
         // cannot reduce the next turn's payout.

@@ -11,7 +11,7 @@ using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.Cursors;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
@@ -61,7 +61,7 @@ namespace Slipways.Main.Empires.Messages.Views
 
 			messageText.text = Templating.ProcessString(Target.Content.ShortText, null)
 				.WithColor(UIColors.Text);
-			Services.Get<IconResolver>().SetOnImage(iconImage, Target.Content.Picture, iconSize: 45f);
+			Services.Get<IconResolver>().SetOnImage(iconImage, Target.Content.Picture, referenceSize: 45f);
 		}
 
 		public UIResult Handle(UIEvent evt)

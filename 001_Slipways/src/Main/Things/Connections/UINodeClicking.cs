@@ -13,7 +13,6 @@ using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Emulation;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
-using Slipways.General.Gamepads.Panels;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires.Indexing;

@@ -9,7 +9,6 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Canvases;
-using Slipways.General.HasBack;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.GameCameras.Blending;
 using Slipways.Main.Things.GameCameras.Control;

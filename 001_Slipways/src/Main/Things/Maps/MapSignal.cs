@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Slipways.General.GameData.Merging;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Maps.Generation;
 using Slipways.Main.Things.Potentials;

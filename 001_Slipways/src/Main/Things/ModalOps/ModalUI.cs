@@ -9,7 +9,6 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Localizations;
 using Slipways.Main.Empires.HUDs;
-using Slipways.Main.Things._Infrastructure;
 using Slipways.Main.Things.ModalOps.Views;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;

@@ -1,5 +1,4 @@
 using Meve.Worlds.Models;
-using Slipways.General.Commands;
 using Slipways.General.Gamepads.Emulation;
 
 namespace Slipways.Main.Things.Nodes

@@ -16,7 +16,6 @@ using Slipways.General.GameData;
 using Slipways.General.Lists;
 using Slipways.General.Permissions;
 using Slipways.General.Persistence;
-using Slipways.Main.Actions;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Dates;

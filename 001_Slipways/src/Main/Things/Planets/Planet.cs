@@ -7,27 +7,13 @@ using Slipways.General;
 using Slipways.General.Animations;
 using Slipways.General.Localizations;
 using Slipways.Main.Generation;
-using Slipways.Main.Generation.Expansions.Data;
-using Slipways.Main.Scores;
-using Slipways.Main.Scores.Achievements;
-using Slipways.Main.Settings;
-using Slipways.Main.Things.AutoProjects.ValueObjects;
 using Slipways.Main.Things.Connections;
-using Slipways.Main.Things.CursorActions;
-using Slipways.Main.Things.Extractions;
 using Slipways.Main.Things.Fogs;
 using Slipways.Main.Things.Industries;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Obstructions;
 using Slipways.Main.Things.Planets.Views;
-using Slipways.Main.Things.Projects;
-using Slipways.Main.Things.Projects.Data;
-using Slipways.Main.Tutorials.Data;
-using Slipways.Main.Tutorials.Documenting;
 using Slipways.Main.Tutorials.LoopFinding;
-using Slipways.Main.Tutorials.MainGuide.Data;
-using Slipways.Main.Tutorials.Triggers;
-using Slipways.Main.Tutorials.Triggers.Data;
 using UnityEngine;
 
 namespace Slipways.Main.Things.Planets

@@ -7,7 +7,6 @@ using Slipways.Main.Empires.Indexing;
 using Slipways.Main.Things.Potentials;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Triggers;
-using Slipways.Main.Things.Players;
 using Slipways.Main.Things.Maps.Views;
 using Slipways.Main.Commands.Implicit;
 using Slipways.Main.Commands;

@@ -6,7 +6,6 @@ using UnityEngine;
 using Newtonsoft.Json;
 using Slipways.General;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Players;
 using System.Collections.Generic;
 using Slipways.Main.Scripts;
 

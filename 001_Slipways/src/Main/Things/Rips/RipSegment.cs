@@ -5,7 +5,6 @@ using Meve.Randomizing;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Persistence.Attributes;
-using Slipways.General.Distribution;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Obstructions;
 using Slipways.Main.Things.Rips.N;

@@ -7,7 +7,6 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
-using Slipways.Main.Saving;
 using Slipways.Main.Scripts;
 using Slipways.Main.States;
 using Slipways.Main.Things.Industries;

@@ -14,7 +14,6 @@ using Slipways.Main.Costs;
 using Slipways.Main.Empires;
 using Slipways.Main.Rules;
 using Slipways.Main.Rules.Attributes;
-using Slipways.Main.Rules.Context;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Industries;
 using Slipways.Main.Things.Nodes;

@@ -4,9 +4,7 @@ using Meve.Frames.Extensions;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Billboards;
-using Slipways.Main.Resources;
 using Slipways.Main.Things.GameCameras;
-using Slipways.Main.Things.GameMains;
 using UnityEngine;
 using Tweener = DG.Tweening.Tweener;
 

@@ -5,9 +5,7 @@ using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.Billboards;
-using Slipways.Main.Resources;
 using Slipways.Main.Things.GameCameras;
-using Slipways.Main.Things.GameMains;
 using UnityEngine;
 using Tweener = DG.Tweening.Tweener;
 

@@ -9,7 +9,6 @@ using Slipways.Main.Things.Connections.Views;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Effects;
-using Slipways.Main.UIs;
 using UnityEngine;
 using static Slipways.General.Localizations.Localization;
 

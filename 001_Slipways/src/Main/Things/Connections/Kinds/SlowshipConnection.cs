@@ -1,7 +1,6 @@
 using System;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Consoles;
 using Slipways.Main.Indexing;
 using Slipways.Main.Things.Connections.Views;
 using Slipways.Main.Things.Constants;

@@ -3,7 +3,6 @@ using Meve.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;
-using Slipways.General.Logging;
 using Slipways.General.Maths;
 using UnityEngine;
 

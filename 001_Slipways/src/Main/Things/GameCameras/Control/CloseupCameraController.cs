@@ -11,8 +11,6 @@ using Slipways.General;
 using Slipways.General.Canvases;
 using Slipways.General.Maths;
 using Slipways.General.UserConfiguration;
-using Slipways.Main.Things.Arrangements;
-using Slipways.Main.Things.Celestials;
 using Slipways.Main.Things.GameCameras.Blending;
 using Slipways.Main.Things.GameCameras.Views;
 using Slipways.Main.Things.Nodes;

@@ -1,4 +1,3 @@
-using Slipways.Math2D;
 using Meve.Randomizing;
 using Meve.Worlds;
 using System;

@@ -4,7 +4,6 @@ using Meve.Worlds.Models;
 using Slipways.General;
 using Slipways.Main.Indexing;
 using Slipways.Main.Things.Potentials;
-using Slipways.Mod;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

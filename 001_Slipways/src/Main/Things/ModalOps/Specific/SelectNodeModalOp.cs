@@ -8,7 +8,6 @@ using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Localizations;
 using Slipways.General.Maths;
 using Slipways.Main.Commands;
-using Slipways.Main.Resources.Knowledges;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Fogs;
 using Slipways.Main.Things.Nodes;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Extensions;
 using Meve.Worlds.Persistence.Attributes;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.Main.Commands;
 using Slipways.Main.Things.Nodes;

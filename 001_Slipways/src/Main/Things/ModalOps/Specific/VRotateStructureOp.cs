@@ -7,19 +7,15 @@ using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Sources;
 using Meve.Worlds.Views;
-using Slipways.Main.Debug.Runtime;
-using Slipways.Main.Floors;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.UI.Textual;
 using Slipways.General.Cursors;
 using UnityEngine;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Emulation;
 using Slipways.General.Localizations;
 using Slipways.Main.Things.Planets;
-using Slipways.Main.UI;
 
 namespace Slipways.Main.Things.ModalOps.Specific
 {

@@ -1,12 +1,8 @@
 using System.Linq;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
-using Slipways.Main.Clusters;
-using Slipways.Main.Debug.Runtime;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Planets;
-using Slipways.Main.UI.Textual;
-using Slipways.Main.Things.SSObjects;
 using Slipways.General.Gamepads.Emulation;
 using Slipways.Main.Things.ModalOps.Views;
 using UnityEngine;

@@ -28,7 +28,6 @@ using Slipways.Main.Things.Obstructions;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
-using Slipways.General.StaticStructures;
 using Slipways.General.Animations ;
 using Slipways.General.Modding.API;
 using Slipways.General.Modding;

@@ -13,7 +13,6 @@ using Slipways.General.Canvases;
 using Slipways.General.Cursors;
 using Slipways.General.InputMethods;
 using Slipways.General.UI;
-using Slipways.Main.Things.Helpers.Behaviours;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
 

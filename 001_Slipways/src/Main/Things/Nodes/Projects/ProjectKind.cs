@@ -15,7 +15,6 @@ using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Rules.Attributes;
 using Slipways.General.GameData;
 using Slipways.Main.Scripts;
-using Slipways.Main.Things.Nodes.Tiles;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Empires;
 using Slipways.General.Strings;

@@ -6,7 +6,6 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;
-using Slipways.Core;
 using Slipways.General.Timing;
 using Slipways.Main.Empires;
 using Slipways.Main.Things.Nodes.Effects;

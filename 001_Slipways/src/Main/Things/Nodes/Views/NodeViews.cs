@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds.UI;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Emulation;
 using Slipways.General.Gamepads.Hints;

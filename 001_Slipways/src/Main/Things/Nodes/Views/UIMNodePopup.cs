@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;
-using Slipways.Core;
-using Slipways.Core.Helpers;
 using Slipways.General.Audio;
 using Slipways.General.Canvases;
 using Slipways.General.UI.BlockLists;

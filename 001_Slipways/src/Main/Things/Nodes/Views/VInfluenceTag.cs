@@ -5,7 +5,7 @@ using Meve.Worlds.Extensions;
 using Meve.Worlds.Views;
 using TMPro;
 using UnityEngine;
-using Slipways.General.G;
+using static Slipways.General.G;
 
 namespace Slipways.Main.Things.Nodes.Views
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using DG.Tweening;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
-using Slipways.General.Collections;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;

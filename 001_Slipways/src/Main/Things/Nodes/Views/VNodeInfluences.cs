@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Slipways.General.Canvases;
 using Slipways.Main.GameActions;
-using Slipways.Rendering.Materials;
 using Slipways.Rendering.Meshes;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;

@@ -1,6 +1,6 @@
 using Slipways.General.UI.Tooltips;
 using Slipways.General.Canvases;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Main.Things.Nodes.Qualities;
 using Slipways.Main.Things.Nodes.Views;
 using Meve.Utilities;

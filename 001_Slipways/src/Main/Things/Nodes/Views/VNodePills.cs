@@ -1,6 +1,6 @@
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Main.Things.Nodes.Lenses;
 using System.Collections;
 using System.Linq;

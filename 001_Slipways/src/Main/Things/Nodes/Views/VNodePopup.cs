@@ -1,5 +1,5 @@
 using Meve.Worlds.Views;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.UI.BlockLists;
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using Slipways.General.UI;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI.Views;
 using Slipways.General.GameData;
-using Slipways.General.Subsystems;
 using Slipways.General.Templates;
 using Slipways.Main.Things.Nodes.Lenses;
 using Slipways.Main.Things.Nodes.Needs;
@@ -25,7 +24,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using Slipways.General.UI.Graphics.SpriteProviders;
 
 namespace Slipways.Main.Things.Nodes.Views
 {

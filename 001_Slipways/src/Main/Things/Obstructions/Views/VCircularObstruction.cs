@@ -1,7 +1,6 @@
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.Main.Things.Obstructions;
-using Slipways.Main.Things.Vehicles;
 using Slipways.Rendering.Meshes;
 using UnityEngine;
 

@@ -32,7 +32,6 @@ using Slipways.Main.States;
 using Slipways.Main.Things.VFX;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Zooms.Planets;
-using Slipways.Rendering.Meshes.ShardedSphereGeneration;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Slipways.Main.Empires.Scenarios;
 using UnityEngine;
 
 namespace Slipways.Main.Things.Rips.N {

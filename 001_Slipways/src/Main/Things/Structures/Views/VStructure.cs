@@ -11,7 +11,6 @@ using DG.Tweening;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
-using Slipways.General.Input;
 using Slipways.General.Modding.API;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI;

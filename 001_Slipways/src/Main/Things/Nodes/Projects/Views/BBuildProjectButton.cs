@@ -8,7 +8,6 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.Costs;
-using Slipways.Main.Things.Nodes.Tiles;
 using UnityEngine;
 
 namespace Slipways.Main.Things.Nodes.Projects.Views {

@@ -7,7 +7,7 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.General.Billboards;
 using Slipways.General.Canvases;
-using Slipways.General.G;
+using static Slipways.General.G;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,7 @@ using DG.Tweening;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.Rendering.Meshes;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Meve.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
-using Slipways.Main.Game.Maps.Area.Stars;
 using Slipways.Main.Things.Connections.Views;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Obstructions;

@@ -1,8 +1,6 @@
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
-using Slipways.Main.Game.Maps.Area.Stars;
 using Slipways.Main.Things.Structures;
-using Slipways.Main.Things.Structures.Industries;
 using Slipways.Main.Things.Structures.Specific;
 using UnityEngine;
 

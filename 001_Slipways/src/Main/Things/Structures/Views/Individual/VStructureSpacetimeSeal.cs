@@ -7,7 +7,6 @@ using Slipways.General.Audio;
 using Slipways.General.Maths;
 using Slipways.Main.Things.Nodes.Products;
 using Slipways.Main.Things.Obstructions;
-using Slipways.Main.Things.Openables;
 using Slipways.Main.Things.Structures;
 using System.Collections.Generic;
 using UnityEngine;

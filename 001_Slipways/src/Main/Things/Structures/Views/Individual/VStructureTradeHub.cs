@@ -8,20 +8,13 @@ using Meve.Worlds.Views.Extensions.Shardings;
 using Meve.Randomizing;
 using Meve.Async;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Infrastructure;
 using Slipways.Main.Things.Explosions;
-using Slipways.Closeups.Solar;
 using Slipways.General.UI;
 using Slipways.Rendering.Holograms;
-using Slipways.Main.Things.UI;
 using Slipways.Main.Things.Nodes.Views.Chromes;
-using Slipways.Main.Things.Structures.Behaviors.Player;
 using Slipways.General.Audio;
 using Slipways.Closeups.Scenes.PlanetCloseup.Models;
-using Slipways.Main.Things.Nodes.World.Planets.Behaviors.Defense;
 using Slipways.Main.Things.Structures.Views;
-using Slipways.Closeups.Scenes.PlanetCloseup.Views;
-using Slipways.General.Guiding;
 using TMPro;
 
 namespace Slipways.Main.Things.Structures.Views.Individual {

@@ -8,37 +8,21 @@ using Meve.Worlds.Views.Extensions.Shardings;
 using Meve.Randomizing;
 using Meve.Async;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Infrastructure;
 using Slipways.Main.Things.Explosions;
-using Slipways.Closeups.Solar;
 using Slipways.General.UI;
 using Slipways.Rendering.Holograms;
-using Slipways.Main.Things.UI;
 using Slipways.Main.Things.Nodes.Views.Chromes;
-using Slipways.Main.Things.Structures.Behaviors.Player;
 using Slipways.General.Audio;
 using Slipways.Closeups.Scenes.PlanetCloseup.Models;
-using Slipways.Main.Things.Nodes.World.Planets.Behaviors.Defense;
 using Slipways.Main.Things.Structures.Views;
-using Slipways.Closeups.Scenes.PlanetCloseup.Views;
-using Slipways.General.Guiding;
 using TMPro;
 using DG.Tweening;
 using Slipways.Main.Things.Structures;
-using Slipways.Main.Things.Nodes.Playing;
-using Slipways.Main.Things.PlanetManagement.VaultAccess;
-using Slipways.Main.Things.PlanetManagement.VSpaceGateways;
-using Slipways.Main.Things.Structures.Behaviors.Views;
-using Slipways.Main.Things.Structures.TimedEffects.Views;
-using Slipways.Main.Things.Structures.TimedEffects.Behaviors;
 using Slipways.Main.Things.Obstructions;
 using Slipways.Main.Things.Obstructions.Views;
-using Slipways.Main.Things.Asteroids.Models;
-using Slipways.Main.Things.Asteroids.Behaviors;
 using Slipways.Main.Things.Holes;
 using Slipways.Rendering.Meshes;
 using Slipways.General.Animations;
-using Slipways.Main.Things.Structures.SingularAppearance.Models;
 
 namespace Slipways.Main.Things.Structures.Views.Individual {
   /// <summary>

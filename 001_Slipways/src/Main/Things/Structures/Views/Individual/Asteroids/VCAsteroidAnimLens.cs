@@ -9,25 +9,18 @@ using Meve.Worlds.Views.Extensions.Shardings;
 using Meve.Randomizing;
 using Meve.Async;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Infrastructure;
 using Slipways.Main.Things.Explosions;
-using Slipways.Closeups.Solar;
 using Slipways.General.UI;
 using Slipways.Rendering.Holograms;
-using Slipways.Main.Things.UI;
 using Slipways.Main.Things.Nodes.Views.Chromes;
-using Slipways.Main.Things.Structures.Behaviors.Player;
 using Slipways.General.Audio;
 using Slipways.Closeups.Scenes.PlanetCloseup.Models;
-using Slipways.Main.Things.Nodes.World.Planets.Behaviors.Defense;
 using Slipways.Main.Things.Structures.Views;
-using Slipways.Closeups.Scenes.PlanetCloseup.Views;
-using Slipways.General.Guiding;
 using TMPro;
 using Slipways.General.Billboards;
 using DG.Tweening;
 using Slipways.General.Animations;
-using Slipways.General.G;
+using static Slipways.General.G;
 
 namespace Slipways.Main.Things.Structures.Views.Individual.Asteroids {
   /// <summary>

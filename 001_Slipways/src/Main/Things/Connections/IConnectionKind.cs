@@ -47,7 +47,7 @@ namespace Slipways.Main.Things.Connections
         /// Returns the cost of a connection, and whether or not capital should be considered
         /// income for this project.
         /// </summary>
-        (CompoundCost, bool) PotentialCost(PlannedConnection planned);
+        (CompoundCost cost, bool discount) PotentialCost(PlannedConnection planned);
 
         /// <summary>
         /// Returns a predicate that decides which obstructions block the planned connection.

@@ -12,7 +12,7 @@ using Meve.Worlds.Models;
 using Slipways.General.Localizations;
 using Slipways.Main.Things.Obstructions;
 using UnityEngine;
-using List = IronPython.Runtime.List;
+using List = IronPython.Runtime.PythonList;
 using Random = UnityEngine.Random;
 
 namespace Slipways.Main.Things.Holes;

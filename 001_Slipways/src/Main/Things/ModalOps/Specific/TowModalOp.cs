@@ -19,7 +19,7 @@ using Meve.Worlds.Models;
 
 namespace Slipways.Main.Things.ModalOps.Specific {
   [Transient]
-  [SpawnsView(typeof(Views.VTowModalOp), true)]
+  [SpawnsView(typeof(VTowModalOp), true)]
   public class TowModalOp : ModalOperation {
     public Settings CurrentSettings { get; }
 

@@ -2,6 +2,7 @@ using Meve.Worlds.Models;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
+using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Rendering.Meshes;
 using UnityEngine;

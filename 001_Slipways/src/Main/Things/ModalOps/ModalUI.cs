@@ -4,7 +4,6 @@ using Meve.Collections;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Elements;
-using Meve.Worlds.Elements.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Localizations;

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Meve.Worlds.Models;
-using Meve.Worlds.Elements.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General;
 using Slipways.General.Timing;

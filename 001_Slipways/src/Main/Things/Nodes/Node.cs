@@ -4,7 +4,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using Meve.Extensions;
 using Meve.Randomizing;
-using Meve.Reflection;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.Points;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Things.Nodes;

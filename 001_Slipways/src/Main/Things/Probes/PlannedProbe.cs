@@ -16,7 +16,6 @@ using Meve.Worlds.Attributes;
 using Slipways.General.Timing;
 using Slipways.Main.Things.Probes.Views;
 using System;
-using Meve.Worlds.Worlds.EventArgs;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Elements;
 using Slipways.Main.Things.Potentials;

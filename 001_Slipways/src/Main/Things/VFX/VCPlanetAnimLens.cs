@@ -1,6 +1,4 @@
 using DG.Tweening;
-using Meve.Frames;
-using Meve.Frames.Extensions;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;

@@ -9,7 +9,6 @@ using Slipways.General.UI.Tooltips;
 using UnityEngine;
 using Slipways.General.Permissions;
 using Slipways.Main.Things.Obstructions;
-using Meve.FluidUI.Boxing;
 
 using static Slipways.General.Localizations.Localization;
 

@@ -1,5 +1,4 @@
 using System;
-using Meve.FluidUI.Boxing;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Relations;

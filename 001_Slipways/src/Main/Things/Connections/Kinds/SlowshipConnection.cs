@@ -9,7 +9,6 @@ using UnityEngine;
 using Slipways.General.Permissions;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Obstructions;
-using Meve.FluidUI.Boxing;
 using Slipways.Main.Costs;
 
 using static Slipways.General.Localizations.Localization;

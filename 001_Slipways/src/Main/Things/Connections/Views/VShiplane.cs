@@ -1,6 +1,4 @@
 using Meve.Worlds.Models;
-using Meve.Worlds.Relations.Triggers;
-using Meve.Worlds.Relations.TypeAndSource;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.Main.Things.Connections.Kinds;

@@ -1,8 +1,6 @@
 using DG.Tweening;
 using Meve.Utilities;
 using Meve.Worlds.Models;
-using Meve.Worlds.Relations.Triggers;
-using Meve.Worlds.Relations.TypeAndSource;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;

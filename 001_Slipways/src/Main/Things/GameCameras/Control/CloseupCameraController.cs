@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.Attributes;
 using Meve.BuiltinServices;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;

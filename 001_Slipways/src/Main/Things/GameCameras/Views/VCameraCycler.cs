@@ -1,4 +1,3 @@
-using Meve.Attributes;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Timing;

@@ -1,8 +1,6 @@
-using Meve.Attributes;
 using Meve.BuiltinServices;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Scripts;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
 using Slipways.General.Timing;

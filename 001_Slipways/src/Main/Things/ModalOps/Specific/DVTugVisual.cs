@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.FrameManagement;
 using Meve.Randomizing;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;

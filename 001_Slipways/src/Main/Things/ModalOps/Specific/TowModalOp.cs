@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Meve.FrameManagement;
-using Meve.Services;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General;

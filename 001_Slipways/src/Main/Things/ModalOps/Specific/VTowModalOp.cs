@@ -6,7 +6,6 @@ using Meve.Async;
 using Meve.BuiltinServices;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Relations;
-using Meve.Worlds.Relations.Related;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions.Hovers;

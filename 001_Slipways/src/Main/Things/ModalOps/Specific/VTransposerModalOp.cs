@@ -3,7 +3,6 @@ using DG.Tweening;
 using Meve.Async;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Relations;
-using Meve.Worlds.Relations.Related;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Gamepads;

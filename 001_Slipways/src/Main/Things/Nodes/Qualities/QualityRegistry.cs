@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Meve.Collections;
 using Meve.Worlds.Events;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Relations;

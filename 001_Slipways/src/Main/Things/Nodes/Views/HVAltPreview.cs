@@ -4,7 +4,6 @@ using Meve.BuiltinServices;
 using Meve.Extensions;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.States;
 using Meve.Worlds.Views;
 using Slipways.General;
 using Slipways.Main.Commands;

@@ -4,7 +4,6 @@ using Meve.Async;
 using Meve.Extensions;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;

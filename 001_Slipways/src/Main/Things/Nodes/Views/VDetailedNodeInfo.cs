@@ -10,7 +10,6 @@ using Slipways.General.UserConfiguration;
 using Meve.Async;
 using Meve.Utilities;
 using Meve.Worlds;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Slipways.General.Canvases;
 using Meve.Utilities;
 using Meve.Worlds;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Views;
 using TMPro;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Meve.Enums;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.UI;
-using Meve.Worlds.Utilities;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
 using Slipways.General.UI.BlockLists;

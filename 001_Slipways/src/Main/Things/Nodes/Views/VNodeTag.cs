@@ -5,7 +5,6 @@ using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Extensions.Hovers;
-using Meve.Worlds.Utilities;
 using Meve.Worlds.Views;
 using Slipways.General.Audio;
 using Slipways.General.Canvases;

@@ -1,8 +1,4 @@
-using Meve.Physics;
 using Meve.Randomizing;
-using Meve.Renderers;
-using Meve.Services;
-using Meve.Theaters;
 using Meve.Worlds.Views;
 using Slipways.General;
 using Slipways.General.Animations;

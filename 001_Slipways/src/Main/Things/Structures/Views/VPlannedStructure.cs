@@ -1,5 +1,4 @@
 using Meve.BuiltinServices;
-using Meve.Unity;
 using Meve.Utilities;
 using Meve.Worlds.Models;
 using Meve.Worlds.UI;

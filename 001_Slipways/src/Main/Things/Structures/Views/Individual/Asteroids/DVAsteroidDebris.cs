@@ -6,7 +6,6 @@ using Meve.Worlds;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;
-using Meve.Worlds.Views.Extensions.Shardings;
 using Meve.Randomizing;
 using Meve.Async;
 using Slipways.Main.Things.Nodes;

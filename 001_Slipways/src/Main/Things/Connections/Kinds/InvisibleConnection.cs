@@ -1,7 +1,6 @@
 using System;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Consoles;
 using Slipways.Main.Costs;
 using Slipways.Main.Indexing;
 using Slipways.Main.Things.Connections.Views;
@@ -10,7 +9,6 @@ using Slipways.General.UI.Tooltips;
 using UnityEngine;
 using Slipways.General.Permissions;
 using Slipways.Main.Things.Obstructions;
-using Meve.FluidUI.Boxing;
 
 using static Slipways.General.Localizations.Localization;
 

@@ -1,9 +1,7 @@
 using DG.Tweening;
-using Meve.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Views;
-using Slipways.General.Logging;
 using Slipways.General.Maths;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meve.Attributes;
 using Meve.BuiltinServices;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
@@ -11,8 +10,6 @@ using Slipways.General;
 using Slipways.General.Canvases;
 using Slipways.General.Maths;
 using Slipways.General.UserConfiguration;
-using Slipways.Main.Things.Arrangements;
-using Slipways.Main.Things.Celestials;
 using Slipways.Main.Things.GameCameras.Blending;
 using Slipways.Main.Things.GameCameras.Views;
 using Slipways.Main.Things.Nodes;

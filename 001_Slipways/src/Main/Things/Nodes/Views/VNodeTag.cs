@@ -5,7 +5,6 @@ using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Extensions.Hovers;
-using Meve.Worlds.Utilities;
 using Meve.Worlds.Views;
 using Slipways.General.Audio;
 using Slipways.General.Canvases;
@@ -13,7 +12,6 @@ using Slipways.General.UI;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI.Views;
 using Slipways.General.GameData;
-using Slipways.General.Subsystems;
 using Slipways.General.Templates;
 using Slipways.Main.Things.Nodes.Lenses;
 using Slipways.Main.Things.Nodes.Needs;
@@ -25,7 +23,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using Slipways.General.UI.Graphics.SpriteProviders;
 
 namespace Slipways.Main.Things.Nodes.Views
 {

@@ -42,7 +42,6 @@ using Slipways.Loading;
 using Slipways.Loading.Views;
 using Slipways.Main.Achievements;
 using Slipways.Main.Batches;
-using Slipways.Main.Batches.Execution;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Easter;
@@ -51,23 +50,15 @@ using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Messages;
 using Slipways.Main.Empires.Messages.Views;
 using Slipways.Main.Empires.Mutators;
-using Slipways.Main.Empires.Status;
 using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Empires.Views;
 using Slipways.Main.Gamelogs;
 using Slipways.Main.Generation;
-using Slipways.Main.Generation.Decisions;
-using Slipways.Main.Generation.SimGraphs;
 using Slipways.Main.Persistence;
-using Slipways.Main.Prejudice;
 using Slipways.Main.RunResults.Odo;
 using Slipways.Main.Scripts;
 using Slipways.Main.Scripts.Consoles;
-using Slipways.Main.Scripts.Functions;
 using Slipways.Main.Shelves;
-using Slipways.Main.Shipping;
-using Slipways.Main.Shipping.Envelopes;
-using Slipways.Main.Shipping.Naming;
 using Slipways.Main.SpecOps;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
@@ -83,15 +74,12 @@ using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Lenses;
 using Slipways.Main.Things.Nodes.Projects;
 using Slipways.Main.Things.Nodes.Qualities;
-using Slipways.Main.Things.Nodes.Tasks;
-using Slipways.Main.Things.Nodes.Tasks.MassCustom;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Obstructions;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Regions;
 using Slipways.Main.Things.Stardusts;
 using Slipways.Main.Things.Structures;
-using Slipways.Main.Toplevel.Views;
 using Slipways.Main.Tutorials;
 using Slipways.Main.Tutorials.LoopFinding;
 using Slipways.Main.Unlocks;
@@ -222,8 +210,8 @@ namespace Slipways.Main
 
             // On a new game, progress watching is off for these; restored saves that lack them get
             // watching versions in AddModelsThatWereMissingFromTheSavefile.
-            World.Add(new AchievementList(watchProgress: false));
-            World.Add(new GameLog(watchProgress: false));
+            World.Add(new AchievementList(oldSaveMode: false));
+            World.Add(new GameLog(mockMode: false));
             World.Add(new Odometer());
 
             AddTransientModels();
@@ -319,7 +307,7 @@ namespace Slipways.Main
         {
             if (World.Any<AchievementList>() == null)
             {
-                World.Add(new AchievementList(watchProgress: true));
+                World.Add(new AchievementList(oldSaveMode: true));
             }
             
             if (World.Any<Odometer>() == null)
@@ -329,7 +317,7 @@ namespace Slipways.Main
             
             if (World.Any<GameLog>() == null)
             {
-                World.Add(new GameLog(watchProgress: true));
+                World.Add(new GameLog(mockMode: true));
             }
         }
         
@@ -573,7 +561,7 @@ namespace Slipways.Main
         {
             // Autosave runs at the end of the frame, only in automatic mode, and only when the
             // game state has changed.
-            if (Configuration.AutosaveMode == GameConfig.SaveMode.Automatic)
+            if (Configuration.AutosaveMode == AutosaveMode.FullAuto)
             {
                 World.Only<AutoSaver>().SaveIfGameStateChanged();
             }

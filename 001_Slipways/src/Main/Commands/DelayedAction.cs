@@ -41,6 +41,6 @@ namespace Slipways.Main.Commands
         /// While pending, the GUI state blocks saving and all actions, so the transient callback
         /// cannot be lost to a save or raced by player input.
         /// </summary>
-        public GameStateOverrides DesiredGameState() => GameStateOverrides.Make(GameState.GuiMode).BlockSaving().DisableAllActions();
+        public GameStateOverrides DesiredGameState() => GameStateOverrides.Make(GameStatePriority.GuiMode).BlockSaving().DisableAllActions();
     }
 }

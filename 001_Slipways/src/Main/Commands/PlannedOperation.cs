@@ -45,7 +45,7 @@ namespace Slipways.Main.Commands
         /// </summary>
         public static GameStateOverrides OperationGameState()
         {
-            return GameStateOverrides.Make(GameState.WorldMode).Disable(InteractionLayer.Hotkeys).PreventAll().BlockSaving();
+            return GameStateOverrides.Make(GameStatePriority.WorldMode).Disable(InteractionLayer.Hotkeys).PreventAll().BlockSaving();
         }
     }
 }

@@ -31,9 +31,7 @@ using Meve.Worlds.Views;
 using Slipways.Main.Things.GameCameras;
 using Slipways.General.Canvases;
 using Slipways.General.Features;
-using Slipways.Main.Empires.Managers;
 using UnityEngine.UI;
-using Slipways.General.Meta;
 using Meve.Worlds.Messages.History;
 using Meve.Worlds.Core;
 using Meve.Worlds.Events;
@@ -48,7 +46,7 @@ namespace Slipways.Main.Endgame {
 	public class GameEndFuse : Model, IStateSource, IRealtimeDependent {
 
 		public GameStateOverrides DesiredGameState() {
-			return GameStateOverrides.Make(GameOverlayLevel.GameEndWait)
+			return GameStateOverrides.Make(GameStatePriority.GameEndWait)
 				.BlockSaving()
 				.DisableAllActions();
 		}
@@ -289,7 +287,7 @@ namespace Slipways.Main.Endgame {
 
 
 		public GameStateOverrides DesiredGameState() {
-			var casting = GameStateOverrides.Make(GameOverlayLevel.GameEnd)
+			var casting = GameStateOverrides.Make(GameStatePriority.GameEnd)
 				.BlockSaving()
 				.Disable(InteractionLayer.Hotkeys)
 				.Disable(InteractionLayer.HUD)

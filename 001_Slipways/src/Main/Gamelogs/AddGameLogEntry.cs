@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Worlds;
 using Slipways.Main.Commands;
-using Slipways.Main.Schedules;
 using Slipways.Main.Things.Nodes;
 
 namespace Slipways.Main.Gamelogs

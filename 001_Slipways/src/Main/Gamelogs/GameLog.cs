@@ -59,7 +59,7 @@ public class GameLog : Meve.Worlds.Models.Model
 		if (date != null)
 			dict["date"] = date.ToString();
 
-		var cmd = new AddGameLogEntry(World, eventType, dict);
+		var cmd = new Commands.Implicit.AddGameLogEntry(World, eventType, dict);
 		// The entry is added through a command after the current batch, not straight into the
 		// list.
 		World.Only<CommandIssuer>().IssueAfterCurrentBatch(cmd);

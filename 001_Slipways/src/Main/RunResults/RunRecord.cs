@@ -10,7 +10,6 @@ using Meve.Files;
 using Meve.Worlds;
 using Newtonsoft.Json;
 using Slipways.General.GameData;
-using Slipways.General.Games.Comms;
 using Slipways.General.Localizations;
 using Slipways.General.Modding.Mods;
 using Slipways.General.Platforms;

@@ -8,7 +8,6 @@ using Slipways.Main.Empires;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Scores;
 using Slipways.Main.Scripts;
-using Slipways.Toplevel.Campaigns;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Extensions.Hovers;
 using Slipways.General.UI;

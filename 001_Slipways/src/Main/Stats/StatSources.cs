@@ -18,8 +18,6 @@ using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Routes;
 using Slipways.Main.Things.Structures;
 using Slipways.Toplevel.Governing;
-using Slipways.Toplevel.Preps.Configs;
-using Slipways.Toplevel.Preps.Logos;
 using Slipways.Toplevel.Preps.Views.Briefings;
 
 namespace Slipways.Main.Stats;

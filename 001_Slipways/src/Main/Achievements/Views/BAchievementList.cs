@@ -1,5 +1,4 @@
 using Slipways.General.UI.BlockLists;
-using Slipways.Main.Visuals;
 using UnityEngine;
 
 namespace Slipways.Main.Achievements.Views

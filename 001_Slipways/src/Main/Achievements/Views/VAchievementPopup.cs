@@ -10,7 +10,7 @@ using Meve.Worlds.Events;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Timing;
 using Slipways.General.UI;
 using Slipways.General.Audio;

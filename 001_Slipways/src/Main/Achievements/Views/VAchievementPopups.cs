@@ -6,7 +6,7 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Timing;
 using Slipways.General.UI;
 using UnityEngine;

@@ -14,7 +14,6 @@ using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Nodes;
 using UnityEngine;
-using Logger = Slipways.General.Logger;
 
 namespace Slipways.Main.Commands.Explicit
 {

@@ -5,7 +5,6 @@ using Meve.Worlds;
 using Slipways.General;
 using Slipways.General.Localizations;
 using Slipways.Main.Things.Nodes;
-using Logger = Slipways.General.Logger;
 
 namespace Slipways.Main.Commands.Explicit
 {

@@ -4,7 +4,6 @@ using Meve.Worlds;
 using Meve.Worlds.Models;
 using Slipways.General.Localizations;
 using Slipways.Main.Costs;
-using Slipways.Main.Empires.Parameters;
 using Slipways.Main.Technologies;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Meve.Worlds;
 using Slipways.General.Localizations;
 using Slipways.Main.Empires.Dates;
-using Slipways.Main.Empires.Parameters;
 using Slipways.Main.Events;
 using Slipways.Main.Things.Nodes;
 using UnityEngine;

@@ -4,11 +4,8 @@ using Meve.Worlds;
 using Slipways.General.Localizations;
 using Slipways.Main.Commands.Implicit;
 using Slipways.Main.Empires;
-using Slipways.Main.Empires.Parameters;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Ports;
 using Slipways.Main.Things.Routes;
-using Slipways.Main.Things.Stores;
 using UnityEngine;
 
 namespace Slipways.Main.Commands.Explicit

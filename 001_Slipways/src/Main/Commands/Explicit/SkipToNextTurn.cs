@@ -4,7 +4,6 @@ using Slipways.General.Localizations;
 using Slipways.Main.Costs;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Dates;
-using Slipways.Main.Empires.Parameters;
 using Slipways.Main.Things.Nodes;
 using Time = Slipways.Main.Empires.Time;
 

@@ -8,7 +8,6 @@ using Meve.Worlds.Models;
 using Slipways.General.Localizations;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Dates;
-using Slipways.Main.Empires.Parameters;
 using Slipways.Main.Empires.WinLose;
 using Slipways.Main.Things.Nodes;
 using UnityEngine;

@@ -10,8 +10,6 @@ using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Empires;
 using Slipways.Main.Rules;
 using Slipways.Main.Things.Nodes.Qualities;
-using Slipways.Main.Previews;
-using Slipways.Main.Things.Dangers;
 
 namespace Slipways.Main.Commands.Implicit
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Slipways.Main.Costs;
 using Slipways.Main.Things.Maps;
-using Slipways.Main.Things.Maps.Backdrops;
 using Slipways.Main.Things.ModalOps;
 using Slipways.Main.Things.Nodes;
 

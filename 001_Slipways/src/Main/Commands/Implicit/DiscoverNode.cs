@@ -4,7 +4,6 @@ using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Things.Maps;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Potentials;
-using Slipways.General.Exchange;
 using Slipways.Main.Technologies;
 
 namespace Slipways.Main.Commands.Implicit

@@ -7,8 +7,6 @@ using Meve.Worlds.Models;
 using NaughtyAttributes;
 using Newtonsoft.Json;
 using Slipways.General;
-using Slipways.General.Converters;
-using Slipways.Main.Scripting.Specs;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Situations;
 using UnityEngine;

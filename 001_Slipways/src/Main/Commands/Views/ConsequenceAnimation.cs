@@ -37,6 +37,6 @@ namespace Slipways.Main.Commands.Views
             }
         }
         
-        public GameStateOverrides DesiredGameState() => GameStateOverrides.Make(GameState.AnimationMode).BlockSaving().DisableAllActions();
+        public GameStateOverrides DesiredGameState() => GameStateOverrides.Make(GameStatePriority.AnimationMode).BlockSaving().DisableAllActions();
     }
 }

@@ -3,7 +3,6 @@ using Meve.Worlds;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Audio;
-using Slipways.General.Extensions;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -13,7 +13,7 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Meve.Enums;
 using Meve.Worlds;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Strings;
 using Slipways.Toplevel.Governing;
 using static Slipways.General.Localizations.Localization;

@@ -11,7 +11,6 @@ using Slipways.Main.Things.Industries;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
-using Slipways.Main.Things.Support;
 
 
 namespace Slipways.Main.Tutorials.LoopFinding

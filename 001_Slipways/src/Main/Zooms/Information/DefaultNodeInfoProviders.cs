@@ -8,8 +8,6 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.Empires.Flows;
-using Slipways.Main.Things.Buildings;
-using Slipways.Main.Things.Buildings.Views;
 using Slipways.Main.Things.Industries;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Effects;

@@ -58,7 +58,7 @@ namespace Slipways.Main.Zooms.Structures
         /// </summary>
         public GameStateOverrides DesiredGameState()
         {
-            return GameStateOverrides.Make(GameStates.ZoomedWithToplevelView)
+            return GameStateOverrides.Make(GameStatePriority.ZoomedWithToplevelView)
                 .BlockSaving()
                 .Disable(InteractionLayer.MapObjects)
                 .Disable(InteractionLayer.HUD)

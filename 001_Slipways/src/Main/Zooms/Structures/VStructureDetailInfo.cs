@@ -1,7 +1,6 @@
 using Slipways.Main.Things.Nodes.Lenses;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Structures;
-using Slipways.UI.InGame.Things.Nodes.Lenses;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.UI;
 using Slipways.General.Canvases;

@@ -1,12 +1,9 @@
 using Meve.Structures;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General;
-using Slipways.General.Ascii;
 using Slipways.General.GameData;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.Empires.Races.Perks;
-using Slipways.Main.Missions;
-using Slipways.Toplevel.Hosting;
 using System;
 using System.Collections.Generic;
 using System.IO;

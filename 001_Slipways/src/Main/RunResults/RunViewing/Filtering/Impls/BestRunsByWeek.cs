@@ -1,4 +1,3 @@
-using Slipways.Main.DailyChallenges.RevealChallenges;
 using System.Collections.Generic;
 using System.Linq;
 

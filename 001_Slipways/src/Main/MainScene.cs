@@ -273,7 +273,7 @@ namespace Slipways.Main
         {
             foreach (var spec in AllMutators())
             {
-                World.Add(new MutatorActivation(spec, isViewLevel: false));
+                World.Add(new MutatorActivation(spec, earlyEffectsOnly: false));
             }
         }
 

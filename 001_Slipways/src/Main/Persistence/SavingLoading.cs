@@ -348,7 +348,7 @@ namespace Slipways.Main.Persistence
         public void PruneForFinalSave()
         {
             World.Only<Empire>().CustomData.Set("final-save", true);
-            World.Only<Map>().ClearSignalsOnly();
+            World.Only<Things.Maps.Map>().ClearSignalsOnly();
         }
 
         public async Task<string> SaveData(bool forceAllowed = false)

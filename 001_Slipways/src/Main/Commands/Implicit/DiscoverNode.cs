@@ -17,7 +17,7 @@ namespace Slipways.Main.Commands.Implicit
 		private MapSignal _signal;
 		private INode _node;
 
-        public DiscoverNode(World world, Potential potential, ICommand parentCommand) : base(world)
+        public DiscoverNode(World world, Potential potential, ICommand parentCommand = null) : base(world)
 		{
 			_potential = potential;
 			ParentCommand = parentCommand;

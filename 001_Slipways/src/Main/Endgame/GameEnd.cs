@@ -1,4 +1,3 @@
-using Meve.Worlds.Actions;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
@@ -32,12 +31,8 @@ using Slipways.Main.Things.GameCameras;
 using Slipways.General.Canvases;
 using Slipways.General.Features;
 using UnityEngine.UI;
-using Meve.Worlds.Messages.History;
-using Meve.Worlds.Core;
 using Meve.Worlds.Events;
 using Meve.Worlds.Persistence;
-using Meve.Worlds.Events.Recruiting;
-using Meve.Worlds.Expressions;
 using Slipways.General.Maths;
 using Slipways.General.GameData;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using HVGUI.Utility;
 using JetBrains.Annotations;
 using Meve.Async;
 using Meve.Worlds;

@@ -3,7 +3,6 @@ using Microsoft.Scripting.Runtime;
 using Slipways.General.Localizations;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Meve.Worlds.Scripting;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Scores;
 using Slipways.Main.Scripts;

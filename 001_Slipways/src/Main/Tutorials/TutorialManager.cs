@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Meve.Files;
-using Meve.Models.Helpers;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence;
 using Meve.Worlds.Persistence.Attributes;

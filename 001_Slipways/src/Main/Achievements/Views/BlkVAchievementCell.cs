@@ -124,7 +124,7 @@ namespace Slipways.Main.Achievements.Views
             return UIResult.Ignored;
         }
 
-        public Tooltip? GenerateTooltip()
+        public Tooltip GenerateTooltip()
         {
             var isScenario = World.Only<IGameGovernor>().GameContext == GameContext.PlayingScenario;
             var result = _result;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Meve.Utility;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Achievements;

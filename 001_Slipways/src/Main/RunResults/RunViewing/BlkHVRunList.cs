@@ -5,7 +5,6 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Views;
 using Slipways.General.Timing;
-using HVGUI.Utility;
 using JetBrains.Annotations;
 using Slipways.General.UI.BlockLists;
 using UnityEngine;

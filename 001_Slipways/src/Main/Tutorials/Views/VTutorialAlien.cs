@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Rendering;
 using Meve.Worlds.Views;
 using Slipways.General.GameData;
 using Slipways.Main.Empires.Races;

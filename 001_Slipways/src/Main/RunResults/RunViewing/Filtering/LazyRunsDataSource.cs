@@ -1,5 +1,4 @@
 using Meve.Extensions;
-using Meve.Structures;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General;
 using Slipways.General.GameData;

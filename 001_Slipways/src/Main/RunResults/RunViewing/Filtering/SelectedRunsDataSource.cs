@@ -1,4 +1,3 @@
-using Meve.Structures;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General;
 using Slipways.General.GameData;

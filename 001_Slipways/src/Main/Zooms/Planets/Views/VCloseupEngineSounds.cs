@@ -1,6 +1,5 @@
 using Meve.BuiltinServices;
 using Meve.Worlds.Attributes;
-using Meve.Worlds.Autocast;
 using Meve.Worlds.Views;
 using Slipways.Closeups.Scenes.PlanetCloseup.Models;
 using Slipways.General.Audio;

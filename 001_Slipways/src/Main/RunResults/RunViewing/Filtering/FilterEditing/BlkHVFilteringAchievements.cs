@@ -1,3 +1,4 @@
+using Meve.Worlds.Views;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.Comboboxes;
 using Slipways.General.UI.Tooltips;

@@ -1,4 +1,3 @@
-using Meve.Worlds.Actions;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
@@ -31,15 +30,9 @@ using Meve.Worlds.Views;
 using Slipways.Main.Things.GameCameras;
 using Slipways.General.Canvases;
 using Slipways.General.Features;
-using Slipways.Main.Empires.Managers;
 using UnityEngine.UI;
-using Slipways.General.Meta;
-using Meve.Worlds.Messages.History;
-using Meve.Worlds.Core;
 using Meve.Worlds.Events;
 using Meve.Worlds.Persistence;
-using Meve.Worlds.Events.Recruiting;
-using Meve.Worlds.Expressions;
 using Slipways.General.Maths;
 using Slipways.General.GameData;
 
@@ -48,7 +41,7 @@ namespace Slipways.Main.Endgame {
 	public class GameEndFuse : Model, IStateSource, IRealtimeDependent {
 
 		public GameStateOverrides DesiredGameState() {
-			return GameStateOverrides.Make(GameOverlayLevel.GameEndWait)
+			return GameStateOverrides.Make(GameStatePriority.GameEndWait)
 				.BlockSaving()
 				.DisableAllActions();
 		}
@@ -289,7 +282,7 @@ namespace Slipways.Main.Endgame {
 
 
 		public GameStateOverrides DesiredGameState() {
-			var casting = GameStateOverrides.Make(GameOverlayLevel.GameEnd)
+			var casting = GameStateOverrides.Make(GameStatePriority.GameEnd)
 				.BlockSaving()
 				.Disable(InteractionLayer.Hotkeys)
 				.Disable(InteractionLayer.HUD)

@@ -1,0 +1,5 @@
+using Xunit;
+
+// The engine stand-in's frame loop, keyboard and scene are one per process, as the engine's are:
+// tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]

@@ -119,7 +119,7 @@ namespace Slipways.General.UserConfiguration.Blocks
         private bool Dismiss(HVModalBlocker.EventTypes blockedEvents = HVModalBlocker.EventTypes.None)
         {
             Target.Commit();
-            Discard(animated: true);
+            Discard();
             return true;
         }
 
@@ -141,7 +141,7 @@ namespace Slipways.General.UserConfiguration.Blocks
                 if (_dialog != null)
                 {
                     padGroup.ScanItemsFrom(_dialog.BlockList.FindBlock<BlkButtonPanel>("bottomPanel").contents, "buttons");
-                    padGroup.AddItems(_dialog.BlockList.FindBlock<BlkHVMutexTabs>("tabSwitcher").TabButtons, groupName: "tabSwitcher");
+                    padGroup.AddItems(_dialog.BlockList.FindBlock<BlkHVMutexTabs>("tabSwitcher").TabButtons, reference: "tabSwitcher");
                 }
 
                 padGroup.Button(1).Hint("close", HintPriority.Cancel)

@@ -5,25 +5,14 @@ using Meve.Utilities;
 using Meve.Worlds;
 using Slipways.General.GameData;
 using Slipways.Main.Commands.Implicit;
-using Slipways.Main.Commands.Implicit.Deployment;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Conds;
-using Slipways.Main.Empires.Traits;
 using Slipways.Main.Things;
-using Slipways.Main.Things.Attach;
-using Slipways.Main.Things.Comps;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Orders;
-using Slipways.Main.Things.Packs;
 using UnityEngine;
-using Meve.Text;
 using Slipways.Main.Empires.Messages;
-using Slipways.Main.Map.Addresses;
-using Slipways.Main.Map.Places;
-using Slipways.Main.Things.Addresses;
 using Slipways.Main.Technologies;
-using Slipways.General.G;
-using Slipways.Main.Templates;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using System;
 
@@ -53,7 +42,7 @@ public class TurnEndInfo
 			.Only<GlobalConditions>()
 			.Supporting("turn_end_message")
 			.Select(gc => gc.GetMethod<Func<string>>("turn_end_message"))
-			.Select(m => m.RunGuarded(null))
+			.Select(m => Scripting.RunGuarded(m, null))
 			.NotNull();
 		foreach (string msg in msgs)
 		{

@@ -5,7 +5,6 @@ using Meve.Randomizing;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Persistence.Attributes;
-using Slipways.General.Distribution;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Obstructions;
 using Slipways.Main.Things.Rips.N;
@@ -18,7 +17,7 @@ namespace Slipways.Main.Things.Rips
     /// average of the original points.
     /// </summary>
     [Transient]
-    [SpawnsView(typeof(VRipSegment), rigorous: true)]
+    [SpawnsView(typeof(VRipSegment))]
     public class RipSegment : Model, IPositionedModel
     {
         private RipPoint[] _points;

@@ -2,25 +2,20 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Meve.BuiltinServices;
 using Meve.Extensions;
-using Meve.Geometry;
 using Meve.Randomizing;
 using Meve.Utilities;
 using Meve.Worlds.Events;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
 using Slipways.Closeups.Gates;
 using Slipways.Closeups.Guiding;
 using Slipways.General.Animations;
-using Slipways.General.Attributes;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Sounds;
 using Slipways.General.Models;
 using Slipways.Main.States;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Connections.Kinds;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Utilities;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -69,7 +64,7 @@ public class CloseupGate : ViewBackingModel<VCloseupGate>, IStateSource, IConnec
 
     protected override void OnInitialize()
     {
-        Services.Get<ViewSystem>().SpawnView<VCloseupGate>(this, viewPrefab: ViewPrefabs[Channel]);
+        Services.Get<ViewSystem>().SpawnView<VCloseupGate>(this, prefabName: ViewPrefabs[Channel]);
     }
 
     public void Punch()

@@ -1,5 +1,4 @@
 using System.Linq;
-using Meve.FluidUI.Boxing;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Relations;
@@ -9,7 +8,6 @@ using Slipways.Main.Things.Connections.Views;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Effects;
-using Slipways.Main.UIs;
 using UnityEngine;
 using static Slipways.General.Localizations.Localization;
 

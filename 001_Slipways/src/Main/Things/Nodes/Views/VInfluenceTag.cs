@@ -1,11 +1,10 @@
 using Slipways.General.Canvases;
 using Meve.Utilities;
 using Meve.Worlds;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Views;
 using TMPro;
 using UnityEngine;
-using Slipways.General.G;
+using static Slipways.General.G;
 
 namespace Slipways.Main.Things.Nodes.Views
 {

@@ -7,7 +7,6 @@ using Meve.Extensions;
 using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
-using Meve.Worlds.Planes;
 using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Slipways.General;
@@ -27,12 +26,10 @@ using Slipways.Main.Things.Industries;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Projects;
 using Slipways.Main.Things.Nodes.Views;
-using Meve.Worlds.Models.Finders;
 using Slipways.Main.States;
 using Slipways.Main.Things.VFX;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Zooms.Planets;
-using Slipways.Rendering.Meshes.ShardedSphereGeneration;
 using TMPro;
 using UnityEngine;
 
@@ -321,9 +318,8 @@ namespace Slipways.Main.Things.Planets.Views
             {
                 // Only flows whose type is shown are listed, merged per resource, separated by
                 // spaces.
-                var flowText = string.Join(" ", Planet.GetCurrentFlows()
-                    .Where(f => f.Type.IsShown)
-                    .AggregatePerResource()
+                var flowText = string.Join(" ", ResourceFlow.AggregatePerResource(Planet.GetCurrentFlows()
+                    .Where(f => f.Type.IsShown))
                     .Select(flow => flow.ShortText));
                 // An industry's infoTooltip rule can replace the plain flow text with its own
                 // lines.

@@ -214,7 +214,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
                 // Always uses the "unavailable" variant and hides the source image and label. The
                 // activation payload is the TechKind itself.
                 var component = list.ViewSystem.SpawnHeadless<BlkHVTechButton>(prefabName: "BlkHVTechButtonUnavailable");
-                component.SetFlexibleSize(width: 1);
+                component.SetFlexibleSize(w: 1);
                 component.SetText("MainText", _tech.LName);
                 component.SetText("Cost", _tech.Cost.Description());
                 component.HideImage("Source");

@@ -141,7 +141,7 @@ namespace Slipways.General.UserConfiguration.Blocks
                 if (_dialog != null)
                 {
                     padGroup.ScanItemsFrom(_dialog.BlockList.FindBlock<BlkButtonPanel>("bottomPanel").contents, "buttons");
-                    padGroup.AddItems(_dialog.BlockList.FindBlock<BlkHVMutexTabs>("tabSwitcher").TabButtons, reference: "tabSwitcher");
+                    padGroup.AddItems(_dialog.BlockList.FindBlock<BlkHVMutexTabs>("tabSwitcher").TabButtons, groupName: "tabSwitcher");
                 }
 
                 padGroup.Button(1).Hint("close", HintPriority.Cancel)

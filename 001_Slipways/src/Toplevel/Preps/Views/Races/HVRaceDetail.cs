@@ -109,7 +109,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             
             // The "window" reference is looked up by AnimateIn; renaming it breaks the intro
             // animation.
-            yield return new BWindow(variant: BWindow.Shaded, reference: "window");
+            yield return new BWindow(null, "variant", BWindow.Shaded, "reference", "window");
             foreach (var block in _segments.RenderSegments()) {
                 yield return block;
             }
@@ -186,7 +186,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             _padManager = mpn;
             // The group is keyed per race so several detail panels can coexist. The panel's own
             // object is left out of the navigation items.
-            png.ScanItemsFrom(_blockList, $"details:{Race.ID}", includeSelf: false);
+            png.ScanItemsFrom(_blockList, $"details:{Race.ID}");
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace Slipways.Toplevel.Preps.Views.Races {
             var origColor = bg.transparencyPanel.color;
 
             root.localScale = new Vector3(1, 0, 1);
-            bg.transparencyPanel.DoColor(origColor, duration: 0.15f, to: Color.white);
+            bg.transparencyPanel.DoColor(origColor, duration: 0.15f, setStarting: Color.white);
             return root.DoScale(1, duration: 0.2f).SetEase(Tweening.OutOvershoot(0.07f));
         }
 
@@ -259,9 +259,9 @@ namespace Slipways.Toplevel.Preps.Views.Races {
                     string firstLine = TooltipResolving.PerkTooltip(_perk);
                     if (_tooltipAdditions != null) {
                         // Additions follow the perk's own tooltip line, which is always first.
-                        return Tooltip.With(_tooltipAdditions.Prepend(firstLine).ToList(), 360f, Tooltip.Direction.Up, anchorOffset: Vector2.down * 5);
+                        return Tooltip.With(_tooltipAdditions.Prepend(firstLine).ToList(), 360f, Tooltip.Direction.Up, offset: Vector2.down * 5);
                     } else {
-                        return Tooltip.With(firstLine, 360f, Tooltip.Direction.Up, anchorOffset: Vector2.down * 5);
+                        return Tooltip.With(firstLine, 360f, Tooltip.Direction.Up, offset: Vector2.down * 5);
                     }
                 });
                 if (_secondaryClick != null) {

@@ -5,16 +5,19 @@ namespace Meve.Worlds.Scenes {
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
+	using Meve.BuiltinServices;
 	using Meve.Worlds.Models;
 	using Meve.Worlds.Persistence;
 	using Meve.Worlds.Services;
 	using Meve.Worlds.UI;
+	using Meve.Worlds.Views;
 	using Newtonsoft.Json.Linq;
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
 
 	/// <summary>
-	/// The MonoBehaviour at the root of a scene. It makes the scene's world and built-in services,
+	/// The MonoBehaviour at the root of a scene. It makes the scene's world and built-in services
+	/// (the world, its event system, the view system, the camera and the PNG recorder),
 	/// then calls the scene's overrides in order: OnEarlyInit; the configuration (from Launch, else
 	/// CreateDefaultConfiguration; from the save when restoring, after OnFixupSaveData) and
 	/// OnConfigure; OnCreateServices; SetupUI; then OnMakeNewWorld for a new world, or
@@ -169,6 +172,12 @@ namespace Meve.Worlds.Scenes {
 				_extraConfig = handover.extraConfig;
 			}
 			World = new World(new ServiceRegistry());
+			// New views go under the view system's object, a child of the root.
+			var views = new GameObject(nameof(ViewSystem));
+			views.transform.SetParent(transform, false);
+			Services.Register(views.AddComponent<ViewSystem>());
+			Services.Register(gameObject.AddComponent<CameraService>());
+			Services.Register(gameObject.AddComponent<PNGRecordingService>());
 		}
 
 		private IEnumerator Start() {

@@ -6,15 +6,17 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.Scenes;
 using Meve.Worlds.UI;
+using Meve.Worlds.Views;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Worlds
 {
     // The engine stand-in's frame loop is one per process: tests that drive it share this collection.
     [Collection("Engine")]
-    public class SceneTests
+    public class SceneTests : IDisposable
     {
         private static readonly List<string> s_log = new List<string>();
 
@@ -97,6 +99,14 @@ namespace Tests.Worlds
             EngineHost.Setup(new StringReader(""));
         }
 
+        /// <summary>The scene goes, so that nothing of it runs in the next test's frames.</summary>
+        public void Dispose()
+        {
+            foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
+                UnityEngine.Object.Destroy(root);
+            EngineHost.RunFrame();
+        }
+
         /// <summary>A scene set up with the configuration and two linked models, saved.</summary>
         private static string MakeSave(string name)
         {
@@ -123,6 +133,7 @@ namespace Tests.Worlds
             Assert.False(root.SetupFinishedWithNoErrors);
             Assert.False(root.RestoringFromSavedData);
             Assert.Same(root.Pending, root.World.Only<Job>());
+            Assert.Same(root.World, root.Services.Get<ViewSystem>().World);
 
             root.Pending.Discard();
             EngineHost.RunFrames(2);

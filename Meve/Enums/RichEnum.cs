@@ -19,6 +19,17 @@ namespace Meve.Enums {
 			EnumName = enumName;
 		}
 
+		/// <summary>The value's position among its type's values, in declaration order.</summary>
+		public int EnumOrdinal {
+			get {
+				for (var type = GetType(); type != typeof(RichEnum); type = type.BaseType) {
+					var index = Array.IndexOf(ValuesOf(type), this);
+					if (index >= 0) return index;
+				}
+				return -1;
+			}
+		}
+
 		public static IEnumerable<T> AllValuesOfType<T>() where T : RichEnum {
 			return ValuesOf(typeof(T)).Cast<T>();
 		}

@@ -12,6 +12,9 @@ namespace Meve.Extensions {
 		public static Color TintWhite(this Color color, float amount) =>
 			new Color(color.r + (1f - color.r) * amount, color.g + (1f - color.g) * amount, color.b + (1f - color.b) * amount, color.a);
 
+		public static Color TintBlack(this Color color, float amount) =>
+			new Color(color.r * (1f - amount), color.g * (1f - amount), color.b * (1f - amount), color.a);
+
 		/// <summary>"#RRGGBBAA", as rich-text colour tags take it.</summary>
 		public static string Hex(this Color color) => $"#{Byte(color.r):X2}{Byte(color.g):X2}{Byte(color.b):X2}{Byte(color.a):X2}";
 

@@ -29,7 +29,7 @@ namespace Meve.Utilities {
 		public static string Underline(this string text) => $"<u>{text}</u>";
 
 		/// <summary>Alignment by TextMeshPro's name: "left", "center", "right", "justified".</summary>
-		public static string Aligned(this string text, string alignment) => $"<align={alignment}>{text}</align>";
+		public static string Aligned(this string text, string alignment = "left") => $"<align={alignment}>{text}</align>";
 
 		public static string Center(this string text) => text.Aligned("center");
 
@@ -60,7 +60,7 @@ namespace Meve.Utilities {
 			paragraphs.JoinToString(ParagraphSpacer(lineFraction));
 
 		/// <summary>The text without any markup tags.</summary>
-		public static string StripTags(string text) => text == null ? null : Tag.Replace(text, "");
+		public static string StripTags(this string text) => text == null ? null : Tag.Replace(text, "");
 	}
 
 }

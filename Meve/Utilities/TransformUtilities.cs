@@ -17,6 +17,12 @@ namespace Meve.Utilities {
 				Object.Destroy(child.gameObject);
 			}
 		}
+
+		/// <summary>Destroys the component at the frame's end; does nothing for a missing or destroyed one.</summary>
+		public static void DestroySafely(this Component component) {
+			if (component == null) return;
+			Object.Destroy(component);
+		}
 	}
 
 }

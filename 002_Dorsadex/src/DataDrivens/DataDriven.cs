@@ -12,6 +12,15 @@ namespace Dorsadex.DataDrivens {
 			ID = id;
 		}
 
+		/// <summary>The name shown to the player; kinds with a localized name override it.</summary>
+		public virtual string LName => ID;
+
+		/// <summary>How text refers to the kind, emphasized.</summary>
+		public virtual string LReference => $"*{LName}*";
+
+		/// <summary>A short explanation shown beside a reference; none unless the kind has one.</summary>
+		public virtual string LReferenceExplanation => null;
+
 		public override string ToString() => ID;
 	}
 

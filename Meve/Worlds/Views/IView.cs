@@ -7,7 +7,7 @@ namespace Meve.Worlds.Views {
 	/// <summary>
 	/// What the game sees of any view, headless or bound to a model.
 	/// </summary>
-	public interface IView : IEventSource {
+	public interface IView : IEventSource, IListenerOwner {
 		Transform transform { get; }
 		GameObject gameObject { get; }
 		ViewSystem ViewSystem { get; }

@@ -17,7 +17,8 @@ namespace Slipways.Main.Scripts {
                                                 bool ignoreMissingFields = false,
                                                 IEnumerable<string> skippedFields = null,
                                                 Dictionary<string, string> fieldMap = null,
-                                                Dictionary<string, Func<object, object>> conversions = null) {
+                                                Dictionary<string, Func<object, object>> conversions = null,
+                                                bool skipNulls = false) {
       var skipped = skippedFields?.ToSet() ?? new HashSet<string>();
       var type = settingsObject.GetType();
 
@@ -31,7 +32,7 @@ namespace Slipways.Main.Scripts {
         }
 
         // Both the raw and the converted name are checked, so skippedFields may list either form.
-        if (skipped.Contains(pyName) || skipped.Contains(pyNameConverted))
+        if (skipped.Contains(pyName) || skipped.Contains(pyNameConverted) || (skipNulls && kv.Value == null))
           continue;
 
         var field = type.GetField(pyName, BindingFlags.Instance | BindingFlags.Public);

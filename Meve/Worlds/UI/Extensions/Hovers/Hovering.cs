@@ -26,6 +26,9 @@ namespace Meve.Worlds.UI.Extensions.Hovers {
 
 		public bool IsHovered(IUIAware handler) => handler != null && ReferenceEquals(Hovered, handler);
 
+		/// <summary>Works out the hovered handler again now, for when what is under the pointer changed without it moving.</summary>
+		public void ForceRefresh() => Refresh(false);
+
 		internal void Refresh(bool pointerMoved) {
 			var ui = ParentModel;
 			var stack = ui.MouseInteractionStack;

@@ -3,9 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Text;
-using Meve.Aspects;
 using Meve.Files;
-using Meve.Maths;
 using Meve.Worlds.Models;
 using Meve.Worlds.Scenes;
 using Meve.Worlds.Persistence.Attributes;
@@ -19,23 +17,18 @@ using IronPython.Runtime.Types;
 using Microsoft.Scripting;
 using Newtonsoft.Json;
 using Slipways.General;
-using Slipways.General.Extensions;
 using Slipways.General.GameData;
 using Slipways.General.Localizations;
 using Slipways.General.Persistence;
-using Slipways.General.Utilities;
 using Slipways.Toplevel.Governing;
 using Slipways.Toplevel.Persistent;
-using Slipways.Toplevel.Loop;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Messages;
-using Slipways.Main.Extensions;
 using Slipways.Main.SpecOps;
 using Slipways.Main.States;
 using Slipways.Main.Things.Obstructions.Views;
 using Slipways.Main.Things.Maps;
-using Slipways.Main.Things.ShipEvents;
 using Slipways.Main.Scripts.Compat;
 using Slipways.Toplevel.Preps.Views;
 using Slipways.Debugging.Quicksaves;
@@ -353,7 +346,7 @@ namespace Slipways.Main.Persistence
         public void PruneForFinalSave()
         {
             World.Only<Empire>().CustomData.Set("final-save", true);
-            World.Only<Map>().ClearSignalsOnly();
+            World.Only<Things.Maps.Map>().ClearSignalsOnly();
         }
 
         public async Task<string> SaveData(bool forceAllowed = false)

@@ -1,13 +1,9 @@
 using DG.Tweening;
-using Meve.Frames;
-using Meve.Frames.Extensions;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.Billboards;
-using Slipways.Main.Resources;
 using Slipways.Main.Things.GameCameras;
-using Slipways.Main.Things.GameMains;
 using UnityEngine;
 using Tweener = DG.Tweening.Tweener;
 

@@ -5,7 +5,7 @@ using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using UnityEngine;
-using Slipways.General.G;
+using static Slipways.General.G;
 using Slipways.General.Localizations;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
@@ -101,7 +101,7 @@ namespace Slipways.Main.Empires.Races.NewViews
             // character's glow ends, glowRange*2 past the end.
             while (front < affected.Count + glowRange * 2)
             {
-                front += Time.deltaTime * textSpeed;
+                front += UnityEngine.Time.deltaTime * textSpeed;
                 
                 for (int i = 0; i < affected.Count; i++)
                 {

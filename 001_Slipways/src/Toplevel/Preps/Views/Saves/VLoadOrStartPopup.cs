@@ -11,7 +11,6 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Canvases;
-using Slipways.General.Define;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -94,11 +95,11 @@ namespace Slipways.Rendering.PerlinNoises
         /// <summary>Gradient noise on the integer lattice (Perlin's improved noise), in -1..1.</summary>
         internal static double Noise(double x, double y, double z)
         {
-            double fx = Math.Floor(x), fy = Math.Floor(y), fz = Math.Floor(z);
-            int xi = (int)((long)fx & 255), yi = (int)((long)fy & 255), zi = (int)((long)fz & 255);
-            x -= fx;
-            y -= fy;
-            z -= fz;
+            int ix = FastFloor(x), iy = FastFloor(y), iz = FastFloor(z);
+            int xi = ix & 255, yi = iy & 255, zi = iz & 255;
+            x -= ix;
+            y -= iy;
+            z -= iz;
             double u = Fade(x), v = Fade(y), w = Fade(z);
 
             var p = s_perm;
@@ -114,10 +115,20 @@ namespace Slipways.Rendering.PerlinNoises
                     Lerp(u, Grad(p[ab + 1], x, y - 1, z - 1), Grad(p[bb + 1], x - 1, y - 1, z - 1))));
         }
 
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static int FastFloor(double v)
+        {
+            int i = (int)v;
+            return v < i ? i - 1 : i;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static double Fade(double t) => t * t * t * (t * (t * 6 - 15) + 10);
 
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static double Lerp(double t, double a, double b) => a + t * (b - a);
 
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static double Grad(int hash, double x, double y, double z)
         {
             int h = hash & 15;

@@ -71,7 +71,7 @@ namespace Slipways.General.Integrations {
             if (SteamWorkshopService.Get() == null) {
                 // Integration not possible, so return a dummy result.
                 settings.whenComplete?.Invoke(new SteamWorkshopService.DownloadResult {
-                    updatedMods = new(),
+                    updatedMods = new System.Collections.Generic.List<string>(),
                 });
                 return null;
             }
@@ -148,7 +148,7 @@ namespace Slipways.General.Integrations {
                 // 1/3 second until we start to emit the loading screen label
                 if (framesSpent == 15 && _settings.loadingLabel != null) {
                     World.Any<LoadingCover>()?.PushLabel(
-                        "mods", _settings.loadingLabel, autoPopPriority: 100
+                        "mods", _settings.loadingLabel, priority: 100
                     );
                 }
 

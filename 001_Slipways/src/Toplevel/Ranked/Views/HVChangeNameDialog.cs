@@ -60,7 +60,7 @@ namespace Slipways.Toplevel.Ranked.Views {
 
 			yield return Block.Window(Localization.L("menus.ranked.change_your_display_name"), BWindow.Big);
 
-			yield return Block.Text(Localization.L("ui.ranked.enter_your_display_name"), textStyle: TextStyle.Light);
+			yield return Block.Text(Localization.L("ui.ranked.enter_your_display_name"), style: TextStyle.Light);
 			yield return new BTextInput("newName", new object[] {
 				"characterCount", 24,
 				"initialText", currentName,
@@ -69,7 +69,7 @@ namespace Slipways.Toplevel.Ranked.Views {
 
 			foreach (var block in BButtonPanel.Make()
 				         .FullWidthSpacer()
-				         .Button("ok", text: Localization.L("button.okay"), isDefaultSelected: true)
+				         .Button("ok", -15, label: Localization.L("button.okay"))
 				         .WrapForWindowBottom()) {
 				yield return block;
 			}

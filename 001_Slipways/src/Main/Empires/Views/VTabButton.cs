@@ -255,7 +255,7 @@ namespace Slipways.Main.Empires.Views
 
       // Tabs 0 and 4 sit at the ends and use a smaller tooltip offset than the middle tabs.
       var raise = index == 0 || index == 4;
-      var tooltip = Tooltip.With(text, direction: Tooltip.Direction.Up, offset: Vector2.up * (raise ? 30f : 40f));
+      var tooltip = Tooltip.With(text, dir: Tooltip.Direction.Up, offset: Vector2.up * (raise ? 30f : 40f));
       tooltip.stayOnTop = true;
       return tooltip;
     }

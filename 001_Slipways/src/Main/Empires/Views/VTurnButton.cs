@@ -85,7 +85,7 @@ namespace Slipways.Main.Empires.Views
       var primary = binding.Key1 ?? binding.Key2;
       text += KeyLabels.HotKeyTag(primary);
 
-      return Tooltip.With(text, direction: Tooltip.Direction.Down, offset: Vector2.down * 8f);
+      return Tooltip.With(text, dir: Tooltip.Direction.Down, offset: Vector2.down * 8f);
     }
     
     public MouseCursor Cursor => button.interactable ? MouseCursor.PointyHand : MouseCursor.DefaultArrow;

@@ -73,7 +73,7 @@ namespace Slipways.Main.Empires.Views
         // Replaces only the first colon, putting the hotkey tag before it.
         text = RColon.Replace(text, KeyLabels.HotKeyTag(key) + ":", 1);
 
-        return Tooltip.With(text, direction: Tooltip.Direction.Down, offset: Vector2.down * 8f);
+        return Tooltip.With(text, dir: Tooltip.Direction.Down, offset: Vector2.down * 8f);
       }
       else
       {

@@ -133,7 +133,7 @@ public class VTechSelector : View<UIMTechnologyTab>
     var tabHud = World.Only<UIMTabHUD>();
     _png = PadNavGroup.Setup(this, group =>
     {
-      group.ScanItemsFrom(_list, "main", addSlider: false);
+      group.ScanItemsFrom(_list, "main");
       group.MoveInsideScroller(_list.FindBlock<BlkScroller>("scroller"), "main", 0f);
         
       // Preview items can be reached only while the panel is open, and the invent button becomes
@@ -143,7 +143,7 @@ public class VTechSelector : View<UIMTechnologyTab>
         var (lists, def) = _previewView.GamepadNavigableElements();
         foreach (var list in lists)
         {
-          group.ScanItemsFrom(list, "preview", addSlider: false);
+          group.ScanItemsFrom(list, "preview");
         }
         group.SetDefault(def);
       }

@@ -138,7 +138,7 @@ namespace Slipways.Main.Empires.Conds.Views
             // Important conditions get a wider tooltip, 320 characters against 240.
             var characterCount = (_info.Important ? 320 : 240);
             var tooltip = Tooltip.With(linesOfTooltip, characterCount,
-                direction: Tooltip.Direction.Down,
+                dir: Tooltip.Direction.Down,
                 style: TextStyle.TooltipText
             );
             tooltip.stayOnTop = true;

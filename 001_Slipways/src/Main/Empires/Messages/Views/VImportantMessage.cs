@@ -188,7 +188,7 @@ namespace Slipways.Main.Empires.Messages.Views
 			// The short wait lets other reactions to the same dismissal run first. Each check
 			// below skips the downgrade if the view, message or content has already gone or
 			// already been downgraded.
-			0.03f.After(() =>
+			Delayed.After(0.03f, () =>
 			{
 				if (ViewState >= ViewState.Discarding)
 					return;

@@ -104,7 +104,7 @@ namespace Slipways.Main.Empires.Messages.Views
 			// passed.
 			masterContainer.anchoredPosition = Vector2.left * 200;
 			masterContainer.localScale = new Vector3(1, 0, 1);
-			Target.Content.Delay.After(() =>
+			Delayed.After(Target.Content.Delay, () =>
 			{
 				// The view may be destroyed before the delayed callback runs.
 				if (masterContainer == null)

@@ -29,7 +29,7 @@ namespace Slipways.Main.Empires.Messages.Views
 		{
 			// Keeps one view per message: new messages get views, and removed ones are dropped by
 			// SyncCache.
-			_messageViews.SyncCache<ViewInfo, Message>(
+			ListSync.SyncCache<ViewInfo, Message>(_messageViews,
 				Target.Messages,
 				msg =>
 				{

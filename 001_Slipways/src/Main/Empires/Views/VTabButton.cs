@@ -302,7 +302,7 @@ namespace Slipways.Main.Empires.Views
         pa.SupportsHover();
         // The hover image is used as the gamepad focus transform.
         pa.Transform(hover.transform);
-        pa.Button(0).Hint("open").Do(ProcessClick);
+        pa.Button(0).Hint("open", HintPriority.Action).Do(ProcessClick);
       });
     }
   }

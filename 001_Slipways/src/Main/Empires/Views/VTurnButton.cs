@@ -111,7 +111,7 @@ namespace Slipways.Main.Empires.Views
       {
         pa.SupportsHover();
         pa.Transform(transform);
-        pa.Button(0).Hint("skip_to_next_year").Do(SimulateClick);
+        pa.Button(0).Hint("skip_to_next_year", HintPriority.Action).Do(SimulateClick);
       });
     }
   }

@@ -91,7 +91,7 @@ namespace Slipways.Main.Empires.Views
       {
         pa.SupportsHover();
         pa.Transform(transform);
-        pa.Button(0).Hint("undo").Do(SimulateClick);
+        pa.Button(0).Hint("undo", HintPriority.Action).Do(SimulateClick);
       });
     }
   }

@@ -163,8 +163,8 @@ namespace Slipways.Main.Empires
         private void SpawnHUD()
         {
             var vs = Services.Get<Meve.Worlds.Views.ViewSystem>();
-            vs.SpawnView<VResourcesHUD>(this, absoluteScale: true);
-            vs.SpawnView<VConditionBar>(World.Only<GlobalConditions>(), absoluteScale: true);
+            vs.SpawnView<VResourcesHUD>(this);
+            vs.SpawnView<VConditionBar>(World.Only<GlobalConditions>());
             World.Add(new UIMTabHUD());
         }
 

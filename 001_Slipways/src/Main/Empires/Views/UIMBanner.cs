@@ -38,7 +38,7 @@ public class UIMBanner : Model
 		// The prefab is picked by style name, so every Banner.Style needs a matching "UI/VBanner"
 		// prefab.
 		string prefabName = "UI/VBanner" + Banner.Style;
-		Services.Get<ViewSystem>().SpawnView<VBanner>(this, autoSpawn: true, prefabName: prefabName);
+		Services.Get<ViewSystem>().SpawnView<VBanner>(this, prefabName: prefabName);
 
 		// Every banner is discarded when messaging announces that banners were dismissed.
 		World.Only<Messaging>().ListenTo<Model>(Messaging.Events.BannersDismissed, Dismiss, this);

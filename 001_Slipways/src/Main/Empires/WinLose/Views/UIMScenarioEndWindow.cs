@@ -28,7 +28,7 @@ public class UIMScenarioEndWindow : Model, IStateSource
 	{
 		// Pauses and blocks map and HUD input; unlike the warning window it also tucks everything
 		// away, since the game is over.
-		return GameStateOverrides.Make(GameStates.Paused)
+		return GameStateOverrides.Make(GameStatePriority.Paused)
 			.Disable(InteractionLayer.MapObjects)
 			.Disable(InteractionLayer.HUD)
 			.TuckAll();

@@ -20,7 +20,7 @@ public class UIMWarningWindow : Model, IStateSource
 	public GameStateOverrides DesiredGameState()
 	{
 		// Pauses and blocks input but does not tuck, so the map stays in view behind the warning.
-		return GameStateOverrides.Make(GameStates.Paused)
+		return GameStateOverrides.Make(GameStatePriority.Paused)
 			.Disable(InteractionLayer.MapObjects)
 			.Disable(InteractionLayer.HUD);
 	}

@@ -61,7 +61,7 @@ namespace Slipways.General.Gamepads
         private float _scrollerPadding;
 
         private DefaultDict<string, BlkScroller?> _scrollerForGroup =
-            new DefaultDict<string, BlkScroller?>(null);
+            new DefaultDict<string, BlkScroller?>((BlkScroller?)null);
         
         private List<NavigationRuleFn> _navRules = new List<NavigationRuleFn>();
         private Dictionary<IPadAware, string> _groupMapping = new Dictionary<IPadAware, string>();
@@ -369,7 +369,7 @@ namespace Slipways.General.Gamepads
             var scroller = FindActiveScroller();
             if (scroller == null || !scroller.IsScrollable) return;
 
-            pi.Hint("scroll", HintPriority.Scrolling, imageUrl: null);
+            pi.Hint("scroll", HintPriority.Scrolling, icon: null);
         }
         
         private UIResult PerformPadScrolling(UIEPadStick evt) {

@@ -275,21 +275,21 @@ namespace Slipways.Main.Empires.Views
         hover.DoAlpha(hoverAlpha).SetId(this);
         highlight.DoAlpha(0f).SetId(this);
         // Undoes the 5-unit drop from the depressed state.
-        imageContainer.DoAnchoredMove(Vector3.zero).SetId(this);
+        imageContainer.DoAnchoredMove(Vector3.zero, 0.3f).SetId(this);
         shadow.DoAlpha(1f).SetId(this);
-        icon.DoAnchoredMove(_iconNeutral + Vector2.up * iconRaise).SetEase(Ease.OutSine).SetId(this);
+        icon.DoAnchoredMove(_iconNeutral + Vector2.up * iconRaise, 0.3f).SetEase(Ease.OutSine).SetId(this);
       }
       else if (state == StickyButtonState.Depressed)
       {
         // This move has no id, so the DOTween.Kill(this) call does not stop it.
-        imageContainer.DoAnchoredMove(Vector3.down * 5f);
+        imageContainer.DoAnchoredMove(Vector3.down * 5f, 0.3f);
         highlight.DoAlpha(1f).SetId(this);
         hover.DoAlpha(0f).SetId(this);
         shadow.DoAlpha(0f).SetId(this);
         
         // The icon overshoots to twice iconDepth, then settles at iconDepth in 0.2 s: with the
         // default 5, it goes to 10 down, then back to 5.
-        DOTween.Sequence().Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth * 2f).SetEase(Ease.OutSine)).Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth, 0.2f).SetEase(Ease.InSine)).SetId(this);
+        DOTween.Sequence().Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth * 2f, 0.3f).SetEase(Ease.OutSine)).Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth, 0.2f).SetEase(Ease.InSine)).SetId(this);
       }
     }
     

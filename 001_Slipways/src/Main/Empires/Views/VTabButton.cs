@@ -255,7 +255,7 @@ namespace Slipways.Main.Empires.Views
 
       // Tabs 0 and 4 sit at the ends and use a smaller tooltip offset than the middle tabs.
       var raise = index == 0 || index == 4;
-      var tooltip = Tooltip.With(text, direction: Tooltip.Direction.Up, offset: Vector2.up * (raise ? 30f : 40f));
+      var tooltip = Tooltip.With(text, dir: Tooltip.Direction.Up, offset: Vector2.up * (raise ? 30f : 40f));
       tooltip.stayOnTop = true;
       return tooltip;
     }
@@ -275,21 +275,21 @@ namespace Slipways.Main.Empires.Views
         hover.DoAlpha(hoverAlpha).SetId(this);
         highlight.DoAlpha(0f).SetId(this);
         // Undoes the 5-unit drop from the depressed state.
-        imageContainer.DoAnchoredMove(Vector3.zero).SetId(this);
+        imageContainer.DoAnchoredMove(Vector3.zero, 0.3f).SetId(this);
         shadow.DoAlpha(1f).SetId(this);
-        icon.DoAnchoredMove(_iconNeutral + Vector2.up * iconRaise).SetEase(Ease.OutSine).SetId(this);
+        icon.DoAnchoredMove(_iconNeutral + Vector2.up * iconRaise, 0.3f).SetEase(Ease.OutSine).SetId(this);
       }
       else if (state == StickyButtonState.Depressed)
       {
         // This move has no id, so the DOTween.Kill(this) call does not stop it.
-        imageContainer.DoAnchoredMove(Vector3.down * 5f);
+        imageContainer.DoAnchoredMove(Vector3.down * 5f, 0.3f);
         highlight.DoAlpha(1f).SetId(this);
         hover.DoAlpha(0f).SetId(this);
         shadow.DoAlpha(0f).SetId(this);
         
         // The icon overshoots to twice iconDepth, then settles at iconDepth in 0.2 s: with the
         // default 5, it goes to 10 down, then back to 5.
-        DOTween.Sequence().Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth * 2f).SetEase(Ease.OutSine)).Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth, 0.2f).SetEase(Ease.InSine)).SetId(this);
+        DOTween.Sequence().Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth * 2f, 0.3f).SetEase(Ease.OutSine)).Append(icon.DoAnchoredMove(_iconNeutral + Vector2.down * iconDepth, 0.2f).SetEase(Ease.InSine)).SetId(this);
       }
     }
     
@@ -302,7 +302,7 @@ namespace Slipways.Main.Empires.Views
         pa.SupportsHover();
         // The hover image is used as the gamepad focus transform.
         pa.Transform(hover.transform);
-        pa.Button(0).Hint("open").Do(ProcessClick);
+        pa.Button(0).Hint("open", HintPriority.Action).Do(ProcessClick);
       });
     }
   }

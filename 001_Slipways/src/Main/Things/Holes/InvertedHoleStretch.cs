@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace Slipways.Main.Things.Holes;
 
-[SpawnsView(typeof(VGrowingHole), useRadius: true)]
+[SpawnsView(typeof(VGrowingHole))]
 [Transient]
 public class InvertedHoleStretch : Node, IHoleModel
 {

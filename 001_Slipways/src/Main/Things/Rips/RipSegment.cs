@@ -17,7 +17,7 @@ namespace Slipways.Main.Things.Rips
     /// average of the original points.
     /// </summary>
     [Transient]
-    [SpawnsView(typeof(VRipSegment), rigorous: true)]
+    [SpawnsView(typeof(VRipSegment))]
     public class RipSegment : Model, IPositionedModel
     {
         private RipPoint[] _points;
@@ -31,7 +31,7 @@ namespace Slipways.Main.Things.Rips
 
 
         public IReadOnlyList<RipPoint> Points => _points;
-        public Vector2                 Position { get; }
+        public Vector2                 Position { get; private set; }
 
         /// <summary>
         /// Rip and Joint come from the first point, so a segment needs at least one point.
@@ -50,6 +50,12 @@ namespace Slipways.Main.Things.Rips
             Position    = center;
 
             SegmentIndex = segmentIndex;
+        }
+
+        public void MoveTo(Vector2 newPosition)
+        {
+            Position = newPosition;
+            TriggerChange();
         }
 
         protected override void OnFullyInitialized()

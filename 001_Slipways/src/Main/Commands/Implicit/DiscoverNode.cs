@@ -4,7 +4,6 @@ using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Things.Maps;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Potentials;
-using Slipways.General.Exchange;
 using Slipways.Main.Technologies;
 
 namespace Slipways.Main.Commands.Implicit
@@ -18,7 +17,7 @@ namespace Slipways.Main.Commands.Implicit
 		private MapSignal _signal;
 		private INode _node;
 
-        public DiscoverNode(World world, Potential potential, ICommand parentCommand) : base(world)
+        public DiscoverNode(World world, Potential potential, ICommand parentCommand = null) : base(world)
 		{
 			_potential = potential;
 			ParentCommand = parentCommand;

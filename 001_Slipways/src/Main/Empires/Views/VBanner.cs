@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Meve.Unity;
 using Meve.Worlds.Events;
 using Meve.Async;
 using Meve.Utilities;
@@ -19,20 +18,11 @@ using Slipways.General.Animations;
 using Slipways.General.Audio;
 using Slipways.General.Audio.Highlights;
 using Slipways.General.Canvases;
-using Slipways.General.Sprites;
 using Slipways.General.UI;
-using Slipways.General.UI.Grim;
-using Slipways.General.UI.Shortcuts;
 using Slipways.General.UI.Views;
-using Slipways.Main.Empires.Messages.Base;
-using Slipways.Main.Empires.Messages.Messaging;
-using Slipways.Main.Empires.Messages.UI;
 using Slipways.Main.Empires.Races.Views;
-using Slipways.Main.Things.Conds;
 using static UnityEngine.Object;
 using static Slipways.General.G;
-using static Slipways.General.LifetimeStage;
-using static Slipways.Main.Empires.Timelines.Daytimes;
 
 namespace Slipways.Main.Empires.Views {
 	/// <summary>
@@ -117,7 +107,7 @@ namespace Slipways.Main.Empires.Views {
 		private IEnumerator CoWatchDelays() {
 			var musicTransitioned = false;
 			while (true) {
-				var now = Time.time;
+				var now = UnityEngine.Time.time;
 				// The music transition is applied once, after only the queueing delay, so the
 				// music can rise before the banner shows.
 				if (Target.Banner.MusicTransition is { } targetLevel) {
@@ -163,7 +153,7 @@ namespace Slipways.Main.Empires.Views {
 			
 			var message = Target.Banner;
 			if (message.Sound != null) {
-				SoundRequest.For(message.Sound).Exclude("ui").Play();
+				SoundRequest.For(message.Sound).Exclude("ui", 0).Play();
 			}
 
 			BarScroll(backgroundBar, 1);
@@ -241,7 +231,7 @@ namespace Slipways.Main.Empires.Views {
 			var fadeStart = max * .66f;
 			// Curve time is normalised from 0 to 1 over 2.5 s plus lingerTime.
 			while (curveTime < 1) {
-				curveTime += Time.deltaTime / duration;
+				curveTime += UnityEngine.Time.deltaTime / duration;
 				var progress = grungeCurve.Evaluate(curveTime);
 				var fade = Mathf.InverseLerp(fadeStart, max, progress);
 				_grungeMaterial.SetFloat(TransitionP, progress);

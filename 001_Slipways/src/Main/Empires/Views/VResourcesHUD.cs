@@ -3,21 +3,16 @@ using System.Linq;
 using UnityEngine;
 using TMPro;
 using DG.Tweening;
-using Meve.Unity;
 using Meve.Utilities;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Views;
-using Slipways.General.Audio.Effects;
 using Slipways.General.Audio.Highlights;
 using Slipways.General.Canvases;
 using Slipways.General.GameData;
-using Slipways.General.Inputs;
 using Slipways.General.Localizations;
-using Slipways.General.Popups.New;
 using Slipways.General.UI;
 using Slipways.General.UI.Views;
-using Slipways.General.UI.Views.Lists;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Commands;
 using Slipways.Main.Empires;
@@ -25,10 +20,7 @@ using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Dates;
 using Slipways.Main.Things;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Things.Props;
 using static Slipways.General.G;
-using static Slipways.General.LifetimeStage;
-using static Slipways.Main.Empires.Conds.CondContext;
 
 namespace Slipways.Main.Empires.Views {
 	/// <summary>

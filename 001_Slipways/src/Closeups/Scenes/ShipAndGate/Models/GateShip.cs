@@ -1,15 +1,13 @@
 using Slipways.Closeups.Scenes.ShipAndGate.Views;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
-using Meve.Logging;
-using Meve.Time;
 using Meve.Worlds.Models;
 using Meve.Worlds.Relations;
 using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.ShipAndGate.Models
 {
-    [SpawnsView(typeof(VGateShip), makeHeadless: true)]
+    [SpawnsView(typeof(VGateShip))]
     public class GateShip : Model
     {
         public Vector3 InitialPosition { get; }

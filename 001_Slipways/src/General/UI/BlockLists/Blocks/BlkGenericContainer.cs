@@ -1,10 +1,8 @@
 using System.Linq;
 using DG.Tweening;
-using Meve.IO;
 using Slipways.General.Data;
 using Slipways.General.Gamepads;
 using Slipways.General.UI.LayoutExtensions;
-using Slipways.Main.UI.BlockLists.Options;
 using UnityEngine;
 using UnityEngine.UI;
 

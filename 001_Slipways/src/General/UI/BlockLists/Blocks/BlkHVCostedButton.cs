@@ -7,17 +7,12 @@ using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.InputMethods;
-using Slipways.General.SFX;
-using Slipways.General.Textures;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UI.Views;
 using Slipways.Main.Costs;
 using Slipways.Main.States;
-using Slipways.Main.UI.Necrologs;
-using Slipways.Main.UI.Views.Atlases;
-using Slipways.Main.UI.Views.Dialogs.Photos;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
@@ -108,7 +103,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
         public void AddTo(HVBlockList list) {
             // Spawned without a parent or prefab override; the block list places it when it is
             // added.
-            var blk = list.ViewSystem.SpawnHeadless<BlkHVGamepadIcon>((Transform)null, prefab: null);
+            var blk = list.ViewSystem.SpawnHeadless<BlkHVGamepadIcon>((Transform)null, prefabName: null);
             _options.ApplyPadding(blk.layoutGroup);
             _options.ApplySizes(blk.layoutElement);
             blk.SetIcon(_icon);

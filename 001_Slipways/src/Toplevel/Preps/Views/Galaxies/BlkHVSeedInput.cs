@@ -14,13 +14,9 @@ using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
-using Slipways.General.UI.Menus;
-using Slipways.General.UI.Sounds;
-using Slipways.Main.Things.Processes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Views = Meve.Worlds.Views.Views;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;
 

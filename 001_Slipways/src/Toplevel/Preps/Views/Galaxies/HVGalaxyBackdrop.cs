@@ -2,14 +2,10 @@ using System;
 using DG.Tweening;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
-using Slipways.General.AssetManagement;
-using Slipways.General.AssetManagement.Models;
 using Slipways.General.Animations;
-using Slipways.General.Scripting;
 using Slipways.Main.Empires.Races.Views;
 using Slipways.Main.Scripts;
 using UnityEngine;
-using Views = Meve.Worlds.Views.Views;
 using Object = UnityEngine.Object;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;

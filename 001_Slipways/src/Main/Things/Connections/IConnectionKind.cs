@@ -29,7 +29,7 @@ namespace Slipways.Main.Things.Connections
         /// <param name="startNode">The start node of the connection.</param>
         /// <param name="endNode">The end node of the connection.</param>
         /// <returns>The maximum range of the given kind of connection between the two given nodes.</returns>
-        float MaximumRange(INode startNode, INode endNode);
+        float MaximumRange(INode startNode, INode endNode = null);
 
         /// <summary>
         /// Determines if a connection between two nodes is valid and reports permissions. These permission

@@ -122,7 +122,7 @@ namespace Slipways.Main.Things.Connections
         {
             if (!_virtual)
             {
-                Services.Get<ViewSystem>().SpawnView<VPlannedConnection>(this, activating: true, connected: true);
+                Services.Get<ViewSystem>().SpawnView<VPlannedConnection>(this, isMain: true, mount: true);
             }
         }
         
@@ -306,7 +306,7 @@ namespace Slipways.Main.Things.Connections
                     if (viewType != null)
                     {
                         _currentView = (View<PlannedConnection>) Services.Get<ViewSystem>()
-                            .SpawnView(this, viewType, activating: false, connected: true);
+                            .SpawnView(this, viewType, isMain: false, mount: true);
                     }
                 }
                 MakeDirty();

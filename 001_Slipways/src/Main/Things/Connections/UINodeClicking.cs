@@ -38,7 +38,7 @@ namespace Slipways.Main.Things.Connections
             // Read before the node check so the right-click and mouse-up branches below see the
             // same setting as the drag.
             var requiresModifier
-                = UserConfiguration.SettingKinds.MinimizeDrags.Grab(World);
+                = General.UserConfiguration.SettingKinds.MinimizeDrags.Grab(World);
 
             if (node == (object) null) return UIResult.Ignored;
 
@@ -262,7 +262,7 @@ namespace Slipways.Main.Things.Connections
             return padInput =>
             {
                 var connectivity = node.GetConnectivity().status;
-                if (connectivity == ConnectivityStatus.ConnectionAllowed)
+                if (connectivity == ConnectivityStatus.AcceptsConnections)
                 {
                     padInput.Hint("build_connection", HintPriority.Contextual1);
                 }

@@ -54,7 +54,7 @@ public class HVCircularPulse : HeadlessView
 
 		var size = 0f;
 		var anim = DOTween
-			.To(get: () => size, set: v =>
+			.To(getter: () => size, setter: v =>
 			{
 				size = v;
 				_currentRadius = _settings.MaxRadius * size;

@@ -65,7 +65,7 @@ public class HVShrinkRing : HeadlessView
 		// minimum.
 		var size = 1f;
 		return DOTween
-			.To(get: () => size, set: v => {
+			.To(getter: () => size, setter: v => {
 				size = v;
 				_ring.transform.localScale = Vector3.one * Mathf.Lerp(_settings.MinRadius, _settings.MaxRadius, size);
 				// _InnerScale is relative to the outer radius, so a width of 0.2 gives an inner

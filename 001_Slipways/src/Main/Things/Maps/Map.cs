@@ -166,7 +166,7 @@ namespace Slipways.Main.Things.Maps
 
             foreach (var signal in _signals)
             {
-                ci.Issue(new ShowSignal(World, signal));
+                ci.Issue(new ShowSignal(World, signal, null));
             }
             
             // Revealed signals leave the hidden list, but they stay in the spatial index.
@@ -248,7 +248,7 @@ namespace Slipways.Main.Things.Maps
             // A signal added where there is no fog is revealed at once rather than kept hidden.
             if (!World.Only<FogOfWar>().PresentAt(signal.Position))
             {
-                World.Only<CommandIssuer>().Issue(new ShowSignal(World, signal));
+                World.Only<CommandIssuer>().Issue(new ShowSignal(World, signal, null));
             }
         }
 

@@ -108,7 +108,7 @@ namespace Slipways.Main.Things.Nodes
         /// </summary>
         /// <param name="other">The potential other end of the connection.</param>
         /// <returns>The connectivity status of this node, some nodes have rules as to validity to connections.</returns>
-        NodeConnectivity GetConnectivity(INode other);
+        NodeConnectivity GetConnectivity(INode other = null);
 
         /// <summary>
         /// Determines if a connection from this node to some other node is possible.

@@ -104,7 +104,7 @@ public class ProbePulse : Positioned, IRealtimeDependent, IStateSource, IBlocksE
 
     public GameStateOverrides DesiredGameState()
     {
-        return GameStateOverrides.Make(GameState.CinemaMode).BlockSaving();
+        return GameStateOverrides.Make(GameStatePriority.CinemaMode).BlockSaving();
     }
 }
 
@@ -141,6 +141,6 @@ public class Probe : Model, IStateSource, IBlocksEndgame
 
     public GameStateOverrides DesiredGameState()
     {
-        return GameStateOverrides.Make(GameState.CinemaMode).BlockSaving();
+        return GameStateOverrides.Make(GameStatePriority.CinemaMode).BlockSaving();
     }
 }

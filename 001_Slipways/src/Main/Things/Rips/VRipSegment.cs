@@ -160,7 +160,7 @@ namespace Slipways.Main.Things.Rips
             if (World.Any<IPlannedOperation>() != null)
                 return Tooltip.Empty;
             
-            return this.NodeTooltip(
+            return NodeViews.NodeTooltip(this,
                 LS("structure.space_rip"),
                 LS("structure.space_rip.desc")
             );

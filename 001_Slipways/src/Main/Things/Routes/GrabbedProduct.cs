@@ -126,7 +126,7 @@ namespace Slipways.Main.Things.Routes
         /// </summary>
         public GameStateOverrides DesiredGameState()
         {
-            return GameStateOverrides.Make(GameState.WinchingTradeRoute)
+            return GameStateOverrides.Make(GameStatePriority.WinchingTradeRoute)
                                      .Cursor(new CursorState(MouseCursor.WinchHand))
                                      .SuppressTooltips();
         }

@@ -97,7 +97,7 @@ namespace Slipways.Main.Things.Stardusts {
       mesh.SetColors(colors);
       mesh.SetIndices(indices.ToArray(), MeshTopology.Triangles, 0);
 
-      return mesh.CreateGameObjectForRendering(pointMaterial, transform, gameObject.layer)
+      return MeshGeneration.CreateGameObjectForRendering(mesh, pointMaterial, transform, gameObject.layer)
         .GetComponent<MeshRenderer>();
     }
 

@@ -66,7 +66,7 @@ public class PlannedStructure : Model, IPositionedModel, IRotatedModel, IPlanned
       if (_kind.Rules.plannedObstruction != null) {
          AddElement(_kind.Rules.plannedObstruction(this));
       } else {
-         AddElement(CircularObstruction.Transient(Kind.ObstructionRadius, allowSharing: false));
+         AddElement(CircularObstruction.Transient(Kind.ObstructionRadius));
       }
 
       _fow = World.Only<FogOfWar>();

@@ -80,7 +80,7 @@ public class Structure : Node, IRotatedModel {
       if (Kind.Rules.obstruction != null) {
          AddElement(Kind.Rules.obstruction(this));
       } else {
-         AddElement(CircularObstruction.Transient(Kind.ObstructionRadius, allowSharing: false));
+         AddElement(CircularObstruction.Transient(Kind.ObstructionRadius));
       }
    }
 

@@ -41,7 +41,7 @@ public class HVAnimatedPlanet : HeadlessView
 
         shardSettings.baseMesh = baseMesh;
         var mesh = ShardedSphereGeneration.Generate(shardSettings, this);
-        var globeGo = MeshGeneration.CreateGameObjectForRendering(mesh, container: globeRotator);
+        var globeGo = MeshGeneration.CreateGameObjectForRendering(mesh, null, globeRotator);
         Globe = globeGo.transform;
         // The -90° x rotation turns the generated sphere into the planet view's orientation.
         Globe.localRotation = Quaternion.Euler(-90f, 0f, 0f);

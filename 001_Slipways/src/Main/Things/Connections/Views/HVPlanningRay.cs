@@ -50,7 +50,7 @@ namespace Slipways.Main.Things.Connections.Views
         {
             var ray = MeshGeneration
                 .CreateGameObjectForRendering(MeshGeneration.GenerateLineQuad(MeshGeneration
-                        .BorrowMesh("Ray", this), rayWidth), material, transform)
+                        .BorrowMesh("Ray", this), rayWidth, 1f), material, transform)
                 .transform;
             return (ray, ray.GetComponent<MeshRenderer>());
         }
@@ -70,7 +70,7 @@ namespace Slipways.Main.Things.Connections.Views
                 .WaitFor();
         }
 
-        public void Reconfigure(Vector3 from, Vector3 to, bool visible, bool valid, Material material = null)
+        public void Reconfigure(Vector3 from, Vector3 to, bool visible = true, bool valid = true, Material material = null)
         {
             Source = from;
             Destination = to;

@@ -47,7 +47,7 @@ namespace Slipways.Main.Things.Connections.Views
             return MeshGeneration.CreateGameObjectForRendering(MeshGeneration
                     .TransformUV(MeshGeneration
                             .GenerateSegmentedLineQuad(MeshGeneration
-                                .BorrowMesh("Line", this), 0.03f, 1f, segments: 40), 
+                                .BorrowMesh("Line", this), 0.03f, 1f, steps: 40), 
                         uv => new Vector2(uv.x * 2 - 1, uv.y * 2 - 1)), 
                     lineMaterial, lineHost)
                 .transform;

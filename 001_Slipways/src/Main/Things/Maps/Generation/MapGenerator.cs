@@ -80,7 +80,7 @@ namespace Slipways.Main.Things.Maps.Generation
         #region Py callbacks
         public void ZoneGeneration(IDictionary<object, object> settings)
         {
-            FillFieldsFromPythonDict(_zoneSettings, settings);
+            ScriptHelpers.FillFieldsFromPythonDict(_zoneSettings, settings);
         }
 
         public void SignalWeights(IDictionary<object, object> options)

@@ -445,7 +445,7 @@ public class VMap : View<Map>, IUIAware, IInteractionLayerMember
 
         // The current state gets the first chance to use escape. Only when it ignores the key does
         // the in-game menu tab open.
-        var result = state.ReactToUIEvent(key: "escape", evt);
+        var result = state.ReactToUIEvent(handlerKey: "escape", evt);
         if (result is not UIResult.Ignored)
         {
             return result;

@@ -28,7 +28,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
         {
             base.OnInitialize();
 
-            float maxRange = Constants.Distance("transposer.range");
+            float maxRange = General.G.Constants.Distance("transposer.range");
             var pos        = InitialNode.Position;
 
             // Candidates must have negative Level, no connections, lie within transposer.range of

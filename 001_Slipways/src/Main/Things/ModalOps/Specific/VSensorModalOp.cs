@@ -66,7 +66,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
             var endAngle    = -startAngle;
             // The outer radius is given in probe radii; for example 3 probe radii with
             // probe.radius 2 gives an arc radius of 6.
-            var arcBigR     = Target.RangeInProbeRadii * Constants.Distance("probe.radius");
+            var arcBigR     = Target.RangeInProbeRadii * General.G.Constants.Distance("probe.radius");
             var ringMesh    = MeshGeneration.GenerateSubdividedRing(MeshGeneration.BorrowMesh("Arc", this), 0, arcBigR, 2, .1f, 1f, true, endAngle, startAngle);
             var go          = MeshGeneration.CreateGameObjectForRendering(ringMesh, arcMaterial, transform);
             return (go.GetComponent<MeshRenderer>(), go.transform);

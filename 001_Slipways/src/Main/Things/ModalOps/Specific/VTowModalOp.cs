@@ -126,7 +126,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
                 pa.StackMember();
 
                 pa.Stick(Stick.Left)
-                    .Hint("move")
+                    .Hint("move", HintPriority.GlobalDefault)
                     .Do(
                         evt => {
                             // Stored for one frame only: UpdateGamepadMode resets it after use, so
@@ -156,7 +156,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
 
         private void Update()
         {
-            if (GameState.Current.InputMethod == InputMethods.InputMethod.Gamepad)
+            if (GameState.Current.InputMethod == General.InputMethods.InputMethod.Gamepad)
             {
                 UpdateGamepadMode();
             }
@@ -210,7 +210,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
 
             // Power rises quicker (0.98) than it falls (0.9), giving a fast pick-up and a gentle
             // coast to a stop.
-            _power = Lerps.DtLerpAndSnap(_power, targetPower, _power < targetPower ? 0.98f : 0.9f);
+            _power = Lerps.DtLerpAndSnap(_power, targetPower, _power < targetPower ? 0.98f : 0.9f, 0.0001f);
             
             var moveVector = Vector2.zero;
             
@@ -356,7 +356,7 @@ namespace Slipways.Main.Things.ModalOps.Specific
         private void UpdateLine(Vector2 position)
         {
             _line.Move(Target.Node.Position, position);
-            _line.SetVisible(IsHovered && GameState.Current.InputMethod == InputMethods.InputMethod.MouseKeyboard);
+            _line.SetVisible(IsHovered && GameState.Current.InputMethod == General.InputMethods.InputMethod.MouseKeyboard);
         }
 
         private void UpdateInfoText()

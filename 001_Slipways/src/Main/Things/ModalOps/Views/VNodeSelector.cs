@@ -81,7 +81,7 @@ namespace Slipways.Main.Things.ModalOps.Views {
     }
 
     protected override Meve.Async.Pollable OnDiscard() {
-      return WaitFor(AnimateOut());
+      return AnimateOut().WaitFor();
     }
 
     public Vector3 Center => Target.Position;
@@ -163,7 +163,7 @@ namespace Slipways.Main.Things.ModalOps.Views {
 
     void SetupGamepad() {
       PadLogic = PadAware.Setup(this, pa => {
-        pa.Hint(pa.Button(0), "select").Handle<UIEPadButtonDown>(Handle);
+        pa.Button(0).Hint("select", General.Gamepads.Hints.HintPriority.Action).Handle<UIEPadButtonDown>(Handle);
       });
     }
 

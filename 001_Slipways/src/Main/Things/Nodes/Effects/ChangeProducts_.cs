@@ -112,7 +112,7 @@ public class RemoveProducts : ChangeProducts
         // Scans backwards so RemoveAt does not shift entries not yet checked, and takes the most
         // recently added ones first. For example, amount 2 on [A,B,A,A] leaves [A,B]. Asking for
         // more than exist removes every match.
-        for (var i = Amount, p = products.Count - 1; p >= 0 && i > 0; p--)
+        for (int i = Amount, p = products.Count - 1; p >= 0 && i > 0; p--)
         {
             if (products[p].Item1 == Resource)
             {

@@ -38,7 +38,7 @@ public abstract class ViewMode : RichEnum
     {
         get
         {
-            var result = ("ui.lens." + ViewID).LS();
+            string result = ("ui.lens." + ViewID).LS();
             // A mode without a hotkey setting, or a setting with no primary key, yields the bare
             // label.
             var primaryKey = HotKey?.Grab(G.World).PrimaryKey;

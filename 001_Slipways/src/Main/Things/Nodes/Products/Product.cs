@@ -150,7 +150,7 @@ namespace Slipways.Main.Things.Nodes.Products
 		{
 			if (_grabberView == null && HasElement<RouteOffer>())
 			{
-				_grabberView = Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnView<VProductGrabber>(this, allowNullTarget: true);
+				_grabberView = Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnView<VProductGrabber>(this);
 			}
 			else if (_grabberView != null && !HasElement<RouteOffer>())
 			{

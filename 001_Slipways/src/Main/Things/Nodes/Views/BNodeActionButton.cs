@@ -184,7 +184,7 @@ namespace Slipways.Main.Things.Nodes.Views {
 			return () => {
 				// Opens left when the popup sits past x 1500 so the tooltip stays on screen; a
 				// preset direction overrides this.
-				var direction = GetCorrespondingPopupTransform(button).anchoredPosition.x > 1500 ? Tooltip.Direction.Left : Tooltip.Direction.Right;
+				var direction = GetCorrespondingPopupTransform(button).anchoredPosition.x > 1500 ? Tooltip.Direction.LeftWithTopsAligned : Tooltip.Direction.RightWithTopsAligned;
 				var positionOverride = presetDirection ?? direction;
 				var offset = Vector2.zero;
 				if(positionOverride == Tooltip.Direction.LeftWithTopsAligned) {

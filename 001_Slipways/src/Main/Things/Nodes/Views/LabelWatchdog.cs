@@ -51,7 +51,7 @@ namespace Slipways.Main.Things.Nodes.Views {
       if (World.IsRestoring) return;
       // Passing this watchdog as scheduler lets repeated changes within the delay share one
       // scheduled update.
-      Services.Get<EofService>().Schedule(PerformUpdate, delay: 10, scheduler: this);
+      Services.Get<EofService>().Schedule(PerformUpdate, 10, this);
     }
 
     private void ScheduleUpdateForUsAndNeighbors() {

@@ -39,7 +39,7 @@ namespace Slipways.Main.Things.Nodes.Views {
       var content = Templating.FillTemplate(NodeTooltipTemplate, main, additional);
       return new Tooltip {
         contents = new List<IUIBlock> {
-          Block.Text(content, padding: new Vector2(5, 2))
+          Block.Text(content, marginsXY: new Vector2(5, 2))
         },
         offset = Vector2.up * (nodeView.ObjectRadius * 1.2f), width = width, maxWidth = Mathf.Max(width, 400), direction = Tooltip.Direction.Up, delay = 0.3f
       };
@@ -58,7 +58,7 @@ namespace Slipways.Main.Things.Nodes.Views {
       var content = Templating.FillTemplate(NodeTooltipHeaderOnly, main);
       // The padding/spacing container is placed first, before the header text and the additional
       // blocks.
-      var blocks = new List<IUIBlock> { new BGenericContainer("padding", Vector4.zero, "spacing", 2f), Block.Text(content, padding: new Vector2(5, 2)) };
+      var blocks = new List<IUIBlock> { new BGenericContainer("padding", Vector4.zero, "spacing", 2f), Block.Text(content, marginsXY: new Vector2(5, 2)) };
       blocks.AddRange(additionalBlocks);
       return new Tooltip {
         contents = blocks,

@@ -27,7 +27,7 @@ namespace Slipways.Main.Things.Nodes.Views {
       // Skipped during restore; a delayed update with this watchdog as scheduler lets changes
       // within the delay share one sync.
       if (World.IsRestoring) return;
-      Services.Get<EofService>().Schedule(ScheduledUpdate, delay: 10, scheduler: this);
+      Services.Get<EofService>().Schedule(ScheduledUpdate, 10, this);
     }
 
     public void ScheduledUpdate() {

@@ -51,7 +51,7 @@ namespace Slipways.Main.Things.Nodes.Views
             // The first build uses the full entrance delay; later rebuilds from WorldStateChanged
             // replay a shorter entrance.
             UpdateView(true);
-            World.Only<Triggering>().RespondTo(Trigger.WorldStateChanged, _ =>
+            World.Only<Triggering>().RespondTo(global::Slipways.Main.Empires.Triggers.Trigger.WorldStateChanged, _ =>
             {
                 UpdateView(false);
             }, this);
@@ -178,7 +178,7 @@ namespace Slipways.Main.Things.Nodes.Views
             .SetId(this);
 
             // NOTE: This is not great, but prevents the player from doing too much too fast.
-            var suppressor = new GameStateLimiter(GameStateOverrides.Make()
+            var suppressor = new GameStateLimiter(GameStateOverrides.Make(GameStatePriority.ZoomedWithToplevelView)
                 .SuppressTooltips().HideGamepadNavigation(), true);
             // The limiter suppresses tooltips and gamepad navigation for the whole entrance; it is
             // removed on completion or when the view is discarded, whichever comes first.

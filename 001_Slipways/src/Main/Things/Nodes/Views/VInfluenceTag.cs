@@ -22,7 +22,7 @@ namespace Slipways.Main.Things.Nodes.Views
 
         public void Show(VNodeInfluences owner, string text)
         {
-            textContent.text = text.ProcessString();
+            textContent.text = General.G.Templating.ProcessString(text);
             
             // Tied to the owner's discard so tags never outlive the influence lines they annotate.
             owner.ListenTo(View.Events.AfterViewDiscarded, () =>

@@ -119,7 +119,7 @@ namespace Slipways.Main.Things.Nodes.Views
         {
             zoom.LayeredScale = 0;
             DOTween.To(() => zoom.LayeredScale, v => zoom.LayeredScale = v, 1, 0.3f)
-                .SetEase(General.Animations.Tweening.OutOvershoot());
+                .SetEase(General.Animations.Tweening.OutOvershoot(0.1f));
         }
         
         private Tween BumpIcon()

@@ -16,6 +16,7 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.UI.Events;
+using Meve.Worlds.Views;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -30,6 +30,7 @@ using Slipways.Main.States;
 using Slipways.Main.Things.VFX;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Zooms.Planets;
+using static Slipways.Rendering.Meshes.ShardedSphereGeneration;
 using TMPro;
 using UnityEngine;
 
@@ -92,8 +93,8 @@ namespace Slipways.Main.Things.Planets.Views
             this.Animate("ActionTaken:collapse", AnimateCollapse);
             this.Animate("ActionTaken:lensify", AnimateLensing);
             this.Animate("ActionTaken:lensify_infra", AnimateLensing);
-            this.Animate<Dictionary<string, object>>("ActionFinalized:transpose", AnimateTransposition);
-            this.Animate<Dictionary<string, object>>("ConsumedByRift", AnimateRiftConsume);
+            this.Animate("ActionFinalized:transpose", AnimateTransposition);
+            this.Animate("ConsumedByRift", AnimateRiftConsume);
             this.Animate("ChangeKind", AnimateTerraformAway);
         }
 

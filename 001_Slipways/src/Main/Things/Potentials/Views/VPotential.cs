@@ -253,7 +253,7 @@ public class VPotential : View<Potential>, IViewWithRadius, ITooltipped, IUIAwar
         if (Target.ScriptObject?.infoPotentialTooltip is {} scriptCommentFunc) 
             comment = scriptCommentFunc.Invoke(Target, comment);
         
-        return this.NodeTooltip(header, comment);
+        return NodeViews.NodeTooltip(this, header, comment);
     }
 
     public PadAware PadLogic { get; private set; }

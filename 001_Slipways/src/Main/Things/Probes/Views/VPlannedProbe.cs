@@ -42,7 +42,7 @@ public class VPlannedProbe : View<PlannedProbe>, IUIAware, IGlobalKeyHandler
         _cameraSrv = Services.Get<CameraService>();
         _scanningTransforms = GenerateDisc();     
         _hologram = SetupHologram();
-        _ray = ViewSystem.SpawnHeadless<HVPlanningRay>().Setup(this, parentThickness: 0.04f);
+        _ray = ViewSystem.SpawnHeadless<HVPlanningRay>().Setup(this, rayWidth: 0.04f);
         _sound = G.Audio.Play(SoundRequest.For(SoundCue.ProbeDragging).DieWith(this).Loop().EmitFrom(probeModel).Linger(0.3f));
         // Starts silent; UpdateView fades the drag loop up to full or partial volume depending on
         // validity.
@@ -81,14 +81,14 @@ public class VPlannedProbe : View<PlannedProbe>, IUIAware, IGlobalKeyHandler
                 MeshGeneration.BorrowMesh("Ring", this),
                 0.99f, 1f,
                 0.1f / Target.BaseScanRadius,
-                72, precise: true
+                72, generateUV: true
             ), scanRingMaterial, transform);
         var disc = MeshGeneration.CreateGameObjectForRendering(
             MeshGeneration.GenerateRing(
                 MeshGeneration.BorrowMesh("Disc", this),
                 0f, 0.98f,
                 0.1f  / Target.BaseScanRadius,
-                maxAngle: 1f, precise: true
+                vRepeats: 1f, generateUV: true
             ), scanDiscMaterial, transform);
         return new[] { ring.transform, disc.transform };
     }

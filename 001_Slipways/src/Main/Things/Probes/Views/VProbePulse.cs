@@ -72,7 +72,7 @@ public class VProbePulse : View<ProbePulse>
                     MeshGeneration.BorrowMesh("PulseRing", owner),
                     1f, 1f,
                     0.1f / owner.Target.MaxRadius,
-                    precise: true
+                    generateUV: true
                 ), owner.ringMaterial, owner.transform);
             ring.transform.localScale = Vector3.zero;
             return ring.GetComponent<MeshRenderer>();

@@ -45,7 +45,7 @@ public class VGrabbedProduct : View<GrabbedProduct>, IUIAware {
         
         VGrabbedResourceLabel resourceLabel =
             ViewSystem.SpawnView<VGrabbedResourceLabel>(Target);
-        Services.Get<CanvasService>().StickTogether(resourceLabel.GetComponent<RectTransform>(), transform, anchorOffset:-DragOffset);
+        Services.Get<CanvasService>().StickTogether(resourceLabel.GetComponent<RectTransform>(), transform, offsetCanvasSpace: -DragOffset);
 
         // Converted to screen space each time because the canvas scale can differ from screen
         // pixels.
@@ -71,7 +71,7 @@ public class VGrabbedProduct : View<GrabbedProduct>, IUIAware {
     /// </summary>
     private void UpdateDropTargets(Vector2 basePosition, Vector2 resourcePosition) {
         GrabbedProductTarget closest =
-            Target.Elements<GrabbedProductTarget>().MinBy(tgt =>
+            Target.Elements<GrabbedProductTarget>().MinByOrDefault(tgt =>
                 Mathf.Min(
                     (tgt.Node.Position - basePosition).sqrMagnitude,
                     (tgt.Node.Position - resourcePosition).sqrMagnitude), out float sqDist);

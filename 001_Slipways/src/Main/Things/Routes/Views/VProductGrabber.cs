@@ -88,7 +88,7 @@ public class VProductGrabber : View<Product>, IHoverableView, IUIAware, ICursorO
         // Index of this product among the producer's products of the same resource, used to pick
         // the matching icon when several repeat.
         int myTargetProductIndex = VNodeTag.TidyProducts(Target.Producer.Products).Where(p => p.Resource == Target.Resource)
-            .IndexOf(Target);
+            .ToList().IndexOf(Target);
         foreach (Match match in matches) {
             bool isIcon = match.Value.Contains(icon);
             // Icons count only after an arrow or plus sprite, so icons before that marker are

@@ -128,7 +128,7 @@ namespace Slipways.Main.Things.Structures.Views
 		public UIResult Handle (UIEvent evt) {
 			if (evt is UIEDrag drag) {
 				// The drag point is projected onto the z = 0 plane, where structures are placed.
-				var newPosition = _cameraSrv.WorldPositionFromScreenAtZ(drag.Position, 0);
+				Vector2 newPosition = _cameraSrv.WorldPositionFromScreenAtZ(drag.Position, 0);
 				if (newPosition != Target.Position) {
 					Target.MoveTo(newPosition);
 				}

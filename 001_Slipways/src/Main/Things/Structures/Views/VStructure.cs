@@ -142,7 +142,7 @@ namespace Slipways.Main.Things.Structures.Views
                     return StartZoomIfPossible();
                 // With MinimizeDrags on, a right click also opens the zoom. It falls through to
                 // the second switch, where this event matches no case and returns Uninterested.
-                case UIEMouseUp {IsRight: true, WithoutModifiers: true} when UserConfiguration.SettingKinds.MinimizeDrags.Grab(World):
+                case UIEMouseUp {IsRight: true, WithoutModifiers: true} when General.UserConfiguration.SettingKinds.MinimizeDrags.Grab(World):
                     StartZoomIfPossible();
                     break;
             }
@@ -151,7 +151,7 @@ namespace Slipways.Main.Things.Structures.Views
             {
                 // With MinimizeDrags on, the right press is claimed here so that no pickup drag
                 // ever starts.
-                case UIEMouseDown {IsRight: true, WithoutModifiers: true} when UserConfiguration.SettingKinds.MinimizeDrags.Grab(World):
+                case UIEMouseDown {IsRight: true, WithoutModifiers: true} when General.UserConfiguration.SettingKinds.MinimizeDrags.Grab(World):
                     return UIResult.Handled;
                 case UIEMouseDown {IsRight: true, WithoutModifiers: true} when !Target.IsEligibleForPickup:
                     return UIResult.Ignored;

@@ -56,10 +56,10 @@ public class VDirectionDisc: View<INode>, IChromeView {
     }
 
     public void UpdateChromeFrom(IDictionary<object, object> dict) {
-        _centerAngle = dict["direction"].ToFloat();
-        _width = dict["width"].ToFloat();
+        _centerAngle = ScriptHelpers.ToFloat(dict["direction"]);
+        _width = ScriptHelpers.ToFloat(dict["width"]);
         // The swing key is optional and defaults to 1, a full swing.
-        _swingStrength = (dict.ContainsKey("swing") ? dict["swing"] : 1f).ToFloat();
+        _swingStrength = ScriptHelpers.ToFloat(dict.ContainsKey("swing") ? dict["swing"] : 1f);
         _swingExtent = _width * 0.5f - 8f;
         _swingExtent *= _swingStrength;
         // Full width gives no swing room of its own; e.g. width 90, swing 1 gives extent 37

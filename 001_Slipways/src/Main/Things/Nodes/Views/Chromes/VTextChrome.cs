@@ -67,7 +67,7 @@ public class VTextChrome: View<IModel>,
         // Nothing changed since the last call, so the display is left as it is and no bump is
         // played.
         if (!iconDiffers && !textDiffers && !bgDiffers && !pillsStatusDiffers) return;
-        displayedText.text = (text ?? "").ProcessString();
+        displayedText.text = General.G.Templating.ProcessString(text ?? "");
         // An empty or missing text hides the text object.
         textGob.SetActive(!string.IsNullOrEmpty(text));
         if (bg != null) bgImage.color = bg.Value;

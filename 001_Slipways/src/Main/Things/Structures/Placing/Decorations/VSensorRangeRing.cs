@@ -30,12 +30,12 @@ namespace Slipways.Main.Things.Structures.Placing.Decorations {
       // example, Radius 5 gives 0.02.
       MeshGeneration.GenerateRing(ringMesh, 0.99f, 1.00f, 0.1f / Target.Radius, 72f, true);
 
-      var ring = ringMesh.CreateGameObjectForRendering(ringMaterial, transform).transform;
+      var ring = MeshGeneration.CreateGameObjectForRendering(ringMesh, ringMaterial, transform).transform;
       var discMesh = MeshGeneration.BorrowMesh("Disc", this);
       // The disc stops at 0.98, leaving a gap inside the outline ring at 0.99.
       MeshGeneration.GenerateRing(discMesh, 0.0f, 0.98f, 0.1f / Target.Radius, 1f, true);
 
-      var disc = discMesh.CreateGameObjectForRendering(discMaterial, transform).transform;
+      var disc = MeshGeneration.CreateGameObjectForRendering(discMesh, discMaterial, transform).transform;
       return (ring, disc);
     }
 

@@ -25,7 +25,7 @@ namespace Slipways.Main.Things.Structures.Placing.Views {
     public VPlaceNear() {
       _rings = new Dictionary<INode, MeshRenderer>();
       // Starts with no node highlighted, so the first node in range is treated as a change.
-      _highlighted = (INode)null;
+      _highlighted = new Latch<INode>(null);
     }
 
     protected override void OnInitialize() {
@@ -38,7 +38,7 @@ namespace Slipways.Main.Things.Structures.Placing.Views {
     private void GenerateDiscs() {
       var mesh = World.Only<CommonMeshes>().NormalizedFullRing;
       foreach (var node in Target.Nodes) {
-        var gameObject = mesh.CreateGameObjectForRendering(discMaterial, transform);
+        var gameObject = MeshGeneration.CreateGameObjectForRendering(mesh, discMaterial, transform);
         gameObject.transform.position = node.Position;
         // The mesh is a ring of unit radius, so scaling it by MaximumDistance makes it match the
         // permitted range.

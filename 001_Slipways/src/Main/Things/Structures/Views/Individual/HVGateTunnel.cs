@@ -33,7 +33,7 @@ public class HVGateTunnel : HeadlessView
             .CreateGameObjectForRendering(
                 MeshGeneration.GenerateSubdividedRing(MeshGeneration.BorrowMesh("Tunnel", this),
                     0,
-                    Constants.Float("sil.gate.radius") - .05f,
+                    General.G.Constants.Float("sil.gate.radius") - .05f,
                     10,
                     .2f,
                     1,

@@ -63,7 +63,7 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 			if (onBehalfOf is PlannedStructure ps)
 			{
 				_ringGob = GenerateBlueprintRing(onBehalfOf, preview: true);
-				ps.ListenTo(Positioned.Events.Moved, delegate
+				ps.ListenTo(Positioned.Events.Moved, delegate ()
 				{
 					_ringGob.SetActive(ps.OperationValid());
 				}, ps);
@@ -170,7 +170,7 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 			}
 			foreach (HVGateSlot s in _slots)
 			{
-				s.AnimateBlink();
+				s.AnimateBlink(10, 1);
 			}
 		}
 	}

@@ -68,7 +68,7 @@ namespace Slipways.Main.Things.Structures.Views.Individual {
 	  var mesh = new Mesh();
 	  // The cast throws unless the obstruction is a TransientPolygonObstruction.
 	  var obst = (TransientPolygonObstruction)ps.Element<IObstruction>();
-	  MeshGeneration.GenerateFanMeshWithEdgeInset(mesh, obst.Vertices, edgeInset: 0.4f);
+	  MeshGeneration.GenerateFanMeshWithEdgeInset(mesh, obst.Vertices, insetWidth: 0.4f);
 	  return mesh;
 	}
 

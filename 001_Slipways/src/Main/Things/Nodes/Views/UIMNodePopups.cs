@@ -4,11 +4,13 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
+using Meve.Worlds.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.GameActions;
+using Slipways.Main.States;
 using Slipways.Main.Things.Industries;
 
 namespace Slipways.Main.Things.Nodes.Views
@@ -17,10 +19,11 @@ namespace Slipways.Main.Things.Nodes.Views
     /// Keeps the node popups on the map: at most one unpinned popup offering a node's colonisation
     /// options and scripted actions, and any number of pinned popups, each holding the one industry
     /// pinned on its node. Choosing an option issues it as an ExecuteAction command; the secondary
-    /// click on a colonisation option pins it, or unpins it in a pinned popup.
+    /// click on a colonisation option pins it, or unpins it in a pinned popup. While an unpinned
+    /// popup is open, a click on the empty map or escape closes it.
     /// </summary>
     [Transient, SpawnsView(typeof(VNodePopupMinder))]
-    public class UIMNodePopups : Model
+    public class UIMNodePopups : Model, IStateSource
     {
         private readonly List<UIMNodePopup> _popups = new();
 
@@ -40,6 +43,21 @@ namespace Slipways.Main.Things.Nodes.Views
             // command and each undo (a popup on a node that got an industry closes itself then).
             World.EventSystem.ListenTo(EventSelector.ThingsOfType<CommandIssuer>(), CommandIssuer.Events.CommandCompleted, this, RefreshAll);
             World.EventSystem.ListenTo(EventSelector.ThingsOfType<CommandIssuer>(), CommandIssuer.Events.UndoPerformed, this, RefreshAll);
+        }
+
+        public GameStateOverrides DesiredGameState()
+        {
+            if (!AnyUnpinnedPopups) return null;
+            // The lowest priority: any other state's handlers for these keys are tried first.
+            return GameStateOverrides.Make(1)
+                .HandleUIEvents("map_click", _ => CloseUnpinnedFromUI())
+                .HandleUIEvents("escape", _ => CloseUnpinnedFromUI());
+        }
+
+        private UIResult CloseUnpinnedFromUI()
+        {
+            CloseUnpinnedPopups();
+            return UIResult.Handled;
         }
 
         public IEnumerable<UIMNodePopup> OpenPopups() => _popups.Where(p => !p.WasDiscarded).ToList();
@@ -106,12 +124,18 @@ namespace Slipways.Main.Things.Nodes.Views
             popup.ListenTo(Events.AfterDiscarded, () => Forget(popup), this);
             _popups.Add(popup);
             World.Add(popup);
-            TriggerChange();
+            Changed();
         }
 
         private void Forget(UIMNodePopup popup)
         {
-            if (_popups.Remove(popup) && !WasDiscarded) TriggerChange();
+            if (_popups.Remove(popup) && !WasDiscarded) Changed();
+        }
+
+        private void Changed()
+        {
+            TriggerChange();
+            Trigger<IStateSource>(GameState.Events.StateSourceChanged, this);
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 
         public object Action { get; private set; }
         public Action SecondaryAction { get; private set; }
-        public DefaultDict<string, string> _gamepadLabels = new(null);
+        public DefaultDict<string, string> _gamepadLabels = new((string)null);
         public bool RejectHoverWhenDisabled { get; set; }
 
         public object ReferenceId => Action;
@@ -278,7 +278,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
             if (GameState.Current.InputMethod == InputMethod.Gamepad)
             {
                 var icon = G.IconResolver.Resolve(_shortcut.Icon);
-                SetImage("MainImage", icon, iconPadding: 32);
+                SetImage("MainImage", icon);
             }
             else
             {

@@ -73,8 +73,8 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
             // Each allowed seed gets a marker when the choice is limited to fixed seeds.
             if (Target.IsLockedDown) {
                 foreach (var seed in World.Only<UIMSeedSelection>().CurrentSettings.LockedToSeeds) {
-                    var sector = World.Only<Seeding>().SectorForSeed(seed);
-                    Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnHeadless<HVLockedSeed>(transform).Setup(this, sector);
+                    var sector = World.Only<Seeding>().SectorForSeed(seed, true);
+                    Services.Get<Meve.Worlds.Views.ViewSystem>().SpawnHeadless<HVLockedSeed>(transform).Setup(this, sector, 0f);
                 }
             }
             
@@ -163,7 +163,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
 
         public void SetupGamepadControls(PadNavGroup png, IManagesPadNavigation mpn) {
             // The array may hold a null entry when the pointer or its preview is missing.
-            png.AddItems(new IPadAware[] { _pointerView?.PreviewView?.PadLogic }, group: "pointer");
+            png.AddItems(new IPadAware[] { _pointerView?.PreviewView?.PadLogic }, groupName: "pointer");
         }
         
         private void AnimateIn()

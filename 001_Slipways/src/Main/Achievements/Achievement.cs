@@ -224,7 +224,7 @@ namespace Slipways.Main.Achievements
             }
 
             ParentModel.Improve(
-                achievement: this, 
+                a: this, 
                 difficultyLevel: difficultyLevel, 
                 newValue: newValue);
         }

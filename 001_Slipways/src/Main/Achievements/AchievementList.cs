@@ -8,7 +8,7 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Newtonsoft.Json;
-using static Slipways.General.G;
+using Slipways.General;
 using Slipways.General.Features;
 using Slipways.General.GameData;
 using Slipways.General.Integrations;

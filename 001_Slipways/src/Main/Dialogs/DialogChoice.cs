@@ -26,7 +26,7 @@ namespace Slipways.Main.Dialogs
 		public static DialogChoice From(
 			IDictionary<object, object> dict)
 			=> ScriptHelpers.FillFieldsFromPythonDict(new DialogChoice(), dict,
-				additionalFields: new() {
+				conversions: new() {
 					["additional"] = o => o is null
 						? null : AdditionalButton.From(
 							(IDictionary<object, object>)o

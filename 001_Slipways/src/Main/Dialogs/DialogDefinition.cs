@@ -40,8 +40,8 @@ namespace Slipways.Main.Dialogs
 		{
 			var def = ScriptHelpers.FillFieldsFromPythonDict(
 				new DialogDefinition(), dict,
-				omitFields: new string[] { "Buttons" },
-				additionalFields: new() {
+				skippedFields: new string[] { "Buttons" },
+				conversions: new() {
 					["positioning"] = o => o is null
 							? null : General.UI.UIPositioning.From(
 								(IDictionary<object, object>)o
@@ -90,7 +90,7 @@ namespace Slipways.Main.Dialogs
 		/// Partial update: buttons are replaced only when the new values contain "buttons".
 		/// </summary>
 		public void Change(IDictionary<object, object> newValues) {
-			ScriptHelpers.FillFieldsFromPythonDict(this, newValues, omitFields: new string[] { "Buttons" });
+			ScriptHelpers.FillFieldsFromPythonDict(this, newValues, skippedFields: new string[] { "Buttons" });
 
 			if (newValues.ContainsKey("buttons")) {
 				Buttons = ((System.Collections.IList)newValues["buttons"])

@@ -112,7 +112,7 @@ namespace Slipways.Main.Endgame
 
 		protected override Tooltip ResolveTooltip(TechKind subject, IEnumerable<string> additionalText)
 		{
-			return Tooltip.With(TechTooltips.Offered(subject, showProgress: false),
+			return Tooltip.With(TechTooltips.Offered(subject),
 				400, Tooltip.Direction.Up, Vector3.up * 5);
 		}
 	}
@@ -151,7 +151,7 @@ namespace Slipways.Main.Endgame
 
 		protected override Tooltip ResolveTooltip(PerkKind subject, IEnumerable<string> additionalText)
 		{
-			return Tooltip.With(TooltipResolving.PerkTooltip(subject, showProgress: false),
+			return Tooltip.With(TooltipResolving.PerkTooltip(subject),
 				400, Tooltip.Direction.Up, Vector3.up * 5);
 		}
 	}

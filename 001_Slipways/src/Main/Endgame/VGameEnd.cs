@@ -129,12 +129,12 @@ public class VGameEnd : View<GameEnd>
             var desc = undo
                 ? Localization.L("menus.undo.last_action", null, issuer.UndoCheckpoint.UndoDescription)
                 : undo.ToString();
-            mainButtons.Button("undo", 50, icon: "icon_undo", desc: desc, interactable: undo);
+            mainButtons.Button("undo", 50, iconSpec: "icon_undo", tooltip: desc, enabled: undo);
         }
         if (Target.Result.IsShown("screenshot", gameConfig))
         {
-            mainButtons.Button("screenshot", 50, icon: "icon_screenshot",
-                desc: Localization.L("menus.game_end.screenshot", "Make a screenshot"));
+            mainButtons.Button("screenshot", 50, iconSpec: "icon_screenshot",
+                tooltip: Localization.L("menus.game_end.screenshot", "Make a screenshot"));
         }
         mainButtons.Button("proceed", 150, label: Localization.L("button.done", "Done"));
         yield return mainButtons;
@@ -232,7 +232,7 @@ public class VGameEnd : View<GameEnd>
             // The timeline model is added to the world every time the info list is rebuilt,
             // including on each fold toggle.
             var timeline = World.Add(new UIMGameLogTimeline(gameLog));
-            foreach (var block in HVRunView.GenerateRunBadges(timeline, maxWidth: 1000))
+            foreach (var block in HVRunView.GenerateRunBadges(timeline, totalSpace: 1000))
             {
                 yield return block;
             }

@@ -236,7 +236,7 @@ namespace Slipways.Main.RunResults
             if (newGenerator != null) {
                 tab.BlockGenerator = newGenerator;
             }
-            _outerList.FindBlock<BlkHVTabContents>("tabContents").RefreshTabContents(refreshLayout:true);
+            _outerList.FindBlock<BlkHVTabContents>("tabContents").RefreshTabContents(force: true);
         }
 
         private bool WhenModalDismissed(HVModalBlocker.EventTypes eventType)
@@ -266,7 +266,7 @@ namespace Slipways.Main.RunResults
                 }
                 // The tab's inner list must contain a scroller block named "tabScroller";
                 // required: true makes its absence an error.
-                png.MoveInsideScroller(tabContentList?.FindBlock<BlkScroller>("tabScroller", required: true), "main", 50f);
+                png.MoveInsideScroller(tabContentList?.FindBlock<BlkScroller>("tabScroller"), "main", 50f);
 
                 png.Button(PadBtn.Select).Hint("close", Slipways.General.Gamepads.Hints.HintPriority.Cancel).Do(() => WhenModalDismissed(HVModalBlocker.EventTypes.Escape));
                 // The right shoulder raises GamepadRefreshNeeded on this window, which this window

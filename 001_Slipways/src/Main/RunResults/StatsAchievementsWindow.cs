@@ -86,7 +86,7 @@ namespace Slipways.Main.RunResults
 		{
 			// The threshold of 20 is passed straight to BestRunsOverall; what it measures is
 			// decided there.
-			return BestTab(gameMode, new BestRunsOverall(thresholdAgainstFastest: 20), "ui.bests.overall.header".LS());
+			return BestTab(gameMode, new BestRunsOverall(maxCount: 20), "ui.bests.overall.header".LS());
 		}
 
 		private static HVFullscreenTabbedWindow.Tab BestByMissionTab()

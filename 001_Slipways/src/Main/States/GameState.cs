@@ -25,7 +25,7 @@ namespace Slipways.Main.States
     /// </summary>
     public class GameState
     {
-        public static readonly CursorState DefaultCursorState = new(MouseCursor.DefaultArrow, overriding: true);
+        public static readonly CursorState DefaultCursorState = new(MouseCursor.DefaultArrow, obeyHover: true);
 
         public static class Events
         {

@@ -38,7 +38,7 @@ namespace Slipways.Main.Stats {
 
 				yield return BTableRow.Make()
 					.AddLeft(0.02f, icon: iconId)
-					.AddLeft(0.02f, content: goal.Description, style: 36f);
+					.AddLeft(0.02f, text: goal.Description, offset: 36f);
 				yield return new BRowDivider();
 			}
 

@@ -84,7 +84,7 @@ public static class StatSources
             // Each mutator is wrapped in its own container, which is closed by Block.End below.
             yield return BriefingBlocks.ItemContainer(new UnityEngine.Color(0.12f, 0.10f, 0.20f));
             string name = mut.LabelWithModifier(true).WithColor(UnityEngine.Color.white).Uppercase();
-            yield return new BText(name, headingClass: "BlkBriefingItemHeader");
+            yield return new BText(name, prefabOverride: "BlkBriefingItemHeader");
             yield return new BText(mut.Description);
             yield return Block.End();
         }
@@ -124,7 +124,7 @@ public static class StatSources
             // Rules that report no score get no row and no divider.
             if (ruleScore == null) continue;
             
-            if (ruleScore.Kind == ScoreKind.Count)
+            if (ruleScore.Kind == ScoreKind.Addition)
             {
                 string displayValue = $"{(int) ruleScore.Value}:star:";
                 // A capped rule shows progress as value/cap with a mission icon instead of the
@@ -247,7 +247,7 @@ public static class StatSources
     
         yield return BTableRow.Make()
             .AddLeft(0.02f, Localization.LS("scoring.income_happiness", "Income and happiness"))
-            .AddRight(0.98f, incomeString, spacing: 3);
+            .AddRight(0.98f, incomeString, offset: 3);
         yield return new BRowDivider();
         
         
@@ -291,7 +291,7 @@ public static class StatSources
 
         var head = BTableRow.Make()
             .SetStyle("header")
-            .AddLeft(0.02f, Localization.LS("menus.stats.planet_type", "Type"), spacing: 34)
+            .AddLeft(0.02f, Localization.LS("menus.stats.planet_type", "Type"), offset: 34)
             .AddRight(0.66f, Localization.LS("menus.stats.count", "Count"))
             .AddRight(0.83f, Localization.LS("menus.stats.upkeep", "Upkeep"))
             .AddRight(0.98f, Localization.LS("menus.stats.income", "Income"));
@@ -306,8 +306,8 @@ public static class StatSources
             var kind = group.Key;
             string linkedName = "<link=\"jump/planets_of_kind/" + kind.ID + "\">" + kind.LName + "</link>";
             var row = BTableRow.Make()
-                .AddLeft(0.02f, id: "planet_" + kind.ID)
-                .AddLeft(0.02f, linkedName, spacing: 34);
+                .AddLeft(0.02f, icon: "planet_" + kind.ID)
+                .AddLeft(0.02f, linkedName, offset: 34);
             
             int income = 0, upkeep = 0;
             // byLevel is reused for each kind, so it is cleared first. It is then folded into
@@ -393,7 +393,7 @@ public static class StatSources
         
         var head = BTableRow.Make()
             .SetStyle("header")
-            .AddLeft(0.02f, Localization.LS("menus.stats.structure_type", "Type"), spacing: 34)
+            .AddLeft(0.02f, Localization.LS("menus.stats.structure_type", "Type"), offset: 34)
             .AddRight(0.66f, Localization.LS("menus.stats.count", "Count"))
             .AddRight(0.83f, Localization.LS("menus.stats.upkeep", "Upkeep"))
             .AddRight(0.98f, Localization.LS("menus.stats.income", "Income"));
@@ -410,8 +410,8 @@ public static class StatSources
             
             string linkedName = "<link=\"jump/structures_of_kind/" + kind.ID + "\">" + kind.LName + "</link>";
             var row = BTableRow.Make()
-                .AddLeft(0.02f, id: "structure_" + kind.ID)
-                .AddLeft(0.02f, linkedName, spacing: 34);
+                .AddLeft(0.02f, icon: "structure_" + kind.ID)
+                .AddLeft(0.02f, linkedName, offset: 34);
 
             int income = 0, upkeep = 0, count = 0;
             foreach (var s in group)

@@ -109,7 +109,7 @@ namespace Slipways.Main.Stats
             _padGroup = PadNavGroup.Setup(this, png =>
             {
                 var contents = tabContentList.Contents;
-                var scroller = tabContentList.FindBlock<BlkScroller>("tabScroller", searchDescendants: true);
+                var scroller = tabContentList.FindBlock<BlkScroller>("tabScroller", allowMissing: true);
                 // The scroller is optional; without it, items are scanned with no scrolling
                 // container.
                 if (scroller)

@@ -7,6 +7,7 @@ using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Animations;
 using Slipways.Main.Empires.HUDs;
+using Slipways.Main.Persistence;
 using Slipways.Main.Scripts;
 using Slipways.Main.States;
 using Slipways.Main.Tutorials.Views;
@@ -40,7 +41,7 @@ namespace Slipways.Main.Tutorials
             {
                 // Fields are filled from the script dict; the checklist needs its own conversion
                 // because it arrives as nested lists.
-                return ScriptHelpers.FillFieldsFromPythonDict(new TutorialBoxContents(), dict, specialHandling: new()
+                return ScriptHelpers.FillFieldsFromPythonDict(new TutorialBoxContents(), dict, conversions: new()
                 {
                     ["checklist"] = (pyObj) =>
                     {

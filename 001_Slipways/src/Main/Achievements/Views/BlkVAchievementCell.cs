@@ -9,7 +9,7 @@ using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
-using static Slipways.General.G;
+using Slipways.General;
 using Slipways.General.Gamepads;
 using Slipways.General.Localizations;
 using Slipways.General.UI;

@@ -10,7 +10,7 @@ using Meve.Worlds.Events;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using static Slipways.General.G;
+using Slipways.General;
 using Slipways.General.Timing;
 using Slipways.General.UI;
 using Slipways.General.Audio;
@@ -52,7 +52,7 @@ namespace Slipways.Main.Achievements.Views
                 {
                     // Skips popups already discarded by a dismissal, so Discard does not run
                     // twice.
-                    if (ViewState == ViewState.Mounted) Discard(false);
+                    if (ViewState == ViewState.Active) Discard(false);
                 });
             }
             

@@ -34,7 +34,7 @@ namespace Slipways.Main.Dialogs.Views
             if (Choice.Icon is not null)
             {
                 var img = G.IconResolver.Resolve(Choice.Icon);
-                btn.SetImage("Icon", img, size: 42);
+                btn.SetImage("Icon", img, size: Vector2.one * 42);
             }
             else
             {
@@ -46,7 +46,7 @@ namespace Slipways.Main.Dialogs.Views
             if (Choice.Tooltip is not null)
             {
                 // The tooltip is resolved lazily each time it is shown.
-                btn.SetTooltip(() => Tooltip.With(TooltipResolving.ResolveContents(Choice.Tooltip), maxWidth: 400, direction: Tooltip.Direction.UpWithRightsAligned, style: TooltipText));
+                btn.SetTooltip(() => Tooltip.With(TooltipResolving.ResolveContents(Choice.Tooltip), direction: Tooltip.Direction.UpWithRightsAligned, style: TooltipText) with { maxWidth = 400 });
             }
             btn.SetCursor(MouseCursor.PointyHand);
             list.Add(this, btn);

@@ -40,7 +40,7 @@ namespace Slipways.Main.Dialogs.Views
             Dialog = Target.Definition;
             
             DialogWindow = HVDialogWindow.Spawn(
-                view: this,
+                owner: this,
                 blocks: GenerateBlocks(),
                 width: Dialog.Width,
                 new()

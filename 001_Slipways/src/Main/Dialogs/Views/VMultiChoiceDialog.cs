@@ -52,7 +52,7 @@ namespace Slipways.Main.Dialogs.Views
             Dialog = Target.Dialog;
             
             DialogWindow = HVDialogWindow.Spawn(
-                view: this,
+                owner: this,
                 blocks: GenerateBlocks(),
                 width: Dialog.Width,
                 new()

@@ -60,11 +60,7 @@ public class VAnimatedScoreDisplay : View<GameEnd>, ITooltipped, IUIAware, IHove
     private IEnumerable<IUIBlock> GenerateBlocks()
     {
         yield return Block.Space(19f + 10f);
-        yield return new BText(GenerateHeaderText(0))
-        {
-            Id = "headerText",
-            Prefab = "BlkTextScreenHeader",
-        };
+        yield return new BText(GenerateHeaderText(0), reference: "headerText", prefabOverride: "BlkTextScreenHeader");
     }
 
     private void UpdateText(int score)

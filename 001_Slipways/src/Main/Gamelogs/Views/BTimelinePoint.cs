@@ -14,10 +14,10 @@ namespace Slipways.Main.Gamelogs.Views {
 		}
 
 		public void AddTo(HVBlockList list) {
-			var glti = list.ViewSystem.SpawnView<VTimelinePoint>(_glti, transform: null, prefab: _glti.Prefab);
+			var glti = list.ViewSystem.SpawnView<VTimelinePoint>(_glti, container: null, prefabName: _glti.Prefab);
 			// During a scenario the point belongs to the in-game layer, otherwise to the
 			// game-start layer.
-			var iLayer = list.World.Only<IGameGovernor>().GameContext == GameContext.PlayingScenario ? InteractionLayer.InGame : InteractionLayer.GameStart;
+			var iLayer = list.World.Only<IGameGovernor>().GameContext == GameContext.PlayingScenario ? InteractionLayer.Dialogs : InteractionLayer.AlwaysAvailable;
 			glti.InteractionLayer = iLayer;
 			list.Add(this, glti);
 		}

@@ -90,7 +90,7 @@ namespace Slipways.Main.RunResults.RunViewing
 			if (_moreDataWaiting)
 			{
 				_loadingNow = true;
-				DataSource.RequestMore(batchSize: 10);
+				DataSource.RequestMore(howManyToLoad: 10);
 			}
 		}
 

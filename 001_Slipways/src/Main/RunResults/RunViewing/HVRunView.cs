@@ -81,21 +81,21 @@ namespace Slipways.Main.RunResults.RunViewing
         {
             // The marker icons sit in one horizontal row, and each marker appears only when its
             // condition holds.
-            yield return Horizontal(padding: Vector4.zero, spacing: 0f);
+            yield return new BHorizontal("padding", Vector4.zero, "spacing", 0f);
 
             if (run.knownSeed)
             {
-                yield return Icon("icon_eye", referenceIconSize: 32f, tooltip: Tooltip.With(Localization.LS("log_event.run_with_known_seed"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
+                yield return new BIcon("icon_eye", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_known_seed"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
             if (run.quirks.Count > 0)
             {
-                yield return Icon("icon_quirk", referenceIconSize: 32f, tooltip: Tooltip.With(Localization.LS("log_event.run_with_quirks"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
+                yield return new BIcon("icon_quirk", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_quirks"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
             if (run.UsedMods)
             {
-                yield return Icon("icon_mods", referenceIconSize: 32f, tooltip: Tooltip.With(Localization.LS("log_event.run_with_mods"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
+                yield return new BIcon("icon_mods", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_mods"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
             yield return End();
@@ -104,8 +104,8 @@ namespace Slipways.Main.RunResults.RunViewing
         public static IEnumerable<IUIBlock> GenerateSummaryBlocks(RunRecord run)
         {
             yield return Space(-28f);
-            yield return Horizontal(width: -1f, padding: new Vector4(0f, 10f, 0f, 10f));
-            yield return Horizontal(spacing: -20f, padding: Vector4.zero, lockWidth: true);
+            yield return new BHorizontal("width", -1f, "padding", new Vector4(0f, 10f, 0f, 10f));
+            yield return new BHorizontal("spacing", -20f, "padding", Vector4.zero, "lockWidth", true);
             {
                 foreach (var tuple in TagBlocks(run))
                 {
@@ -120,7 +120,7 @@ namespace Slipways.Main.RunResults.RunViewing
                 if (run.stars != null && run.WasWon && run.mode != "sandbox")
                 {
                     var score = run.stars.Value;
-                    yield return Horizontal(padding: new Vector4(0f, 7f, 3f, 0f), spacing: 0f, lockWidth: true);
+                    yield return new BHorizontal("padding", new Vector4(0f, 7f, 3f, 0f), "spacing", 0f, "lockWidth", true);
                     {
                         foreach (var tuple in ScoreRanks.IconString(score, mode: run.mode == "campaign"? "campaign" : "standard"))
                         {
@@ -129,7 +129,7 @@ namespace Slipways.Main.RunResults.RunViewing
                             // of 0.75 becomes 0.85, which gives a reference size of 55 × 0.85 =
                             // 46.75.
                             var targetScale = Mathf.Lerp(scale, 0.95f, 0.5f);
-                            yield return Icon(image, width: 32f, height: 32f, referenceIconSize: 55f * targetScale);
+                            yield return new BIcon(image, "width", 32f, "height", 32f, "referenceIconSize", 55f * targetScale);
                         }
                         
                         yield return End();
@@ -161,7 +161,7 @@ namespace Slipways.Main.RunResults.RunViewing
 
                 yield return Text(lines,
                     style: TextStyle.RunHeader,
-                    alignment: TextAlignmentOptions.Top);
+                    align: TextAlignmentOptions.Top);
 
                 // Campaign runs show an empty line where the seed would go, so the rows below keep
                 // the same layout.
@@ -179,11 +179,11 @@ namespace Slipways.Main.RunResults.RunViewing
                     // Each scoring log uses "info" when it has one, and falls back to "score_info"
                     // otherwise.
                     var results = run.LogsOfType("LogScoring").Select(e => e.Has("info") ? e.Data<LocalizedString>("info").ToString() : e.Data<LocalizedString>("score_info").ToString()).JoinToString(" :separator: ");
-                    yield return Text(results, style: TextStyle.RunSecondaryInfo, alignment: TextAlignmentOptions.Top);
+                    yield return Text(results, style: TextStyle.RunSecondaryInfo, align: TextAlignmentOptions.Top);
                 }
                 else
                 {
-                    yield return Text(run.DefeatReason, style: TextStyle.TooltipWarning, alignment: TextAlignmentOptions.Top);
+                    yield return Text(run.DefeatReason, style: TextStyle.TooltipWarning, align: TextAlignmentOptions.Top);
                 }
 
                 yield return Space(7f);
@@ -393,7 +393,7 @@ namespace Slipways.Main.RunResults.RunViewing
             {
                 dateInfo += ", " + version;
             }
-            yield return Text(Localization.LS("ui.run_completed.desc", null, dateInfo), style: TextStyle.TooltipLightComment, alignment: TextAlignmentOptions.Top);
+            yield return Text(Localization.LS("ui.run_completed.desc", null, dateInfo), style: TextStyle.TooltipLightComment, align: TextAlignmentOptions.Top);
         }
 
         /// <summary>
@@ -406,11 +406,11 @@ namespace Slipways.Main.RunResults.RunViewing
             float spaceTakenInLine = 0f;
             int lineIndex = 0;
 
-            yield return GenericContainer(spacing: 0f, alignment: TextAnchor.MiddleLeft, width: totalSpace);
+            yield return new BGenericContainer("spacing", 0f, "alignment", TextAnchor.MiddleLeft, "width", totalSpace);
 
             // Each call takes the next lineIndex, so rows are named line0, line1 and so on in
             // order. DoLineExtensions depends on these names staying contiguous from zero.
-            Func<IUIBlock> newLine = () => Horizontal(spacing: pointSpacing, padding: new Vector4(3f, 0f, 3f, 0f), alignment:TextAnchor.MiddleLeft, lockWidth: true, reference: "line" + (lineIndex++), prefab: "BlkTimelineLine");
+            Func<IUIBlock> newLine = () => new BHorizontal("spacing", pointSpacing, "padding", new Vector4(3f, 0f, 3f, 0f), "alignment", TextAnchor.MiddleLeft, "lockWidth", true, "reference", "line" + (lineIndex++), "prefab", "BlkTimelineLine");
             yield return newLine();
 
             //Check which badges can fit next to the last in a row

@@ -248,7 +248,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
         // First row
         yield return new BText(
             headerText,
-            fSpacing: 0,
+            margins: 0,
             style: TextStyle.TutorialHeader,
             reference: "headerText");
 
@@ -278,7 +278,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
         string errorText = "";
 
         yield return new BText(errorText,
-                               fSpacing: 0,
+                               margins: 0,
                                style: TextStyle.TutorialError,
                                reference: "errorText");
 
@@ -295,7 +295,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
                         .ButtonHeight(0.8f)
                         .Align(TextAnchor.MiddleRight)
                         .TextSize(0.8f)
-                        .Button("reset", size: 120, icon: undoSprite)
+                        .Button("reset", 120, icon: undoSprite)
                         .FullWidthSpacer()
                         .Button("advance", 50);
 
@@ -310,7 +310,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
 
         yield return new BText(
             explanationText,
-            fSpacing: 0,
+            margins: 0,
             reference: "explanationText");
 
         if (contents.Checklist != null)
@@ -492,7 +492,7 @@ public class VTutorialBox : View<UIMTutorialBox>, IUIAware, IHoverableView, IInt
             png.ScanItemsFrom(_blockList, "main", true);
 
             png.Button(PadBtn.Tertiary)
-               .Hint("close", hintPrio: Slipways.General.Gamepads.Hints.HintPriority.Cancel)
+               .Hint("close", priority: Slipways.General.Gamepads.Hints.HintPriority.Cancel)
                .Do(() => React("advance"));
         });
     }

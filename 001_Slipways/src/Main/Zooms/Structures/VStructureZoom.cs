@@ -29,11 +29,11 @@ namespace Slipways.Main.Zooms.Structures
 			// dismissal and reach WhenDismissed.
 			HVModalBlocker.Spawn(
 				views: ViewSystem, 
-				layer: dialogLayer, 
-				backdrop: null, 
-				onEvents: WhenDismissed,
-				blockedEvents: HVModalBlocker.EventTypes.All,
-				clickEvents: HVModalBlocker.EventTypes.OtherClicks,
+				parent: dialogLayer, 
+				moveUnder: null, 
+				whenDismissed: WhenDismissed,
+				passthroughEvents: HVModalBlocker.EventTypes.None,
+				dismissalEvents: HVModalBlocker.EventTypes.OtherClicks,
 				interactionLayer: InteractionLayer.Dialogs
 			);
         

@@ -22,11 +22,11 @@ namespace Slipways.Main.Zooms.Planets.Views
 			var rt = GetComponent<RectTransform>();
 			HVModalBlocker.Spawn(
 				views: ViewSystem,
-				layer: (RectTransform) rt.parent,
-				backdrop: rt,
-				onEvents: QuitView,
-				blockedEvents: HVModalBlocker.EventTypes.All,
-				clickEvents: HVModalBlocker.EventTypes.None,
+				parent: (RectTransform) rt.parent,
+				moveUnder: rt,
+				whenDismissed: QuitView,
+				passthroughEvents: HVModalBlocker.EventTypes.None,
+				dismissalEvents: HVModalBlocker.EventTypes.None,
 				interactionLayer: InteractionLayer.CloseUp);
 		}
 		

@@ -44,9 +44,9 @@ namespace Slipways.Main.Zooms.Planets.Views
 
             text = RichText.Center(text);
             
-            HVBlockList.Spawn(this, container, 
+            HVBlockList.Spawn(this, container, new IUIBlock[] {
                 Block.PlainWindow(BWindow.Transparent),
-                Block.Text(text, 2));
+                Block.Text(text, 2) });
 
             var trans = GetComponent<DVUITransition>();
             // Registering with the zoomed planet info view ties this tag's fade to that panel's

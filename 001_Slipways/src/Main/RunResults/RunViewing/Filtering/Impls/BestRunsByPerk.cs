@@ -30,7 +30,7 @@ namespace Slipways.Main.RunResults.RunViewing.Filtering.Impls
                     {
                         // The same run may be tagged for several perks, giving separate records
                         // that MergeAndTidyUp joins.
-                        bests[kind] = run.Tagged(kind);
+                        bests[kind] = run.Tagged(new[] { kind });
                     }
                 }
                 // Stops early once every perk kind has a best run.

@@ -6,7 +6,6 @@ using Meve.Extensions;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Meve.Worlds.UI;
@@ -14,7 +13,6 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.Views;
 using Slipways.General.Canvases;
 using Slipways.General.Gamepads;
-using Slipways.General.Gamepads.ExtensionMethods;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.Gamepads.Views;
@@ -173,7 +171,7 @@ namespace Slipways.General.Gamepads
                     
                     // If it has one, we include that one and not it's children
                     if (!supportsPad.WasDestroyed && supportsPad.PadLogic != null
-                        && supportsPad.PadLogic.Area != null && supportsPad.ViewState <= ViewState.Visible) {
+                        && supportsPad.PadLogic.Area != null && supportsPad.ViewState <= ViewState.Active) {
                         children.Add(supportsPad.PadLogic);
                     }
 

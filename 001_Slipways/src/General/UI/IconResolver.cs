@@ -5,13 +5,11 @@ using Meve.Extensions;
 using Meve.Worlds.Services;
 using Slipways.General.Data;
 using Slipways.General.GameData;
-using Slipways.General.Patterns;
 using Slipways.General.Strings;
 using Slipways.Main.Empires.Races;
 using UnityEngine;
 using UnityEngine.U2D;
 using UnityEngine.UI;
-using IO = Meve.IO;
 
 namespace Slipways.General.UI;
 

@@ -4,6 +4,7 @@ using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Hints;
 using Slipways.General.Gamepads.Inputs;
 using Slipways.General.GameData;
+using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
@@ -118,7 +119,7 @@ namespace Slipways.General.UserConfiguration.Blocks
         private bool Dismiss(HVModalBlocker.EventTypes blockedEvents = HVModalBlocker.EventTypes.None)
         {
             Target.Commit();
-            Discard(skipAnimation: false);
+            Discard();
             return true;
         }
 

@@ -4,19 +4,17 @@ using Meve.Collections;
 using Meve.Worlds;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Elements;
-using Meve.Worlds.Elements.Attributes;
 using Meve.Worlds.Models;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Localizations;
 using Slipways.Main.Empires.HUDs;
-using Slipways.Main.Things._Infrastructure;
 using Slipways.Main.Things.ModalOps.Views;
 using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
 
 namespace Slipways.Main.Things.ModalOps
 {
-	[Transient, SpawnsView (typeof(VModalUI), once: true)]
+	[Transient, SpawnsView (typeof(VModalUI))]
 	public class ModalUI : Element <IModel>, IStateSource
 	{
 		public LocalizedString Explanation { get; }

@@ -7,7 +7,6 @@ using Meve.Worlds.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
-using Slipways.Main.Saving;
 using Slipways.Main.Scripts;
 using Slipways.Main.States;
 using Slipways.Main.Things.Industries;
@@ -20,7 +19,7 @@ using UnityEngine;
 
 namespace Slipways.Main.Things.Structures {
 
-[SpawnsView(typeof(VStructure), spawnForExistingModels: true)]
+[SpawnsView(typeof(VStructure))]
 public class Structure : Node, IRotatedModel {
    /// <summary>
    /// Null until OnCreate, which fills it; saved so a loaded structure keeps the same seed.

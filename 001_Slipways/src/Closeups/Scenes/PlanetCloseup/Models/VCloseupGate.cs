@@ -1,10 +1,8 @@
 using Meve.BuiltinServices;
-using Meve.Worlds.Extensions;
 using Meve.Worlds.Views;
 using Slipways.Closeups.Gates;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Sounds;
 using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.PlanetCloseup.Models;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Events;
-using Meve.Logging;
 using Meve.Utilities;
 using Meve.Worlds.Models;
 using Meve.Worlds.Relations;
@@ -12,7 +11,7 @@ using G = Slipways.General.G;
 
 namespace Slipways.Closeups.Scenes.ShipAndGate.Models
 {
-    [SpawnsView(typeof(VGate), makeHeadless: true)]
+    [SpawnsView(typeof(VGate))]
     public class Gate : Model, IStateSource
     {
         public Vector3 Position { get; }

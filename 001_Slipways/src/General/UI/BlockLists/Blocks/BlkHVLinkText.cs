@@ -6,9 +6,6 @@ using Meve.Worlds.UI.Extensions.Hovers;
 using Meve.Worlds.Views;
 using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.Main.UI.Supports;
-using Slipways.Main.UI.Supports.ATs;
-using Slipways.Main.UI.Views.Dialogs.Notifications;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,9 +13,6 @@ using Slipways.General.Animations;
 using System;
 using Meve.Worlds.UI.Extensions;
 using System.Text.RegularExpressions;
-using Meve.Worlds.State;
-using Slipways.Main.UI.Views.VoidCore;
-using Slipways.Main.UI.Views.FirstPerson;
 
 namespace Slipways.General.UI.BlockLists.Blocks {
 	// A clickable link of Text.
@@ -139,7 +133,7 @@ namespace Slipways.General.UI.BlockLists.Blocks {
 		}
 
 		public void AddTo(HVBlockList list) {
-			var blk = list.ViewSystem.SpawnHeadless<BlkHVLinkText>((Transform)null, prefab: this._prefab);
+			var blk = list.ViewSystem.SpawnHeadless<BlkHVLinkText>((Transform)null, prefabName: this._prefab);
 
 			// The dispatcher must be bound to the list before the text is set, so clicked links
 			// reach this list.

@@ -1,7 +1,6 @@
 using System;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Things.Nodes;
-using Slipways.Main.Consoles;
 using Slipways.Main.Indexing;
 using Slipways.Main.Things.Connections.Views;
 using Slipways.Main.Things.Constants;
@@ -10,7 +9,6 @@ using UnityEngine;
 using Slipways.General.Permissions;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Obstructions;
-using Meve.FluidUI.Boxing;
 using Slipways.Main.Costs;
 
 using static Slipways.General.Localizations.Localization;

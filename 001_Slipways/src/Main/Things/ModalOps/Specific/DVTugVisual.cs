@@ -1,17 +1,13 @@
 using DG.Tweening;
-using Meve.FrameManagement;
 using Meve.Randomizing;
 using Meve.Utilities;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Slipways.General.Animations;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Emitters;
 using Slipways.General.Maths;
 using Slipways.Main.Projectiles;
-using Slipways.Main.Projectiles.Interfaces;
 using Slipways.Main.Things.Nodes.Views;
-using Slipways.Main.UI;
 using UnityEngine;
 using static Meve.Randomizing.Randomness;
 using static Slipways.General.Audio.SoundCue;

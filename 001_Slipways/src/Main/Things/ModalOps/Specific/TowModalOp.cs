@@ -1,29 +1,23 @@
 using System;
 using System.Collections.Generic;
-using Meve.FrameManagement;
-using Meve.Services;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General;
 using Slipways.General.Audio;
-using Slipways.General.Audio.Emitters;
 using Slipways.General.Cursors;
 using Slipways.General.Localizations;
 using Slipways.Main.Commands;
-using Slipways.Main.Resources.Knowledges;
-using Slipways.Main.Resources.Knowledges.Observing;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Fogs;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Structures;
-using Slipways.Main.UI;
 using static Slipways.General.Localizations.Localization;
 using UnityEngine;
 using Meve.Worlds.Models;
 
 namespace Slipways.Main.Things.ModalOps.Specific {
   [Transient]
-  [SpawnsView(typeof(Views.VTowModalOp), true)]
+  [SpawnsView(typeof(VTowModalOp), true)]
   public class TowModalOp : ModalOperation {
     public Settings CurrentSettings { get; }
 

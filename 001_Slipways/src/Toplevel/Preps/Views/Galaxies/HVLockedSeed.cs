@@ -3,14 +3,12 @@ using DG.Tweening;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Views;
 using Meve.Utilities;
-using Slipways.General.AssetManagement;
 using Slipways.General.Animations;
 using Slipways.General.GameData.Seeds;
 using Slipways.Main.Things.Indicators;
 using Slipways.Main.Things.Planets;
 using Slipways.Rendering.Meshes;
 using UnityEngine;
-using Views = Meve.Worlds.Views.Views;
 
 namespace Slipways.Toplevel.Preps.Views.Galaxies;
 

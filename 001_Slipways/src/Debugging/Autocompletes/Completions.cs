@@ -153,7 +153,7 @@ namespace Slipways.Debugging.Autocompletes
                     var tech = techs.Tech(techKind);
                     // Inventing needs an unlocked tech object, so a missing or locked tech is
                     // unlocked first, with a random council member credited as the source.
-                    if (tech == null || techs.Status(techKind) == TechStatus.Locked) {
+                    if (tech == null || techs.Status(techKind) == TechStatus.Unknown) {
                         tech = techs.Unlock(techKind, UnlockSource.FromRace(randomCouncilMember));
                     }
                     // Science equal to the current cost is granted just before the invent command
@@ -170,7 +170,7 @@ namespace Slipways.Debugging.Autocompletes
                 foreach (var techKind in StackedDataDriven<TechKind>.AllList.Where(t => t.IsRoot).Concat(StackedDataDriven<TechKind>.AllList.Where(t => t.IsUpgrade))) {
                     var randomCouncilMember = world.Only<Council>().Members.Pick().Race;
                     var tech = techs.Tech(techKind);
-                    if (tech == null || techs.Status(techKind) == TechStatus.Locked) {
+                    if (tech == null || techs.Status(techKind) == TechStatus.Unknown) {
                         tech = techs.Unlock(techKind, UnlockSource.FromRace(randomCouncilMember));
                     }
                     if (!tech.IsInvented) {
@@ -186,7 +186,7 @@ namespace Slipways.Debugging.Autocompletes
                 var unlockTier = tier;
                 yield return new AutocompleteAction($"tech: unlock: all tier {tier}", () => {
                     foreach (var techKind in StackedDataDriven<TechKind>.AllList.Where(t => t.BaseTier == unlockTier)) {
-                        if (techs.Status(techKind) == TechStatus.Locked) {
+                        if (techs.Status(techKind) == TechStatus.Unknown) {
                             techs.Unlock(techKind, UnlockSource.FromScenario());
                         }
                     }

@@ -665,7 +665,7 @@ namespace Slipways.Rendering.Meshes
         /// <param name="length">The length of the quad.</param>
         /// <param name="generateUV">Whether to generate UV.</param>
         /// <returns>A mutated Mesh.</returns>
-        public static Mesh GenerateLineQuad(this Mesh mesh, float width, float length, bool generateUV = true)
+        public static Mesh GenerateLineQuad(this Mesh mesh, float width, float length = 1f, bool generateUV = true)
         {
             return GenerateSegmentedLineQuad(mesh, width, length, 2, generateUV);
         }

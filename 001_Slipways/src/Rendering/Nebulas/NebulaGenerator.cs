@@ -196,7 +196,7 @@ namespace Slipways.Rendering.Nebulas
 
 				var comethru = CoroutineHost.Run(
 					() => CoGenerateAndAssign(randomSeed, targetMaterial, size, layerCount, flowCount, afterGeneration),
-					exceptionCallback: e =>
+					onFail: e =>
 					{
 						Debug.LogWarning("Exception while generating nebula: ");
 						Debug.LogWarning(e.StackTrace);

@@ -101,7 +101,7 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
         Vector3 laneOffset      = Transform.TransformDirection(new Vector3(0.12f, 0.2f, 0f));
 
         Vector3 orbitEnd =
-            Origin.Position +
+            originPos +
             Transform.TransformDirection(Vector3.back).normalized * OrbitHeight * 1.05f +
             laneOffset;
 
@@ -178,7 +178,7 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
         Vector3 laneOffset  = Transform.TransformDirection(new Vector3(0.12f, 0.2f, 0f));
         
         Vector3 orbitEnd =
-            Origin.Position +
+            originPos +
             Transform.TransformDirection(Vector3.back).normalized * OrbitHeight * 1.05f +
             laneOffset;
 

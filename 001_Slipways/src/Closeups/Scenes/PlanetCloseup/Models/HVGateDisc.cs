@@ -24,7 +24,7 @@ public class HVGateDisc : HeadlessView
         MeshGeneration.CreateGameObjectForRendering(
             MeshGeneration.GenerateRing(
                 MeshGeneration.BorrowMesh("Disc", this),
-                inner, outer),
+                inner, outer, 0.02f),
                 material, transform);
     }
 }

@@ -56,7 +56,7 @@ namespace Slipways.Closeups.Scenes.ShipAndGate.Views
 
         private void FixedUpdate()
         {
-            var guidance = _route.Update(_rigidbody);
+            var guidance = _route.Update(_rigidbody, 1f);
             
             RotateTowardsTarget(guidance.idealOrientation);
             ApplyThrustIfPossible(guidance.idealThrust);

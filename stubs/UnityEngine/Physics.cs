@@ -23,6 +23,12 @@ namespace UnityEngine
             _ => force,
         };
 
+        public void Sleep()
+        {
+            velocity = Vector3.zero;
+            _angularVelocity = Vector3.zero;
+        }
+
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += Change(force, mode);
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => _angularVelocity += Change(torque, mode);
         /// <summary>Torque given in the body's own axes.</summary>
@@ -53,10 +59,35 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider { }
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+    }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+    }
+
+    /// <summary>Layers by name: the engine's built-in ones, and each other name given the next free user layer.</summary>
+    public static class LayerMask
+    {
+        private static readonly System.Collections.Generic.List<string> s_names = new System.Collections.Generic.List<string>
+        {
+            "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
+        };
+
+        public static int NameToLayer(string layerName)
+        {
+            lock (s_names)
+            {
+                var index = s_names.IndexOf(layerName);
+                if (index >= 0) return index;
+                if (s_names.Count >= 32) return -1;
+                s_names.Add(layerName);
+                return s_names.Count - 1;
+            }
+        }
     }
 }

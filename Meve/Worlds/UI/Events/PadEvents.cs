@@ -41,6 +41,8 @@ namespace Meve.Worlds.UI.Events {
 	/// A step of gamepad navigation: one of the four directions, as a unit vector.
 	/// </summary>
 	public class UIEPadNavigate : UIEvent {
+		/// <summary>The stick the navigation came from.</summary>
+		public int Stick { get; set; }
 		public Vector2 Direction { get; set; }
 
 		public override string ToString() => $"{GetType().Name}({Direction})";

@@ -40,7 +40,7 @@ namespace Meve.Worlds.UI.Extensions.Gamepads {
 			if (direction == Vector2.zero || continued && now < _nextRepeat)
 				return delivery;
 			_nextRepeat = now + RepeatSeconds;
-			ParentModel.Deliver(new UIEPadNavigate { Direction = direction, Position = stick.Position });
+			ParentModel.Deliver(new UIEPadNavigate { Stick = stick.Stick, Direction = direction, Position = stick.Position });
 			return delivery;
 		}
 

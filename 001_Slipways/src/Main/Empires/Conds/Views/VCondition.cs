@@ -241,10 +241,10 @@ namespace Slipways.Main.Empires.Conds.Views
 
             // Sibling order is set again after the sync, because the sync may keep existing views
             // at old positions.
-            _activeViews.ForEach((view, index) =>
+            for (int index = 0; index < _activeViews.Count; index++)
             {
-                view.transform.SetSiblingIndex(index);
-            });
+                _activeViews[index].transform.SetSiblingIndex(index);
+            }
 
             // The spacer is shown only when important icons come before the first small one. An
             // index of 0 means every icon is small, and -1 means there are none.

@@ -45,6 +45,6 @@ public abstract class ShelfButton : Element<UIMShelf>
             // The hotkey tag is added after the whole tooltip text.
             text += KeyLabels.HotKeyTag(whatHotkey);
         }
-        return Tooltip.With(text, direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight);
+        return Tooltip.With(text, dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight);
     }
 }

@@ -64,6 +64,6 @@ public class ShelfButtonSendProbe : ShelfButton
             baseTooltip = baseTooltip.Replace("\n", KeyLabels.HotKeyTag(whatHotkey) + "\n");
         }
 
-        return Tooltip.With(baseTooltip, direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight);
+        return Tooltip.With(baseTooltip, dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight);
     }
 }

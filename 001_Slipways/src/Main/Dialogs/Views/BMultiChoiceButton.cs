@@ -46,7 +46,7 @@ namespace Slipways.Main.Dialogs.Views
             if (Choice.Tooltip is not null)
             {
                 // The tooltip is resolved lazily each time it is shown.
-                btn.SetTooltip(() => Tooltip.With(TooltipResolving.ResolveContents(Choice.Tooltip), direction: Tooltip.Direction.UpWithRightsAligned, style: TooltipText) with { maxWidth = 400 });
+                btn.SetTooltip(() => Tooltip.With(TooltipResolving.ResolveContents(Choice.Tooltip), dir: Tooltip.Direction.UpWithRightsAligned, style: TooltipText) with { maxWidth = 400 });
             }
             btn.SetCursor(MouseCursor.PointyHand);
             list.Add(this, btn);

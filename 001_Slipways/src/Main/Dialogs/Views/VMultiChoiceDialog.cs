@@ -137,7 +137,7 @@ namespace Slipways.Main.Dialogs.Views
                         FlexibleHeight = 1,
                         Icon = ab.Icon,
                         Enabled = ab.Enabled,
-                        Tooltip = () => Tooltip.With(ab.Tooltip, direction: Tooltip.Direction.Up, offset: Vector2.down * 5, style: TextStyle.TooltipLight),
+                        Tooltip = () => Tooltip.With(ab.Tooltip, dir: Tooltip.Direction.Up, offset: Vector2.down * 5, style: TextStyle.TooltipLight),
                         MaxIconSize = new Vector2(28, 34),
                         Action = $"additional:{index}"
                     };

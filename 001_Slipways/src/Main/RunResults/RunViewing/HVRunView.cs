@@ -85,17 +85,17 @@ namespace Slipways.Main.RunResults.RunViewing
 
             if (run.knownSeed)
             {
-                yield return new BIcon("icon_eye", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_known_seed"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
+                yield return new BIcon("icon_eye", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_known_seed"), dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
             if (run.quirks.Count > 0)
             {
-                yield return new BIcon("icon_quirk", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_quirks"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
+                yield return new BIcon("icon_quirk", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_quirks"), dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
             if (run.UsedMods)
             {
-                yield return new BIcon("icon_mods", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_mods"), direction: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
+                yield return new BIcon("icon_mods", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_mods"), dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
             yield return End();

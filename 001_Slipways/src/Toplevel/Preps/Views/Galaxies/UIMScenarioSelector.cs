@@ -109,7 +109,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies {
                 fieldMap: new Dictionary<string, string> {
                     {"id", nameof(ID)}
                 },
-                specialMappings: new Dictionary<string, Func<object?, object?>> {
+                conversions: new Dictionary<string, Func<object?, object?>> {
                     {"requires", o => ((IList)o!).OfType<string>().ToList()},
                     {"connects_to", o => ((IList)o!).OfType<string>().ToList()},
                 }

@@ -9,6 +9,11 @@ namespace Slipways.Main.Shelves;
 [Transient]
 public class ShelfButtonRemovePins : ShelfButton
 {
+    protected override void OnInitialize()
+    {
+        _popups = World.Only<UIMNodePopups>();
+    }
+
     public override string ButtonID => "remove_pins";
     public override string Icon => "icon_pin_remove";
 

@@ -4,9 +4,10 @@ namespace Meve.Collections {
 
 	/// <summary>
 	/// A dictionary that makes the value of a missing key when it is read: from a default value, or
-	/// from a factory given the key. The value made is stored.
+	/// from a factory given the key. The value made is stored. Reading through the dictionary
+	/// interfaces makes it too.
 	/// </summary>
-	public class DefaultDict<TKey, TValue> : Dictionary<TKey, TValue> {
+	public class DefaultDict<TKey, TValue> : Dictionary<TKey, TValue>, IDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue> {
 
 		private readonly Func<TKey, TValue> _factory;
 
@@ -28,6 +29,13 @@ namespace Meve.Collections {
 			}
 			set => base[key] = value;
 		}
+
+		TValue IDictionary<TKey, TValue>.this[TKey key] {
+			get => this[key];
+			set => this[key] = value;
+		}
+
+		TValue IReadOnlyDictionary<TKey, TValue>.this[TKey key] => this[key];
 	}
 
 }

@@ -120,29 +120,29 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
         OrbitToGuide outbound0 = new(
             originPos,
             orbitEnd,
-            liftFrom: LaneBendLift,
-            liftFactor: 1,
-            fromNode: true);
+            goalDistance: LaneBendLift,
+            blendRange: 1,
+            strictHeight: true);
 
         WaypointGuide outbound1 = new(
             laneEntry,
             0.25f,
             ship.View.SpeedLimit * 1.5f,
-            requireSpeedAtGoal: 0,
-            lagAtEnd: 0.5f,
-            orientationOverride: preDeparture
+            overshootPrevention: 0,
+            blendingRange: 0.5f,
+            up: preDeparture
         );
         
         HyperdriveGuideLeave outbound2 = new(
             laneArrival,
             0.25f,
             ship.View.SpeedLimit * 4f,
-            requireSpeedAtGoal: 0,
-            lagAtEnd: 0.5f,
-            orientationOverride: preDeparture,
-            accelerationPeriod: 2f,
-            holdForAtLeast: 6f,
-            atAccelerationDistance: 0.07f
+            overshootPrevention: 0,
+            blendingRange: 0.5f,
+            up: preDeparture,
+            hyperStart: 2f,
+            hyperEnd: 6f,
+            hyperAccelerationLength: 0.07f
         );
 
         IShipGuide[] outboundGuides =
@@ -154,7 +154,7 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
 
         // A minimum progress of 1 means each segment must finish before the next takes over.
         SegmentedGuide arrival = new(
-            outboundGuides, velocityEscape: 1, initialMinProgress: 1, finalMinProgress: 1);
+            outboundGuides, blendingStrength: 1, thrustLimit: 1, oppositionPrevention: 1);
 
         ship.SetupAt(
             landingSpot,
@@ -195,29 +195,29 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
         OrbitToGuide outbound0 = new(
             originPos,
             orbitEnd,
-            liftFrom: LaneBendLift,
-            liftFactor: 1,
-            fromNode: true);
+            goalDistance: LaneBendLift,
+            blendRange: 1,
+            strictHeight: true);
 
         WaypointGuide outbound1 = new(
             laneEntry,
             0.25f,
             ship.View.SpeedLimit * 1.5f,
-            requireSpeedAtGoal: 0,
-            lagAtEnd: 0.5f,
-            orientationOverride: preDeparture
+            overshootPrevention: 0,
+            blendingRange: 0.5f,
+            up: preDeparture
         );
         
         HyperdriveGuideLeave outbound2 = new(
             laneArrival,
             0.25f,
             ship.View.SpeedLimit * 4f,
-            requireSpeedAtGoal: 0,
-            lagAtEnd: 0.5f,
-            orientationOverride: preDeparture,
-            accelerationPeriod: 2f,
-            holdForAtLeast: 6f,
-            atAccelerationDistance: 0.07f
+            overshootPrevention: 0,
+            blendingRange: 0.5f,
+            up: preDeparture,
+            hyperStart: 2f,
+            hyperEnd: 6f,
+            hyperAccelerationLength: 0.07f
         );
 
         IShipGuide[] outboundGuides =
@@ -258,7 +258,7 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
         }
 
         SegmentedGuide arrival = new(
-            outboundGuides, velocityEscape: 1, initialMinProgress: 1, finalMinProgress: 1);
+            outboundGuides, blendingStrength: 1, thrustLimit: 1, oppositionPrevention: 1);
 
         ship.StartGuide(arrival);
     }
@@ -301,12 +301,12 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
             orbitEnd + offsetWorld * 0.08f,
             0.125f,
             ship.View.SpeedLimit * 4f, 
-            requireSpeedAtGoal: 0,
-            lagAtEnd: 0.5f,
-            orientationOverride: preDeparture,
-            accelerationPeriod: 3f,
-            distanceDecelerationBounds: 0,
-            atDecelerationDistance: Mathf.Clamp01(0.07f / prewarmMod)
+            overshootPrevention: 0,
+            blendingRange: 0.5f,
+            up: preDeparture,
+            hyperStart: 3f,
+            hyperEnd: 0,
+            hyperDecelerationLength: Mathf.Clamp01(0.07f / prewarmMod)
         );
 
         HardBrakingGuide   inbound1 = new(ship.View.SpeedLimit * 1f, 1f);
@@ -316,8 +316,8 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
             ship.View.SpeedLimit * 1.5f,
             0.4f,
             1.5f,
-            orientationOverride: preDeparture);
-        OrbitToGuide arrive0 = new(originPos, landingSpot, 0.15f, liftFactor: 1, fromNode: true);
+            up: preDeparture);
+        OrbitToGuide arrive0 = new(originPos, landingSpot, 0.15f, blendRange: 1, strictHeight: true);
 
         IShipGuide[] inboundGuides =
         [
@@ -330,7 +330,7 @@ public class CloseupHyperlane : ViewBackingModel<VCloseupGate>, IStateSource, IC
         Vector3 startFinalPosition = laneEntry + (offsetWorld * 0.08f);
 
         SegmentedGuide arrival = new(
-            inboundGuides, 1, initialMinProgress: 1, finalMinProgress: LaneBendEarlyLift);
+            inboundGuides, 1, thrustLimit: 1, oppositionPrevention: LaneBendEarlyLift);
         // Starts at full hyperdrive speed already heading toward the lane mouth, so no StartGuide
         // prewarm is needed.
         Vector3 arrivalInitialVelocity = (orbitEnd - laneEntry).normalized 

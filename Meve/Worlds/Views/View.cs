@@ -72,7 +72,7 @@ namespace Meve.Worlds.Views {
 		}
 
 		internal void Mount(Transform host) {
-			if (host != null && transform.parent != host)
+			if (host != null && host != transform && transform.parent != host)
 				transform.SetParent(host, false);
 			_state = ViewState.Active;
 			OnMount();

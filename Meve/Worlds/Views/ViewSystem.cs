@@ -7,6 +7,7 @@ namespace Meve.Worlds.Views {
 	using System.Reflection;
 	using Meve.Async;
 	using Meve.Worlds.Attributes;
+	using Meve.Worlds.Elements;
 	using Meve.Worlds.Events;
 	using Meve.Worlds.Models;
 	using Meve.Worlds.Services;
@@ -140,12 +141,25 @@ namespace Meve.Worlds.Views {
 
 		#region Models
 
+		// Elements that finished initializing inside their parent's initialization, waiting for
+		// the parent's views: an element's views come after its parent's (they may mount on them).
+		private readonly Dictionary<Model, List<Model>> _waitingForParent = new Dictionary<Model, List<Model>>();
+
 		private void SpawnDeclaredViews(Model model) {
+			if (model is Element element && element.Parent != null && !element.Parent.IsFullyInitialized && !element.Parent.WasDiscarded) {
+				if (!_waitingForParent.TryGetValue(element.Parent, out var waiting))
+					_waitingForParent[element.Parent] = waiting = new List<Model>();
+				waiting.Add(model);
+				return;
+			}
 			// A class's own attributes come before those it inherits; a view type named on both
 			// is spawned once, as the class says.
 			var declared = model.GetType().GetCustomAttributes(typeof(SpawnsView), true).Cast<SpawnsView>();
 			foreach (var spawns in declared.GroupBy(s => s.ViewType).Select(g => g.First()))
 				SpawnView(model, spawns.ViewType, spawns.isMainView, true, null, spawns.prefabOverride);
+			if (_waitingForParent.Remove(model, out var children))
+				foreach (var child in children.Where(c => !c.WasDiscarded))
+					SpawnDeclaredViews(child);
 		}
 
 		private void DiscardViewsOf(Model model) {

@@ -51,6 +51,14 @@ namespace Slipways.Main.Things.Obstructions
             return new CircularObstruction(radius, letConnectionsThrough, strict) { IsTransient = true };
         }
 
+        protected override void OnInitialize()
+        {
+            RecreateShape(true);
+            // The circle is centred on the parent, so it is rebuilt and announced whenever the
+            // parent moves.
+            ParentModel.ListenTo<IPositionedModel>(Positioned.Events.Moved, RecreateShape, this);
+        }
+
         private void RecreateShape()
         {
             RecreateShape(false);

@@ -83,7 +83,7 @@ namespace UnityEngine
                     child.m_placeholder = true;
                     child.transform.AttachTo(owner.transform);
                     if (type == typeof(GameObject)) return child;
-                    var concrete = Concrete(type);
+                    var concrete = Concrete(type, true);
                     return concrete == null ? null : child.AddComponent(concrete);
                 }
                 return CreateBlank(type, name);
@@ -99,11 +99,12 @@ namespace UnityEngine
 
         private static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>();
 
-        // The type itself, or for an abstract engine type its first concrete subclass in the stand-in.
-        private static Type Concrete(Type type)
+        // The type itself, or for an abstract type its first concrete subclass in the type's own assembly:
+        // the stand-in's for an engine type; for another type only where a prefab's field holds it.
+        private static Type Concrete(Type type, bool forField = false)
         {
             if (!type.IsAbstract) return type;
-            if (type.Assembly != typeof(Object).Assembly) return null;
+            if (type.Assembly != typeof(Object).Assembly && !forField) return null;
             if (s_concrete.TryGetValue(type, out var found)) return found;
             found = type.Assembly.GetTypes().FirstOrDefault(t => !t.IsAbstract && type.IsAssignableFrom(t));
             return s_concrete[type] = found;

@@ -627,7 +627,8 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        public static Material skybox { get; set; }
+        /// <summary>A scene's render settings hold a skybox material: a blank placeholder.</summary>
+        public static Material skybox { get; set; } = new Material(Shader.Find("Skybox/Procedural")) { name = "Default-Skybox" };
     }
 
     public class Light : Behaviour

@@ -4,14 +4,13 @@ namespace Meve.Utilities {
 	/// <summary>
 	/// Remembers the last value it was given, to act only on changes: WasNot(x) tells whether x
 	/// differs from the held value and, if so, holds x from then on (the old value becomes Previous).
+	/// A value type: a field left unset, or set from a null T, is a working latch holding default(T).
 	/// </summary>
-	public class Latch<T> {
+	public struct Latch<T> {
 
 		private T _value;
 
 		public T Previous { get; private set; }
-
-		public Latch() { }
 
 		public Latch(T initial) {
 			_value = initial;

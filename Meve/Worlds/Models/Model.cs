@@ -10,8 +10,8 @@ namespace Meve.Worlds.Models {
 	using Meve.Worlds.Services;
 
 	/// <summary>
-	/// A thing in a world. Joining a world runs OnCreate (OnRestore for a restored model, OnRevive
-	/// for a discarded one coming back), then OnInitialize, then the same for each element, then
+	/// A thing in a world. Joining a world runs OnInitialize, then OnCreate (OnRestore for a restored
+	/// model, OnRevive for a discarded one coming back), then the same for each element, then
 	/// OnFullyInitialized and the AfterFullyInitialized event. Discarding triggers BeforeDiscarded,
 	/// discards the elements, runs OnDiscard, unlinks the relations, leaves the world, triggers
 	/// AfterDiscarded and drops the listeners the model owns and those listening to it.
@@ -79,6 +79,9 @@ namespace Meve.Worlds.Models {
 				_pendingListeners = null;
 			}
 
+			// OnInitialize sets up what every arrival needs (caches, listeners) ahead of OnCreate,
+			// which may already use it (ConstantRegistry's ReloadData clears its bonus cache).
+			OnInitialize();
 			switch (arrival) {
 				case Arrival.New:
 					OnCreate();
@@ -90,7 +93,6 @@ namespace Meve.Worlds.Models {
 					OnRevive();
 					break;
 			}
-			OnInitialize();
 			IsInitialized = true;
 
 			// Elements added before this point wait for the parent's OnInitialize; later ones

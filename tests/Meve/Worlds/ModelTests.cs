@@ -50,10 +50,10 @@ namespace Tests.Worlds
 
             Assert.Equal(new[]
             {
-                "OnCreate", "OnInitialize False",
-                "early.OnCreate", "early.OnInitialize", "early.OnFullyInitialized",
+                "OnInitialize False", "OnCreate",
+                "early.OnInitialize", "early.OnCreate", "early.OnFullyInitialized",
                 "AfterFullyInitialized " + machine.Element<Part>().ID,
-                "late.OnCreate", "late.OnInitialize", "late.OnFullyInitialized",
+                "late.OnInitialize", "late.OnCreate", "late.OnFullyInitialized",
                 "AfterFullyInitialized " + machine.Elements<Part>().Last().ID,
                 "OnFullyInitialized", "AfterFullyInitialized " + machine.ID,
             }, machine.Log);
@@ -80,7 +80,7 @@ namespace Tests.Worlds
 
             world.Restore(new IModel[] { first, second });
 
-            Assert.Equal(new[] { "OnRestore True", "OnInitialize", "OnWorldRestored 2" }, first.Log);
+            Assert.Equal(new[] { "OnInitialize", "OnRestore True", "OnWorldRestored 2" }, first.Log);
             Assert.Equal(first.Log, second.Log);
             Assert.False(world.IsRestoring);
         }
@@ -94,7 +94,7 @@ namespace Tests.Worlds
 
             var part = machine.AddElement(new Part("spare"));
 
-            Assert.Equal(new[] { "spare.OnCreate", "spare.OnInitialize", "spare.OnFullyInitialized" }, machine.Log);
+            Assert.Equal(new[] { "spare.OnInitialize", "spare.OnCreate", "spare.OnFullyInitialized" }, machine.Log);
             Assert.Same(machine, part.ParentModel);
             Assert.Same(part, world.ByID<Part>(part.ID));
         }

@@ -84,7 +84,9 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 
-        public static Object FindObjectOfType(Type type) => Objects.FindAll(type).FirstOrDefault();
+        /// <summary>Scene files are not written: a MonoBehaviour that no live object holds is taken to be
+        /// placed in the scene, as a placeholder (see Placeholders.PlacedInScene).</summary>
+        public static Object FindObjectOfType(Type type) => Objects.FindAll(type).FirstOrDefault() ?? Placeholders.PlacedInScene(type);
 
         public static T[] FindObjectsOfType<T>() where T : Object => Objects.FindAll(typeof(T)).Cast<T>().ToArray();
 

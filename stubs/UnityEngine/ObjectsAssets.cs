@@ -36,6 +36,16 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>A scene-placed object the code finds by type (e.g. a view the scene file holds): a
+        /// placeholder object in the active scene with the behaviour added. Null for other types.</summary>
+        internal static Object PlacedInScene(Type type)
+        {
+            if (type.IsAbstract || !typeof(MonoBehaviour).IsAssignableFrom(type)) return null;
+            var go = new GameObject(type.Name, false);
+            go.m_placeholder = true;
+            return go.AddComponent(type);
+        }
+
         internal static Component AddAsked(GameObject go, Type type)
         {
             if (!go.m_placeholder || go.m_destroyed || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;

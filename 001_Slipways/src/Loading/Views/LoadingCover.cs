@@ -27,14 +27,7 @@ namespace Slipways.Loading.Views
         protected override void OnCreate()
         {
             var cover = UnityEngine.Object.FindObjectOfType<VLoadingCover>();
-            var views = Services.Get<Meve.Worlds.Views.ViewSystem>();
-            // A scene without a placed cover (scenes opened without their scene file) gets one from its prefab.
-            if (cover == null)
-            {
-                views.SpawnView<VLoadingCover>(this, isMain: true);
-                return;
-            }
-            views.BindView(this, cover, isMain:true);
+            Services.Get<Meve.Worlds.Views.ViewSystem>().BindView(this, cover, isMain:true);
         }
 
         /// <summary>

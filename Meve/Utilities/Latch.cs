@@ -4,7 +4,7 @@ namespace Meve.Utilities {
 	/// <summary>
 	/// Remembers the last value it was given, to act only on changes: WasNot(x) tells whether x
 	/// differs from the held value and, if so, holds x from then on (the old value becomes Previous).
-	/// A value type: a field left unset, or set from a null T, is a working latch holding default(T).
+	/// A value type: a field left unset holds default(T), as the callers' unset fields expect.
 	/// </summary>
 	public struct Latch<T> {
 

@@ -98,7 +98,9 @@ namespace Slipways.General.Scenes
             }
             services.Register(noise);
 
-            services.Register(Spawn<GraphicsDetailService>("Services/GraphicsDetail"));
+            var graphicsDetail = Spawn<GraphicsDetailService>("Services/GraphicsDetail");
+            DetailLevels(graphicsDetail.definitions);
+            services.Register(graphicsDetail);
             services.Register(Spawn<NebulaGenerator>("Rendering/NebulaGenerator"));
             services.Register(Spawn<PlanetGenerationService>("Rendering/PlanetGeneration"));
         }
@@ -117,6 +119,46 @@ namespace Slipways.General.Scenes
             var instance = Object.Instantiate(Resources.Load<GameObject>(prefabPath));
             instance.name = typeof(T).Name;
             return instance.GetComponent<T>() ?? instance.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// One entry per detail level the settings offer (Low/Medium/High, Off/Normal/Ultra) in each
+        /// list the service's prefab carries none in: blank post-processing profiles, MSAA off, 4x
+        /// and 8x at full render scale, and the default nebula detail.
+        /// </summary>
+        private static void DetailLevels(GraphicsDetailDefinition definitions)
+        {
+            const int levels = 3;
+            if (definitions.mainPostprocessLevels == null || definitions.mainPostprocessLevels.Length < levels)
+            {
+                definitions.mainPostprocessLevels = BlankProfiles(levels);
+            }
+            if (definitions.closeupPostprocessLevels == null || definitions.closeupPostprocessLevels.Length < levels)
+            {
+                definitions.closeupPostprocessLevels = BlankProfiles(levels);
+            }
+            if (definitions.msaaQuality == null || definitions.msaaQuality.Length < levels)
+            {
+                definitions.msaaQuality = new[] { UnityEngine.Rendering.Universal.MsaaQuality.Disabled, UnityEngine.Rendering.Universal.MsaaQuality._4x, UnityEngine.Rendering.Universal.MsaaQuality._8x };
+            }
+            if (definitions.renderScale == null || definitions.renderScale.Length < levels)
+            {
+                definitions.renderScale = new[] { 1f, 1f, 1f };
+            }
+            if (definitions.nebulaSettings == null || definitions.nebulaSettings.Length < levels)
+            {
+                definitions.nebulaSettings = new[] { new NebulaDetailSettings(), new NebulaDetailSettings(), new NebulaDetailSettings() };
+            }
+        }
+
+        private static UnityEngine.Rendering.VolumeProfile[] BlankProfiles(int count)
+        {
+            var profiles = new UnityEngine.Rendering.VolumeProfile[count];
+            for (int i = 0; i < count; i++)
+            {
+                profiles[i] = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+            }
+            return profiles;
         }
 
         /// <summary>

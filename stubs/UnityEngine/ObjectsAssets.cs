@@ -53,7 +53,18 @@ namespace UnityEngine
             return type == null ? null : go.AddComponent(type);
         }
 
-        /// <summary>Fills the empty serialized fields of a component on a placeholder with blanks.</summary>
+        private static readonly Dictionary<Type, Action<Component>> s_contents = new Dictionary<Type, Action<Component>>();
+
+        /// <summary>What the game's prefabs holding a T carry where the code reads it by name or index
+        /// (named children, list entries), which a blank cannot guess: applied to a T (or subclass) on a
+        /// placeholder after its blank filling. A second call for the same T replaces the first.</summary>
+        public static void Contents<T>(Action<T> fill) where T : Component
+        {
+            s_contents[typeof(T)] = c => fill((T)c);
+        }
+
+        /// <summary>Fills the empty serialized fields of a component on a placeholder with blanks, then
+        /// the contents given for its type.</summary>
         public static void FillFields(Component component)
         {
             if (s_depth >= MaxDepth) return;
@@ -61,6 +72,10 @@ namespace UnityEngine
             try
             {
                 Fill(component, component.gameObject);
+                foreach (var kv in s_contents)
+                {
+                    if (kv.Key.IsInstanceOfType(component)) kv.Value(component);
+                }
             }
             finally
             {

@@ -46,6 +46,7 @@ namespace Slipways.General.Scenes
         /// </summary>
         public static void PrepareCrucialServices(ServiceRegistry services)
         {
+            PrefabContents();
             // Exactly one store answers as IStoreIntegration; with none configured the game runs
             // without one.
             if (FeatureFlags.SteamIntegration)
@@ -119,6 +120,59 @@ namespace Slipways.General.Scenes
             var instance = Object.Instantiate(Resources.Load<GameObject>(prefabPath));
             instance.name = typeof(T).Name;
             return instance.GetComponent<T>() ?? instance.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// The named elements of the modular blocks, as their code addresses them.
+        /// </summary>
+        private static readonly string[] s_modularElements =
+        {
+            "AltText", "Blocks", "CenteredText", "Checkmark", "Cost", "CostText", "Darkening", "Description", "Effects",
+            "From", "FullArt", "GamepadIcon", "Greening", "Icon", "LevelInfo", "Main", "MainImage", "MainText", "Mark",
+            "Name", "Padlock", "Place", "Respect", "RightAnnotation", "Score", "ScoreText", "Source", "SourcesText",
+            "TitleBar", "Upgrade", "ValueText",
+        };
+
+        /// <summary>
+        /// What the prefabs carry where the code reads it by name or index, for prefabs the engine
+        /// stand-in gives as blanks: a modular block's named elements (each with a text and an
+        /// image named after it), and a music's parts (ambience and highlight by level).
+        /// </summary>
+        private static void PrefabContents()
+        {
+            Placeholders.Contents<UI.BlockLists.Blocks.BlkHVModular>(block =>
+            {
+                if (block.elements != null && block.elements.Length > 0)
+                {
+                    return;
+                }
+                var elements = new RectTransform[s_modularElements.Length];
+                for (int i = 0; i < elements.Length; i++)
+                {
+                    var element = new GameObject(s_modularElements[i], typeof(RectTransform));
+                    element.transform.SetParent(block.transform, false);
+                    var text = new GameObject(s_modularElements[i] + "Text", typeof(RectTransform));
+                    text.transform.SetParent(element.transform, false);
+                    text.AddComponent<TMPro.TextMeshProUGUI>();
+                    var image = new GameObject(s_modularElements[i] + "Image", typeof(RectTransform));
+                    image.transform.SetParent(element.transform, false);
+                    image.AddComponent<UnityEngine.UI.Image>();
+                    elements[i] = (RectTransform)element.transform;
+                }
+                block.elements = elements;
+            });
+            Placeholders.Contents<Audio.Highlights.MultipartMusic>(music =>
+            {
+                if (music.parts != null && music.parts.Length > 0)
+                {
+                    return;
+                }
+                music.parts = new Audio.Highlights.MultipartMusic.Part[5];
+                for (int i = 0; i < music.parts.Length; i++)
+                {
+                    music.parts[i] = new Audio.Highlights.MultipartMusic.Part { clip = new AudioClip { name = music.name + " " + i, length = 60f } };
+                }
+            });
         }
 
         /// <summary>

@@ -144,7 +144,7 @@ namespace Slipways.Main.Unlocks
             _unlocksByContext.Add(context, new Unlock { source = source, unlockedID = something });
             // Only the changed context is marked dirty; the cache decides which wildcard-keyed
             // entries depend on it.
-            _localUnlocksByContextPrefix?.MarkDirty(context);
+            _localUnlocksByContextPrefix.MarkDirty(context);
             Trigger(Events.UnlockChanged, new UnlockChange { context = context, unlockID = something, unlocked = true });
         }
 

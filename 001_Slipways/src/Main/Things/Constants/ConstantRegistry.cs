@@ -126,7 +126,7 @@ namespace Slipways.Main.Things.Constants
      }
 
      // Values may have changed, so all cached bonus sums are thrown away.
-     _cachedBonuses?.Clear();
+     _cachedBonuses.Clear();
     }
 
     /// <summary>

@@ -20,9 +20,9 @@ namespace DG.Tweening
 
         /// <summary>Advances every playing tween by one frame: the frame loop calls this once per
         /// frame, after the Update messages.</summary>
-        public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
+        public static void ManualUpdate(float deltaTime)
         {
-            TweenManager.Update(deltaTime, unscaledDeltaTime);
+            TweenManager.Update(deltaTime);
         }
 
         public static Sequence Sequence()
@@ -101,7 +101,7 @@ namespace DG.Tweening.Core
             s_active.Remove(t);
         }
 
-        internal static void Update(float deltaTime, float unscaledDeltaTime)
+        internal static void Update(float deltaTime)
         {
             // Tweens made during this pass (e.g. in an OnComplete) start running next frame.
             foreach (var t in s_active.ToArray())
@@ -116,7 +116,7 @@ namespace DG.Tweening.Core
                     Despawn(t);
                     continue;
                 }
-                var dt = t.isIndependentUpdate ? unscaledDeltaTime : deltaTime;
+                var dt = deltaTime;
                 if (!t.delayComplete)
                 {
                     t.elapsedDelay += dt;

@@ -27,7 +27,6 @@ namespace DG.Tweening
         internal bool active = true;
         internal bool isPlaying = true;
         internal bool autoKill = true;
-        internal bool isIndependentUpdate;
         internal float delay;
         internal float elapsedDelay;
         internal bool delayComplete = true;

@@ -49,16 +49,6 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>True: the tween runs on unscaled time (Time.timeScale does not slow it).</summary>
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.isIndependentUpdate = isIndependentUpdate;
-            }
-            return t;
-        }
-
         /// <summary>Sets the callback run when the tween reaches its end (replacing an earlier one).</summary>
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {

@@ -275,7 +275,7 @@ namespace UnityEngine
                 ResumeCoroutines(IsReadyAfterUpdate);
                 try
                 {
-                    DG.Tweening.DOTween.ManualUpdate(Time.deltaTime, Time.unscaledDeltaTime);
+                    DG.Tweening.DOTween.ManualUpdate(Time.deltaTime);
                 }
                 catch (Exception e)
                 {

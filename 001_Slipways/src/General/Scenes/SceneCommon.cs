@@ -136,7 +136,8 @@ namespace Slipways.General.Scenes
         /// <summary>
         /// What the prefabs carry where the code reads it by name or index, for prefabs the engine
         /// stand-in gives as blanks: a modular block's named elements (each with a text and an
-        /// image named after it), and a music's parts (ambience and highlight by level).
+        /// image named after it), a music's parts (ambience and highlight by level), and a
+        /// potential's styles (the default "normal" one, the only key the scripts give).
         /// </summary>
         private static void PrefabContents()
         {
@@ -172,6 +173,23 @@ namespace Slipways.General.Scenes
                 {
                     music.parts[i] = new Audio.Highlights.MultipartMusic.Part { clip = new AudioClip { name = music.name + " " + i, length = 60f } };
                 }
+            });
+            Placeholders.Contents<Main.Things.Potentials.Views.VPotential>(potential =>
+            {
+                if (potential.styles != null && potential.styles.Length > 0)
+                {
+                    return;
+                }
+                potential.styles = new[]
+                {
+                    new Main.Things.Potentials.Views.VPotential.PotentialStyle
+                    {
+                        key = "normal",
+                        sphereMaterial = new Material((Shader)null) { name = "normal sphere" },
+                        ringMaterial = new Material((Shader)null) { name = "normal ring" },
+                        maxHighlight = 1f,
+                    },
+                };
             });
         }
 

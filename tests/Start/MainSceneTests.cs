@@ -6,8 +6,10 @@ using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
 using Slipways.Main.Empires;
+using Slipways.Main.Persistence;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Maps;
+using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Potentials;
 using UnityEngine;
 using Xunit;
@@ -22,16 +24,26 @@ namespace Tests.Start
         private readonly string _savedDirectory = Environment.CurrentDirectory;
         private readonly string _persistent = Path.Combine(Path.GetTempPath(), "mainscene-" + Guid.NewGuid().ToString("N"));
 
+        private readonly Keyboard _keyboard = new Keyboard();
+
+        /// <summary>Keys typed while the test runs, as a player types them at the stand-in.</summary>
+        private class Keyboard : TextReader
+        {
+            public readonly System.Collections.Concurrent.BlockingCollection<int> Keys = new();
+            public override int Read() => Keys.Take();
+        }
+
         public MainSceneTests()
         {
             // Data/ is packed beside the test assembly (build/GameData.targets).
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
-            EngineHost.Setup(new StringReader(""));
+            EngineHost.Setup(_keyboard);
         }
 
         public void Dispose()
         {
+            _keyboard.Keys.Add(-1);
             Environment.CurrentDirectory = _savedDirectory;
             if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
         }
@@ -50,25 +62,33 @@ namespace Tests.Start
             return config;
         }
 
-        /// <summary>Starts MainScene and runs frames until its map is generated; returns the sector's
-        /// signals as (position, size, contents, seed), in order.</summary>
-        private static string[] GenerateSector(long seed)
+        /// <summary>Runs frames until the scene that is loading has finished its setup (generation
+        /// runs on a worker thread, which the frame loop does not wait for).</summary>
+        private static void RunUntilSetUp()
         {
-            SceneRoot.Launch("MainScene", ConfigWithSeed(seed));
             EngineHost.RunFrame();
-            // Generation runs on a worker thread; the frame loop does not wait for it.
-            for (int frame = 0; frame < 20000 && G.World?.Any<Map>()?.Signals == null; frame++)
+            for (int frame = 0; frame < 20000 && !(G.SceneRoot?.SetupFinishedWithNoErrors ?? false); frame++)
             {
                 EngineHost.RunFrame();
                 if (frame > 100) System.Threading.Thread.Sleep(1);
             }
+            Assert.True(G.SceneRoot.SetupFinishedWithNoErrors);
             EngineHost.RunFrames(10);
+        }
+
+        /// <summary>Starts MainScene and runs frames until its setup is finished; returns the sector's
+        /// signals as (position, size, contents, seed) and its planets as (name, kind, position), in order.</summary>
+        private static string[] GenerateSector(long seed)
+        {
+            SceneRoot.Launch("MainScene", ConfigWithSeed(seed));
+            RunUntilSetUp();
             var map = G.World.Only<Map>();
-            Assert.NotNull(map.Signals);
             Assert.Equal(seed, G.World.Only<Empire>().GameConfig.Sector.GameSeed);
-            // The sector: the signals still hidden and those already shown as potentials.
+            // The sector: the signals still hidden, those already shown as potentials, and the planets.
             var signals = map.Signals.Concat(G.World.All<Potential>().Select(p => p.Signal));
-            return signals.Select(s => $"{s.Position} {s.Size} {s.Contents} {s.Seed}").OrderBy(s => s, StringComparer.Ordinal).ToArray();
+            return signals.Select(s => $"{s.Position} {s.Size} {s.Contents} {s.Seed}")
+                .Concat(G.World.All<Planet>().Select(p => $"{p.Name} {p.Kind.ID} {p.Position}"))
+                .OrderBy(s => s, StringComparer.Ordinal).ToArray();
         }
 
         [Fact]
@@ -84,13 +104,55 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void SignalsHoldTheScenarioContents()
+        public void TheAutosaveRestoresTheSameModels()
         {
-            var signals = GenerateSector(777);
+            GenerateSector(4242);
+            var autosave = G.World.Only<SavingLoading>().AutosavePath;
+            Assert.False(File.Exists(autosave));
+
+            // The player skips a year (Return); the change is saved at the frame's end.
+            var startDate = G.World.Only<Empire>().Time.Date;
+            _keyboard.Keys.Add('\n');
+            for (int frame = 0; frame < 2000 && !File.Exists(autosave + ".info"); frame++)
+            {
+                EngineHost.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(File.Exists(autosave));
+            Assert.NotEqual(startDate, G.World.Only<Empire>().Time.Date);
+            var saved = GameModels();
+
+            // As -load does.
+            var before = G.SceneRoot;
+            G.World.Only<SavingLoading>().LoadFrom(autosave);
+            for (int frame = 0; frame < 100 && G.SceneRoot == before; frame++) EngineHost.RunFrame();
+            RunUntilSetUp();
+
+            Assert.NotSame(before, G.SceneRoot);
+            Assert.Equal(saved, GameModels());
+        }
+
+        /// <summary>The game's state: the date, the planets, the potentials and the signals, by id.</summary>
+        private static string[] GameModels() => G.World.All<Planet>().Select(p => $"{p} {p.Position}")
+            .Concat(G.World.All<Potential>().Select(p => $"{p} {p.Signal.Position} {p.Signal.Contents}"))
+            .Concat(G.World.Only<Map>().Signals.Select(s => $"{s.Position} {s.Contents}"))
+            .Append(G.World.Only<Empire>().Time.Date.ToString())
+            .OrderBy(s => s, StringComparer.Ordinal).ToArray();
+
+        [Fact]
+        public void TheSectorComesFromTheSheets()
+        {
+            var signals = GenerateSector(777).Where(s => s.StartsWith("(")).ToArray();
 
             // modes/standard-scenario's weights: each signal is a planet kind or nothing.
             Assert.All(signals, s => Assert.True(s.Contains(" planet.") || s.Contains(" nothing "), s));
             Assert.Contains(signals, s => s.Contains(" planet."));
+            // The planets shown at the start: a root from "Planet Names", with a numeral unless the
+            // root has a space.
+            var planets = G.World.All<Planet>().ToList();
+            Assert.NotEmpty(planets);
+            Assert.All(planets, p => Assert.Contains(p.NameRoot, PlanetName.AllList));
+            Assert.All(planets, p => Assert.StartsWith(p.NameRoot.LName, p.Name));
         }
     }
 }

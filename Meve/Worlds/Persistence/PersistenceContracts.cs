@@ -17,7 +17,7 @@ namespace Meve.Worlds.Persistence {
 	/// value types (vectors, colours, rects ...) by their fields, never their computed properties;
 	/// anything else as Newtonsoft does. Models met inside saved values are written as references.
 	/// Values held as plain objects go through the TypedSerializer, so they come back as the type
-	/// they were.
+	/// they were. A rich enum's value is written as its name and read back as the value of that name.
 	/// </summary>
 	internal class PersistenceContracts : DefaultContractResolver {
 		private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -32,6 +32,8 @@ namespace Meve.Worlds.Persistence {
 			var contract = base.CreateObjectContract(objectType);
 			if (typeof(Model).IsAssignableFrom(objectType))
 				contract.IsReference = true;
+			if (typeof(Meve.Enums.RichEnum).IsAssignableFrom(objectType))
+				contract.Converter = new RichEnumNames();
 			return contract;
 		}
 
@@ -106,6 +108,17 @@ namespace Meve.Worlds.Persistence {
 					}
 				}
 			}
+		}
+
+		private class RichEnumNames : JsonConverter {
+			public override bool CanConvert(Type objectType) => typeof(Meve.Enums.RichEnum).IsAssignableFrom(objectType);
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) =>
+				writer.WriteValue(((Meve.Enums.RichEnum)value).EnumName);
+
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
+				reader.TokenType == JsonToken.Null ? null : typeof(Meve.Enums.RichEnum).GetMethod(nameof(Meve.Enums.RichEnum.ValueByName))
+					.MakeGenericMethod(objectType).Invoke(null, new object[] { (string)reader.Value });
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using Meve.BuiltinServices;
 using Meve.Utilities;
 using Meve.Worlds.Services;
@@ -137,7 +138,9 @@ namespace Slipways.General.Scenes
         /// What the prefabs carry where the code reads it by name or index, for prefabs the engine
         /// stand-in gives as blanks: a modular block's named elements (each with a text and an
         /// image named after it), a music's parts (ambience and highlight by level), and a
-        /// potential's styles (the default "normal" one, the only key the scripts give).
+        /// potential's styles (the default "normal" one, the only key the scripts give), and the
+        /// planet generation's engine specs (one per engine class, each with a blank asset for
+        /// every asset field of the engine's config).
         /// </summary>
         private static void PrefabContents()
         {
@@ -191,6 +194,52 @@ namespace Slipways.General.Scenes
                     },
                 };
             });
+            Placeholders.Contents<Main.Generation.PlanetGenerationService>(service =>
+            {
+                if (service.engines == null || service.engines.GetComponents<Main.Generation.EngineSpec>().Length > 0)
+                {
+                    return;
+                }
+                foreach (var engineClass in s_engineClasses)
+                {
+                    var spec = service.engines.AddComponent<Main.Generation.EngineSpec>();
+                    spec.className = engineClass.FullName;
+                    spec.parameters = EngineParameters(engineClass);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The planet generation engines, each registered under its EngineID.
+        /// </summary>
+        private static readonly System.Type[] s_engineClasses =
+        {
+            typeof(Main.Generation.Earthlikes.EarthlikeEngine), typeof(Main.Generation.Earthlikes.SwampEngine),
+            typeof(Main.Generation.Custom.CustomEngine), typeof(Main.Generation.Mining.MiningPlanetEngine),
+            typeof(Main.Generation.Primordials.PrimordialEngine), typeof(Main.Generation.Lavas.LavaEngine),
+            typeof(Main.Generation.Forges.ForgeworldEngine), typeof(Main.Generation.Forges.RemnantEngine),
+            typeof(Main.Generation.Placeholders.PlaceholderEngine),
+        };
+
+        /// <summary>
+        /// A blank asset of the field's type for each asset field of the engine's config (the type of
+        /// its _config field).
+        /// </summary>
+        private static Main.Generation.EngineSpec.ConfigValue[] EngineParameters(System.Type engineClass)
+        {
+            System.Reflection.FieldInfo configField = null;
+            for (var type = engineClass; type != null && configField == null; type = type.BaseType)
+            {
+                configField = type.GetField("_config", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            }
+            return configField.FieldType.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+                .Where(f => typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
+                .Select(f => new Main.Generation.EngineSpec.ConfigValue
+                {
+                    name = f.Name,
+                    value = Resources.Load(engineClass.Name + "/" + f.Name, f.FieldType),
+                })
+                .ToArray();
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Meve.Worlds.Persistence.Serializeds {
 	/// <summary>
 	/// Writes a value held as a plain object so that it reads back as the same type: strings,
 	/// booleans, longs, doubles and big integers as they are; a model as {"$ref": id}; an object as
-	/// its JSON with "$type" first; anything else (other numbers, enums, lists ...) as
+	/// its JSON with "$type" first; a rich enum's value by its name; anything else (other numbers, enums, lists ...) as
 	/// {"$type": name, "$value": json}.
 	/// Converters that hold such values (Python dictionaries ...) are given one to use.
 	/// </summary>
@@ -41,6 +41,10 @@ namespace Meve.Worlds.Persistence.Serializeds {
 					return Reference(model);
 			}
 			var name = _names.NameOf(value.GetType());
+			// By its name, as the persistence writes it, without passing the serializer the value
+			// again: it is already on the serializer's stack, which would take it for a loop.
+			if (value is Meve.Enums.RichEnum rich)
+				return new JObject { [TypeKey] = name, [ValueKey] = rich.EnumName };
 			var token = JToken.FromObject(value, serializer);
 			if (token is JObject obj && obj[TypeKey] == null && obj[RefKey] == null) {
 				obj.AddFirst(new JProperty(TypeKey, name));

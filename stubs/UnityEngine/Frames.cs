@@ -160,7 +160,7 @@ namespace UnityEngine
     /// The engine's host: the player loop. run/Program.cs and the tests drive the stand-in engine through
     /// it: Setup(), LoadScene(name), RunFrame() / RunFrames(n) / Run(maxFrames), IsQuitting.
     /// One frame: Start for new behaviours, FixedUpdate (as many fixed steps as the frame's time holds),
-    /// Update, coroutines, tweens (DOTween), LateUpdate, OnGUI for each key event, end-of-frame coroutines,
+    /// Update, coroutines, the continuations awaits posted from the main thread, tweens (DOTween), LateUpdate, OnGUI for each key event, end-of-frame coroutines,
     /// then the deferred destroys and a scene load asked for during the frame. An exception in a callback
     /// is logged and the frame goes on.
     /// </summary>
@@ -176,6 +176,21 @@ namespace UnityEngine
 
         internal static bool IsMainThread => Environment.CurrentManagedThreadId == s_mainThread;
 
+        /// <summary>
+        /// The main thread's synchronization context, as the engine has one: what an await on the main
+        /// thread posts runs on the main thread in the next frame.
+        /// </summary>
+        private sealed class MainThreadContext : System.Threading.SynchronizationContext
+        {
+            internal readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback callback, object state)> Posted = new();
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => Posted.Enqueue((d, state));
+
+            public override System.Threading.SynchronizationContext CreateCopy() => this;
+        }
+
+        private static readonly MainThreadContext s_context = new MainThreadContext();
+
         /// <summary>Set by Application.Quit(): the loop ends after the current frame.</summary>
         public static bool IsQuitting { get; internal set; }
 
@@ -185,6 +200,8 @@ namespace UnityEngine
         {
             IsQuitting = false;
             s_mainThread = Environment.CurrentManagedThreadId;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(s_context);
+            Application.s_persistentDataPath = null;
             Debug.OpenPlayerLog();
             Input.ReadStandardInput(keyboard ?? Console.In);
         }
@@ -252,6 +269,7 @@ namespace UnityEngine
         {
             if (IsQuitting) return;
             s_mainThread = Environment.CurrentManagedThreadId;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(s_context);
             s_inFrame = true;
             try
             {
@@ -273,6 +291,17 @@ namespace UnityEngine
                 RunStarts();
                 SendToAll("Update", b => b.m_started && b.m_live);
                 ResumeCoroutines(IsReadyAfterUpdate);
+                for (int waiting = s_context.Posted.Count; waiting > 0 && s_context.Posted.TryDequeue(out var posted); waiting--)
+                {
+                    try
+                    {
+                        posted.callback(posted.state);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
                 try
                 {
                     DG.Tweening.DOTween.ManualUpdate(Time.deltaTime);

@@ -106,7 +106,8 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
 
-        private static string s_persistentDataPath;
+        // Read again at each EngineHost.Setup.
+        internal static string s_persistentDataPath;
 
         /// <summary>From the environment variable PERSISTENT_DATA_PATH, else a folder under the user's home.</summary>
         public static string persistentDataPath

@@ -39,6 +39,8 @@ namespace Tests.Start
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             EngineHost.Setup(_keyboard);
+            // As the first scene does, which these tests pass over.
+            Slipways.General.Platforms.PlatformDependent.PreparePaths();
         }
 
         public void Dispose()

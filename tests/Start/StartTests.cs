@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Meve.Worlds.Scenes;
+using Slipways.General;
+using Slipways.Main;
+using Slipways.Main.Things.Planets;
 using Slipways.General.UI.Paged;
 using Slipways.Menus.InteractivePages;
 using Slipways.Toplevel.Preps;
@@ -32,14 +35,20 @@ namespace Tests.Start
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
         }
 
-        [Fact]
-        public void TheStartReachesTheMainMenu()
+        /// <summary>Keys typed while the test runs, as a player types them at the stand-in.</summary>
+        private class Keyboard : TextReader
+        {
+            public readonly System.Collections.Concurrent.BlockingCollection<int> Keys = new();
+            public override int Read() => Keys.Take();
+        }
+
+        private PagedUI StartToTheMainMenu(TextReader keyboard)
         {
             // The program's working folder holds Data/, which the build packs beside the tests.
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             Application.logMessageReceived += Logged;
-            EngineHost.Setup(new StringReader(""));
+            EngineHost.Setup(keyboard);
 
             EngineHost.LoadScene("InitializerScene");
             PagedUI menu = null;
@@ -48,9 +57,41 @@ namespace Tests.Start
                 EngineHost.RunFrame();
                 menu = SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>();
             }
+            return menu;
+        }
+
+        [Fact]
+        public void TheStartReachesTheMainMenu()
+        {
+            var menu = StartToTheMainMenu(new StringReader(""));
 
             Assert.Empty(_exceptions);
             Assert.IsType<PageMainMenu>(menu?.CurrentPage);
+        }
+
+        [Fact]
+        public void InDeveloperModeTheConsoleStartsANewGame()
+        {
+            // The developer mode mod, installed and active as the mod list keeps it.
+            Directory.CreateDirectory(Path.Combine(_persistent, "mods", "devmode"));
+            File.WriteAllText(Path.Combine(_persistent, "mods", "devmode", "mod.pkg.py"), "name = \"Developer mode\"\ncontents = []\n");
+            File.WriteAllText(Path.Combine(_persistent, "mods.json"), "{\"modOrder\": [\"mods/devmode/mod\"], \"activeIds\": [\"mods/devmode/mod\"]}");
+            var keyboard = new Keyboard();
+            Assert.IsType<PageMainMenu>(StartToTheMainMenu(keyboard)?.CurrentPage);
+
+            // ` opens the console; the line configures a standard game and starts it.
+            foreach (var key in "`prep.Configuration.SetDifficulty(\"challenging\"); prep.Configuration.AddScenarioPackage(\"modes/standard-scenario\"); prep.Configuration.RandomizeSector({}); prep.StartScenario()\n")
+                keyboard.Keys.Add(key);
+            for (int frame = 0; frame < 20000 && !(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false); frame++)
+            {
+                EngineHost.RunFrame();
+                if (frame > 400) System.Threading.Thread.Sleep(1);
+            }
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
+            Assert.True(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors);
+            Assert.NotEmpty(G.World.All<Planet>());
         }
     }
 }

@@ -10,7 +10,8 @@ namespace Meve.Worlds.UI.Sources {
 
 	/// <summary>
 	/// Offers key events to the global key handlers: the models in the world and the live views
-	/// that are IGlobalKeyHandler. The newest handler is asked first, and a handler registered
+	/// that are IGlobalKeyHandler (a headless view while it lives, even when hidden: a console
+	/// that hides itself still hears the key that shows it). The newest handler is asked first, and a handler registered
 	/// again moves to the front of the line.
 	/// </summary>
 	public class GlobalKeyHandlers : Element<UISystem>, IHandlerSource {
@@ -32,6 +33,7 @@ namespace Meve.Worlds.UI.Sources {
 				.Concat(Object.FindObjectsOfType<MonoBehaviour>()
 					.Where(b => b.isActiveAndEnabled)
 					.OfType<IGlobalKeyHandler>())
+				.Concat(Services?.GetIfAvailable<Views.ViewSystem>()?.HeadlessViews<IGlobalKeyHandler>() ?? Enumerable.Empty<IGlobalKeyHandler>())
 				.Distinct()
 				.ToList();
 			foreach (var handler in present)

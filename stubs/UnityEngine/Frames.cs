@@ -160,9 +160,9 @@ namespace UnityEngine
     /// The engine's host: the player loop. run/Program.cs and the tests drive the stand-in engine through
     /// it: Setup(), LoadScene(name), RunFrame() / RunFrames(n) / Run(maxFrames), IsQuitting.
     /// One frame: Start for new behaviours, FixedUpdate (as many fixed steps as the frame's time holds),
-    /// Update, coroutines, the continuations awaits posted from the main thread, tweens (DOTween), LateUpdate, OnGUI for each key event, end-of-frame coroutines,
-    /// then the deferred destroys and a scene load asked for during the frame. An exception in a callback
-    /// is logged and the frame goes on.
+    /// Update, coroutines, the continuations that awaits posted from the main thread, tweens (DOTween),
+    /// LateUpdate, OnGUI for each key event, end-of-frame coroutines, then the deferred destroys and a
+    /// scene load asked for during the frame. An exception in a callback is logged and the frame goes on.
     /// </summary>
     public static class EngineHost
     {

@@ -5,6 +5,7 @@ using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
+using Slipways.General.Platforms;
 using Slipways.Main.Empires;
 using Slipways.Main.Persistence;
 using Slipways.Main.Scripts;
@@ -26,13 +27,6 @@ namespace Tests.Start
 
         private readonly Keyboard _keyboard = new Keyboard();
 
-        /// <summary>Keys typed while the test runs, as a player types them at the stand-in.</summary>
-        private class Keyboard : TextReader
-        {
-            public readonly System.Collections.Concurrent.BlockingCollection<int> Keys = new();
-            public override int Read() => Keys.Take();
-        }
-
         public MainSceneTests()
         {
             // Data/ is packed beside the test assembly (build/GameData.targets).
@@ -40,7 +34,7 @@ namespace Tests.Start
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             EngineHost.Setup(_keyboard);
             // As the first scene does, which these tests pass over.
-            Slipways.General.Platforms.PlatformDependent.PreparePaths();
+            PlatformDependent.PreparePaths();
         }
 
         public void Dispose()

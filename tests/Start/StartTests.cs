@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Meve.Worlds.Scenes;
 using Slipways.General;
+using Slipways.General.UI.Paged;
 using Slipways.Main;
 using Slipways.Main.Things.Planets;
-using Slipways.General.UI.Paged;
 using Slipways.Menus.InteractivePages;
 using Slipways.Toplevel.Preps;
 using UnityEngine;
@@ -33,13 +33,6 @@ namespace Tests.Start
                 UnityEngine.Object.Destroy(root);
             EngineHost.RunFrame();
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-        }
-
-        /// <summary>Keys typed while the test runs, as a player types them at the stand-in.</summary>
-        private class Keyboard : TextReader
-        {
-            public readonly System.Collections.Concurrent.BlockingCollection<int> Keys = new();
-            public override int Read() => Keys.Take();
         }
 
         private PagedUI StartToTheMainMenu(TextReader keyboard)

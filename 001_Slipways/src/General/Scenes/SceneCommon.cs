@@ -137,9 +137,9 @@ namespace Slipways.General.Scenes
         /// <summary>
         /// What the prefabs carry where the code reads it by name or index, for prefabs the engine
         /// stand-in gives as blanks: a modular block's named elements (each with a text and an
-        /// image named after it), a music's parts (ambience and highlight by level), and a
-        /// potential's styles (the default "normal" one, the only key the scripts give), and the
-        /// planet generation's engine specs (one per engine class, each with a blank asset for
+        /// image named after it), a music's parts (ambience and highlight by level), a potential's
+        /// styles (the default "normal" one, the only key the scripts give), and the planet
+        /// generation's engine specs (one per engine class, each with a blank asset for
         /// every asset field of the engine's config).
         /// </summary>
         private static void PrefabContents()

@@ -10,8 +10,8 @@ namespace Meve.Worlds.Persistence.Serializeds {
 	/// <summary>
 	/// Writes a value held as a plain object so that it reads back as the same type: strings,
 	/// booleans, longs, doubles and big integers as they are; a model as {"$ref": id}; an object as
-	/// its JSON with "$type" first; a rich enum's value by its name; anything else (other numbers, enums, lists ...) as
-	/// {"$type": name, "$value": json}.
+	/// its JSON with "$type" first; anything else (a rich enum's value by its name, other numbers,
+	/// enums, lists ...) as {"$type": name, "$value": json}.
 	/// Converters that hold such values (Python dictionaries ...) are given one to use.
 	/// </summary>
 	public class TypedSerializer {

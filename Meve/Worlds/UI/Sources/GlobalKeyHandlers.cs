@@ -11,8 +11,8 @@ namespace Meve.Worlds.UI.Sources {
 	/// <summary>
 	/// Offers key events to the global key handlers: the models in the world and the live views
 	/// that are IGlobalKeyHandler (a headless view while it lives, even when hidden: a console
-	/// that hides itself still hears the key that shows it). The newest handler is asked first, and a handler registered
-	/// again moves to the front of the line.
+	/// that hides itself still hears the key that shows it). The newest handler is asked first,
+	/// and a handler registered again moves to the front of the line.
 	/// </summary>
 	public class GlobalKeyHandlers : Element<UISystem>, IHandlerSource {
 		private readonly Dictionary<IGlobalKeyHandler, long> _order = new Dictionary<IGlobalKeyHandler, long>(ReferenceEqualityComparer.Instance);

@@ -35,8 +35,10 @@ namespace Slipways.Main.Things.Maps.Generation
         public void SetOptions(IDictionary<object,object> pyDict)
         {
             // Python dictionaries arrive untyped, so every key must be a string and every value an
-            // int, or the cast throws.
-            SetOptions(pyDict.ToDictionary(kvp => (string)kvp.Key, kvp => (int)kvp.Value));
+            // int, or the cast throws. Their order follows string hashes, which vary per process:
+            // the options are added by name so a seed gives the same picks in every run.
+            SetOptions(pyDict.OrderBy(kvp => (string)kvp.Key, System.StringComparer.Ordinal)
+                .ToDictionary(kvp => (string)kvp.Key, kvp => (int)kvp.Value));
         }
 
         public void AddRule(RejectionRule rule)

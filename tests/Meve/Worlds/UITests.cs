@@ -144,20 +144,41 @@ namespace Tests.Worlds
         }
 
         [Fact]
-        public void DragBeginsAfterItsDistanceMovesAndEndsWithTheRelease()
+        public void DragBeginsAfterItsHoldTimeAndEndsWithTheRelease()
         {
             var dragging = _ui.AddElement(new Dragging());
             var dragged = Add(new Handler());
+            EngineHost.RunFrame();
 
-            var drag = dragging.InitiateDrag(dragged, new UIEMouseDown { Button = 0, Position = Vector2.zero }, onlyAfterDistance: 5f);
-            dragging.DragTo(new Vector2(3, 0));
-            Assert.False(drag.HasBegun);
+            // As the map's drags: held for 0.12 s (the frame loop's time goes 1/60 s a frame).
+            var drag = dragging.InitiateDrag(dragged, new UIEMouseDown { Button = 0, Position = Vector2.zero }, onlyAfterDistance: 0.12f);
             dragging.DragTo(new Vector2(6, 0));
+            EngineHost.RunFrames(3);
+            Assert.False(drag.HasBegun);
+            EngineHost.RunFrames(5);
+            Assert.True(drag.HasBegun);
             dragging.DragTo(new Vector2(6, 4));
             _ui.Deliver(new UIEMouseUp { Button = 0 });
 
             var moves = dragged.Got.OfType<UIEDraggedTo>().Select(m => (m.PreviousPosition, m.Position)).ToArray();
             Assert.Equal(new[] { (Vector2.zero, new Vector2(6, 0)), (new Vector2(6, 0), new Vector2(6, 4)) }, moves);
+            Assert.IsType<UIEEndDrag>(dragged.Got.Last());
+            Assert.Null(dragging.Current);
+        }
+
+        [Fact]
+        public void ClickDragBeginsWithTheReleaseAndEndsWithTheNextPress()
+        {
+            var dragging = _ui.AddElement(new Dragging());
+            var dragged = Add(new Handler());
+
+            // As the probe button: the probe is made when the drag begins.
+            var drag = dragging.InitiateDrag(null, new UIEMouseDown { Button = 0 }, true, null, true, () => dragged);
+            Assert.False(drag.HasBegun);
+            _ui.Deliver(new UIEMouseUp { Button = 0 });
+            Assert.True(drag.HasBegun);
+            _ui.Deliver(new UIEMouseDown { Button = 0 });
+
             Assert.IsType<UIEEndDrag>(dragged.Got.Last());
             Assert.Null(dragging.Current);
         }

@@ -4,8 +4,9 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 	using UnityEngine;
 
 	/// <summary>
-	/// A drag from its press to its end. It is pending until its conditions hold (a distance
-	/// moved, a modifier key held) and begun from then on; the handler gets the drag's events.
+	/// A drag from its press to its end. It is pending until its conditions hold (the button held
+	/// for a time, the pointer moved or the button released) and begun from then on; the handler
+	/// gets the drag's events.
 	/// </summary>
 	public class DragInProgress {
 		/// <summary>The mouse button driving the drag, or null for a gamepad drag.</summary>
@@ -15,6 +16,7 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 		public IUIAware Handler { get; internal set; }
 		public Vector2 StartPosition { get; internal set; }
 		public Vector2 CurrentPosition { get; internal set; }
+		internal float StartTime { get; set; }
 		public bool HasBegun { get; internal set; }
 
 		internal Func<object> Factory { get; set; }

@@ -8,9 +8,10 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 
 	/// <summary>
 	/// Drags things with the mouse or a gamepad, one drag at a time. A drag starts pending at a
-	/// press; it begins once it has moved far enough (onlyAfterDistance, in pixels) and, when
-	/// asked (onlyAfterModifier), while a modifier key is held; the thing dragged is the handler
-	/// given or, if none, the one the factory makes when the drag begins (no handler: no drag).
+	/// press; it begins once the button has been held long enough (onlyAfterDistance, in seconds)
+	/// and, when asked (onlyAfterModifier), once the pointer has moved or the button is released;
+	/// the thing dragged is the handler given or, if none, the one the factory makes when the drag
+	/// begins (no handler, or a factory that throws: no drag).
 	/// The handler then gets UIEDraggedTo as the drag moves and UIEEndDrag when its button is
 	/// released (with requireGesture: pressed again), or UIECancelDrag when it is called off.
 	/// </summary>
@@ -32,6 +33,7 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 				Factory = factory,
 				StartPosition = mdEvent.Position,
 				CurrentPosition = mdEvent.Position,
+				StartTime = Time.time,
 				OnlyAfterModifier = onlyAfterModifier,
 				OnlyAfterDistance = onlyAfterDistance,
 				RequireGesture = requireGesture,
@@ -51,6 +53,7 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 				Factory = factory,
 				StartPosition = from,
 				CurrentPosition = from,
+				StartTime = Time.time,
 				OnlyAfterDistance = onlyAfterDistance,
 				RequireGesture = requireGesture,
 				ReturnToStart = returnToStart,
@@ -133,16 +136,23 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 			var drag = Current;
 			if (drag == null || drag.HasBegun)
 				return;
-			if (drag.OnlyAfterDistance is float distance && Vector2.Distance(drag.StartPosition, drag.CurrentPosition) < distance)
+			if (drag.OnlyAfterDistance is float holdTime && Time.time - drag.StartTime < holdTime)
 				return;
-			if (drag.OnlyAfterModifier && UISystem.CurrentModifiers() == KeyModifiers.None)
+			if (drag.OnlyAfterModifier && drag.CurrentPosition == drag.StartPosition)
 				return;
-			if (drag.Handler == null && drag.Factory != null)
-				drag.Handler = drag.Factory() as IUIAware;
-			if (drag.Handler == null) {
-				Current = null;
-				return;
+			Begin(drag);
+		}
+
+		private void Begin(DragInProgress drag) {
+			try {
+				if (drag.Handler == null && drag.Factory != null)
+					drag.Handler = drag.Factory() as IUIAware;
+			} finally {
+				if (drag.Handler == null)
+					Current = null;
 			}
+			if (drag.Handler == null)
+				return;
 			drag.HasBegun = true;
 			if (drag.CurrentPosition != drag.StartPosition)
 				Send(drag, new UIEDraggedTo { PreviousPosition = drag.StartPosition });
@@ -169,6 +179,9 @@ namespace Meve.Worlds.UI.Extensions.Drags {
 			if (drag == null)
 				return UIResult.Ignored;
 			switch (evt) {
+				case UIEMouseUp up when drag.Button == up.Button && drag.OnlyAfterModifier && !drag.HasBegun:
+					Begin(drag);
+					break;
 				case UIEMouseUp up when drag.Button == up.Button && !drag.RequireGesture:
 				case UIEMouseDown down when drag.Button == down.Button && drag.RequireGesture && drag.HasBegun:
 				case UIEPadButtonUp padUp when drag.PadButton == padUp.Button && !drag.RequireGesture:

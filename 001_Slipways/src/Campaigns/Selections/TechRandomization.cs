@@ -129,7 +129,7 @@ namespace Slipways.Campaigns.Selections
                     p.Tier = p.TierRange?.RandomNumber(rng) ?? Randomness.Int(rng, 1, 4);
 	            
                 var tech = RandomLockedTech(p.Race, p.Tier.Value, avoidThese, rng,
-                    0, i < 20 ? 0 : 3);
+                    0, i < 20 ? 3 : 4);
                 if (tech != null) return tech;
             }
             

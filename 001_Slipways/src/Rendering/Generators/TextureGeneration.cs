@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
@@ -126,9 +127,18 @@ namespace Slipways.Rendering.Generators {
             return tcs.Task;
         }
 
-        public static Task CopyToCPUTexture(RenderTexture renderTexture, Texture2D cpuTexture, bool applyWhenever = false) {
+        private static readonly Dictionary<Texture2D, Task> s_copiesUnderway = new();
+
+        /// <summary>
+        /// With dodgeIfCopyAlreadyThere, a copy into a texture that a copy is already underway for
+        /// is not made again: the caller waits for that one.
+        /// </summary>
+        public static Task CopyToCPUTexture(RenderTexture renderTexture, Texture2D cpuTexture, bool applyWhenever = false, bool dodgeIfCopyAlreadyThere = false) {
+            if (dodgeIfCopyAlreadyThere && s_copiesUnderway.TryGetValue(cpuTexture, out var underway)) return underway;
             var tcs = new TaskCompletionSource<object>();
+            s_copiesUnderway[cpuTexture] = tcs.Task;
             AsyncGPUReadback.Request(renderTexture, 0, (req) => {
+                if (s_copiesUnderway.GetValueOrDefault(cpuTexture) == tcs.Task) s_copiesUnderway.Remove(cpuTexture);
                 if (renderTexture == null) {
                     Debug.LogWarning("The source RenderTexture was already destroyed, probably as a result of exiting play mode while generation is running.");
                     return;

@@ -352,7 +352,7 @@ namespace Slipways.Main.Things.Fogs
 				{
 						// Copies may be skipped if one is already pending; the timestamp is taken
 						// on completion, not request.
-						await TextureGeneration.CopyToCPUTexture(_maskTexture, _cpuTexture);
+						await TextureGeneration.CopyToCPUTexture(_maskTexture, _cpuTexture, dodgeIfCopyAlreadyThere:true);
 						_lastCompletedReadbackTime = Time.time;
 				}
 

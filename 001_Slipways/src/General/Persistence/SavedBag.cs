@@ -142,24 +142,26 @@ namespace Slipways.General.Persistence {
 
         /// <summary>
         /// Any bag with this ID already in the world is discarded first, so the file contents
-        /// replace it rather than adding a duplicate.
+        /// replace it rather than adding a duplicate. A file that cannot be opened throws unless
+        /// throwsOnFailure is false; then it gives an empty bag, as an unreadable one does.
         /// </summary>
-        public static SavedBag LoadOrCreate(World world, string storageID, bool autoSave = false) {
+        public static SavedBag LoadOrCreate(World world, string storageID, bool autoSave = false, bool throwsOnFailure = true) {
             var existingBag = BagFromWorld(world, storageID);
             existingBag?.Discard();
 
             var success = false;
             var filepath = FilePath(storageID);
             if (File.Exists(filepath)) {
-                // The reader is never closed, so the file handle stays open until finalization.
-                var ir =
-                    new StreamReader(File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.Read),
-                                     Encoding.UTF8);
+                StreamReader ir = null;
                 try {
+                    // The reader is never closed, so the file handle stays open until finalization.
+                    ir =
+                        new StreamReader(File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.Read),
+                                         Encoding.UTF8);
                     PersistenceHelpers.GetPersister()
                                       .RestoreSubtreesInto(world, ir);
                     success = true;
-                } catch (Exception e) {
+                } catch (Exception e) when (ir != null || !throwsOnFailure) {
                     Debug.LogWarning("Unable to read data bag from " + Path.GetFileName(filepath) +
                                      ", empty used.");
                     Debug.LogWarning(e);

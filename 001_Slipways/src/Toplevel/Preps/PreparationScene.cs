@@ -181,7 +181,7 @@ namespace Slipways.Toplevel.Preps {
 
             World.Add(new SavingLoading());
             // A missing or unreadable selections file must not stop the menu from loading.
-            SavedBag.LoadOrCreate(World, "selections");
+            SavedBag.LoadOrCreate(World, "selections", throwsOnFailure: false);
             UserSettings.LoadOrCreate(World);
 
             // Settings have to be loaded before they can be forced, so this comes after

@@ -11,5 +11,5 @@ namespace Slipways.General.UI.DumbElements;
 public class DVBlockInteraction : MonoBehaviour, IUIAware
 {
     /// <inheritdoc/>
-    public UIResult Handle(UIEvent evt) => UIResult.Handled;
+    public UIResult Handle(UIEvent evt) => UIResult.NotHandledPreventFurther;
 }

@@ -61,7 +61,7 @@ namespace Slipways.Toplevel.Preps.Views
         {
             // With BlockUI set, every UI event stops here, including clicks meant for views
             // underneath.
-            return _settings.BlockUI ? UIResult.Handled : UIResult.Ignored;
+            return _settings.BlockUI ? UIResult.NotHandledPreventFurther : UIResult.Ignored;
         }
 
         public class Settings

@@ -22,7 +22,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
                 return UIResult.Ignored;
             }
 
-            return UIResult.Ignored;
+            return UIResult.NotHandledPreventFurther;
         }
 
         public MouseCursor Cursor => MouseCursor.PointyHand;

@@ -144,7 +144,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
 			
 			// Unlike buttons, rows block any event other than pointing, so nothing under a row
 			// receives it.
-			return UIResult.Handled;
+			return UIResult.NotHandledPreventFurther;
 		}
 		
 		public Tooltip GenerateTooltip()

@@ -4,7 +4,7 @@ using Meve.Worlds.Services;
 using Slipways.General.GameData.Files;
 using Slipways.Main.Costs;
 using Slipways.Main.Scripts;
-using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 using Tests.Dorsadex;
 using Xunit;
 

@@ -43,6 +43,7 @@ using Slipways.Main.Things.Nodes.Progresses;
 using Slipways.Main.Things.Rips;
 using Slipways.Main.Things.Structures;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Debugging.Autocompletes
 {

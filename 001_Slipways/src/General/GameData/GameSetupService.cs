@@ -82,6 +82,7 @@ using Slipways.Main.Commands.Implicit;
 using Slipways.Main.Things.Structures.Placing;
 using Slipways.Main.Things.Structures.Placing.Decorations;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 using Time = UnityEngine.Time;
 
 namespace Slipways.General.GameData;
@@ -419,7 +420,8 @@ public class GameSetupService : Service
         from Slipways.Main.Things.Planets import Planet, PlanetKind, PlanetName
         from Slipways.Main.Things.Connections import IConnection, PlannedConnection
         from Slipways.Main.Things.Connections.Kinds import Slipway, Shiplane, InvisibleLink
-        from Slipways.Main.Things.Nodes import Resource, NodeConnectivity, Node, INode
+        from Slipways.Main.Things.Nodes import NodeConnectivity, Node, INode
+        from Slipways.Main.Things.Nodes.Products import Resource
         from Slipways.Main.Things.Nodes.Needs import NeedSpec, NeedTriggerResult
         from Slipways.Main.Things.Nodes.Qualities import QualitySentiment
         from Slipways.Main.Things.Industries import IndustryKind

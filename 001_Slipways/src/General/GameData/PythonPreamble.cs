@@ -27,7 +27,8 @@ from Slipways.Main.Costs import *
 from Slipways.Main.Things.Planets import Planet, PlanetKind, PlanetName
 from Slipways.Main.Things.Connections import IConnection, PlannedConnection
 from Slipways.Main.Things.Connections.Kinds import Slipway, Shiplane, InvisibleLink
-from Slipways.Main.Things.Nodes import Resource, NodeConnectivity, Node, INode
+from Slipways.Main.Things.Nodes import NodeConnectivity, Node, INode
+from Slipways.Main.Things.Nodes.Products import Resource
 from Slipways.Main.Things.Nodes.Needs import NeedSpec, NeedTriggerResult
 from Slipways.Main.Things.Nodes.Qualities import QualitySentiment
 from Slipways.Main.Things.Industries import IndustryKind

@@ -21,6 +21,7 @@ using Slipways.Main.Things.Structures;
 using Slipways.Main;
 using Slipways.Main.Technologies;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.General.Localizations;
 

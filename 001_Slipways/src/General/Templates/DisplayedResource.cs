@@ -1,5 +1,6 @@
 using System;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.General.Templates
 {

@@ -7,6 +7,7 @@ using Meve.Extensions;
 using Meve.Utilities;
 using Slipways.General.UI;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.General.Templates
 {

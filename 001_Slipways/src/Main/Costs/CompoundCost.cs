@@ -9,6 +9,7 @@ using System.Linq;
 using UnityEngine;
 using JetBrains.Annotations;
 using Meve.Extensions;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Costs
 {

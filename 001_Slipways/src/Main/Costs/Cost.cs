@@ -4,6 +4,7 @@ using Slipways.Main.Things.Nodes;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Dorsadex.Exceptions;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Costs
 {

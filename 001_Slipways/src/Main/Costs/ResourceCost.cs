@@ -9,6 +9,7 @@ using Slipways.Main.Empires;
 using Slipways.Main.Things.Nodes;
 using Meve.Extensions;
 using Meve.Utilities;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Costs
 {

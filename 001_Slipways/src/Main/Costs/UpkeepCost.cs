@@ -3,6 +3,7 @@ using Slipways.Main.Empires;
 using Slipways.Main.Things.Nodes;
 using UnityEngine;
 using Slipways.General.Localizations;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Costs
 {

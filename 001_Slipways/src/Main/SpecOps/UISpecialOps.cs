@@ -27,6 +27,7 @@ using Slipways.Main.Things.Structures;
 using Slipways.Main.Unlocks;
 using Slipways.Toplevel.Governing;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.SpecOps;
 

@@ -19,6 +19,7 @@ using Slipways.Main.Things.Routes;
 using Slipways.Main.Things.Structures;
 using Slipways.Toplevel.Governing;
 using Slipways.Toplevel.Preps.Views.Briefings;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Stats;
 

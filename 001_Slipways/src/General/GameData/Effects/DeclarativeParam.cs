@@ -7,6 +7,7 @@ using Meve.Extensions;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Structures;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.General.GameData.Effects
 {

@@ -22,6 +22,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.General.UI.Views;
 

@@ -13,6 +13,7 @@ using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Structures;
 using Slipways.Main.Unlocks;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Commands.Explicit
 {

@@ -9,6 +9,7 @@ using Slipways.General;
 using Slipways.Main.Things;
 using Slipways.Main.Empires.WinLose;
 using Slipways.General.Features;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Commands.Implicit
 {

@@ -6,6 +6,7 @@ using Slipways.General.Localizations;
 using Slipways.General.Strings;
 using Slipways.General.UI;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Empires.Flows
 {

@@ -3,6 +3,7 @@ using Meve.Collections;
 using Meve.Enums;
 using Meve.Utilities;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Empires.Flows
 {

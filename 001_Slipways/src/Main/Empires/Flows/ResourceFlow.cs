@@ -8,6 +8,7 @@ using Slipways.General.Templates;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Qualities;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Empires.Flows
 {

@@ -12,6 +12,7 @@ using Slipways.Main.Empires.Triggers;
 using Slipways.Main.Things.Constants;
 using Slipways.Main.Things.Nodes;
 using Slipways.Toplevel.Governing;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Empires.Flows;
 

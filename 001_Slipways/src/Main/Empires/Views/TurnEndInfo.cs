@@ -15,6 +15,7 @@ using Slipways.Main.Technologies;
 using static Slipways.General.G;
 using Slipways.General.Localizations;
 using System;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Empires.Views;
 

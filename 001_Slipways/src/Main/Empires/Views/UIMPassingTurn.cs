@@ -10,6 +10,7 @@ using UnityEngine;
 using Slipways.General.Templates;
 using Slipways.General.Localizations;
 using System.Linq;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Empires.Views;
 

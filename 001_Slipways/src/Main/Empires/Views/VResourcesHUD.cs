@@ -20,6 +20,7 @@ using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Dates;
 using Slipways.Main.Things;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 using static Slipways.General.G;
 
 namespace Slipways.Main.Empires.Views {

@@ -12,6 +12,7 @@ using Slipways.General.Animations;
 using Slipways.General.Canvases;
 using Slipways.General.Templates;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Indicators;
 

@@ -2,6 +2,7 @@ using System.Linq;
 using Slipways.General.Templates;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Needs;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Industries
 {

@@ -26,6 +26,7 @@ using Dorsadex;
 using UnityEngine;
 using Meve.Utilities;
 using Meve.Extensions;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Industries
 {

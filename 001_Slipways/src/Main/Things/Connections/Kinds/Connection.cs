@@ -16,6 +16,7 @@ using Slipways.Main.Things.Routes;
 using Slipways.Main.Things.Connections.Views;
 using Slipways.Main.Things.Nodes.Effects;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Connections.Kinds
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using Meve.Extensions;
 using Newtonsoft.Json;
 using Slipways.Main.Things.Nodes.Needs;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Nodes.Effects;
 

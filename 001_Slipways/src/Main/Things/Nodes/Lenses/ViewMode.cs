@@ -8,6 +8,7 @@ using Slipways.General.Templates;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Empires.Flows;
 using Slipways.Main.Things.Nodes.Views;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Nodes.Lenses;
 

@@ -3,7 +3,6 @@ using Slipways.Main.Rules;
 using Slipways.Main.Rules.Attributes;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Nodes.Needs;
-using Slipways.Main.Things.Nodes.Products;
 using Slipways.Main.Things.Routes;
 using Slipways.Main.Scripts;
 using Meve.Worlds.Services;
@@ -15,7 +14,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Slipways.General.Localizations;
 
-namespace Slipways.Main.Things.Nodes {
+namespace Slipways.Main.Things.Nodes.Products {
 	
 	/// <summary>
 	/// Resource kinds read from the Resources sheet; routing can be overridden per resource by

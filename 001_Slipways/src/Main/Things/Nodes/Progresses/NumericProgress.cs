@@ -14,6 +14,7 @@ using Slipways.General.GameData;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Nodes.Views;
 using UnityEngine;
+using Slipways.Main.Things.Nodes.Products;
 
 namespace Slipways.Main.Things.Nodes.Progresses {
     /// <summary>

@@ -35,6 +35,8 @@ namespace Meve.Worlds.Views {
 			World = Services.Get<World>();
 			World.EventSystem.ListenTo(EventSelector.AllThings(), Model.Events.AfterFullyInitialized, this, SpawnDeclaredViews, SpawnPriority);
 			World.EventSystem.ListenTo(EventSelector.AllThings(), Model.Events.AfterDiscarded, this, DiscardViewsOf);
+			foreach (var model in World.All().OfType<Model>().Where(m => m.IsFullyInitialized && !m.WasDiscarded))
+				SpawnDeclaredViews(model, existing: true);
 		}
 
 		#region Spawning and binding
@@ -145,7 +147,13 @@ namespace Meve.Worlds.Views {
 		// the parent's views: an element's views come after its parent's (they may mount on them).
 		private readonly Dictionary<Model, List<Model>> _waitingForParent = new Dictionary<Model, List<Model>>();
 
-		private void SpawnDeclaredViews(Model model) {
+		private void SpawnDeclaredViews(Model model) => SpawnDeclaredViews(model, existing: false);
+
+		/// <summary>
+		/// For a model already in the world when the view system starts (existing), only the views
+		/// declared with spawnForExistingModels.
+		/// </summary>
+		private void SpawnDeclaredViews(Model model, bool existing) {
 			if (model is Element element && element.Parent != null && !element.Parent.IsFullyInitialized && !element.Parent.WasDiscarded) {
 				if (!_waitingForParent.TryGetValue(element.Parent, out var waiting))
 					_waitingForParent[element.Parent] = waiting = new List<Model>();
@@ -155,11 +163,11 @@ namespace Meve.Worlds.Views {
 			// A class's own attributes come before those it inherits; a view type named on both
 			// is spawned once, as the class says.
 			var declared = model.GetType().GetCustomAttributes(typeof(SpawnsView), true).Cast<SpawnsView>();
-			foreach (var spawns in declared.GroupBy(s => s.ViewType).Select(g => g.First()))
+			foreach (var spawns in declared.GroupBy(s => s.ViewType).Select(g => g.First()).Where(s => !existing || s.spawnForExistingModels))
 				SpawnView(model, spawns.ViewType, spawns.isMainView, true, null, spawns.prefabOverride);
 			if (_waitingForParent.Remove(model, out var children))
 				foreach (var child in children.Where(c => !c.WasDiscarded))
-					SpawnDeclaredViews(child);
+					SpawnDeclaredViews(child, existing);
 		}
 
 		private void DiscardViewsOf(Model model) {

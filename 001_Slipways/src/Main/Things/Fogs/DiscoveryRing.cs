@@ -10,7 +10,7 @@ namespace Slipways.Main.Things.Fogs
 		/// A ring that signals a fog removal. Usually goes alongside a fog remover for that reason.
 		/// </summary>
 		[Transient]
-		[SpawnsView(typeof(VDiscoveryRing))]
+		[SpawnsView(typeof(VDiscoveryRing), fromPersistence:true)]
 		public class DiscoveryRing : Model, IStateSource
 		{
 				public Vector2 Position { get; }

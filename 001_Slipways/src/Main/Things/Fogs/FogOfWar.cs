@@ -25,7 +25,7 @@ namespace Slipways.Main.Things.Fogs
 		/// <summary>
 		/// This controller controls the fog of war and the information system that is based on it. 
 		/// </summary>
-		[SpawnsView(typeof(VFogOfWar))]
+		[SpawnsView(typeof(VFogOfWar), fromPersistence:true)]
 		public class FogOfWar : Model
 		{
 				private HashSet<IFogRemover> _suppressed = new();

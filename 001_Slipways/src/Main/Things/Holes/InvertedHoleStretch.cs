@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace Slipways.Main.Things.Holes;
 
-[SpawnsView(typeof(VGrowingHole))]
+[SpawnsView(typeof(VGrowingHole), useRadius: true)]
 [Transient]
 public class InvertedHoleStretch : Node, IHoleModel
 {

@@ -14,7 +14,7 @@ using Slipways.Main.States.Interactions;
 
 namespace Slipways.Main.Things.ModalOps
 {
-	[Transient, SpawnsView (typeof(VModalUI))]
+	[Transient, SpawnsView (typeof(VModalUI), once: true)]
 	public class ModalUI : Element <IModel>, IStateSource
 	{
 		public LocalizedString Explanation { get; }

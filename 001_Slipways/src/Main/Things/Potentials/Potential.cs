@@ -54,7 +54,7 @@ public class PotentialSize : RichEnum
 /// <summary>
 /// Contains the logic for a single potential instance.
 /// </summary>
-[SpawnsView(typeof(VPotential))]
+[SpawnsView(typeof(VPotential), indirectOnly: true)]
 public class Potential : Positioned, IMarkable
 {
     public const float Radius = 0.33f;

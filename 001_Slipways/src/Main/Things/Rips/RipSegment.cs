@@ -17,7 +17,7 @@ namespace Slipways.Main.Things.Rips
     /// average of the original points.
     /// </summary>
     [Transient]
-    [SpawnsView(typeof(VRipSegment))]
+    [SpawnsView(typeof(VRipSegment), rigorous: true)]
     public class RipSegment : Model, IPositionedModel
     {
         private RipPoint[] _points;

@@ -24,7 +24,7 @@ namespace Slipways.Main.Things.Routes
     /// Exists only while the player is dragging a product; it is not saved and is discarded on drop
     /// or cancel.
     /// </summary>
-    [Transient, SpawnsView(typeof(VGrabbedProduct))]
+    [Transient, SpawnsView(typeof(VGrabbedProduct), selectable: true)]
     public class GrabbedProduct : Slipways.Main.Things.Nodes.Positioned, IStateSource
     {
         #region Accessors

@@ -11,7 +11,7 @@ namespace Slipways.Main.Things.Routes
     /// <summary>
     /// One per distinct destination of a grabbed product; transient like its parent.
     /// </summary>
-    [Transient, SpawnsView(typeof(VGrabbedProductTarget))]
+    [Transient, SpawnsView(typeof(VGrabbedProductTarget), selectable: true)]
     public class GrabbedProductTarget : Element<GrabView>
     {
         public RouteOffer Offer { get; }

@@ -28,7 +28,7 @@ namespace Slipways.Main.Things.Structures {
 /// kept as a placed structure.
 /// </summary>
 [Transient]
-[SpawnsView(typeof(VPlannedStructure))]
+[SpawnsView(typeof(VPlannedStructure), spawnForExistingModels: true)]
 public class PlannedStructure : Model, IPositionedModel, IRotatedModel, IPlannedOperation, Slipways.Main.States.IStateSource, Slipways.Main.Costs.IReportsCost {
    StructureKind _kind;
    Vector2 _initialPosition;

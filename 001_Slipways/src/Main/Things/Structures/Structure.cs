@@ -19,7 +19,7 @@ using UnityEngine;
 
 namespace Slipways.Main.Things.Structures {
 
-[SpawnsView(typeof(VStructure))]
+[SpawnsView(typeof(VStructure), spawnForExistingModels: true)]
 public class Structure : Node, IRotatedModel {
    /// <summary>
    /// Null until OnCreate, which fills it; saved so a loaded structure keeps the same seed.

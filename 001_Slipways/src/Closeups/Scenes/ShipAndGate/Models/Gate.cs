@@ -11,7 +11,7 @@ using G = Slipways.General.G;
 
 namespace Slipways.Closeups.Scenes.ShipAndGate.Models
 {
-    [SpawnsView(typeof(VGate))]
+    [SpawnsView(typeof(VGate), makeHeadless: true)]
     public class Gate : Model, IStateSource
     {
         public Vector3 Position { get; }

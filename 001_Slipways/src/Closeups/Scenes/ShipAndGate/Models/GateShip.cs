@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Slipways.Closeups.Scenes.ShipAndGate.Models
 {
-    [SpawnsView(typeof(VGateShip))]
+    [SpawnsView(typeof(VGateShip), makeHeadless: true)]
     public class GateShip : Model
     {
         public Vector3 InitialPosition { get; }

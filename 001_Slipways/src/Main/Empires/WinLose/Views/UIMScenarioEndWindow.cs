@@ -14,7 +14,7 @@ using Meve.Worlds.Persistence.Attributes;
 namespace Slipways.Main.Empires.WinLose.Views;
 
 [Transient]
-[SpawnsView(typeof(VScenarioEndWindow))]
+[SpawnsView(typeof(VScenarioEndWindow), autoSpawn: true)]
 public class UIMScenarioEndWindow : Model, IStateSource
 {
 	public ScenarioResult ScenarioResult { get; }

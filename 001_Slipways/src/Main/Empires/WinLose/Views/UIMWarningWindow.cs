@@ -7,7 +7,7 @@ using Meve.Worlds.Persistence.Attributes;
 namespace Slipways.Main.Empires.WinLose.Views;
 
 [Transient]
-[SpawnsView(typeof(VWarningWindow))]
+[SpawnsView(typeof(VWarningWindow), autoSpawn: true)]
 public class UIMWarningWindow : Model, IStateSource
 {
 	public ScenarioResult Warning { get; }

@@ -9,7 +9,7 @@ namespace Slipways.Main.Things.GameCameras.Blending
 		/// <summary>
 		/// This class handles blending between cameras. It is mainly relevant when zooming.
 		/// </summary>
-		[SpawnsView(typeof(VCameraBlender))]
+		[SpawnsView(typeof(VCameraBlender), fromPersistence: true)]
 		[Transient]
 		public class CameraBlender : Model
 		{

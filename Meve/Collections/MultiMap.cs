@@ -35,11 +35,11 @@ namespace Meve.Collections {
 			return TryGetValue(key, out var values) ? values : new HashSet<TValue>();
 		}
 
-		/// <summary>The key's values; when the key is missing, throws if required, else null.</summary>
+		/// <summary>The key's values; when the key is missing, an empty set (not stored) if a set is
+		/// required, else null.</summary>
 		public HashSet<TValue> GetValues(TKey key, bool required) {
 			if (TryGetValue(key, out var values)) return values;
-			if (required) throw new KeyNotFoundException($"No values for the key '{key}'.");
-			return null;
+			return required ? new HashSet<TValue>() : null;
 		}
 
 		/// <summary>Every value under every key.</summary>

@@ -5,7 +5,8 @@ namespace Meve.Files {
 
 	/// <summary>
 	/// File reads and writes that never leave a half-written file behind: a write goes to a
-	/// temporary file beside the target, which then replaces the target in one rename.
+	/// temporary file beside the target, which then replaces the target in one rename; the file
+	/// written over is kept beside it as "path.bak".
 	/// </summary>
 	public static class SafeFiles {
 
@@ -25,7 +26,10 @@ namespace Meve.Files {
 			var temporary = $"{path}.{Guid.NewGuid():N}.tmp";
 			try {
 				File.WriteAllText(temporary, contents, s_encoding);
-				File.Move(temporary, path, true);
+				if (File.Exists(path))
+					File.Replace(temporary, path, path + ".bak");
+				else
+					File.Move(temporary, path);
 			} finally {
 				if (File.Exists(temporary)) File.Delete(temporary);
 			}

@@ -71,6 +71,11 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
     }
 
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
+
     public interface IEventSystemHandler { }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
@@ -136,6 +141,13 @@ namespace UnityEngine.EventSystems
         {
             base.OnEnable();
             s_current = this;
+        }
+
+        /// <summary>The UI objects under the pointer, front-most first. The stand-in has no pointer
+        /// (Input.mousePresent is false) and lays nothing out, so none is.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
         }
 
         private GameObject currentSelectedGameObject;

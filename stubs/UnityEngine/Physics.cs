@@ -1,5 +1,6 @@
 // Stand-in for the game engine's physics (UnityEngine): bodies and colliders hold what is set on
-// them; forces change a body's velocity, nothing is integrated or collided.
+// them; forces change a body's velocity, nothing is integrated or collided. Rays hit the live
+// sphere and box colliders (a box as its axis-aligned bounds).
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
@@ -68,6 +69,63 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public float distance { get; internal set; }
+    }
+
+    public static class Physics
+    {
+        /// <summary>Every enabled collider of the live objects on the masked layers that the ray meets
+        /// within the distance (unordered, as the engine gives them).</summary>
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+        {
+            var hits = new System.Collections.Generic.List<RaycastHit>();
+            foreach (var collider in Object.FindObjectsOfType<Collider>())
+            {
+                if (!collider.enabled || !collider.gameObject.activeInHierarchy || (layerMask & (1 << collider.gameObject.layer)) == 0) continue;
+                var distance = collider switch
+                {
+                    SphereCollider sphere => SphereDistance(ray, sphere.transform.TransformPoint(sphere.center), sphere.radius),
+                    BoxCollider box => BoxDistance(ray, box.transform.TransformPoint(box.center), Vector3.Scale(box.size, box.transform.lossyScale) * 0.5f),
+                    _ => null,
+                };
+                if (distance is float at && at <= maxDistance) hits.Add(new RaycastHit { collider = collider, distance = at });
+            }
+            return hits.ToArray();
+        }
+
+        // The slab test: where the ray enters the box (a ray starting inside meets nothing, as in the engine).
+        private static float? BoxDistance(Ray ray, Vector3 center, Vector3 extents)
+        {
+            float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+            for (var axis = 0; axis < 3; axis++)
+            {
+                float origin = ray.origin[axis] - center[axis], direction = ray.direction[axis], half = Mathf.Abs(extents[axis]);
+                if (direction == 0)
+                {
+                    if (Mathf.Abs(origin) > half) return null;
+                    continue;
+                }
+                float t1 = (-half - origin) / direction, t2 = (half - origin) / direction;
+                enter = Mathf.Max(enter, Mathf.Min(t1, t2));
+                exit = Mathf.Min(exit, Mathf.Max(t1, t2));
+            }
+            return enter <= exit && enter >= 0 ? enter : null;
+        }
+
+        private static float? SphereDistance(Ray ray, Vector3 center, float radius)
+        {
+            var toCenter = center - ray.origin;
+            var along = Vector3.Dot(toCenter, ray.direction);
+            var offSquared = toCenter.sqrMagnitude - along * along;
+            if (offSquared > radius * radius) return null;
+            var distance = along - Mathf.Sqrt(radius * radius - offSquared);
+            return distance >= 0 ? distance : null;
+        }
     }
 
     /// <summary>Layers by name: the engine's built-in ones, and each other name given the next free user layer.</summary>

@@ -344,6 +344,7 @@ namespace Slipways.Main
             World.Add(new Seeding());
 
             World.Add(new BugScreenshots());
+            World.Add(new ManualBugReport());
             World.Add(new BugActions());
 
             World.Add(new AutoSaver());

@@ -325,6 +325,8 @@ namespace Meve.Worlds.Persistence {
 				ContractResolver = _contracts,
 				SerializationBinder = _names,
 				TypeNameHandling = TypeNameHandling.Auto,
+				// Types are read back through their default constructor, public or not.
+				ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
 				ReferenceResolver = new ModelReferences(world, restored),
 				DateParseHandling = DateParseHandling.None,
 				Culture = CultureInfo.InvariantCulture,

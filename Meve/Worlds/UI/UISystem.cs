@@ -16,9 +16,10 @@ namespace Meve.Worlds.UI {
 	/// A scene's user interface. From the engine's frame loop it takes the keyboard, the mouse and
 	/// the gamepads and delivers what happened as UI events. Its elements do the rest: handler sources
 	/// (IHandlerSource) offer the handlers for an event, asked in the order of their contexts;
-	/// UI extensions (IUIExtension) watch and steer each delivery; Dragging, Hovering and the
-	/// gamepad elements keep their state from frame to frame. An event goes to the handlers in
-	/// order until one returns a result that stops it (Handled or NotHandledPreventFurther).
+	/// UI extensions (IUIExtension) watch and steer each delivery, and are asked last as handlers;
+	/// Dragging, Hovering and the gamepad elements keep their state from frame to frame. An event
+	/// goes to the handlers in order until one returns a result that stops it (Handled or
+	/// NotHandledPreventFurther).
 	/// </summary>
 	public class UISystem : Model {
 		private readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
@@ -231,12 +232,13 @@ namespace Meve.Worlds.UI {
 
 		/// <summary>
 		/// The handlers for an event: the sources' offers, by context, then in the order the
-		/// sources were added.
+		/// sources were added; last the extensions, in the order they were added.
 		/// </summary>
 		public IReadOnlyList<IUIAware> HandlersFor(UIEvent evt) {
 			return Elements<IHandlerSource>()
 				.OrderBy(source => source.Context)
 				.SelectMany(source => source.ProvideHandlers(evt) ?? Enumerable.Empty<IUIAware>())
+				.Concat(Elements<IUIExtension>())
 				.ToArray();
 		}
 

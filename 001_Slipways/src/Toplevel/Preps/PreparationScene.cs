@@ -167,6 +167,7 @@ namespace Slipways.Toplevel.Preps {
             World.Add(new QualityRegistry());
             World.Add(new Triggering());
             World.Add(new BugScreenshots());
+            World.Add(new ManualBugReport());
 
             World.Add(new GlobalConditions());
             World.Add(new ConnectionKinds());

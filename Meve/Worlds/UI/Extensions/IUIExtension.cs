@@ -7,9 +7,11 @@ namespace Meve.Worlds.UI.Extensions {
 	/// event before any handler sees it; BeforeHandlingBy answers in the handler's place (the
 	/// handler is not asked) when it returns anything but Ignored; AfterHandlingBy replaces the
 	/// handler's result when it returns anything but Ignored; AfterDelivery sees (and may change)
-	/// how the delivery went.
+	/// how the delivery went. An extension that handles events itself (Handle) is asked after the
+	/// handlers the sources offer.
 	/// </summary>
-	public interface IUIExtension {
+	public interface IUIExtension : IUIAware {
+		UIResult IUIAware.Handle(UIEvent evt) => UIResult.Ignored;
 		UIResult BeforeDelivery(UIEvent evt);
 		UIResult BeforeHandlingBy(IUIAware handler, UIEvent evt);
 		UIResult AfterHandlingBy(IUIAware handler, UIEvent evt);

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Meve.Worlds.Scenes;
+using Meve.Worlds.Views;
+using Slipways.Debugging.Autocompletes;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
@@ -12,6 +15,7 @@ using Slipways.Main.Scripts;
 using Slipways.Main.Things.Maps;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Potentials;
+using Slipways.Toplevel.Governing;
 using UnityEngine;
 using Xunit;
 
@@ -126,6 +130,80 @@ namespace Tests.Start
 
             Assert.NotSame(before, G.SceneRoot);
             Assert.Equal(saved, GameModels());
+        }
+
+        /// <summary>Types the keys, then runs frames until the condition holds (or a limit).</summary>
+        private void Type(string keys, Func<bool> until)
+        {
+            foreach (var key in keys) _keyboard.Keys.Add(key);
+            for (int frame = 0; frame < 3000 && !until(); frame++)
+            {
+                EngineHost.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+        }
+
+        [Fact]
+        public void InDeveloperModePOpensTheCommandPalette()
+        {
+            // The developer mode mod, installed and active as the mod list keeps it.
+            Directory.CreateDirectory(Path.Combine(_persistent, "mods", "devmode"));
+            File.WriteAllText(Path.Combine(_persistent, "mods", "devmode", "mod.pkg.py"), "name = \"Developer mode\"\ncontents = []\n");
+            File.WriteAllText(Path.Combine(_persistent, "mods.json"), "{\"modOrder\": [\"mods/devmode/mod\"], \"activeIds\": [\"mods/devmode/mod\"]}");
+            GenerateSector(99);
+            var views = G.Services.Get<ViewSystem>();
+
+            Type("p", () => views.HeadlessViews<HVAutocomplete>().Any());
+
+            Assert.Single(views.HeadlessViews<HVAutocomplete>());
+            Assert.Equal(true, G.World.Only<IGameGovernor>().CustomData.Get("tweaks"));
+        }
+
+        [Fact]
+        public void F8WritesABugReport()
+        {
+            var home = Path.Combine(_persistent, "home");
+            Directory.CreateDirectory(home);
+            var savedHome = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", home);
+            try
+            {
+                GenerateSector(98);
+
+                Type("{F8}", () => Directory.GetFiles(home, "*.zip", SearchOption.AllDirectories).Any());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", savedHome);
+            }
+
+            using var report = ZipFile.OpenRead(Directory.GetFiles(home, "*.zip", SearchOption.AllDirectories).Single());
+            using var stack = new StreamReader(report.GetEntry("stack.txt").Open());
+            Assert.Contains("Manual bug report", stack.ReadToEnd());
+            Assert.NotNull(report.GetEntry("screenshot.jpg"));
+        }
+
+        [Fact]
+        public void ACutShortAutosaveIsRestoredFromItsBackup()
+        {
+            GenerateSector(4343);
+            var autosave = G.World.Only<SavingLoading>().AutosavePath;
+            // Two years skipped: the second autosave keeps the first as its backup.
+            Type("\n", () => File.Exists(autosave + ".info"));
+            var firstSave = GameModels();
+            Type("\n", () => File.Exists(autosave + ".info.bak"));
+            Assert.True(File.Exists(autosave + ".bak"));
+            Assert.NotEqual(firstSave, GameModels());
+
+            // The save is cut short, as by a crash while writing it; Continue loads the autosave.
+            var text = File.ReadAllText(autosave);
+            File.WriteAllText(autosave, text.Substring(0, text.Length / 2));
+            var before = G.SceneRoot;
+            G.World.Only<SavingLoading>().LoadFromAutosave();
+            for (int frame = 0; frame < 100 && G.SceneRoot == before; frame++) EngineHost.RunFrame();
+            RunUntilSetUp();
+
+            Assert.Equal(firstSave, GameModels());
         }
 
         /// <summary>The game's state: the date, the planets, the potentials and the signals, by id.</summary>

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Meve.Worlds.Scenes;
 using Slipways.General;
+using Slipways.General.Modding.Mods;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
 using Slipways.Main.Things.Planets;
@@ -60,6 +62,29 @@ namespace Tests.Start
 
             Assert.Empty(_exceptions);
             Assert.IsType<PageMainMenu>(menu?.CurrentPage);
+        }
+
+        [Fact]
+        public void AModsLoadingErrorIsShownAtTheNextStartInDeveloperMode()
+        {
+            // Developer mode and a mod whose script fails, both active.
+            Directory.CreateDirectory(Path.Combine(_persistent, "mods", "devmode"));
+            File.WriteAllText(Path.Combine(_persistent, "mods", "devmode", "mod.pkg.py"), "name = \"Developer mode\"\ncontents = []\n");
+            Directory.CreateDirectory(Path.Combine(_persistent, "mods", "broken"));
+            File.WriteAllText(Path.Combine(_persistent, "mods", "broken", "mod.pkg.py"), "name = \"Broken\"\ncontents = [\"broken.py\"]\n");
+            File.WriteAllText(Path.Combine(_persistent, "mods", "broken", "broken.py"), "raise Exception(\"broken on purpose\")\n");
+            File.WriteAllText(Path.Combine(_persistent, "mods.json"), "{\"modOrder\": [\"mods/devmode/mod\", \"mods/broken/mod\"], \"activeIds\": [\"mods/devmode/mod\", \"mods/broken/mod\"]}");
+
+            // The failing mod is disabled and the menu loaded again, reading its error back from mods.json.
+            Assert.IsType<PageMainMenu>(StartToTheMainMenu(new StringReader(""))?.CurrentPage);
+
+            var mods = G.World.Only<ModList>();
+            Assert.True(mods.DeveloperMode);
+            Assert.Equal(new[] { "mods/devmode/mod" }, mods.ActiveIdsInOrder);
+            // The error the mod list window shows for it (ModList.ErrorFor is internal).
+            var error = (ModLoadingError)typeof(ModList).GetMethod("ErrorFor", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(mods, new object[] { "mods/broken/mod" });
+            Assert.Contains("broken on purpose", error?.ExceptionMessage);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Meve.Worlds.Scenes;
 using Slipways.General;
+using Slipways.General.GameData;
 using Slipways.General.Modding.Mods;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
@@ -44,6 +45,8 @@ namespace Tests.Start
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             Application.logMessageReceived += Logged;
             EngineHost.Setup(keyboard);
+            // As in a new process, no game setup is kept from an earlier start.
+            GameSetupService.InvalidateSnapshots();
 
             EngineHost.LoadScene("InitializerScene");
             PagedUI menu = null;

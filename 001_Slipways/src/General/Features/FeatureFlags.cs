@@ -7,9 +7,10 @@ namespace Slipways.General.Features
     {
         /// <summary>
         /// Flags are constant getters, so changing a value means changing this file; only the
-        /// settable properties below can change at runtime.
+        /// settable properties below can change at runtime. The ranked server's address may be set
+        /// by the environment variable RANKED_API_HOST (e.g. http://127.0.0.1:5080).
         /// </summary>
-        public static string APIHost => "https://api.starlanes.example";
+        public static string APIHost => System.Environment.GetEnvironmentVariable("RANKED_API_HOST") ?? "https://api.starlanes.example";
         public static string APISecretKnock => null;
 
         /// <summary>

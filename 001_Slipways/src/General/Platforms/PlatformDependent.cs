@@ -13,13 +13,14 @@ namespace Slipways.General.Platforms
         private static string s_persistentDataPath;
 
         /// <summary>
-        /// Settles the persistent data folder and makes sure it exists. The first scene calls it
-        /// before anything logs or reads files; the paths below also work without it.
+        /// Settles the persistent data folder and makes sure it and its saves folder exist (the
+        /// ranked API keeps its ids there). The first scene calls it before anything logs or reads
+        /// files; the paths below also work without it.
         /// </summary>
         public static void PreparePaths()
         {
             s_persistentDataPath = Application.persistentDataPath;
-            Directory.CreateDirectory(s_persistentDataPath);
+            Directory.CreateDirectory(Path.Combine(s_persistentDataPath, "saves"));
         }
 
         public static string PersistentDataPath => s_persistentDataPath ?? Application.persistentDataPath;

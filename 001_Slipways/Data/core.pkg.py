@@ -9,5 +9,6 @@ contents = [
     "core/mapgen.py",
     "core/conditions.py",
     "core/pages.py",
+    "core/ranked.py",
     "core/core.xlsx",
 ]

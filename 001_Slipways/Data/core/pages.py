@@ -70,11 +70,12 @@ class PageAskAboutFirstGame(ScriptedPage):
 
 
 class PageSelectGameMode(ScriptedPage):
-    """The game modes this content offers: the standard game."""
+    """The game modes this content offers: the standard game and the ranked week."""
 
     def initialize(self):
         self.show_menu(L("menu.game_mode.header", "Choose a game mode"), [
             {"label": L("mode.standard", "Standard game"), "callback": self.standard},
+            {"label": L("mode.ranked", "Ranked"), "callback": self.ranked},
         ])
 
     def buttons(self):
@@ -83,9 +84,15 @@ class PageSelectGameMode(ScriptedPage):
     def standard(self):
         self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow()")
 
+    def ranked(self):
+        self.page.PagedUI.PushAndGoTo("PageRanked()")
+
     def breadcrumb(self, crumb):
         if crumb == "mode:standard":
             self.standard()
+            return CONSUMED_AND_SKIPPED
+        if crumb in ("mode:ranked", "modes/ranked"):
+            self.ranked()
             return CONSUMED_AND_SKIPPED
         return BreadcrumbResult.DoNotConsume
 

@@ -49,7 +49,7 @@ namespace Slipways.General.GameData.Seeds
         {
             // refresh is optional in scripts, so it may be null; sectorTypes and
             // uiAvailableMutators are required.
-            _script?.refresh();
+            _script?.refresh?.Invoke();
             // ToDictionary throws if two sector types share a SeedIndex, so each index must be
             // unique in script data.
             _knownSectorTypes = _script!.sectorTypes()

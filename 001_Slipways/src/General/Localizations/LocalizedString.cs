@@ -19,6 +19,7 @@ public class LocalizedString
     [JsonIgnore]
     public string FallbackText => _englishText;
 
+    [JsonConstructor]
     private LocalizedString()
     {
     }

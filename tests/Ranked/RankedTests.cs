@@ -30,6 +30,7 @@ namespace Tests.Ranked
         private readonly List<string> _exceptions = new List<string>();
         private readonly List<string> _log = new List<string>();
         private WebApplication _server;
+        private readonly Tests.Start.Keyboard _keyboard = new Tests.Start.Keyboard();
 
         private void Logged(string message, string stackTrace, LogType type)
         {
@@ -40,6 +41,7 @@ namespace Tests.Ranked
         public void Dispose()
         {
             Application.logMessageReceived -= Logged;
+            _keyboard.Keys.Add(-1);
             foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
                 UnityEngine.Object.Destroy(root);
             EngineHost.RunFrame();
@@ -65,7 +67,7 @@ namespace Tests.Ranked
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             Environment.SetEnvironmentVariable("RANKED_API_HOST", $"http://127.0.0.1:{port}");
             Application.logMessageReceived += Logged;
-            EngineHost.Setup(new StringReader(""));
+            EngineHost.Setup(_keyboard);
             EngineHost.LoadScene("InitializerScene");
             RunUntil(() => Menu()?.CurrentPage is PageMainMenu, 600);
         }
@@ -119,6 +121,17 @@ namespace Tests.Ranked
             Assert.True(own.yours);
             Assert.Equal(450, own.score);
             Assert.False(File.Exists(result.GetFinalSavePath()));
+
+            // The player names themselves in the name dialog (the table's edit button): the name's
+            // rule drops the '-', and the table shows the name the server keeps.
+            HVChangeNameDialog.Spawn(G.Services.Get<global::Meve.Worlds.Views.ViewSystem>());
+            EngineHost.RunFrames(5);
+            foreach (var key in "Ann-B 2\n") _keyboard.Keys.Add(key);
+            RunUntil(() => G.World.Only<UIMRankedSelector>().Page?.PlayerInfo.ScoresAround[0].name != null, 600);
+
+            Assert.Empty(_exceptions);
+            Assert.Equal("AnnB 2", G.World.Only<UIMRankedSelector>().Page.PlayerInfo.ScoresAround[0].name);
+            Assert.Equal("AnnB 2", api.GetPlayerName());
         }
 
         [Fact]

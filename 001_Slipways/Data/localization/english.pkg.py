@@ -4,4 +4,5 @@ name = "English"
 contents = [
     "english/locale_rules.py",
     "english/text.xlsx",
+    "english/ranked.xlsx",
 ]

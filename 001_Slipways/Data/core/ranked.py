@@ -74,7 +74,7 @@ class PageRanked(ScriptedPage):
         return [self.page.PagedUI.BackButton(), start]
 
     def start(self):
-        if not self.can_start():
+        if not self.can_start().Allowed:
             return
         self.selector.CommitWeek()
         week = self.selector.Page.SeedInfo.week

@@ -7,6 +7,7 @@ using Slipways.General.UI.Paged;
 using Slipways.Main;
 using Slipways.Main.Things.Planets;
 using Slipways.Menus.InteractivePages;
+using Slipways.Menus.TechnicalPages;
 using Slipways.Toplevel.Preps;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -33,6 +34,7 @@ namespace Tests.Start
                 UnityEngine.Object.Destroy(root);
             EngineHost.RunFrame();
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
+            Slipways.General.Features.FeatureFlags.ControllerSupport = false;
         }
 
         private PagedUI StartToTheMainMenu(TextReader keyboard)
@@ -62,13 +64,18 @@ namespace Tests.Start
             Assert.IsType<PageMainMenu>(menu?.CurrentPage);
         }
 
-        [Fact]
-        public void InDeveloperModeTheConsoleStartsANewGame()
+        // The developer mode mod, installed and active as the mod list keeps it.
+        private void InstallDeveloperMode()
         {
-            // The developer mode mod, installed and active as the mod list keeps it.
             Directory.CreateDirectory(Path.Combine(_persistent, "mods", "devmode"));
             File.WriteAllText(Path.Combine(_persistent, "mods", "devmode", "mod.pkg.py"), "name = \"Developer mode\"\ncontents = []\n");
             File.WriteAllText(Path.Combine(_persistent, "mods.json"), "{\"modOrder\": [\"mods/devmode/mod\"], \"activeIds\": [\"mods/devmode/mod\"]}");
+        }
+
+        [Fact]
+        public void InDeveloperModeTheConsoleStartsANewGame()
+        {
+            InstallDeveloperMode();
             var keyboard = new Keyboard();
             Assert.IsType<PageMainMenu>(StartToTheMainMenu(keyboard)?.CurrentPage);
 
@@ -85,6 +92,67 @@ namespace Tests.Start
             Assert.Empty(_exceptions);
             Assert.True(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors);
             Assert.NotEmpty(G.World.All<Planet>());
+        }
+
+        private static void Type(Keyboard keyboard, string keys)
+        {
+            foreach (var key in keys)
+                keyboard.Keys.Add(key);
+        }
+
+        private static bool RunUntil(Func<bool> done, int frames = 3000)
+        {
+            for (int frame = 0; frame < frames && !done(); frame++)
+            {
+                EngineHost.RunFrame();
+                if (frame > 400) System.Threading.Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        private static string CurrentPage(PagedUI menu) => (menu.CurrentPage as PageScriptedInteraction)?.ScriptName;
+
+        [Fact]
+        public void ANewGameIsSetUpThroughTheMenusPages()
+        {
+            InstallDeveloperMode();
+            // The pad, as the -controller argument turns it on: {JoystickButton0} presses its A button on
+            // the item a page selects first, {JoystickButton7} its Start button (the page's Next).
+            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            Assert.IsType<PageMainMenu>(menu?.CurrentPage);
+
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageAskAboutFirstGame"));
+            Type(keyboard, "`prep.UI.CurrentPage.FeedBreadcrumb(\"first_game:no\")\n`");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageSelectGameMode"));
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
+            Type(keyboard, "`find_with_class(\"UIMDifficultySelect\").ReactToSelection(find_with_class(\"UIMDifficultySelect\").OfferedLevels[2])\n`{JoystickButton7}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
+            Type(keyboard, "`races = find_with_class(\"UIMRaceSelection\"); races.SelectPerk([p for p in PerkKind.AllList if races.Council.HasActiveMember(p.Race)][0])\n`{JoystickButton7}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"));
+            var prep = SceneRoot.GetCurrentRoot<PreparationScene>().World.Only<Preparations>();
+            var seed = prep.GameConfig.Sector.Seed;
+            // A click hands the game to the mouse and keyboard; the console presses the page's Start.
+            Type(keyboard, "{Mouse0}`[b for b in prep.UI.CurrentPage.OfferedButtons if b.IsRightAligned][0].Callback()\n`");
+            Assert.True(RunUntil(() => prep.GameStarted));
+            Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", System.Linq.Enumerable.Select(_exceptions, e => e.Substring(0, Math.Min(e.Length, 600)))));
+
+            // The game opens with the briefing; its button closes it.
+            var briefing = G.World.Only<Slipways.Toplevel.Preps.Views.Briefings.UIMBriefingWindow>();
+            Type(keyboard, "`find_with_class(\"UIMBriefingWindow\").Discard()\n`");
+            Assert.True(RunUntil(() => briefing.WasDiscarded));
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
+            var config = G.World.Only<Slipways.Toplevel.Governing.IGameGovernor>().GameConfig;
+            Assert.Equal("reasonable", config.Difficulty.ID);
+            Assert.Equal(seed, config.Sector.Seed);
+            var council = G.World.Only<Slipways.Main.Empires.Races.Council>();
+            Assert.Equal(3, System.Linq.Enumerable.Count(council.Members));
+            Assert.Single(System.Linq.Enumerable.SelectMany(council.Members, m => m.SelectedPerks));
         }
     }
 }

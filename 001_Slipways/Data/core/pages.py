@@ -70,12 +70,17 @@ class PageAskAboutFirstGame(ScriptedPage):
 
 
 class PageSelectGameMode(ScriptedPage):
-    """The game modes this content offers: the standard game."""
+    """The game modes this content offers, one card each; a card starts its mode, or first offers
+    the mode's saved games (continue, delete or start anew)."""
 
     def initialize(self):
-        self.show_menu(L("menu.game_mode.header", "Choose a game mode"), [
-            {"label": L("mode.standard", "Standard game"), "callback": self.standard},
-        ])
+        selection = prep.Views.ShowModeSelect({"modes": self.modes()})
+        prep.Views.SetupGamepadSupport({"sources": [selection], "bind_page_navigation": True})
+
+    def modes(self):
+        return [
+            {"id": "standard", "start_game_callback": self.standard, "enabled": Permission.Yes()},
+        ]
 
     def buttons(self):
         return [self.page.PagedUI.BackButton()]

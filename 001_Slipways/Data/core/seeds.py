@@ -49,12 +49,25 @@ def decode_seed_number(text):
 
 
 class Seeds:
+    def refresh(self):
+        """The sector types and quirks are fixed in this content: nothing to read again."""
+        pass
+
     def generate_seed(self, options):
-        index = 0
-        if options is not None and "sector_type_index" in options:
-            index = options["sector_type_index"]
-        number = int(Randomness.Long(SEED_NUMBER_LIMIT))
+        """A seed of the sector type 'big' names (else the first), for the number 'prepared_seed'
+        gives (the galaxy map's position of the sector), else a random one."""
+        options = options or {}
+        index = options["big"] if "big" in options and options["big"] is not None else 0
+        if "prepared_seed" in options and options["prepared_seed"] is not None:
+            number = int(options["prepared_seed"]) % SEED_NUMBER_LIMIT
+        else:
+            number = int(Randomness.Long(SEED_NUMBER_LIMIT))
         return SECTOR_TYPES[index]["code"] + "-" + encode_seed_number(number)
+
+    def force_mutators(self, seed, mutator_ids):
+        """The seed of the same sector carrying the quirks named. Seeds in this content carry no
+        quirks (ui_available_mutators offers none), so the sector stays as it is."""
+        return seed
 
     def sector_data_for(self, seed):
         """The sector a seed stands for, or None when the text is not a valid seed."""

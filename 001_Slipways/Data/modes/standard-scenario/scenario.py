@@ -59,6 +59,15 @@ class StandardScenario:
             near = (potential.Position - center).magnitude <= radius
             if near and potential.Signal.Contents.startswith("planet."):
                 commands.Issue(DiscoverNode(world, potential, None))
+        if game.GameConfig.CustomData.Has("show_briefing"):
+            self.show_briefing()
+
+    def show_briefing(self):
+        """A game set up through the menu's pages opens with the briefing."""
+        game.Dialogs.BriefingWindow([
+            {"type": "briefing_text", "text": L("mission.briefing.standard",
+                "Settle the sector's planets, join them with slipways and let them trade.")},
+        ])
 
     # Technology (TechSystem script) #######################################
 

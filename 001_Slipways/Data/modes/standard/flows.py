@@ -2,6 +2,16 @@
 
 SCENARIO_PACKAGE = "modes/standard-scenario"
 
+DIFFICULTIES = ["sandbox", "forgiving", "reasonable", "challenging", "tough"]
+DEFAULT_DIFFICULTY = "challenging"
+
+COUNCIL_SIZE = 3
+PERK_COUNT = 1
+
+# Set in the configuration of a game set up through the menu's pages: its scenario opens with the
+# briefing.
+SHOW_BRIEFING = "show_briefing"
+
 
 def seat_default_council(prep):
     if not any(True for _ in prep.Council.Members):
@@ -19,45 +29,95 @@ def configure_standard_game(prep, difficulty):
     seat_default_council(prep)
 
 
-class StandardGameFlow:
-    """From the menu: configure a standard game, then start it."""
+def show_page(model):
+    """The page's model, worked by a pad: its views' items and the page bar's buttons."""
+    prep.Views.SetupGamepadSupport({"sources": [model], "bind_page_navigation": True})
+    return model
 
-    def __init__(self, difficulty="challenging"):
+
+class StandardGameFlow:
+    """From the menu: the difficulty (unless given), the council's races and perks, the sector,
+    then the game."""
+
+    def __init__(self, difficulty=None):
         self.difficulty = difficulty
 
     def pages(self):
-        return [PageStartStandardGame(self.difficulty)]
+        return [PageChooseDifficulty(self.difficulty), PageChooseRaces(), PageChooseSector()]
 
 
-class PageStartStandardGame(ScriptedPage):
+class PageChooseDifficulty(ScriptedPage):
     def __init__(self, difficulty):
         self.difficulty = difficulty
 
     def initialize(self):
-        configure_standard_game(prep, self.difficulty)
-        sector = prep.Configuration.GameConfig.Sector
-        self.show_menu(
-            L("menu.start_game.header", "Standard game"),
-            [
-                {"label": L("menu.start_game.start", "Start"), "callback": self.start},
-                {"label": L("menu.start_game.other_sector", "Another sector"), "callback": self.other_sector},
+        if self.difficulty is not None:
+            prep.Configuration.SetDifficulty(self.difficulty)
+            return
+        show_page(prep.Views.ShowDifficultySelect({
+            "storage_key": "difficulty.standard",
+            "levels": [
+                {"id": level, "available": Permission.Yes(), "is_default": level == DEFAULT_DIFFICULTY}
+                for level in DIFFICULTIES
             ],
-            L("menu.start_game.comment", "Sector {1}, {2}", sector.Seed, L("difficulty." + self.difficulty)),
-        )
+        }))
+
+    def auto_skip(self):
+        return self.difficulty is not None
 
     def buttons(self):
-        return [self.page.PagedUI.BackButton()]
+        return [self.page.PagedUI.BackButton(), self.page.PagedUI.ForwardButton(L("menus.navigation.next", "Next"))]
+
+    def breadcrumb(self, crumb):
+        return BreadcrumbResult.SkipPage if crumb == "start" else BreadcrumbResult.DoNotConsume
+
+
+class PageChooseRaces(ScriptedPage):
+    def initialize(self):
+        seat_default_council(prep)
+        for race in Race.AllPlayable:
+            prep.CustomData.Set("potential_perks_" + race.ID, [p for p in PerkKind.AllList if p.Race == race])
+        show_page(prep.Views.ShowRaceSelect({
+            "race_count": COUNCIL_SIZE,
+            "perk_count": PERK_COUNT,
+            "race_segments": [{"name": "perk_buttons"}],
+            "preselect": None,
+        }))
+
+    def buttons(self):
+        seated = count(prep.Council.Members)
+        ready = Permission.Yes() if seated == COUNCIL_SIZE else \
+            Permission.No(LS("menus.races.choose_more", "Choose {1} races.", COUNCIL_SIZE))
+        return [self.page.PagedUI.BackButton(), self.page.PagedUI.ForwardButton(L("menus.navigation.next", "Next"), ready)]
+
+    def breadcrumb(self, crumb):
+        return BreadcrumbResult.SkipPage if crumb == "start" else BreadcrumbResult.DoNotConsume
+
+
+class PageChooseSector(ScriptedPage):
+    def initialize(self):
+        if prep.Configuration.GameConfig.Sector is None:
+            prep.Configuration.RandomizeSector({})
+        show_page(prep.Views.ShowSeedSelection({
+            "quirks_unlocked": Permission.No(LS("menus.sector.no_quirks", "No quirks")),
+            "sector_types": list(range(len(SECTOR_TYPES))),
+        }, None))
+
+    def buttons(self):
+        return [self.page.PagedUI.BackButton(), self.page.PagedUI.ForwardButton(L("menu.start_game.start", "Start"))]
+
+    def complete(self):
+        self.start()
+        return None
 
     def start(self):
+        difficulty = prep.Configuration.GameConfig.Difficulty
+        configure_standard_game(prep, difficulty.ID if difficulty is not None else DEFAULT_DIFFICULTY)
+        prep.Configuration.GameConfig.CustomData.Set(SHOW_BRIEFING, True)
         prep.StartScenario()
-
-    def other_sector(self):
-        prep.Configuration.RandomizeSector({})
-        self.initialize()
 
     def breadcrumb(self, crumb):
         if crumb == "start":
-            configure_standard_game(prep, self.difficulty)
             self.start()
             return CONSUMED
         return BreadcrumbResult.DoNotConsume

@@ -138,7 +138,9 @@ namespace Slipways.General.Scenes
         /// What the prefabs carry where the code reads it by name or index, for prefabs the engine
         /// stand-in gives as blanks: a modular block's named elements (each with a text and an
         /// image named after it), a music's parts (ambience and highlight by level), a potential's
-        /// styles (the default "normal" one, the only key the scripts give), and the planet
+        /// styles (the default "normal" one, the only key the scripts give), the icon resolver's
+        /// gamepad atlas (the one it reads, "pad_xbox"), the briefing hologram's sprite variant
+        /// ("columnless", the one the briefing window names), and the planet
         /// generation's engine specs (one per engine class, each with a blank asset for
         /// every asset field of the engine's config).
         /// </summary>
@@ -193,6 +195,22 @@ namespace Slipways.General.Scenes
                         maxHighlight = 1f,
                     },
                 };
+            });
+            Placeholders.Contents<UI.IconResolver>(resolver =>
+            {
+                if (resolver.namedAtlases != null && resolver.namedAtlases.Length > 0)
+                {
+                    return;
+                }
+                resolver.namedAtlases = new[] { new Data.KeyedSpriteAtlas { key = "pad_xbox", atlas = new UnityEngine.U2D.SpriteAtlas { name = "pad_xbox" } } };
+            });
+            Placeholders.Contents<Toplevel.Preps.Views.Briefings.HVComputerHologram>(hologram =>
+            {
+                if (hologram.spriteVariants != null && hologram.spriteVariants.Length > 0)
+                {
+                    return;
+                }
+                hologram.spriteVariants = new[] { new Data.KeyedSprite { key = "columnless", sprite = Resources.Load<Sprite>("Chrome/columnless") } };
             });
             Placeholders.Contents<Main.Generation.PlanetGenerationService>(service =>
             {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Slipways.General;
+using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Views;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
@@ -92,6 +93,7 @@ namespace Slipways.Toplevel.Preps
 				}
 			}, buttonOptions);
 			ParentModel.UI.RegisterView(window);
+			PadNavGroup.Setup(window, png => png.ScanItemsFrom(window.BlockList.initialContainer, "main"));
 		}
 
 		public HVCreditsWindow ShowCredits()

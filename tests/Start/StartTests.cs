@@ -5,10 +5,12 @@ using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
+using Slipways.Main.Persistence;
 using Slipways.Main.Things.Planets;
 using Slipways.Menus.InteractivePages;
 using Slipways.Menus.TechnicalPages;
 using Slipways.Toplevel.Preps;
+using Slipways.Toplevel.Preps.Views.Saves;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -112,21 +114,22 @@ namespace Tests.Start
 
         private static string CurrentPage(PagedUI menu) => (menu.CurrentPage as PageScriptedInteraction)?.ScriptName;
 
-        [Fact]
-        public void ANewGameIsSetUpThroughTheMenusPages()
+        /// <summary>From the main menu to the mode cards: "New game" (the pad's A on the first option),
+        /// then "I have played before", the first-game page's own callback.</summary>
+        private static void ToTheModeCards(Keyboard keyboard, PagedUI menu)
         {
-            InstallDeveloperMode();
-            // The pad, as the -controller argument turns it on: {JoystickButton0} presses its A button on
-            // the item a page selects first, {JoystickButton7} its Start button (the page's Next).
-            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
-            var keyboard = new Keyboard();
-            var menu = StartToTheMainMenu(keyboard);
             Assert.IsType<PageMainMenu>(menu?.CurrentPage);
-
             Type(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageAskAboutFirstGame"));
             Type(keyboard, "`prep.UI.CurrentPage.FeedBreadcrumb(\"first_game:no\")\n`");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageSelectGameMode"));
+        }
+
+        /// <summary>Sets up a standard game through the pages from the mode cards on and starts it; returns
+        /// the sector's seed.</summary>
+        private string SetUpAndStartAGame(Keyboard keyboard, PagedUI menu)
+        {
+            // The standard card (the pad's A on the only card), no saves: the flow's pages follow.
             Type(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
             Type(keyboard, "`find_with_class(\"UIMDifficultySelect\").ReactToSelection(find_with_class(\"UIMDifficultySelect\").OfferedLevels[2])\n`{JoystickButton7}");
@@ -138,12 +141,26 @@ namespace Tests.Start
             // A click hands the game to the mouse and keyboard; the console presses the page's Start.
             Type(keyboard, "{Mouse0}`[b for b in prep.UI.CurrentPage.OfferedButtons if b.IsRightAligned][0].Callback()\n`");
             Assert.True(RunUntil(() => prep.GameStarted));
-            Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", System.Linq.Enumerable.Select(_exceptions, e => e.Substring(0, Math.Min(e.Length, 600)))));
+            Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", _exceptions));
 
             // The game opens with the briefing; its button closes it.
             var briefing = G.World.Only<Slipways.Toplevel.Preps.Views.Briefings.UIMBriefingWindow>();
             Type(keyboard, "`find_with_class(\"UIMBriefingWindow\").Discard()\n`");
             Assert.True(RunUntil(() => briefing.WasDiscarded));
+            return seed;
+        }
+
+        [Fact]
+        public void ANewGameIsSetUpThroughTheMenusPages()
+        {
+            InstallDeveloperMode();
+            // The pad, as the -controller argument turns it on: {JoystickButton0} presses its A button on
+            // the item a page selects first, {JoystickButton7} its Start button (the page's Next).
+            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCards(keyboard, menu);
+            var seed = SetUpAndStartAGame(keyboard, menu);
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);
@@ -153,6 +170,35 @@ namespace Tests.Start
             var council = G.World.Only<Slipways.Main.Empires.Races.Council>();
             Assert.Equal(3, System.Linq.Enumerable.Count(council.Members));
             Assert.Single(System.Linq.Enumerable.SelectMany(council.Members, m => m.SelectedPerks));
+        }
+
+        [Fact]
+        public void TheModeCardOffersTheModesSavedGames()
+        {
+            InstallDeveloperMode();
+            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCards(keyboard, menu);
+            SetUpAndStartAGame(keyboard, menu);
+            // A year skipped (Return) is autosaved in the mode's save folder.
+            var save = G.World.Only<SavingLoading>().AutosavePath;
+            Type(keyboard, "\n");
+            Assert.True(RunUntil(() => File.Exists(save + ".info"), 2000));
+
+            // The program started again: the card now offers the saved game, or a new one.
+            EngineHost.LoadScene("InitializerScene");
+            Assert.True(RunUntil(() => (menu = SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>())?.CurrentPage is PageMainMenu, 600));
+            ToTheModeCards(keyboard, menu);
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => G.World.Any<UIMLoadOrStartPopup>() != null));
+            Assert.Equal(save, Assert.Single(G.World.Only<UIMLoadOrStartPopup>().Saves).SavePath);
+            // The popup's pad selects "Start new game" first.
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
         }
     }
 }

@@ -140,7 +140,8 @@ namespace Slipways.General.Scenes
         /// image named after it), a music's parts (ambience and highlight by level), a potential's
         /// styles (the default "normal" one, the only key the scripts give), the icon resolver's
         /// gamepad atlas (the one it reads, "pad_xbox"), the briefing hologram's sprite variant
-        /// ("columnless", the one the briefing window names), and the planet
+        /// ("columnless", the one the briefing window names), the how-to-play's video list (a few
+        /// videos in two sections, captioned from the English sheet), and the planet
         /// generation's engine specs (one per engine class, each with a blank asset for
         /// every asset field of the engine's config).
         /// </summary>
@@ -211,6 +212,21 @@ namespace Slipways.General.Scenes
                     return;
                 }
                 hologram.spriteVariants = new[] { new Data.KeyedSprite { key = "columnless", sprite = Resources.Load<Sprite>("Chrome/columnless") } };
+            });
+            Placeholders.Contents<Video.VideoList>(list =>
+            {
+                if (list.videos != null && list.videos.Length > 0)
+                {
+                    return;
+                }
+                list.rootPath = "videos";
+                list.captionsRoot = "howto";
+                list.videos = new[]
+                {
+                    new Video.VideoList.VideoEntry { videoName = "basics-map", chapter = true },
+                    new Video.VideoList.VideoEntry { videoName = "basics-slipways" },
+                    new Video.VideoList.VideoEntry { videoName = "economy-trade", chapter = true },
+                };
             });
             Placeholders.Contents<Main.Generation.PlanetGenerationService>(service =>
             {

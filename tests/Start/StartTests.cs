@@ -196,6 +196,9 @@ namespace Tests.Start
             // The popup's pad selects "Start new game" first.
             Type(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
+            // A click hands the program back to the mouse, which the next start remembers.
+            Type(keyboard, "{Mouse0}");
+            Assert.True(RunUntil(() => Slipways.Main.States.GameState.Current.InputMethod == Slipways.General.InputMethods.InputMethod.MouseKeyboard));
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);

@@ -8,9 +8,12 @@ using Slipways.General.GameData;
 using Slipways.General.Modding.Mods;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
+using Slipways.Main.Persistence;
 using Slipways.Main.Things.Planets;
 using Slipways.Menus.InteractivePages;
+using Slipways.Menus.TechnicalPages;
 using Slipways.Toplevel.Preps;
+using Slipways.Toplevel.Preps.Views.Saves;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -36,6 +39,7 @@ namespace Tests.Start
                 UnityEngine.Object.Destroy(root);
             EngineHost.RunFrame();
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
+            Slipways.General.Features.FeatureFlags.ControllerSupport = false;
         }
 
         private PagedUI StartToTheMainMenu(TextReader keyboard)
@@ -90,13 +94,18 @@ namespace Tests.Start
             Assert.Contains("broken on purpose", error?.ExceptionMessage);
         }
 
-        [Fact]
-        public void InDeveloperModeTheConsoleStartsANewGame()
+        // The developer mode mod, installed and active as the mod list keeps it.
+        private void InstallDeveloperMode()
         {
-            // The developer mode mod, installed and active as the mod list keeps it.
             Directory.CreateDirectory(Path.Combine(_persistent, "mods", "devmode"));
             File.WriteAllText(Path.Combine(_persistent, "mods", "devmode", "mod.pkg.py"), "name = \"Developer mode\"\ncontents = []\n");
             File.WriteAllText(Path.Combine(_persistent, "mods.json"), "{\"modOrder\": [\"mods/devmode/mod\"], \"activeIds\": [\"mods/devmode/mod\"]}");
+        }
+
+        [Fact]
+        public void InDeveloperModeTheConsoleStartsANewGame()
+        {
+            InstallDeveloperMode();
             var keyboard = new Keyboard();
             Assert.IsType<PageMainMenu>(StartToTheMainMenu(keyboard)?.CurrentPage);
 
@@ -113,6 +122,114 @@ namespace Tests.Start
             Assert.Empty(_exceptions);
             Assert.True(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors);
             Assert.NotEmpty(G.World.All<Planet>());
+        }
+
+        private static void Type(Keyboard keyboard, string keys)
+        {
+            foreach (var key in keys)
+                keyboard.Keys.Add(key);
+        }
+
+        private static bool RunUntil(Func<bool> done, int frames = 3000)
+        {
+            for (int frame = 0; frame < frames && !done(); frame++)
+            {
+                EngineHost.RunFrame();
+                if (frame > 400) System.Threading.Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        private static string CurrentPage(PagedUI menu) => (menu.CurrentPage as PageScriptedInteraction)?.ScriptName;
+
+        /// <summary>From the main menu to the mode cards: "New game" (the pad's A on the first option),
+        /// then "I have played before", the first-game page's own callback.</summary>
+        private static void ToTheModeCards(Keyboard keyboard, PagedUI menu)
+        {
+            Assert.IsType<PageMainMenu>(menu?.CurrentPage);
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageAskAboutFirstGame"));
+            Type(keyboard, "`prep.UI.CurrentPage.FeedBreadcrumb(\"first_game:no\")\n`");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageSelectGameMode"));
+        }
+
+        /// <summary>Sets up a standard game through the pages from the mode cards on and starts it; returns
+        /// the sector's seed.</summary>
+        private string SetUpAndStartAGame(Keyboard keyboard, PagedUI menu)
+        {
+            // The standard card (the pad's A on the only card), no saves: the flow's pages follow.
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
+            Type(keyboard, "`find_with_class(\"UIMDifficultySelect\").ReactToSelection(find_with_class(\"UIMDifficultySelect\").OfferedLevels[2])\n`{JoystickButton7}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
+            Type(keyboard, "`races = find_with_class(\"UIMRaceSelection\"); races.SelectPerk([p for p in PerkKind.AllList if races.Council.HasActiveMember(p.Race)][0])\n`{JoystickButton7}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"));
+            var prep = SceneRoot.GetCurrentRoot<PreparationScene>().World.Only<Preparations>();
+            var seed = prep.GameConfig.Sector.Seed;
+            // A click hands the game to the mouse and keyboard; the console presses the page's Start.
+            Type(keyboard, "{Mouse0}`[b for b in prep.UI.CurrentPage.OfferedButtons if b.IsRightAligned][0].Callback()\n`");
+            Assert.True(RunUntil(() => prep.GameStarted));
+            Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", _exceptions));
+
+            // The game opens with the briefing; its button closes it.
+            var briefing = G.World.Only<Slipways.Toplevel.Preps.Views.Briefings.UIMBriefingWindow>();
+            Type(keyboard, "`find_with_class(\"UIMBriefingWindow\").Discard()\n`");
+            Assert.True(RunUntil(() => briefing.WasDiscarded));
+            return seed;
+        }
+
+        [Fact]
+        public void ANewGameIsSetUpThroughTheMenusPages()
+        {
+            InstallDeveloperMode();
+            // The pad, as the -controller argument turns it on: {JoystickButton0} presses its A button on
+            // the item a page selects first, {JoystickButton7} its Start button (the page's Next).
+            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCards(keyboard, menu);
+            var seed = SetUpAndStartAGame(keyboard, menu);
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
+            var config = G.World.Only<Slipways.Toplevel.Governing.IGameGovernor>().GameConfig;
+            Assert.Equal("reasonable", config.Difficulty.ID);
+            Assert.Equal(seed, config.Sector.Seed);
+            var council = G.World.Only<Slipways.Main.Empires.Races.Council>();
+            Assert.Equal(3, System.Linq.Enumerable.Count(council.Members));
+            Assert.Single(System.Linq.Enumerable.SelectMany(council.Members, m => m.SelectedPerks));
+        }
+
+        [Fact]
+        public void TheModeCardOffersTheModesSavedGames()
+        {
+            InstallDeveloperMode();
+            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCards(keyboard, menu);
+            SetUpAndStartAGame(keyboard, menu);
+            // A year skipped (Return) is autosaved in the mode's save folder.
+            var save = G.World.Only<SavingLoading>().AutosavePath;
+            Type(keyboard, "\n");
+            Assert.True(RunUntil(() => File.Exists(save + ".info"), 2000));
+
+            // The program started again: the card now offers the saved game, or a new one.
+            EngineHost.LoadScene("InitializerScene");
+            Assert.True(RunUntil(() => (menu = SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>())?.CurrentPage is PageMainMenu, 600));
+            ToTheModeCards(keyboard, menu);
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => G.World.Any<UIMLoadOrStartPopup>() != null));
+            Assert.Equal(save, Assert.Single(G.World.Only<UIMLoadOrStartPopup>().Saves).SavePath);
+            // The popup's pad selects "Start new game" first.
+            Type(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
+            // A click hands the program back to the mouse, which the next start remembers.
+            Type(keyboard, "{Mouse0}");
+            Assert.True(RunUntil(() => Slipways.Main.States.GameState.Current.InputMethod == Slipways.General.InputMethods.InputMethod.MouseKeyboard));
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
         }
     }
 }

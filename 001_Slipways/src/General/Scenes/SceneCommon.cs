@@ -138,7 +138,10 @@ namespace Slipways.General.Scenes
         /// What the prefabs carry where the code reads it by name or index, for prefabs the engine
         /// stand-in gives as blanks: a modular block's named elements (each with a text and an
         /// image named after it), a music's parts (ambience and highlight by level), a potential's
-        /// styles (the default "normal" one, the only key the scripts give), and the planet
+        /// styles (the default "normal" one, the only key the scripts give), the icon resolver's
+        /// gamepad atlas (the one it reads, "pad_xbox"), the briefing hologram's sprite variant
+        /// ("columnless", the one the briefing window names), the how-to-play's video list (a few
+        /// videos in two sections, captioned from the English sheet), and the planet
         /// generation's engine specs (one per engine class, each with a blank asset for
         /// every asset field of the engine's config).
         /// </summary>
@@ -192,6 +195,37 @@ namespace Slipways.General.Scenes
                         ringMaterial = new Material((Shader)null) { name = "normal ring" },
                         maxHighlight = 1f,
                     },
+                };
+            });
+            Placeholders.Contents<UI.IconResolver>(resolver =>
+            {
+                if (resolver.namedAtlases != null && resolver.namedAtlases.Length > 0)
+                {
+                    return;
+                }
+                resolver.namedAtlases = new[] { new Data.KeyedSpriteAtlas { key = "pad_xbox", atlas = new UnityEngine.U2D.SpriteAtlas { name = "pad_xbox" } } };
+            });
+            Placeholders.Contents<Toplevel.Preps.Views.Briefings.HVComputerHologram>(hologram =>
+            {
+                if (hologram.spriteVariants != null && hologram.spriteVariants.Length > 0)
+                {
+                    return;
+                }
+                hologram.spriteVariants = new[] { new Data.KeyedSprite { key = "columnless", sprite = Resources.Load<Sprite>("Chrome/columnless") } };
+            });
+            Placeholders.Contents<Video.VideoList>(list =>
+            {
+                if (list.videos != null && list.videos.Length > 0)
+                {
+                    return;
+                }
+                list.rootPath = "videos";
+                list.captionsRoot = "howto";
+                list.videos = new[]
+                {
+                    new Video.VideoList.VideoEntry { videoName = "basics-map", chapter = true },
+                    new Video.VideoList.VideoEntry { videoName = "basics-slipways" },
+                    new Video.VideoList.VideoEntry { videoName = "economy-trade", chapter = true },
                 };
             });
             Placeholders.Contents<Main.Generation.PlanetGenerationService>(service =>

@@ -387,6 +387,7 @@ namespace TMPro
         private string _text = "";
         private int _anchor, _focus;
         private bool _focused;
+        private bool _activating;
 
         public OnValidateInput onValidateInput { get; set; }
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
@@ -423,19 +424,16 @@ namespace TMPro
         public int selectionAnchorPosition { get => _anchor; set => _anchor = Math.Clamp(value, 0, _text.Length); }
         public int selectionFocusPosition { get => _focus; set => _focus = Math.Clamp(value, 0, _text.Length); }
 
-        /// <summary>Focuses the field and makes it the selected object, which unfocuses the one selected before.</summary>
+        /// <summary>
+        /// Makes the field the selected object, which unfocuses the one selected before, and focuses it
+        /// at the frame's end, after it has taken this frame's typed text (as the engine's field takes
+        /// the focus in its next update).
+        /// </summary>
         public void ActivateInputField()
         {
-            if (_focused) return;
             var events = EventSystem.current;
-            if (!events.alreadySelecting)
-            {
-                events.SetSelectedGameObject(gameObject);
-                if (_focused) return;
-            }
-            _focused = true;
-            if (onFocusSelectAll) { _anchor = 0; _focus = _text.Length; }
-            else _anchor = _focus;
+            if (!_focused && !events.alreadySelecting) events.SetSelectedGameObject(gameObject);
+            _activating = true;
         }
 
         private void DeactivateInputField()
@@ -466,25 +464,46 @@ namespace TMPro
 
         public override void OnDeselect(BaseEventData eventData)
         {
+            _activating = false;
             DeactivateInputField();
             base.OnDeselect(eventData);
         }
 
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            StartCoroutine(TakeTypedText());
+        }
+
         protected override void OnDisable()
         {
+            _activating = false;
             DeactivateInputField();
             base.OnDisable();
         }
 
-        private void LateUpdate()
+        // The field takes each frame's typed text at the frame's end, after the frame's key events
+        // have been delivered (OnGUI), as a handler of the key may make the field writable; then a
+        // focus asked for in the frame takes effect.
+        private System.Collections.IEnumerator TakeTypedText()
         {
-            if (!_focused || readOnly || !IsInteractable()) return;
-            string typed = Input.inputString;
-            if (string.IsNullOrEmpty(typed)) return;
-            foreach (char c in typed)
+            while (true)
             {
-                if (!_focused) break;
-                Type(c);
+                yield return new WaitForEndOfFrame();
+                if (_focused && !readOnly && IsInteractable())
+                {
+                    foreach (char c in Input.inputString)
+                    {
+                        if (!_focused) break;
+                        Type(c);
+                    }
+                }
+                if (!_activating) continue;
+                _activating = false;
+                if (_focused) continue;
+                _focused = true;
+                if (onFocusSelectAll) { _anchor = 0; _focus = _text.Length; }
+                else _anchor = _focus;
             }
         }
 

@@ -159,10 +159,10 @@ namespace UnityEngine
     /// <summary>
     /// The engine's host: the player loop. run/Program.cs and the tests drive the stand-in engine through
     /// it: Setup(), LoadScene(name), RunFrame() / RunFrames(n) / Run(maxFrames), IsQuitting.
-    /// One frame: Start for new behaviours, FixedUpdate (as many fixed steps as the frame's time holds),
-    /// Update, coroutines, the continuations that awaits posted from the main thread, tweens (DOTween),
-    /// LateUpdate, OnGUI for each key event, end-of-frame coroutines, then the deferred destroys and a
-    /// scene load asked for during the frame. An exception in a callback is logged and the frame goes on.
+    /// One frame: Start for new behaviours, FixedUpdate and the bodies' moves (as many fixed steps as the
+    /// frame's time holds), Update, coroutines, the continuations that awaits posted from the main thread,
+    /// tweens (DOTween), LateUpdate, OnGUI for each key event, end-of-frame coroutines, then the deferred
+    /// destroys and a scene load asked for during the frame. An exception in a callback is logged and the frame goes on.
     /// </summary>
     public static class EngineHost
     {
@@ -285,6 +285,7 @@ namespace UnityEngine
                     Time.s_fixedTime += Time.fixedDeltaTime;
                     Time.s_inFixedStep = true;
                     SendToAll("FixedUpdate", b => b.m_started && b.m_live);
+                    Rigidbody.Simulate(Time.fixedDeltaTime);
                     ResumeCoroutines(c => c.m_waitingFor is WaitForFixedUpdate);
                     Time.s_inFixedStep = false;
                 }

@@ -1,10 +1,12 @@
 // Stand-in for the game engine's input (UnityEngine Input, KeyCode): standard input is the keyboard.
 // Each character typed is one key press, one per frame; a newline is Return and {Name} presses the
 // KeyCode of that name ({F5}, {Escape}); each key going down or up is also an Event sent to OnGUI.
-// There is no mouse, no joystick and no touch.
+// {Name:value} stands in for a pad's named axis: it holds that axis at that value for a few frames
+// ({Axis6:1}). There is no mouse and no touch.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 
@@ -12,7 +14,13 @@ namespace UnityEngine
 {
     public static class Input
     {
+        // How many frames an axis typed as {Name:value} stays at its value.
+        private const int AxisHeldFrames = 5;
+
+        // The presses typed, one a frame; an axis held is queued as no key with the text "Name:value".
         private static readonly ConcurrentQueue<(KeyCode key, string text, bool shift)> s_typed = new ConcurrentQueue<(KeyCode, string, bool)>();
+        // The axes held, with the frames left.
+        private static readonly Dictionary<string, (float value, int frames)> s_axes = new Dictionary<string, (float, int)>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
@@ -36,8 +44,8 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
 
-        public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
+        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
+        public static float GetAxisRaw(string axisName) => s_axes.TryGetValue(axisName, out var held) ? held.value : 0f;
 
         public static string[] GetJoystickNames() => new string[0];
 
@@ -63,6 +71,12 @@ namespace UnityEngine
                         if (n == '}' && Enum.TryParse(name.ToString(), out KeyCode named) && Enum.IsDefined(typeof(KeyCode), named))
                         {
                             s_typed.Enqueue((named, named == KeyCode.Return ? "\n" : named == KeyCode.Backspace ? "\b" : "", false));
+                            continue;
+                        }
+                        var axis = name.ToString().Split(':');
+                        if (n == '}' && axis.Length == 2 && float.TryParse(axis[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                        {
+                            s_typed.Enqueue((KeyCode.None, axis[0] + ":" + value.ToString(CultureInfo.InvariantCulture), false));
                             continue;
                         }
                         foreach (char typed in "{" + name + (n >= 0 ? ((char)n).ToString() : "")) Type(typed);
@@ -103,8 +117,20 @@ namespace UnityEngine
             s_held.Clear();
             s_down.Clear();
             inputString = "";
+            foreach (var axis in new List<string>(s_axes.Keys))
+            {
+                var held = s_axes[axis];
+                if (held.frames <= 1) s_axes.Remove(axis);
+                else s_axes[axis] = (held.value, held.frames - 1);
+            }
             if (s_typed.TryDequeue(out var press))
             {
+                var colon = press.key == KeyCode.None ? press.text.IndexOf(':') : -1;
+                if (colon > 0)
+                {
+                    s_axes[press.text.Substring(0, colon)] = (float.Parse(press.text.Substring(colon + 1), CultureInfo.InvariantCulture), AxisHeldFrames);
+                    return;
+                }
                 inputString = press.text;
                 if (press.key != KeyCode.None)
                 {

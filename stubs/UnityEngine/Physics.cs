@@ -1,5 +1,6 @@
-// Stand-in for the game engine's physics (UnityEngine): bodies and colliders hold what is set on
-// them; forces change a body's velocity, nothing is integrated or collided.
+// Stand-in for the game engine's physics (UnityEngine): colliders hold what is set on them; forces
+// change a body's velocity, and each fixed step moves a body by its velocity and turns it by its
+// angular velocity (no collisions).
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
@@ -7,7 +8,27 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         private const float mass = 1f;
+        private static readonly System.Collections.Generic.List<Rigidbody> s_bodies = new System.Collections.Generic.List<Rigidbody>();
         private Vector3 _angularVelocity;
+
+        internal Rigidbody()
+        {
+            s_bodies.Add(this);
+        }
+
+        /// <summary>One fixed step: the bodies of the scene's active objects move, none collide.</summary>
+        internal static void Simulate(float step)
+        {
+            s_bodies.RemoveAll(b => b.m_destroyed);
+            foreach (var body in s_bodies.ToArray())
+            {
+                var go = body.gameObject;
+                if (go == null || go.m_isAsset || !go.activeInHierarchy) continue;
+                body.transform.position += body.velocity * step;
+                var turn = body._angularVelocity.magnitude * step * Mathf.Rad2Deg;
+                if (turn > 0f) body.transform.rotation = Quaternion.AngleAxis(turn, body._angularVelocity) * body.transform.rotation;
+            }
+        }
 
         public Vector3 velocity { get; set; }
 

@@ -24,6 +24,7 @@ public static class Program
             return 1;
         }
 
+        Prefabs.PrefabContents.Register();
         EngineHost.Setup();
         EngineHost.LoadScene(sceneName);
         EngineHost.Run(frames);

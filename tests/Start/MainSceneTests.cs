@@ -6,12 +6,15 @@ using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
 using Slipways.General.Platforms;
+using Slipways.Main.Commands;
+using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
 using Slipways.Main.Persistence;
 using Slipways.Main.Scripts;
 using Slipways.Main.Things.Maps;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Potentials;
+using Slipways.Main.Things.Wormholes;
 using UnityEngine;
 using Xunit;
 
@@ -134,6 +137,22 @@ namespace Tests.Start
             .Concat(G.World.Only<Map>().Signals.Select(s => $"{s.Position} {s.Contents}"))
             .Append(G.World.Only<Empire>().Time.Date.ToString())
             .OrderBy(s => s, StringComparer.Ordinal).ToArray();
+
+        [Fact]
+        public void ALaunchedProbeFliesToItsTargetAndDiscoversANode()
+        {
+            GenerateSector(4242);
+            // The start's wormhole hosts probes; the target is the nearest planet signal in its range,
+            // launched at as a planned probe issues it.
+            var wormhole = G.World.Only<Wormhole>();
+            var potential = G.World.All<Potential>().Where(p => p.Signal.Contents.StartsWith("planet."))
+                .OrderBy(p => (p.Position - wormhole.Position).sqrMagnitude).First();
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new LaunchProbe(G.World, wormhole, potential.Position, 1f, new[] { potential })));
+
+            for (int frame = 0; frame < 600 && !potential.WasDiscarded; frame++) EngineHost.RunFrame();
+            Assert.True(potential.WasDiscarded);
+            Assert.Contains(G.World.All<Planet>(), p => p.Position == potential.Position);
+        }
 
         [Fact]
         public void TheSectorComesFromTheSheets()

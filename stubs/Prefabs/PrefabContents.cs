@@ -22,6 +22,7 @@ namespace Prefabs
         {
             Services();
             Blocks();
+            Menus();
             Things();
         }
 

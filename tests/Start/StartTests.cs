@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Meve.Worlds.Scenes;
 using Slipways.General;
+using Slipways.General.Features;
+using Slipways.General.UserConfiguration;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
 using Slipways.Main.Things.Planets;
@@ -85,6 +88,39 @@ namespace Tests.Start
             Assert.Empty(_exceptions);
             Assert.True(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors);
             Assert.NotEmpty(G.World.All<Planet>());
+        }
+        [Fact]
+        public void OnAPadTheSettingsWindowChangesASliderAndOkWritesTheSettings()
+        {
+            // As the -controller argument turns it on.
+            FeatureFlags.ControllerSupport = true;
+            try
+            {
+                var keyboard = new Keyboard();
+                var menu = StartToTheMainMenu(keyboard);
+                var settingsFile = Path.Combine(_persistent, "settings.json");
+                Assert.False(File.Exists(settingsFile));
+
+                // The Settings option, as its button's click runs it; then on the pad: down from the
+                // language to the interface scale, one step right, and the OK button's shortcut.
+                ((PageMainMenu)menu.CurrentPage).GenerateRawOptions().First(o => o?.Label.ToString() == "Settings").Callback();
+                EngineHost.RunFrames(30);
+                foreach (var press in new[] { "{Axis7:-1}", "{Axis6:1}", "{JoystickButton7}" })
+                {
+                    foreach (var key in press) keyboard.Keys.Add(key);
+                    EngineHost.RunFrames(30);
+                }
+                keyboard.Keys.Add(-1);
+
+                Assert.Empty(_exceptions);
+                // One step of the scale's 5% steps up from 100%.
+                Assert.Equal(1.05f, G.World.Only<UserSettings>().Get(SettingKinds.UIScale), 3);
+                Assert.Contains("\"uiScale\":{\"$type\":\"Single\",\"$value\":1.05}", File.ReadAllText(settingsFile));
+            }
+            finally
+            {
+                FeatureFlags.ControllerSupport = false;
+            }
         }
     }
 }

@@ -22,6 +22,7 @@ namespace Prefabs
         {
             Services();
             Blocks();
+            Views();
         }
 
         /// <summary>
@@ -59,8 +60,8 @@ namespace Prefabs
         }
 
         /// <summary>
-        /// A modular block's named elements, as its code addresses them, each with a text and an image
-        /// named after it; and a potential's styles: the default "normal" one, the only key the
+        /// A modular block's named elements, as its code addresses them, each with its layout group and
+        /// a text and an image named after it; and a potential's styles: the default "normal" one, the only key the
         /// scripts give.
         /// </summary>
         private static void Blocks()
@@ -72,6 +73,7 @@ namespace Prefabs
                 {
                     var element = new GameObject(s_modularElements[i], typeof(RectTransform));
                     element.transform.SetParent(block.transform, false);
+                    element.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
                     var text = new GameObject(s_modularElements[i] + "Text", typeof(RectTransform));
                     text.transform.SetParent(element.transform, false);
                     text.AddComponent<TMPro.TextMeshProUGUI>();

@@ -23,6 +23,7 @@ namespace UnityEngine
     }
 
     // Outside its keys the curve holds the first or last key's value (the engine's default wrap mode).
+    [System.Serializable]
     public class AnimationCurve
     {
         readonly List<Keyframe> _keys = new List<Keyframe>();

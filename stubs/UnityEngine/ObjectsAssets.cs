@@ -50,7 +50,17 @@ namespace UnityEngine
         {
             if (!go.m_placeholder || go.m_destroyed || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;
             type = Concrete(type);
-            return type == null ? null : go.AddComponent(type);
+            if (type == null || s_notCarried.Any(t => t.IsAssignableFrom(type))) return null;
+            return go.AddComponent(type);
+        }
+
+        private static readonly List<Type> s_notCarried = new List<Type>();
+
+        /// <summary>A component the game's prefabs carry only where something supplied it (e.g. a mod's
+        /// bundle): a placeholder does not add one when asked for it.</summary>
+        public static void NotCarried<T>() where T : Component
+        {
+            s_notCarried.Add(typeof(T));
         }
 
         private static readonly Dictionary<Type, Action<Component>> s_contents = new Dictionary<Type, Action<Component>>();

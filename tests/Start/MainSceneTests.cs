@@ -44,7 +44,7 @@ namespace Tests.Start
             if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
         }
 
-        private static GameConfig ConfigWithSeed(long seed)
+        internal static GameConfig ConfigWithSeed(long seed)
         {
             // As MainScene's default configuration, with a chosen sector seed.
             var config = new GameConfig
@@ -60,7 +60,7 @@ namespace Tests.Start
 
         /// <summary>Runs frames until the scene that is loading has finished its setup (generation
         /// runs on a worker thread, which the frame loop does not wait for).</summary>
-        private static void RunUntilSetUp()
+        internal static void RunUntilSetUp()
         {
             EngineHost.RunFrame();
             for (int frame = 0; frame < 20000 && !(G.SceneRoot?.SetupFinishedWithNoErrors ?? false); frame++)

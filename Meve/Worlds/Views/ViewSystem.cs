@@ -114,6 +114,32 @@ namespace Meve.Worlds.Views {
 				view.Mount(inPlace ? null : host != null ? host : view.DetermineHost());
 			else
 				view.MarkLive();
+			if (model != null)
+				BindNestedViews(view, model, mount);
+		}
+
+		/// <summary>
+		/// The views a view's prefab holds (its nearest enclosing view is this one) are bound to the
+		/// same model in place, as views of it; those the view bound itself (to another model) and
+		/// headless ones are left.
+		/// </summary>
+		private void BindNestedViews(View view, IModel model, bool mount) {
+			foreach (var nested in view.GetComponentsInChildren<View>(true)) {
+				if (nested == view || nested.ViewSystem != null || nested is HeadlessView)
+					continue;
+				if (nested.transform.parent.GetComponentsInParent<View>(true).FirstOrDefault() != view)
+					continue;
+				if (TargetType(nested.GetType())?.IsInstanceOfType(model) ?? false)
+					Bind(nested, model, false, mount, null, inPlace: true);
+			}
+		}
+
+		private static Type TargetType(Type viewType) {
+			for (var type = viewType; type != null; type = type.BaseType) {
+				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(View<>))
+					return type.GetGenericArguments()[0];
+			}
+			return null;
 		}
 
 		#endregion

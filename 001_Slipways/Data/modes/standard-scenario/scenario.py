@@ -1,6 +1,6 @@
 # The standard scenario, active in every standard game as a starting condition. It lays out the
 # sector when the map generator is set up, surveys the planets near the wormhole when the
-# scenario starts, and supplies the technology logic.
+# scenario starts, and supplies the technology logic and the statistics page.
 
 SECTOR_ZONES = [
     # shape (inner and outer radius in map units), number of signals
@@ -32,6 +32,8 @@ class StandardScenario:
 
     def activate(self):
         game.Technology.SetLogic(self.cond)
+        # The information tab's and the statistics window's page.
+        game.Stats.Add(StatSources.SummaryTab(0))
 
     # Map ##################################################################
 

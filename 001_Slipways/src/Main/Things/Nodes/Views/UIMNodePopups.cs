@@ -179,6 +179,7 @@ namespace Slipways.Main.Things.Nodes.Views
             {
                 blocks.Add(new BNodeActionButton(scripted, BNodeActionButton.ButtonType.Action));
             }
+            blocks.Add(UnderShelf());
             return blocks;
         }
 
@@ -188,7 +189,14 @@ namespace Slipways.Main.Things.Nodes.Views
             return new IUIBlock[]
             {
                 new BNodeActionButton(colonize, BNodeActionButton.ButtonType.MiniColonize, new PinToggle(industry)),
+                UnderShelf(),
             };
         }
+
+        /// <summary>
+        /// The group the popup frames itself by (VNodeColonizationPopup.FramingTransform), so it
+        /// lines up with the shelf.
+        /// </summary>
+        private static IUIBlock UnderShelf() => new BDumb("BlkUnderShelf", "reference", "underShelf");
     }
 }

@@ -1,0 +1,142 @@
+// Stand-in content of the game's view prefabs: the list entries their code indexes or looks up by key
+// (one per value it reads), the children and nested views a prefab holds, and the views' own
+// transforms where the prefab names them. See PrefabContents.cs.
+using System.Linq;
+using Slipways.Closeups.Scenes.ShipAndGate.Views;
+using Slipways.General.Data;
+using Slipways.General.Modding.API;
+using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UI.DumbElements;
+using Slipways.Main.Commands.Views;
+using Slipways.Main.Empires.Views;
+using Slipways.Main.RunResults;
+using Slipways.Main.Technologies.Views;
+using Slipways.Main.Things.Connections.Views;
+using Slipways.Main.Things.ModalOps.Views;
+using Slipways.Main.Things.Nodes.Markers;
+using Slipways.Main.Things.Nodes.Views;
+using Slipways.Main.Tutorials.Views;
+using Slipways.Main.Zooms.Structures;
+using UnityEngine;
+
+namespace Prefabs
+{
+    public static partial class PrefabContents
+    {
+        /// <summary>Slipway channels: 0 for slipways, 1 for the sub-relay's.</summary>
+        private const int Channels = 2;
+
+        /// <summary>Industry levels 0 to 3 (the sheets' "Level 0" to "Level 3").</summary>
+        private const int Levels = 4;
+
+        private static void Views()
+        {
+            // The modding API's components come only from a mod's bundle.
+            Placeholders.NotCarried<SWDynamicView>();
+            Placeholders.NotCarried<SWStructureVisual>();
+            Placeholders.NotCarried<SWRaceAssets>();
+            Placeholders.NotCarried<SWRacePortraitPrefab>();
+
+            Placeholders.Contents<VPlannedInfo>(info => info.colorSets = System.Enum.GetValues(typeof(VPlannedInfo.InfoState))
+                .Cast<VPlannedInfo.InfoState>()
+                .Select(state => new VPlannedInfo.StateColors { key = state, text = Color.white, glow = Color.white })
+                .ToArray());
+            Placeholders.Contents<VPlannedSlipway>(plan => plan.rayMaterials = Materials("ray", Channels));
+            Placeholders.Contents<VSlipway>(slipway =>
+            {
+                slipway.lineMaterials = Materials("line", Channels);
+                slipway.nexusMaterials = Materials("nexus", Channels);
+                slipway.shipMaterials = Materials("ship", Channels);
+            });
+            Placeholders.Contents<HVUndoBanner>(banner =>
+            {
+                var text = Child(banner, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+                banner.textParts = new[] { new HVUndoBanner.TextPart { text = text, rt = text.rectTransform } };
+            });
+            Placeholders.Contents<BlkHVNTechButton>(button => button.techStates =
+                new[] { "available", "locked", "skipped", "outpriced", "invented" }
+                    .Select(key => new BlkHVNTechButton.ButtonState { key = key, invented = key == "invented" })
+                    .ToArray());
+            Placeholders.Contents<BlkHVTechRangeHighlight>(highlight => highlight.mainTransform = highlight.GetComponent<RectTransform>());
+            Placeholders.Contents<HVFullscreenTabbedWindow>(window => window.mainTransform = window.GetComponent<RectTransform>());
+            // The node popup's under-shelf group frames the popup by its first child, which lays out
+            // like the shelf.
+            Placeholders.Contents<BlkDumb>(dumb =>
+            {
+                if (dumb.name.StartsWith("BlkUnderShelf"))
+                {
+                    Child(dumb, "Shelf").AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                }
+            });
+            // A scroller scrolls its content inside its own rectangle.
+            Placeholders.Contents<BlkScroller>(scroller =>
+            {
+                scroller.scrollRect.viewport = scroller.scrollRect.GetComponent<RectTransform>();
+                scroller.scrollRect.content = scroller.content;
+            });
+            Placeholders.Contents<BlkHVTableRow>(row => row.rowStyles = new[] { "normal", "header", "total" }
+                .Select(key => new BlkHVTableRow.RowStyling { key = key, unlitBgColor = Color.clear, litBgColor = Color.white })
+                .ToArray());
+            Placeholders.Contents<VTabHUD>(hud =>
+            {
+                // The tab bar's five buttons: menu, build, technology, information, how to play.
+                for (int i = 0; i < 5; i++)
+                {
+                    Child(hud, "VTabButton" + i).AddComponent<VTabButton>().index = i;
+                }
+            });
+            Placeholders.Contents<VLevelRingN>(ring =>
+            {
+                ring.colorByLevel = Enumerable.Repeat(Color.white, Levels).ToArray();
+                ring.scaleByLevel = Enumerable.Repeat(1f, Levels).ToArray();
+                ring.highlightByLevel = Enumerable.Repeat(0f, Levels).ToArray();
+                ring.particleColorByLevel = Enumerable.Repeat(Color.white, Levels).ToArray();
+            });
+            Placeholders.Contents<VNodeSelector>(selector => selector.colors = System.Enum.GetValues(typeof(VNodeSelector.State))
+                .Cast<VNodeSelector.State>()
+                .Select(state => new VNodeSelector.ColorAssignment { state = state, materialColor = Color.white })
+                .ToArray());
+            Placeholders.Contents<DVStretchingShip>(ship =>
+            {
+                ship.exhausts = new[] { Child(ship, "Exhaust").AddComponent<ParticleSystem>() };
+                ship.exhaustPresets = new[] { "normal", "hyperdrive" }
+                    .Select(key => new DVStretchingShip.ExhaustPreset { key = key, exhaustColor = Color.white, lifetime = 0.05f })
+                    .ToArray();
+            });
+            Placeholders.Contents<VStructureDetailInfo>(info => info.transitionReferences = new[]
+            {
+                Transition(info.leftPanel),
+                Transition(info.rightPanel),
+            });
+            Placeholders.Contents<BlkGenericContainer>(container => container.backgroundStyles = new[]
+            {
+                new KeyedSprite { key = "error", sprite = Resources.Load<Sprite>("error") },
+            });
+            Placeholders.Contents<DVDroidPortrait>(portrait => portrait.bodyParts = new[] { Child(portrait, "Body").AddComponent<UnityEngine.UI.Image>() });
+            Placeholders.Contents<HVCircleMarker>(marker => marker.materials = new[]
+            {
+                new KeyedMaterial { key = "node_marker", material = new Material((Shader)null) { name = "node_marker" } },
+            });
+        }
+
+        /// <summary>A child of the component's object, made from a placeholder prefab as the
+        /// prefab's children are.</summary>
+        private static GameObject Child(Component parent, string name)
+        {
+            var child = Object.Instantiate(Resources.Load<GameObject>("Placeholder"), parent.transform, false);
+            child.name = name;
+            return child;
+        }
+
+        private static Material[] Materials(string name, int count) =>
+            Enumerable.Range(0, count).Select(i => new Material((Shader)null) { name = name + " " + i }).ToArray();
+
+        /// <summary>A panel's transition, moving the panel.</summary>
+        private static DVUITransition Transition(RectTransform panel)
+        {
+            var transition = panel.gameObject.AddComponent<DVUITransition>();
+            transition.targetRect = panel;
+            return transition;
+        }
+    }
+}

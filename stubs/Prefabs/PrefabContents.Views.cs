@@ -18,12 +18,11 @@ namespace Prefabs
     public static partial class PrefabContents
     {
         /// <summary>
-        /// The icon resolver's gamepad atlas, under the name the resolver asks for; a scroller's
-        /// scroll rect, with its own rect as the viewport and the scroller's content; a button panel's
-        /// contents, the panel itself, where its buttons are put; a slider block's
-        /// slider joined to the block's change handler; the community links the menus name; the
-        /// how-to-play videos (two chapters, the first of two parts); and the audio setup's sound
-        /// effects, a one-second blank clip for each sound cue.
+        /// The icon resolver's gamepad atlas, under the name the resolver asks for; a block list's
+        /// first container, which its group lays out; a button panel's contents, the panel itself,
+        /// where its buttons are put; a slider block's slider joined to the block's change handler;
+        /// the community links the menus name; the how-to-play videos (two chapters, the first of two
+        /// parts); and the audio setup's sound effects, a one-second blank clip for each sound cue.
         /// </summary>
         private static void Menus()
         {
@@ -32,12 +31,6 @@ namespace Prefabs
                 new KeyedSpriteAtlas { key = "pad_xbox", atlas = new SpriteAtlas { name = "pad_xbox" } },
             });
             Placeholders.Contents<HVBlockList>(list => list.initialContainer = (RectTransform)list.vGroup.transform);
-            Placeholders.Contents<BlkScroller>(scroller =>
-            {
-                scroller.content = (RectTransform)scroller.contentGroup.transform;
-                scroller.scrollRect.viewport = (RectTransform)scroller.scrollRect.transform;
-                scroller.scrollRect.content = scroller.content;
-            });
             Placeholders.Contents<BlkButtonPanel>(panel => panel.contents = (RectTransform)panel.transform);
             var sliderChanged = typeof(BlkSlider).GetMethod("InternalValueChanged", BindingFlags.Instance | BindingFlags.NonPublic);
             Placeholders.Contents<BlkSlider>(block => block.slider.onValueChanged.AddListener(_ => sliderChanged.Invoke(block, null)));

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Meve.Worlds.Scenes;
 using Slipways.General;
+using Slipways.General.Audio;
 using Slipways.General.Features;
 using Slipways.General.UserConfiguration;
 using Slipways.General.UI.Paged;
@@ -116,6 +117,9 @@ namespace Tests.Start
                 // One step of the scale's 5% steps up from 100%.
                 Assert.Equal(1.05f, G.World.Only<UserSettings>().Get(SettingKinds.UIScale), 3);
                 Assert.Contains("\"uiScale\":{\"$type\":\"Single\",\"$value\":1.05}", File.ReadAllText(settingsFile));
+                // The OK button's click sound was played.
+                var sounds = UnityEngine.Object.FindObjectOfType<AudioService>().GetComponents<AudioSource>();
+                Assert.Contains(sounds, source => source.clip?.name == SoundCue.ButtonClick.EnumName);
             }
             finally
             {

@@ -31,17 +31,20 @@ namespace Prefabs
 
         private static void Views()
         {
-            // The modding API's components come only from a mod's bundle.
+            // A scripted view comes only from a mod's bundle; the game's own structure visuals and
+            // race packs carry their other modding-API components (SWStructureVisual, SWRaceAssets,
+            // SWRacePortraitPrefab), which the game reads from its built-in prefabs.
             Placeholders.NotCarried<SWDynamicView>();
-            Placeholders.NotCarried<SWStructureVisual>();
-            Placeholders.NotCarried<SWRaceAssets>();
-            Placeholders.NotCarried<SWRacePortraitPrefab>();
 
             Placeholders.Contents<VPlannedInfo>(info => info.colorSets = System.Enum.GetValues(typeof(VPlannedInfo.InfoState))
                 .Cast<VPlannedInfo.InfoState>()
                 .Select(state => new VPlannedInfo.StateColors { key = state, text = Color.white, glow = Color.white })
                 .ToArray());
-            Placeholders.Contents<VPlannedSlipway>(plan => plan.rayMaterials = Materials("ray", Channels));
+            Placeholders.Contents<VPlannedSlipway>(plan =>
+            {
+                plan.rayMaterials = Materials("ray", Channels);
+                plan.hologramColors = Enumerable.Repeat(Color.cyan, Channels).ToArray();
+            });
             Placeholders.Contents<VSlipway>(slipway =>
             {
                 slipway.lineMaterials = Materials("line", Channels);

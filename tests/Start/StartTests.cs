@@ -6,6 +6,9 @@ using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.Audio;
 using Slipways.General.Features;
+using Slipways.General.Gamepads;
+using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UserConfiguration.Blocks;
 using Slipways.General.UserConfiguration;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
@@ -105,12 +108,16 @@ namespace Tests.Start
                 // The Settings option, as its button's click runs it; then on the pad: down from the
                 // language to the interface scale, one step right, and the OK button's shortcut.
                 ((PageMainMenu)menu.CurrentPage).GenerateRawOptions().First(o => o?.Label.ToString() == "Settings").Callback();
-                EngineHost.RunFrames(30);
-                foreach (var press in new[] { "{Axis7:-1}", "{Axis6:1}", "{JoystickButton7}" })
+                PadNavGroup window = null;
+                for (int frame = 0; frame < 300 && window?.Owner is not VSettingsWindow; frame++)
                 {
-                    foreach (var key in press) keyboard.Keys.Add(key);
-                    EngineHost.RunFrames(30);
+                    EngineHost.RunFrame();
+                    window = G.World.Any<PadStack>()?.Top as PadNavGroup;
                 }
+                // The first press may only pick the default item (the language).
+                for (int press = 0; press < 3 && window.Selected?.Owner is not BlkSlider; press++) Press(keyboard, "{Axis7:-1}");
+                Press(keyboard, "{Axis6:1}");
+                Press(keyboard, "{JoystickButton7}");
                 keyboard.Keys.Add(-1);
 
                 Assert.Empty(_exceptions);
@@ -125,6 +132,12 @@ namespace Tests.Start
             {
                 FeatureFlags.ControllerSupport = false;
             }
+        }
+
+        private static void Press(Keyboard keyboard, string press)
+        {
+            foreach (var key in press) keyboard.Keys.Add(key);
+            EngineHost.RunFrames(30);
         }
     }
 }

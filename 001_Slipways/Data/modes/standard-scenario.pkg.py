@@ -7,4 +7,5 @@ contents = [
 
 starting_conditions = [
     "StandardScenario()",
+    "BaseResearch()",
 ]

@@ -1,6 +1,6 @@
 # The standard scenario, active in every standard game as a starting condition. It lays out the
 # sector when the map generator is set up, surveys the planets near the wormhole when the
-# scenario starts, and supplies the technology logic.
+# scenario starts, and supplies the technology logic, the goal, the score and the end.
 
 SECTOR_ZONES = [
     # shape (inner and outer radius in map units), number of signals
@@ -24,14 +24,36 @@ PLANET_TYPES = {
 }
 
 
+# The goal: this many colonies and one invented technology before the years run out.
+GOAL_COLONIES = 3
+YEARS = 15
+
+# A rip across the sector's outer ring, discovered as the fog over it is cleared.
+RIP_START = Vector2(-8.0, 6.5)
+RIP_END = Vector2(-2.0, 8.5)
+
+
+def generate_rips(rips):
+    rips.AddRip("outer", lambda t: Vector2.Lerp(RIP_START, RIP_END, t), 0.0, 1.0, 6).TaperBothEnds().Commit()
+
+
+def colonies():
+    return [p for p in every(Planet) if p.Industry is not None]
+
+
 class StandardScenario:
     def bind(self, cond):
         self.cond = cond
         cond.ReactTo(Trigger.MapSetup, self.configure_map)
         cond.ReactTo(Trigger.ScenarioSetup, self.set_up_scenario)
+        cond.ReactTo(Trigger.PlanetColonized, self.planet_colonized)
+        cond.ReactTo(Trigger.NewTurn, self.check_the_end)
+        cond.ReactTo(Trigger.ScenarioComplete, self.scenario_complete)
 
     def activate(self):
         game.Technology.SetLogic(self.cond)
+        game.Scoring.AddRule(ColonyScore())
+        game.Scoring.AddRule(CashScore())
 
     # Map ##################################################################
 
@@ -59,6 +81,55 @@ class StandardScenario:
             near = (potential.Position - center).magnitude <= radius
             if near and potential.Signal.Contents.startswith("planet."):
                 commands.Issue(DiscoverNode(world, potential, None))
+        RipManager.CreateIfNeeded(world)
+        for member in list(game.Council.Members):
+            member.ActivatePerks()
+            for kind in TechKind.AllList:
+                if member.Race in kind.Races and kind.BaseTier == 0 and kind.IsRoot:
+                    game.Technology.Unlock(kind, UnlockSource.FromRace(member.Race), True)
+            for quest in QuestKind.AllForRace(member.Race):
+                QuestOffer(member.Race.ID, quest.ID).start_quest()
+        game.Messages.PostMessage(self.goal_message)
+
+    def loadable_expression(self):
+        return "find_cond('StandardScenario()')"
+
+    def goal_message(self):
+        content = MessageContent()
+        content.Important = True
+        content.ShortText = L("scenario.goal", "Settle {1} colonies and invent a technology within {2} years.", GOAL_COLONIES, YEARS)
+        return content
+
+    # Events ###############################################################
+
+    def planet_colonized(self, data):
+        if len(colonies()) == 1:
+            game.GameEvents.Start(data["node"], "event_derelict")
+
+    # The end ##############################################################
+
+    def check_the_end(self, data):
+        invented = any(True for _ in game.Technology.AllInvented)
+        if len(colonies()) >= GOAL_COLONIES and invented:
+            game.WinningLosing.EndScenario({
+                "Outcome": "win",
+                "Heading": LS("scenario.won", "Sector settled"),
+                "BannerContents": LS("scenario.won.banner", "The sector is settled."),
+            })
+        elif data["turn"] >= YEARS:
+            game.WinningLosing.EndScenario({
+                "Outcome": "loss",
+                "Defeat": True,
+                "Heading": LS("scenario.lost", "Out of time"),
+                "BannerContents": LS("scenario.lost.banner", "The years ran out."),
+                "Comment": LS("scenario.lost.comment", "The sector was not settled in time."),
+            })
+
+    def scenario_complete(self, data):
+        if data.ContainsKey("record"):
+            record = data["record"]
+            record.SetRunDescription(LS("scenario.run_description", "Standard game"))
+            record.SaveToDisk()
 
     # Technology (TechSystem script) #######################################
 
@@ -78,3 +149,96 @@ class StandardScenario:
 
     def info_for_level(self, level):
         return None
+
+
+# Score ####################################################################
+
+class ColonyScore:
+    def id(self):
+        return "colonies"
+
+    def kind(self):
+        return ScoreKind.Addition
+
+    def title(self):
+        return LS("score.colonies", "Colonies")
+
+    def description(self):
+        return L("score.colonies.desc", "800 for each colony.")
+
+    def calculate_score(self, fraction):
+        return Score.Add(L("score.colonies.short", "{1} colonies", len(colonies())), 800 * len(colonies()))
+
+
+class CashScore:
+    def id(self):
+        return "cash"
+
+    def kind(self):
+        return ScoreKind.Addition
+
+    def title(self):
+        return LS("score.cash", "Credits")
+
+    def description(self):
+        return L("score.cash.desc", "10 for each credit.")
+
+    def calculate_score(self, fraction):
+        return Score.Add(L("score.cash.short", "{1} credits", game.Stock.Cash), 10 * max(0, game.Stock.Cash))
+
+
+# Event ####################################################################
+
+def event_derelict(evt):
+    evt.SetTitle("A derelict")
+    evt.SetText("Your new colony has found a derelict ship in orbit.")
+    evt.AddChoices(
+        "[has_cash(5)] (5$) Salvage it -> gain_science(3)",
+        "Leave it",
+    )
+
+
+class CndHasCash:
+    def __init__(self, amount):
+        self.amount = amount
+
+    def bind(self, choice):
+        self.choice = choice
+
+    def check(self):
+        if game.Stock.Cash >= self.amount:
+            return {}
+        return {"lockedBecause": LS("event.cnd.has_cash", "Needs {1} credits.", self.amount)}
+
+
+class EffGainScience:
+    def __init__(self, amount):
+        self.amount = amount
+
+    def bind(self, choice):
+        self.choice = choice
+
+    def tied_condition(self):
+        return None
+
+    def is_consequential(self):
+        return True
+
+    def describe(self):
+        return LS("event.eff.gain_science", "Gain {1} science.", self.amount)
+
+    def consequence(self):
+        return GainScience(self.amount)
+
+
+class GainScience:
+    def __init__(self, amount):
+        self.amount = amount
+
+    def apply(self):
+        game.Stock.Receive(Resource.Science, self.amount)
+        return []
+
+    def revert(self):
+        game.Stock.Receive(Resource.Science, -self.amount)
+        return []

@@ -328,6 +328,7 @@ namespace Meve.Worlds.Persistence {
 				ReferenceResolver = new ModelReferences(world, restored),
 				DateParseHandling = DateParseHandling.None,
 				Culture = CultureInfo.InvariantCulture,
+				ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
 			};
 			foreach (var converter in _converters)
 				serializer.Converters.Add(converter);

@@ -89,7 +89,6 @@ class StandardScenario:
                     game.Technology.Unlock(kind, UnlockSource.FromRace(member.Race), True)
             for quest in QuestKind.AllForRace(member.Race):
                 QuestOffer(member.Race.ID, quest.ID).start_quest()
-        game.Messages.PostMessage(self.goal_message)
 
     def loadable_expression(self):
         return "find_cond('StandardScenario()')"
@@ -104,6 +103,7 @@ class StandardScenario:
 
     def planet_colonized(self, data):
         if len(colonies()) == 1:
+            game.Messages.PostMessage(self.goal_message)
             game.GameEvents.Start(data["node"], "event_derelict")
 
     # The end ##############################################################

@@ -191,7 +191,7 @@ namespace Tests.Main.Jobs
             Assert.Contains("GamesFinished", File.ReadAllText(Path.Combine(_persistent, "saves", "odo.json")));
         }
 
-        [Fact(Skip = "Blocked by issue 18: the first colony's event window (BEventChoice) and BuildConnection's slipway view throw on blank prefabs")]
+        [Fact(Skip = "Blocked by issue 18 item 1: the first colony's event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
         public void TwoColoniesJoinedByASlipwayEarnIncomeAndScienceAfterAYear()
         {
             var farm = Colonize("farming", "verdant", "arid");
@@ -206,6 +206,46 @@ namespace Tests.Main.Jobs
             // empire's own scientists earn science.
             Assert.True(Empire.Stock.Cash > cash, $"{cash} -> {Empire.Stock.Cash}");
             Assert.True(Empire.Stock.Science >= science + 2, $"{science} -> {Empire.Stock.Science}");
+        }
+        [Fact(Skip = "Blocked by issue 18 item 1: the event window's choice block (BEventChoice.cs:68) throws on its blank prefab")]
+        public void TheFirstColonysEventOffersChoicesAndAChoiceTakesEffect()
+        {
+            Colonize("farming", "verdant", "arid");
+            var op = G.World.Only<ScriptedEventOp>();
+            var cash = Empire.Stock.Cash;
+            var science = Empire.Stock.Science;
+            var salvage = op.Event.Choices.First(c => c.Effects.Count > 0);
+            Assert.True(salvage.IsAvailable && !salvage.IsLocked);
+
+            op.Select(salvage);
+            EngineHost.RunFrames(5);
+
+            Assert.True(op.WasDiscarded);
+            Assert.Equal(cash - 5, Empire.Stock.Cash);
+            Assert.Equal(science + 3, Empire.Stock.Science);
+        }
+
+        [Fact(Skip = "Blocked by issue 18 item 1: the event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
+        public void SettlingTheSectorAndInventingATechWinsAScoredGameWithItsRecordAndAchievement()
+        {
+            var farm = Colonize("farming", "verdant", "arid");
+            var op = G.World.Only<ScriptedEventOp>();
+            op.Select(op.Event.Choices.First(c => c.Effects.Count > 0));
+            var lab = Colonize("research", "frozen", "verdant");
+            Issue(new BuildConnection(G.World, farm, lab, G.World.Only<ConnectionKinds>().Slipway));
+            Colonize("mining", "arid", "frozen", "volcanic");
+            var tech = Empire.Technology.AllUnlocked.First();
+            for (int year = 0; year < 10 && !tech.CanBeInvented(); year++) SkipYear();
+            Issue(new InventTech(G.World, tech));
+
+            var (defeat, stars, runs) = PlayToTheEndAndProceed(2);
+
+            Assert.False(defeat);
+            Assert.True(stars >= 1, $"{stars} stars");
+            var record = Slipways.Main.RunResults.RunRecord.LoadFrom(Assert.Single(runs));
+            Assert.Equal("win", record.outcome);
+            Assert.True(record.score >= 2400, $"score {record.score}");
+            Assert.Contains("first_win", File.ReadAllText(Path.Combine(_persistent, "saves", "achievements.json")));
         }
     }
 }

@@ -81,14 +81,28 @@ namespace Tests.Main.Jobs
             EngineHost.RunFrames(5);
         }
 
-        private static Planet Colonize(string industry, params string[] planetKinds)
+        private static bool Fits(Planet planet, string industry)
+            => planet.Industry == null && IndustryKind.All[industry].AvailableOn.Contains(planet.Kind.TypedID);
+
+        /// <summary>Colonizes the planet given, or else the free planet nearest the start that the
+        /// industry may settle, or else any free planet with any industry that fits it.</summary>
+        private static Planet Colonize(string industry, Planet planet = null)
         {
-            var planet = G.World.All<Planet>()
-                .Where(p => p.Industry == null && planetKinds.Contains(p.Kind.ID))
+            planet ??= G.World.All<Planet>().Where(p => industry == null ? IndustryKind.All.Keys.Any(i => Fits(p, i)) : Fits(p, industry))
                 .OrderBy(p => p.Position.magnitude).First();
+            industry ??= IndustryKind.All.Keys.First(i => Fits(planet, i));
             Issue(new ExecuteAction(new NodeAction(planet, new ColonizeActionSpec(IndustryKind.All[industry]))));
             Assert.NotNull(planet.Industry);
             return planet;
+        }
+
+        /// <summary>A farm and a research colony on two of the free planets.</summary>
+        private static (Planet farm, Planet lab) ColonizeFarmAndLab()
+        {
+            var planets = G.World.All<Planet>().ToList();
+            var (farm, lab) = planets.SelectMany(f => planets.Select(l => (f, l)))
+                .First(pair => pair.f != pair.l && Fits(pair.f, "farming") && Fits(pair.l, "research"));
+            return (Colonize("farming", farm), Colonize("research", lab));
         }
 
         private static void SkipYear()
@@ -100,27 +114,32 @@ namespace Tests.Main.Jobs
         }
 
         [Fact]
-        public void AProbeLaunchedFromTheWormholeDiscoversAPlanetBeyondTheFog()
+        public void AResearchColonyHostsProbesAndClearsTheFogAroundItDiscoveringSignalsAndTheRip()
         {
-            // The fog the wormhole leaves: signals stay hidden, and a planet's signal outside the
-            // surveyed start shows as a potential.
-            Assert.NotEmpty(G.World.Only<Slipways.Main.Things.Maps.Map>().Signals);
-            var wormhole = G.World.Only<Wormhole>();
-            var constants = G.World.Only<ConstantRegistry>();
-            var target = G.World.All<Potential>()
-                .Where(p => p.Signal.Contents.StartsWith("planet.")
-                            && (p.Position - wormhole.Position).magnitude <= constants.Distance("probe.range"))
-                .OrderBy(p => p.Position.magnitude).First();
-            var planets = G.World.All<Planet>().Count();
-            var cash = Empire.Stock.Cash;
+            // The start leaves the sector's rim in the fog: signals there are still hidden.
+            var map = G.World.Only<Slipways.Main.Things.Maps.Map>();
+            var rips = G.World.Only<Slipways.Main.Things.Rips.N.RipManager>();
+            Assert.NotEmpty(map.Signals);
+            Assert.Empty(rips.SpawnedSegmentsFor(rips.RipByName("outer")));
 
-            Issue(new LaunchProbe(G.World, wormhole, target.Position, constants.Distance("probe.radius"), new[] { target }));
-            for (int frame = 0; frame < 1200 && G.World.All<Planet>().Count() == planets; frame++) EngineHost.RunFrame();
+            // The research colony nearest the rip at the sector's eastern rim.
+            var lab = Colonize("research", G.World.All<Planet>().Where(p => Fits(p, "research"))
+                .OrderBy(p => (p.Position - RipMiddle).magnitude).First());
+            EngineHost.RunFrames(200);
 
-            Assert.Equal(planets + 1, G.World.All<Planet>().Count());
-            Assert.True(target.WasDiscarded);
-            Assert.Equal(cash - constants.Int("probe.cost.$"), Empire.Stock.Cash);
+            // The lab hosts probes and reveals every signal within its discovery radius.
+            Assert.True(lab.CanHostProbes);
+            Assert.True(lab.DiscoveryRadius > 0);
+            Assert.DoesNotContain(map.Signals, s => (s.Position - lab.Position).magnitude < lab.DiscoveryRadius - 0.1f);
+
+            // Fog cleared over the rip discovers it.
+            G.World.Add(new Slipways.Main.Things.Fogs.CircularFogRemover(RipMiddle, 2f));
+            EngineHost.RunFrames(200);
+            Assert.NotEmpty(rips.SpawnedSegmentsFor(rips.RipByName("outer")));
         }
+
+        /// <summary>The middle of the scenario's rip, at the sector's eastern rim.</summary>
+        private static readonly Vector2 RipMiddle = new Vector2(7.25f, -1f);
 
         [Fact]
         public void ScienceEarnedOverTheYearsInventsATechAndItsEffectApplies()
@@ -145,8 +164,9 @@ namespace Tests.Main.Jobs
         [Fact]
         public void SurveysAskedByACouncilMembersQuestRaiseItsLevelAndPayItsReward()
         {
-            var quest = Empire.Quests.ActiveQuests.First();
-            var member = quest.Member;
+            // Each council member whose race asks for surveys has the quest.
+            var members = Empire.Quests.ActiveQuests.Select(q => q.Member).ToList();
+            Assert.NotEmpty(members);
             var goal = Slipways.Main.Empires.Quests.QuestKind.All["survey"].Progression[0];
             var planets = G.World.All<Planet>().Where(p => p.Industry == null).Take(goal).ToList();
             Assert.Equal(goal, planets.Count);
@@ -154,9 +174,9 @@ namespace Tests.Main.Jobs
 
             foreach (var planet in planets) Issue(new ExecuteAction(planet, "survey"));
 
-            Assert.Equal(1, member.SatisfactionLevel);
-            // Each survey costs 2; the level-1 reward pays 10.
-            Assert.Equal(cash - 2 * goal + 10, Empire.Stock.Cash);
+            Assert.All(members, m => Assert.Equal(1, m.SatisfactionLevel));
+            // Each survey costs 2; each member's level-1 reward pays 10.
+            Assert.Equal(cash - 2 * goal + 10 * members.Count, Empire.Stock.Cash);
         }
 
         /// <summary>Skips years until the scenario ends, then proceeds from the end screen as its
@@ -171,8 +191,11 @@ namespace Tests.Main.Jobs
             var end = G.World.Any<GameEnd>();
             Assert.NotNull(end);
             var stars = Empire.Scoring.GetRank();
+            var game = G.SceneRoot;
             end.View<VGameEnd>().PerformAction("proceed");
-            EngineHost.RunFrames(10);
+            // The program returns to the menu's scene.
+            for (int frame = 0; frame < 2000 && (G.SceneRoot == game || !G.SceneRoot.SetupFinishedWithNoErrors); frame++) EngineHost.RunFrame();
+            Assert.IsType<Slipways.Toplevel.Preps.PreparationScene>(G.SceneRoot);
             var runs = Path.Combine(_persistent, "saves", "runs", "standard");
             return (end.Result.Defeat, stars, Directory.Exists(runs) ? Directory.GetFiles(runs) : new string[0]);
         }
@@ -191,11 +214,10 @@ namespace Tests.Main.Jobs
             Assert.Contains("GamesFinished", File.ReadAllText(Path.Combine(_persistent, "saves", "odo.json")));
         }
 
-        [Fact(Skip = "Blocked by issue 18 item 1: the first colony's event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
+        [Fact(Skip = "Blocked by issue 18 item 1: the second colony's event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
         public void TwoColoniesJoinedByASlipwayEarnIncomeAndScienceAfterAYear()
         {
-            var farm = Colonize("farming", "verdant", "arid");
-            var lab = Colonize("research", "frozen", "verdant");
+            var (farm, lab) = ColonizeFarmAndLab();
             Issue(new BuildConnection(G.World, farm, lab, G.World.Only<ConnectionKinds>().Slipway));
             var cash = Empire.Stock.Cash;
             var science = Empire.Stock.Science;
@@ -208,9 +230,10 @@ namespace Tests.Main.Jobs
             Assert.True(Empire.Stock.Science >= science + 2, $"{science} -> {Empire.Stock.Science}");
         }
         [Fact(Skip = "Blocked by issue 18 item 1: the event window's choice block (BEventChoice.cs:68) throws on its blank prefab")]
-        public void TheFirstColonysEventOffersChoicesAndAChoiceTakesEffect()
+        public void TheSecondColonysEventOffersChoicesAndAChoiceTakesEffect()
         {
-            Colonize("farming", "verdant", "arid");
+            Colonize(null);
+            Colonize(null);
             var op = G.World.Only<ScriptedEventOp>();
             var cash = Empire.Stock.Cash;
             var science = Empire.Stock.Science;
@@ -228,12 +251,11 @@ namespace Tests.Main.Jobs
         [Fact(Skip = "Blocked by issue 18 item 1: the event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
         public void SettlingTheSectorAndInventingATechWinsAScoredGameWithItsRecordAndAchievement()
         {
-            var farm = Colonize("farming", "verdant", "arid");
+            var (farm, lab) = ColonizeFarmAndLab();
             var op = G.World.Only<ScriptedEventOp>();
             op.Select(op.Event.Choices.First(c => c.Effects.Count > 0));
-            var lab = Colonize("research", "frozen", "verdant");
             Issue(new BuildConnection(G.World, farm, lab, G.World.Only<ConnectionKinds>().Slipway));
-            Colonize("mining", "arid", "frozen", "volcanic");
+            Colonize(null);
             var tech = Empire.Technology.AllUnlocked.First();
             for (int year = 0; year < 10 && !tech.CanBeInvented(); year++) SkipYear();
             Issue(new InventTech(G.World, tech));

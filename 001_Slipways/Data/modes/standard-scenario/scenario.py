@@ -29,8 +29,8 @@ GOAL_COLONIES = 3
 YEARS = 15
 
 # A rip across the sector's outer ring, discovered as the fog over it is cleared.
-RIP_START = Vector2(-8.0, 6.5)
-RIP_END = Vector2(-2.0, 8.5)
+RIP_START = Vector2(7.0, -4.5)
+RIP_END = Vector2(7.5, 2.5)
 
 
 def generate_rips(rips):
@@ -102,7 +102,8 @@ class StandardScenario:
     # Events ###############################################################
 
     def planet_colonized(self, data):
-        if len(colonies()) == 1:
+        # Found by the second colony: the first may be settled before the player meets events.
+        if len(colonies()) == 2:
             game.Messages.PostMessage(self.goal_message)
             game.GameEvents.Start(data["node"], "event_derelict")
 

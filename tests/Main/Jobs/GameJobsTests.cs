@@ -141,6 +141,22 @@ namespace Tests.Main.Jobs
         /// <summary>The middle of the scenario's rip, at the sector's eastern rim.</summary>
         private static readonly Vector2 RipMiddle = new Vector2(7.25f, -1f);
 
+        [Fact(Skip = "Blocked by issue 18 item 1: the pick's node selectors (VNodeSelector.ColorFor, VNodeSelector.cs:114) throw on blank prefabs")]
+        public void AColonysBeaconActionStartsAPickAndMarksThePlanetPicked()
+        {
+            var colony = Colonize(null);
+            Issue(new ExecuteAction(colony, "beacon"));
+
+            var pick = G.World.Only<Slipways.Main.Things.ModalOps.Specific.SelectNodeModalOp>();
+            var target = pick.EligibleNodes.First();
+            Assert.DoesNotContain(colony, pick.EligibleNodes);
+            pick.Pick(target);
+            EngineHost.RunFrames(5);
+
+            Assert.True(pick.WasDiscarded);
+            Assert.True(target.CustomData.Has("beacon"));
+        }
+
         [Fact]
         public void ScienceEarnedOverTheYearsInventsATechAndItsEffectApplies()
         {

@@ -26,12 +26,11 @@ class OdoCounting:
 
 
 class LogFeeder:
-    """Activated by the game log: feeds it the races and perks played and what the player does."""
+    """Activated by the game log: feeds it the races and perks played and the techs invented."""
 
     def bind(self, cond):
         self.cond = cond
         cond.ReactTo(Trigger.ScenarioSetup, self.log_council)
-        cond.ReactTo(Trigger.PlanetColonized, self.log_colonized)
         cond.ReactTo(Trigger.TechInvented, self.log_tech)
 
     def log_council(self, data):
@@ -39,9 +38,6 @@ class LogFeeder:
             game.GameLog.Log("LogRacePicked", {"race": member.Race.ID})
             for perk in member.SelectedPerks:
                 game.GameLog.Log("LogPerkPicked", {"perk": perk.ID})
-
-    def log_colonized(self, data):
-        game.GameLog.Log("LogPlanetColonized", {"planet": data["node"].Name})
 
     def log_tech(self, data):
         game.GameLog.Log("LogTechInvented", {"tech": data["tech"].Kind.ID})

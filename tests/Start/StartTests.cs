@@ -1,8 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Meve.Worlds.Scenes;
 using Slipways.General;
+using Slipways.General.Audio;
+using Slipways.General.Features;
+using Slipways.General.Gamepads;
+using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UserConfiguration.Blocks;
+using Slipways.General.UserConfiguration;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
 using Slipways.Main.Things.Planets;
@@ -85,6 +92,52 @@ namespace Tests.Start
             Assert.Empty(_exceptions);
             Assert.True(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors);
             Assert.NotEmpty(G.World.All<Planet>());
+        }
+        [Fact]
+        public void OnAPadTheSettingsWindowChangesASliderAndOkWritesTheSettings()
+        {
+            // As the -controller argument turns it on.
+            FeatureFlags.ControllerSupport = true;
+            try
+            {
+                var keyboard = new Keyboard();
+                var menu = StartToTheMainMenu(keyboard);
+                var settingsFile = Path.Combine(_persistent, "settings.json");
+                Assert.False(File.Exists(settingsFile));
+
+                // The Settings option, as its button's click runs it; then on the pad: down from the
+                // language to the interface scale, one step right, and the OK button's shortcut.
+                ((PageMainMenu)menu.CurrentPage).GenerateRawOptions().First(o => o?.Label.ToString() == "Settings").Callback();
+                PadNavGroup window = null;
+                for (int frame = 0; frame < 300 && window?.Owner is not VSettingsWindow; frame++)
+                {
+                    EngineHost.RunFrame();
+                    window = G.World.Any<PadStack>()?.Top as PadNavGroup;
+                }
+                // The first press may only pick the default item (the language).
+                for (int press = 0; press < 3 && window.Selected?.Owner is not BlkSlider; press++) Press(keyboard, "{Axis7:-1}");
+                Press(keyboard, "{Axis6:1}");
+                Press(keyboard, "{JoystickButton7}");
+                keyboard.Keys.Add(-1);
+
+                Assert.Empty(_exceptions);
+                // One step of the scale's 5% steps up from 100%.
+                Assert.Equal(1.05f, G.World.Only<UserSettings>().Get(SettingKinds.UIScale), 3);
+                Assert.Contains("\"uiScale\":{\"$type\":\"Single\",\"$value\":1.05}", File.ReadAllText(settingsFile));
+                // The OK button's click sound was played.
+                var sounds = UnityEngine.Object.FindObjectOfType<AudioService>().GetComponents<AudioSource>();
+                Assert.Contains(sounds, source => source.clip?.name == SoundCue.ButtonClick.EnumName);
+            }
+            finally
+            {
+                FeatureFlags.ControllerSupport = false;
+            }
+        }
+
+        private static void Press(Keyboard keyboard, string press)
+        {
+            foreach (var key in press) keyboard.Keys.Add(key);
+            EngineHost.RunFrames(30);
         }
     }
 }

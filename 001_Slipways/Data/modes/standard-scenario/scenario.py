@@ -1,6 +1,7 @@
 # The standard scenario, active in every standard game as a starting condition. It lays out the
 # sector when the map generator is set up, surveys the planets near the wormhole when the
-# scenario starts, and supplies the technology logic, the goal, the score and the end.
+# scenario starts, and supplies the technology logic, the statistics page, the goal, the score
+# and the end.
 
 SECTOR_ZONES = [
     # shape (inner and outer radius in map units), number of signals
@@ -52,6 +53,8 @@ class StandardScenario:
 
     def activate(self):
         game.Technology.SetLogic(self.cond)
+        # The information tab's and the statistics window's page.
+        game.Stats.Add(StatSources.SummaryTab(0))
         game.Scoring.AddRule(ColonyScore())
         game.Scoring.AddRule(CashScore())
 

@@ -141,7 +141,7 @@ namespace Tests.Main.Jobs
         /// <summary>The middle of the scenario's rip, at the sector's eastern rim.</summary>
         private static readonly Vector2 RipMiddle = new Vector2(7.25f, -1f);
 
-        [Fact(Skip = "Blocked by issue 18 item 1: the pick's node selectors (VNodeSelector.ColorFor, VNodeSelector.cs:114) throw on blank prefabs")]
+        [Fact]
         public void AColonysBeaconActionStartsAPickAndMarksThePlanetPicked()
         {
             var colony = Colonize(null);
@@ -230,7 +230,7 @@ namespace Tests.Main.Jobs
             Assert.Contains("GamesFinished", File.ReadAllText(Path.Combine(_persistent, "saves", "odo.json")));
         }
 
-        [Fact(Skip = "Blocked by issue 18 item 1: the second colony's event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
+        [Fact]
         public void TwoColoniesJoinedByASlipwayEarnIncomeAndScienceAfterAYear()
         {
             var (farm, lab) = ColonizeFarmAndLab();
@@ -245,7 +245,7 @@ namespace Tests.Main.Jobs
             Assert.True(Empire.Stock.Cash > cash, $"{cash} -> {Empire.Stock.Cash}");
             Assert.True(Empire.Stock.Science >= science + 2, $"{science} -> {Empire.Stock.Science}");
         }
-        [Fact(Skip = "Blocked by issue 18 item 1: the event window's choice block (BEventChoice.cs:68) throws on its blank prefab")]
+        [Fact]
         public void TheSecondColonysEventOffersChoicesAndAChoiceTakesEffect()
         {
             Colonize(null);
@@ -264,7 +264,7 @@ namespace Tests.Main.Jobs
             Assert.Equal(science + 3, Empire.Stock.Science);
         }
 
-        [Fact(Skip = "Blocked by issue 18 item 1: the event window (BEventChoice.cs:68) and the slipway's view (VSlipway.cs:81) throw on blank prefabs")]
+        [Fact]
         public void SettlingTheSectorAndInventingATechWinsAScoredGameWithItsRecordAndAchievement()
         {
             var (farm, lab) = ColonizeFarmAndLab();

@@ -99,6 +99,8 @@ namespace Tests.Start
             var error = (ModLoadingError)typeof(ModList).GetMethod("ErrorFor", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(mods, new object[] { "mods/broken/mod" });
             Assert.Contains("broken on purpose", error?.ExceptionMessage);
+            // The menu opens the mod list, which shows the error.
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Slipways.General.Modding.Views.VModListAdmin>());
         }
 
         // The developer mode mod, installed and active as the mod list keeps it.

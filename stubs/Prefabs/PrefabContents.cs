@@ -25,6 +25,7 @@ namespace Prefabs
             Views();
             Menus();
             Things();
+            Endgame();
         }
 
         /// <summary>

@@ -38,6 +38,7 @@ namespace Tests.Main.Jobs
         private readonly string _persistent = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
 
         private readonly Keyboard _keyboard = new Keyboard();
+        private readonly System.Collections.Generic.List<string> _exceptions = new System.Collections.Generic.List<string>();
 
         public GameJobsTests()
         {
@@ -45,6 +46,7 @@ namespace Tests.Main.Jobs
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             EngineHost.Setup(_keyboard);
             PlatformDependent.PreparePaths();
+            Application.logMessageReceived += Logged;
             // A random sector, as the menu's standard game gives.
             var config = new GameConfig
             {
@@ -65,8 +67,14 @@ namespace Tests.Main.Jobs
             EngineHost.RunFrames(10);
         }
 
+        private void Logged(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception) _exceptions.Add(message + "\n" + stackTrace);
+        }
+
         public void Dispose()
         {
+            Application.logMessageReceived -= Logged;
             _keyboard.Keys.Add(-1);
             Environment.CurrentDirectory = _savedDirectory;
             if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
@@ -222,6 +230,7 @@ namespace Tests.Main.Jobs
             var (defeat, _, runs) = PlayToTheEndAndProceed(20);
 
             Assert.True(defeat);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
             var record = Slipways.Main.RunResults.RunRecord.LoadFrom(Assert.Single(runs));
             Assert.Equal("loss", record.outcome);
             Assert.Contains(record.log, e => e.EntryType == "LogDefeat");
@@ -279,6 +288,7 @@ namespace Tests.Main.Jobs
             var (defeat, stars, runs) = PlayToTheEndAndProceed(2);
 
             Assert.False(defeat);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
             Assert.True(stars >= 1, $"{stars} stars");
             var record = Slipways.Main.RunResults.RunRecord.LoadFrom(Assert.Single(runs));
             Assert.Equal("win", record.outcome);

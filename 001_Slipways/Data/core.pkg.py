@@ -8,6 +8,7 @@ contents = [
     "core/seeds.py",
     "core/mapgen.py",
     "core/conditions.py",
+    "core/gamelog.py",
     "core/pages.py",
     "core/ranked.py",
     "core/core.xlsx",

@@ -54,8 +54,12 @@ namespace Meve.Worlds {
 			var firstNew = _models.Count;
 			IsRestoring = true;
 			try {
+				// Each restored model and element is initialized before any is fully initialized, so
+				// what a model's full initialization reaches (a related model) is already set up.
 				foreach (var model in restored)
-					model.Enter(this, Model.Arrival.Restored);
+					model.Begin(this, Model.Arrival.Restored, true);
+				foreach (var model in restored)
+					model.Finish(this, Model.Arrival.Restored);
 				// The restored models and the elements they brought, in the order they came in.
 				foreach (var model in _models.Skip(firstNew).ToArray())
 					if (!model.WasDiscarded)

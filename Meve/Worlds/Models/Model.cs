@@ -68,6 +68,13 @@ namespace Meve.Worlds.Models {
 		#region Life
 
 		internal void Enter(World world, Arrival arrival) {
+			Begin(world, arrival);
+			Finish(world, arrival);
+		}
+
+		/// <summary>The arrival up to the model's own initialization (OnInitialize, then OnCreate,
+		/// OnRestore or OnRevive), and its elements' too when asked.</summary>
+		internal void Begin(World world, Arrival arrival, bool elements = false) {
 			World = world;
 			ModelState = ModelState.Initializing;
 			IsInitialized = false;
@@ -94,12 +101,21 @@ namespace Meve.Worlds.Models {
 					break;
 			}
 			IsInitialized = true;
+			if (elements)
+				foreach (var element in _elements.ToArray())
+					if (element.ModelState == ModelState.AboutToExist)
+						element.Begin(world, arrival, true);
+		}
 
+		/// <summary>The rest of the arrival: the elements, then full initialization.</summary>
+		internal void Finish(World world, Arrival arrival) {
 			// Elements added before this point wait for the parent's OnInitialize; later ones
 			// join the world as they are added.
 			foreach (var element in _elements.ToArray())
 				if (element.ModelState == ModelState.AboutToExist)
 					element.Enter(world, arrival);
+				else if (element.ModelState == ModelState.Initializing && element.IsInitialized)
+					element.Finish(world, arrival);
 
 			OnFullyInitialized();
 			IsFullyInitialized = true;

@@ -285,9 +285,18 @@ namespace Tests.Main.Jobs
             for (int year = 0; year < 10 && !tech.CanBeInvented(); year++) SkipYear();
             Issue(new InventTech(G.World, tech));
 
+            // The finished game is kept, as a ranked game keeps it.
+            Empire.GameConfig.FinalSaveName = "final";
             var (defeat, stars, runs) = PlayToTheEndAndProceed(2);
 
             Assert.False(defeat);
+            // The finished game opens in preview at its end screen, with its run's timeline.
+            G.World.Only<Slipways.Main.Persistence.SavingLoading>().LoadFrom(Slipways.Main.Persistence.SavingLoading.PathForSaveName("standard/final"),
+                new System.Collections.Generic.Dictionary<string, object> { ["previewMode"] = true });
+            for (int frame = 0; frame < 3000 && G.World.Any<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>() == null; frame++) EngineHost.RunFrame();
+            EngineHost.RunFrames(60);
+            Assert.True(G.World.Only<Slipways.Toplevel.Governing.IGameGovernor>().GameConfig.PreviewMode);
+            Assert.Contains(G.World.Only<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>().Points, p => p.LLabel.StartsWith("Won with"));
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
             Assert.True(stars >= 1, $"{stars} stars");
             var record = Slipways.Main.RunResults.RunRecord.LoadFrom(Assert.Single(runs));

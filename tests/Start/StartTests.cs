@@ -280,6 +280,37 @@ namespace Tests.Start
             }
         }
 
+        [Fact]
+        public void OnAPadTheSettingsWindowStillTakesOkAfterALanguageIsPicked()
+        {
+            FeatureFlags.ControllerSupport = true;
+            try
+            {
+                var keyboard = new Keyboard();
+                var menu = StartToTheMainMenu(keyboard);
+                var settingsFile = Path.Combine(_persistent, "settings.json");
+                ((PageMainMenu)menu.CurrentPage).GenerateRawOptions().First(o => o?.Label.ToString() == "Settings").Callback();
+                PadNavGroup window = null;
+                for (int frame = 0; frame < 300 && window?.Owner is not VSettingsWindow; frame++)
+                {
+                    EngineHost.RunFrame();
+                    window = G.World.Any<PadStack>()?.Top as PadNavGroup;
+                }
+                // The language combobox, as its list's pick sets it: the window rebuilds in the new language.
+                G.World.Only<UserSettings>().Change(SettingKinds.Language, "english");
+                EngineHost.RunFrames(30);
+                Press(keyboard, "{JoystickButton7}");
+                keyboard.Keys.Add(-1);
+
+                Assert.Empty(_exceptions);
+                Assert.True(File.Exists(settingsFile));
+            }
+            finally
+            {
+                FeatureFlags.ControllerSupport = false;
+            }
+        }
+
         private static void Press(Keyboard keyboard, string press)
         {
             foreach (var key in press) keyboard.Keys.Add(key);

@@ -101,6 +101,8 @@ namespace Slipways.General.UserConfiguration.Blocks
         private void RefreshEverything()
         {
             _dialog.ReplaceBlocks(GenerateBlocks());
+            // onRefresh ran while the new blocks were built, before the dialog held them.
+            SetupGamepadForTab(_dialog.BlockList.FindBlock<BlkHVTabContents>("tabContents").InnerList);
         }
 
         private void React(object action)

@@ -47,24 +47,9 @@ namespace Tests.Main.Jobs
             EngineHost.Setup(_keyboard);
             PlatformDependent.PreparePaths();
             Application.logMessageReceived += Logged;
-            // A random sector, as the menu's standard game gives.
-            var config = new GameConfig
-            {
-                Difficulty = new("challenging"),
-                NecessaryPackages = { "modes/standard-scenario" },
-                SaveVersion = 3,
-                Sector = new SectorSpec(777),
-            };
-            config.ScriptsVersion = ScriptVersions.ProperForSeedVersion(config.Sector.SeedVersion);
-            SceneRoot.Launch("MainScene", config);
-            EngineHost.RunFrame();
-            for (int frame = 0; frame < 20000 && !(G.SceneRoot?.SetupFinishedWithNoErrors ?? false); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 100) System.Threading.Thread.Sleep(1);
-            }
-            Assert.True(G.SceneRoot.SetupFinishedWithNoErrors);
-            EngineHost.RunFrames(10);
+            // A sector from a fixed seed, as the menu's standard game gives one.
+            SceneRoot.Launch("MainScene", MainSceneTests.ConfigWithSeed(777));
+            MainSceneTests.RunUntilSetUp();
         }
 
         private void Logged(string message, string stackTrace, LogType type)

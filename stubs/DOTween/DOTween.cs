@@ -96,6 +96,11 @@ namespace DG.Tweening.Core
             return t;
         }
 
+        internal static void Clear()
+        {
+            s_active.Clear();
+        }
+
         internal static void RemoveFromActive(Tween t)
         {
             s_active.Remove(t);

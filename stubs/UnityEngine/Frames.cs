@@ -194,8 +194,8 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit(): the loop ends after the current frame.</summary>
         public static bool IsQuitting { get; internal set; }
 
-        /// <summary>Prepares the engine: the player log, and the keyboard (standard input unless a reader
-        /// is given).</summary>
+        /// <summary>Prepares the engine: the player log, the keyboard (standard input unless a reader
+        /// is given), and no tween left running from an earlier start.</summary>
         public static void Setup(System.IO.TextReader keyboard = null)
         {
             IsQuitting = false;
@@ -204,6 +204,7 @@ namespace UnityEngine
             Application.s_persistentDataPath = null;
             Debug.OpenPlayerLog();
             Input.ReadStandardInput(keyboard ?? Console.In);
+            DG.Tweening.Core.TweenManager.Clear();
         }
 
         /// <summary>The MonoBehaviour class that a scene of this name is made from, or null.</summary>

@@ -233,6 +233,10 @@ namespace Tests.Start
             // The popup's pad selects "Start new game" first.
             Type(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseDifficulty"));
+            // The console's pick reaches this menu, not the first one, whose scripting engine this
+            // menu restored.
+            Type(keyboard, "`find_with_class(\"UIMDifficultySelect\").ReactToSelection(find_with_class(\"UIMDifficultySelect\").OfferedLevels[2])\n`");
+            Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<PreparationScene>().World.Only<Preparations>().GameConfig.Difficulty.ID == "reasonable", 300));
             // A click hands the program back to the mouse, which the next start remembers.
             Type(keyboard, "{Mouse0}");
             Assert.True(RunUntil(() => Slipways.Main.States.GameState.Current.InputMethod == Slipways.General.InputMethods.InputMethod.MouseKeyboard));

@@ -226,9 +226,10 @@ public class GameSetupService : Service
             _scripting = new ScriptingService(_resolver);
             SetupScripting();
         }
-        // This runs on both paths, so the global always points at the current World rather than
+        // This runs on both paths, so the globals always reach the current World rather than
         // the one that was live when the snapshot was taken.
         _scripting.RegisterGlobal("world", Services.Get<World>());
+        _scripting.RegisterGlobal("find_with_class", new Func<string, IModel>(FindWithClass));
         
         Services.Replace(_scripting);
 
@@ -566,7 +567,6 @@ public class GameSetupService : Service
         _scripting.RegisterGlobal("rotate_vector", new Func<Vector2, float, Vector2>(RotateVector));
         _scripting.RegisterGlobal("unique_id", new Func<string>(GenerateUniqueID));
         _scripting.RegisterGlobal("styled", new Func<string, string, string>(TextStyle.Styled));
-        _scripting.RegisterGlobal("find_with_class", new Func<string, IModel>(FindWithClass));
     }
 
     public List<T> GetMergedList<T>(string variableName)

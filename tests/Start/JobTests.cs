@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.GameData;
-using Slipways.General.Platforms;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.HUDs;
 using Slipways.Main.Stats;
@@ -28,35 +25,10 @@ namespace Tests.Start
     // A player's jobs in a game MainScene started, as the run starts it, each through the views and
     // keys that issue it; none may log an exception.
     [Collection("Engine")]
-    public class JobTests : IDisposable
+    public class JobTests : StartedGame
     {
-        private readonly string _savedDirectory = Environment.CurrentDirectory;
-        private readonly string _persistent = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-        private readonly Keyboard _keyboard = new Keyboard();
-        private readonly List<string> _exceptions = new List<string>();
-
-        public JobTests()
+        public JobTests() : base(2024)
         {
-            Environment.CurrentDirectory = AppContext.BaseDirectory;
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
-            EngineHost.Setup(_keyboard);
-            PlatformDependent.PreparePaths();
-            Application.logMessageReceived += Logged;
-            SceneRoot.Launch("MainScene", MainSceneTests.ConfigWithSeed(2024));
-            MainSceneTests.RunUntilSetUp();
-        }
-
-        private void Logged(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error) _exceptions.Add(message + "\n" + stackTrace);
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= Logged;
-            _keyboard.Keys.Add(-1);
-            Environment.CurrentDirectory = _savedDirectory;
-            if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
         }
 
         /// <summary>Types the key and runs frames until the condition holds (or a few seconds pass).</summary>

@@ -5,7 +5,6 @@ using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
-using Slipways.General.Platforms;
 using Slipways.Main.Achievements;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
@@ -32,37 +31,11 @@ namespace Tests.Main.Jobs
     // The jobs of a standard game, played on MainScene started on its own (as the run starts it)
     // by issuing the commands a player's clicks issue.
     [Collection("Engine")]
-    public class GameJobsTests : IDisposable
+    public class GameJobsTests : StartedGame
     {
-        private readonly string _savedDirectory = Environment.CurrentDirectory;
-        private readonly string _persistent = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-
-        private readonly Keyboard _keyboard = new Keyboard();
-        private readonly System.Collections.Generic.List<string> _exceptions = new System.Collections.Generic.List<string>();
-
-        public GameJobsTests()
+        // A sector from a fixed seed, as the menu's standard game gives one.
+        public GameJobsTests() : base(777)
         {
-            Environment.CurrentDirectory = AppContext.BaseDirectory;
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
-            EngineHost.Setup(_keyboard);
-            PlatformDependent.PreparePaths();
-            Application.logMessageReceived += Logged;
-            // A sector from a fixed seed, as the menu's standard game gives one.
-            SceneRoot.Launch("MainScene", MainSceneTests.ConfigWithSeed(777));
-            MainSceneTests.RunUntilSetUp();
-        }
-
-        private void Logged(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Exception) _exceptions.Add(message + "\n" + stackTrace);
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= Logged;
-            _keyboard.Keys.Add(-1);
-            Environment.CurrentDirectory = _savedDirectory;
-            if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
         }
 
         private static Empire Empire => G.World.Only<Empire>();

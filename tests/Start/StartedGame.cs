@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Meve.Worlds.Scenes;
+using Slipways.General.Platforms;
+using UnityEngine;
+
+namespace Tests.Start
+{
+    // MainScene started on its own with a sector from a fixed seed, as the run starts it; the
+    // exceptions and errors it logs are kept.
+    public abstract class StartedGame : IDisposable
+    {
+        private readonly string _savedDirectory = Environment.CurrentDirectory;
+        protected readonly string _persistent = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+        private protected readonly Keyboard _keyboard = new Keyboard();
+        protected readonly List<string> _exceptions = new List<string>();
+
+        protected StartedGame(long seed)
+        {
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
+            EngineHost.Setup(_keyboard);
+            PlatformDependent.PreparePaths();
+            Application.logMessageReceived += Logged;
+            SceneRoot.Launch("MainScene", MainSceneTests.ConfigWithSeed(seed));
+            MainSceneTests.RunUntilSetUp();
+        }
+
+        private void Logged(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error) _exceptions.Add(message + "\n" + stackTrace);
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= Logged;
+            _keyboard.Keys.Add(-1);
+            Environment.CurrentDirectory = _savedDirectory;
+            if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
+        }
+    }
+}

@@ -1,82 +1,146 @@
-// Stand-in content of the game's prefabs (see PrefabContents.cs): the menus' and the flying things'
-// prefabs.
+// Stand-in content of the game's view prefabs: the list entries their code indexes or looks up by key
+// (one per value it reads), the children and nested views a prefab holds, and the views' own
+// transforms where the prefab names them. See PrefabContents.cs.
 using System.Linq;
-using System.Reflection;
-using Slipways.General.Audio;
-using Slipways.General.Betatesting;
+using Slipways.Closeups.Scenes.ShipAndGate.Views;
 using Slipways.General.Data;
-using Slipways.General.UI;
-using Slipways.General.UI.BlockLists;
+using Slipways.General.Modding.API;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.General.Video;
-using Slipways.Main.Things.Probes.Views;
+using Slipways.General.UI.DumbElements;
+using Slipways.Main.Commands.Views;
+using Slipways.Main.Empires.Views;
+using Slipways.Main.RunResults;
+using Slipways.Main.Technologies.Views;
+using Slipways.Main.Things.Connections.Views;
+using Slipways.Main.Things.ModalOps.Views;
+using Slipways.Main.Things.Nodes.Markers;
+using Slipways.Main.Things.Nodes.Views;
+using Slipways.Main.Tutorials.Views;
+using Slipways.Main.Zooms.Structures;
 using UnityEngine;
-using UnityEngine.U2D;
 
 namespace Prefabs
 {
     public static partial class PrefabContents
     {
-        /// <summary>
-        /// The icon resolver's gamepad atlas, under the name the resolver asks for; a block list's
-        /// first container, which its group lays out; a button panel's contents, the panel itself,
-        /// where its buttons are put; a slider block's slider joined to the block's change handler;
-        /// the community links the menus name; the how-to-play videos (two chapters, the first of two
-        /// parts), captioned from the English sheet; the briefing hologram's sprite variant
-        /// ("columnless", the one the briefing window names); and the audio setup's sound effects, a
-        /// one-second blank clip for each sound cue.
-        /// </summary>
-        private static void Menus()
+        /// <summary>Slipway channels: 0 for slipways, 1 for the sub-relay's.</summary>
+        private const int Channels = 2;
+
+        /// <summary>Industry levels 0 to 3 (the sheets' "Level 0" to "Level 3").</summary>
+        private const int Levels = 4;
+
+        private static void Views()
         {
-            Placeholders.Contents<IconResolver>(icons => icons.namedAtlases = new[]
+            // A scripted view comes only from a mod's bundle; the game's own structure visuals and
+            // race packs carry their other modding-API components (SWStructureVisual, SWRaceAssets,
+            // SWRacePortraitPrefab), which the game reads from its built-in prefabs.
+            Placeholders.NotCarried<SWDynamicView>();
+
+            Placeholders.Contents<VPlannedInfo>(info => info.colorSets = System.Enum.GetValues(typeof(VPlannedInfo.InfoState))
+                .Cast<VPlannedInfo.InfoState>()
+                .Select(state => new VPlannedInfo.StateColors { key = state, text = Color.white, glow = Color.white })
+                .ToArray());
+            Placeholders.Contents<VPlannedSlipway>(plan =>
             {
-                new KeyedSpriteAtlas { key = "pad_xbox", atlas = new SpriteAtlas { name = "pad_xbox" } },
+                plan.rayMaterials = Materials("ray", Channels);
+                plan.hologramColors = Enumerable.Repeat(Color.cyan, Channels).ToArray();
             });
-            Placeholders.Contents<HVBlockList>(list => list.initialContainer = (RectTransform)list.vGroup.transform);
-            Placeholders.Contents<BlkButtonPanel>(panel => panel.contents = (RectTransform)panel.transform);
-            var sliderChanged = typeof(BlkSlider).GetMethod("InternalValueChanged", BindingFlags.Instance | BindingFlags.NonPublic);
-            Placeholders.Contents<BlkSlider>(block => block.slider.onValueChanged.AddListener(_ => sliderChanged.Invoke(block, null)));
-            Placeholders.Contents<HVEngagementButtons>(links => links.availableButtons = new[]
+            Placeholders.Contents<VSlipway>(slipway =>
             {
-                Link("discord", "https://discord.com/"),
-                Link("twitter", "https://twitter.com/"),
-                Link("reddit", "https://www.reddit.com/"),
-                Link("mailing", "https://example.org/newsletter"),
-                Link("steam", "https://store.steampowered.com/"),
+                slipway.lineMaterials = Materials("line", Channels);
+                slipway.nexusMaterials = Materials("nexus", Channels);
+                slipway.shipMaterials = Materials("ship", Channels);
             });
-            Placeholders.Contents<VideoList>(videos =>
+            Placeholders.Contents<HVUndoBanner>(banner =>
             {
-                videos.rootPath = "Video/HowToPlay";
-                videos.captionsRoot = "howto";
-                videos.videos = new[]
+                var text = Child(banner, "Text").AddComponent<TMPro.TextMeshProUGUI>();
+                banner.textParts = new[] { new HVUndoBanner.TextPart { text = text, rt = text.rectTransform } };
+            });
+            Placeholders.Contents<BlkHVNTechButton>(button => button.techStates =
+                new[] { "available", "locked", "skipped", "outpriced", "invented" }
+                    .Select(key => new BlkHVNTechButton.ButtonState { key = key, invented = key == "invented" })
+                    .ToArray());
+            Placeholders.Contents<BlkHVTechRangeHighlight>(highlight => highlight.mainTransform = highlight.GetComponent<RectTransform>());
+            Placeholders.Contents<HVFullscreenTabbedWindow>(window => window.mainTransform = window.GetComponent<RectTransform>());
+            // The node popup's under-shelf group frames the popup by its first child, which lays out
+            // like the shelf.
+            Placeholders.Contents<BlkDumb>(dumb =>
+            {
+                if (dumb.name.StartsWith("BlkUnderShelf"))
                 {
-                    new VideoList.VideoEntry { videoName = "basics-map", chapter = true },
-                    new VideoList.VideoEntry { videoName = "basics-slipways" },
-                    new VideoList.VideoEntry { videoName = "economy-trade", chapter = true },
-                };
+                    Child(dumb, "Shelf").AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                }
             });
-            Placeholders.Contents<Slipways.Toplevel.Preps.Views.Briefings.HVComputerHologram>(hologram => hologram.spriteVariants = new[]
+            // A scroller scrolls its content, which its content group lays out, inside its own rectangle.
+            Placeholders.Contents<BlkScroller>(scroller =>
             {
-                new KeyedSprite { key = "columnless", sprite = Resources.Load<Sprite>("Chrome/columnless") },
+                scroller.content = scroller.contentGroup.GetComponent<RectTransform>();
+                scroller.scrollRect.viewport = scroller.scrollRect.GetComponent<RectTransform>();
+                scroller.scrollRect.content = scroller.content;
             });
-            Placeholders.Contents<AudioService>(audio => audio.sfxList.sfx = Meve.Enums.RichEnum.AllValuesOfType<SoundCue>()
-                .Select(cue => new SoundEffectData
+            Placeholders.Contents<BlkHVTableRow>(row => row.rowStyles = new[] { "normal", "header", "total" }
+                .Select(key => new BlkHVTableRow.RowStyling { key = key, unlitBgColor = Color.clear, litBgColor = Color.white })
+                .ToArray());
+            Placeholders.Contents<VTabHUD>(hud =>
+            {
+                // The tab bar's five buttons: menu, build, technology, information, how to play.
+                for (int i = 0; i < 5; i++)
                 {
-                    triggerName = cue.EnumName,
-                    clip = new AudioClip { name = cue.EnumName, length = 1f },
-                    mixingGroup = audio.defaultSfxGroup,
-                    volume = 1f,
-                })
-                .ToList());
+                    Child(hud, "VTabButton" + i).AddComponent<VTabButton>().index = i;
+                }
+            });
+            Placeholders.Contents<VLevelRingN>(ring =>
+            {
+                ring.colorByLevel = Enumerable.Repeat(Color.white, Levels).ToArray();
+                ring.scaleByLevel = Enumerable.Repeat(1f, Levels).ToArray();
+                ring.highlightByLevel = Enumerable.Repeat(0f, Levels).ToArray();
+                ring.particleColorByLevel = Enumerable.Repeat(Color.white, Levels).ToArray();
+            });
+            Placeholders.Contents<VNodeSelector>(selector => selector.colors = System.Enum.GetValues(typeof(VNodeSelector.State))
+                .Cast<VNodeSelector.State>()
+                .Select(state => new VNodeSelector.ColorAssignment { state = state, materialColor = Color.white })
+                .ToArray());
+            Placeholders.Contents<DVStretchingShip>(ship =>
+            {
+                ship.exhausts = new[] { Child(ship, "Exhaust").AddComponent<ParticleSystem>() };
+                ship.exhaustPresets = new[] { "normal", "hyperdrive" }
+                    .Select(key => new DVStretchingShip.ExhaustPreset { key = key, exhaustColor = Color.white, lifetime = 0.05f })
+                    .ToArray();
+            });
+            Placeholders.Contents<VStructureDetailInfo>(info => info.transitionReferences = new[]
+            {
+                Transition(info.leftPanel),
+                Transition(info.rightPanel),
+            });
+            Placeholders.Contents<BlkGenericContainer>(container => container.backgroundStyles = new[]
+            {
+                new KeyedSprite { key = "error", sprite = Resources.Load<Sprite>("error") },
+            });
+            Placeholders.Contents<DVDroidPortrait>(portrait => portrait.bodyParts = new[] { Child(portrait, "Body").AddComponent<UnityEngine.UI.Image>() });
+            Placeholders.Contents<HVCircleMarker>(marker => marker.materials = new[]
+            {
+                new KeyedMaterial { key = "node_marker", material = new Material((Shader)null) { name = "node_marker" } },
+            });
         }
 
-        private static HVEngagementButtons.ButtonData Link(string id, string url) =>
-            new HVEngagementButtons.ButtonData { id = id, url = url, image = Resources.Load<Sprite>("UI/Links/" + id) };
-
-        /// <summary>A probe's force, which the prefab sets (the flight takes about a second).</summary>
-        private static void Things()
+        /// <summary>A child of the component's object, made from a placeholder prefab as the
+        /// prefab's children are.</summary>
+        private static GameObject Child(Component parent, string name)
         {
-            Placeholders.Contents<VProbe>(probe => probe.acceleration = 2f);
+            var child = Object.Instantiate(Resources.Load<GameObject>("Placeholder"), parent.transform, false);
+            child.name = name;
+            return child;
+        }
+
+        private static Material[] Materials(string name, int count) =>
+            Enumerable.Range(0, count).Select(i => new Material((Shader)null) { name = name + " " + i }).ToArray();
+
+        /// <summary>A panel's transition, moving the panel.</summary>
+        private static DVUITransition Transition(RectTransform panel)
+        {
+            var transition = panel.gameObject.AddComponent<DVUITransition>();
+            transition.targetRect = panel;
+            return transition;
         }
     }
 }

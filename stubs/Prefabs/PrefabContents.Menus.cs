@@ -1,0 +1,82 @@
+// Stand-in content of the game's prefabs (see PrefabContents.cs): the menus' and the flying things'
+// prefabs.
+using System.Linq;
+using System.Reflection;
+using Slipways.General.Audio;
+using Slipways.General.Betatesting;
+using Slipways.General.Data;
+using Slipways.General.UI;
+using Slipways.General.UI.BlockLists;
+using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.Video;
+using Slipways.Main.Things.Probes.Views;
+using UnityEngine;
+using UnityEngine.U2D;
+
+namespace Prefabs
+{
+    public static partial class PrefabContents
+    {
+        /// <summary>
+        /// The icon resolver's gamepad atlas, under the name the resolver asks for; a block list's
+        /// first container, which its group lays out; a button panel's contents, the panel itself,
+        /// where its buttons are put; a slider block's slider joined to the block's change handler;
+        /// the community links the menus name; the how-to-play videos (two chapters, the first of two
+        /// parts), captioned from the English sheet; the briefing hologram's sprite variant
+        /// ("columnless", the one the briefing window names); and the audio setup's sound effects, a
+        /// one-second blank clip for each sound cue.
+        /// </summary>
+        private static void Menus()
+        {
+            Placeholders.Contents<IconResolver>(icons => icons.namedAtlases = new[]
+            {
+                new KeyedSpriteAtlas { key = "pad_xbox", atlas = new SpriteAtlas { name = "pad_xbox" } },
+            });
+            Placeholders.Contents<HVBlockList>(list => list.initialContainer = (RectTransform)list.vGroup.transform);
+            Placeholders.Contents<BlkButtonPanel>(panel => panel.contents = (RectTransform)panel.transform);
+            var sliderChanged = typeof(BlkSlider).GetMethod("InternalValueChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+            Placeholders.Contents<BlkSlider>(block => block.slider.onValueChanged.AddListener(_ => sliderChanged.Invoke(block, null)));
+            Placeholders.Contents<HVEngagementButtons>(links => links.availableButtons = new[]
+            {
+                Link("discord", "https://discord.com/"),
+                Link("twitter", "https://twitter.com/"),
+                Link("reddit", "https://www.reddit.com/"),
+                Link("mailing", "https://example.org/newsletter"),
+                Link("steam", "https://store.steampowered.com/"),
+            });
+            Placeholders.Contents<VideoList>(videos =>
+            {
+                videos.rootPath = "Video/HowToPlay";
+                videos.captionsRoot = "howto";
+                videos.videos = new[]
+                {
+                    new VideoList.VideoEntry { videoName = "basics-map", chapter = true },
+                    new VideoList.VideoEntry { videoName = "basics-slipways" },
+                    new VideoList.VideoEntry { videoName = "economy-trade", chapter = true },
+                };
+            });
+            Placeholders.Contents<Slipways.Toplevel.Preps.Views.Briefings.HVComputerHologram>(hologram => hologram.spriteVariants = new[]
+            {
+                new KeyedSprite { key = "columnless", sprite = Resources.Load<Sprite>("Chrome/columnless") },
+            });
+            Placeholders.Contents<AudioService>(audio => audio.sfxList.sfx = Meve.Enums.RichEnum.AllValuesOfType<SoundCue>()
+                .Select(cue => new SoundEffectData
+                {
+                    triggerName = cue.EnumName,
+                    clip = new AudioClip { name = cue.EnumName, length = 1f },
+                    mixingGroup = audio.defaultSfxGroup,
+                    volume = 1f,
+                })
+                .ToList());
+        }
+
+        private static HVEngagementButtons.ButtonData Link(string id, string url) =>
+            new HVEngagementButtons.ButtonData { id = id, url = url, image = Resources.Load<Sprite>("UI/Links/" + id) };
+
+        /// <summary>A probe's force, which the prefab sets (the flight takes about a second).</summary>
+        private static void Things()
+        {
+            Placeholders.Contents<VProbe>(probe => probe.acceleration = 2f);
+        }
+    }
+}

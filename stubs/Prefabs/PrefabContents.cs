@@ -106,7 +106,7 @@ namespace Prefabs
         {
             "AltText", "Blocks", "CenteredText", "Checkmark", "Cost", "CostText", "Darkening", "Description", "Effects",
             "From", "FullArt", "GamepadIcon", "Greening", "Icon", "LevelInfo", "Main", "MainImage", "MainText", "Mark",
-            "Name", "Padlock", "Place", "Respect", "RightAnnotation", "Score", "ScoreText", "Source", "SourcesText",
+            "Name", "Padlock", "Place", "Portrait", "Respect", "RightAnnotation", "Score", "ScoreText", "Source", "SourcesText",
             "TitleBar", "Upgrade", "ValueText",
         };
 

@@ -41,6 +41,12 @@ class ResearchOutput:
         return [ResourceFlow.Science(science, FlowCategory.PlanetProduction)]
 
 
+class BreakthroughProgress:
+    """A research colony works towards a breakthrough: one progress a year."""
+    def effects(self, node):
+        return [ResourceFlow.Flow(Resource.All["progress"], 1, FlowCategory.Progress)]
+
+
 # Actions (Actions sheet) ###################################################
 
 SURVEYED = "surveyed"
@@ -105,9 +111,26 @@ class InduceNeed:
 # Races (Races sheet) #######################################################
 
 class RaceRules:
-    """Each level a race reaches pays credits: 10 a level."""
+    """Each level a race reaches pays credits, 10 a level, except the second, which raises the
+    tech level."""
     def reward_for_level(self, level):
+        if level == 2:
+            return TechLevelReward()
         return CashReward(10 * level)
+
+
+class TechLevelReward:
+    """The tech level rises by one, so technologies of the next tier can be invented."""
+    def description(self):
+        return LS("reward.tech_level", "Tech level +1")
+
+    def apply(self):
+        commands.Issue(UpgradeTechLevel(world))
+        return []
+
+    def revert(self):
+        # The tech level's own command is undone with the reward's.
+        return []
 
 
 class CashReward:
@@ -159,6 +182,9 @@ class SurveyQuest:
         level = self._member.SatisfactionLevel
         if level < len(goals) and done >= goals[level]:
             self._member.AdvanceToNextLevel()
+            race = self._member.Race
+            game.Messages.ShowBanner(Messaging.Banner(
+                MainText=L("quest.level_reached", "{1}: level {2}", race.LName, level + 1), Portrait=race))
 
     def trigger_fake_advance(self):
         goals = self.goals()
@@ -167,6 +193,9 @@ class SurveyQuest:
     def info(self):
         info = CondInfo()
         info.ShortText = L("quest.survey.short", "Surveys: {1}", self.surveys())
+        goals = self.goals()
+        level = min(self._member.SatisfactionLevel, len(goals) - 1)
+        info.FullDescription = L("quest.survey.desc", "Survey {1} planets.", goals[level])
         return info
 
 

@@ -29,13 +29,34 @@ PLANET_TYPES = {
 GOAL_COLONIES = 3
 YEARS = 15
 
-# A rip across the sector's outer ring, discovered as the fog over it is cleared.
+# A rip across the sector's outer ring, discovered as the fog over it is cleared; at its end a
+# joint turns it into a branch.
 RIP_START = Vector2(7.0, -4.5)
 RIP_END = Vector2(7.5, 2.5)
+BRANCH_END = Vector2(4.5, 6.0)
 
 
 def generate_rips(rips):
-    rips.AddRip("outer", lambda t: Vector2.Lerp(RIP_START, RIP_END, t), 0.0, 1.0, 6).TaperBothEnds().Commit()
+    outer = rips.AddRip("outer", lambda t: Vector2.Lerp(RIP_START, RIP_END, t), 0.0, 1.0, 6).TaperStart()
+    branch = rips.AddRip("branch", lambda t: Vector2.Lerp(RIP_END, BRANCH_END, t), 0.0, 1.0, 3).TaperEnd()
+    joint = rips.AddJoint().End(outer).Start(branch)
+    outer.Commit()
+    branch.Commit()
+    joint.Commit()
+
+
+# A hole in the outer ring, growing each year until it reaches its largest size.
+HOLE_CENTER = Vector2(-7.0, -3.0)
+HOLE_SIDES = 8
+HOLE_RADIUS = 0.5
+HOLE_GROWTH = 0.25
+HOLE_MAX_RADIUS = 2.0
+
+
+def hole_outline(radius):
+    """The hole's points around its centre."""
+    return [Vector2(f(radius * math.cos(2 * math.pi * i / HOLE_SIDES)), f(radius * math.sin(2 * math.pi * i / HOLE_SIDES)))
+            for i in range(HOLE_SIDES)]
 
 
 def colonies():
@@ -49,12 +70,14 @@ class StandardScenario:
         cond.ReactTo(Trigger.ScenarioSetup, self.set_up_scenario)
         cond.ReactTo(Trigger.PlanetColonized, self.planet_colonized)
         cond.ReactTo(Trigger.NewTurn, self.check_the_end)
+        cond.ReactTo(Trigger.NewTurn, self.grow_hole)
         cond.ReactTo(Trigger.ScenarioComplete, self.scenario_complete)
 
     def activate(self):
         game.Technology.SetLogic(self.cond)
         # The information tab's and the statistics window's page.
         game.Stats.Add(StatSources.SummaryTab(0))
+        game.Stats.Add(StatSource(2, LS("menus.tab.council", "Council"), council_page))
         game.Scoring.AddRule(ColonyScore())
         game.Scoring.AddRule(CashScore())
 
@@ -85,6 +108,8 @@ class StandardScenario:
             if near and potential.Signal.Contents.startswith("planet."):
                 commands.Issue(DiscoverNode(world, potential, None))
         RipManager.CreateIfNeeded(world)
+        self.call_for_help()
+        self.open_hole()
         for member in list(game.Council.Members):
             member.ActivatePerks()
             for kind in TechKind.AllList:
@@ -102,6 +127,23 @@ class StandardScenario:
                 "Settle the sector's planets, join them with slipways and let them trade.")},
         ])
 
+    def call_for_help(self):
+        """Survivors call from the discovered planet farthest from the wormhole: a situation that a
+        click on the planet opens."""
+        planets = list(every(Planet))
+        if planets:
+            planet = max(planets, key=lambda p: p.Position.magnitude)
+            commands.Issue(EnableSituation(world, planet, "event_survivors"))
+
+    def open_hole(self):
+        hole = world.Add(GrowingHole(HOLE_CENTER, hole_outline(HOLE_RADIUS)))
+        hole.ResizeTo(hole_outline(HOLE_RADIUS), hole_outline(HOLE_RADIUS + HOLE_GROWTH), False)
+
+    def grow_hole(self, data):
+        radius = min(HOLE_RADIUS + HOLE_GROWTH * data["turn"], HOLE_MAX_RADIUS)
+        for hole in list(every(GrowingHole)):
+            hole.ResizeTo(hole_outline(radius), hole_outline(min(radius + HOLE_GROWTH, HOLE_MAX_RADIUS)), True)
+
     def loadable_expression(self):
         return "find_cond('StandardScenario()')"
 
@@ -114,6 +156,10 @@ class StandardScenario:
     # Events ###############################################################
 
     def planet_colonized(self, data):
+        node = data["node"]
+        # A research colony works towards its breakthrough.
+        if node.Industry.Kind.ID == "research" and NumericProgress.For(node) is None:
+            node.AddElement(NumericProgress(Breakthrough()))
         # Found by the second colony: the first may be settled before the player meets events.
         if len(colonies()) == 2:
             game.Messages.PostMessage(self.goal_message)
@@ -224,10 +270,8 @@ class CndHasCash:
         return {"lockedBecause": LS("event.cnd.has_cash", "Needs {1} credits.", self.amount)}
 
 
-class EffGainScience:
-    def __init__(self, amount):
-        self.amount = amount
-
+class ChoiceEffect:
+    """An effect of an event's choice, bound to its choice, with no condition of its own."""
     def bind(self, choice):
         self.choice = choice
 
@@ -236,6 +280,11 @@ class EffGainScience:
 
     def is_consequential(self):
         return True
+
+
+class EffGainScience(ChoiceEffect):
+    def __init__(self, amount):
+        self.amount = amount
 
     def describe(self):
         return LS("event.eff.gain_science", "Gain {1} science.", self.amount)
@@ -255,3 +304,87 @@ class GainScience:
     def revert(self):
         game.Stock.Receive(Resource.Science, -self.amount)
         return []
+
+
+# Survivors (a situation) ##################################################
+
+def event_survivors(evt):
+    evt.SetTitle("Survivors")
+    evt.SetText("Survivors of a wrecked ship call for help from this planet.")
+    evt.AddChoices(
+        "Take them in -> take_in_survivors",
+        "Not now",
+    )
+
+
+class EffTakeInSurvivors(ChoiceEffect):
+    def describe(self):
+        return LS("event.eff.take_in_survivors", "They will take up a trade.")
+
+    def consequence(self):
+        return AskSurvivors()
+
+
+class AskSurvivors:
+    """The survivors' dialog: they take up one of two trades. The trades that survivors took up
+    are counted in the scriptable storage, from game to game."""
+    def apply(self):
+        record = storage.Load("survivors", {"science": 0, "trade": 0})
+        trades = [
+            SurvivorTrade("science", L("survivors.science", "Scientists"), L("survivors.science.desc", "Gain 3 science."), GainScience(3)),
+            SurvivorTrade("trade", L("survivors.trade", "Traders"), L("survivors.trade.desc", "Gain 10 credits."), CashReward(10)),
+        ]
+
+        def done(button, selection):
+            for trade in selection:
+                commands.IssueScriptedConsequence(trade.reward)
+                record[trade.key] += 1
+            storage.Save("survivors", record)
+
+        game.Dialogs.MultiChoice({
+            "header": L("survivors.header", "Survivors"),
+            "text": L("survivors.text", "Which trade will the survivors take up? Survivors before them became {1} scientists and {2} traders.",
+                      record["science"], record["trade"]),
+            "options": trades,
+            "mutually_exclusive": True,
+            "buttons": [{"id": "settle", "text": L("survivors.settle", "Settle them")}],
+            "when_done": done,
+        })
+        return []
+
+    def revert(self):
+        # The trade's reward is its own command, undone with this one.
+        return []
+
+
+class SurvivorTrade:
+    def __init__(self, key, text, sub_text, reward):
+        self.key = key
+        self.text = text
+        self.sub_text = sub_text
+        self.reward = reward
+
+    def button_contents(self):
+        return {"text": self.text, "sub_text": self.sub_text}
+
+
+# Research colonies ########################################################
+
+class Breakthrough:
+    """A research colony's breakthrough (its NumericProgress, fed by its 'progress'): reached, it
+    pays science."""
+    def loadable_expression(self):
+        return "Breakthrough()"
+
+    def goal_number(self, node):
+        return 3
+
+    def when_goal_complete(self, node, progress):
+        commands.IssueScriptedConsequence(GainScience(5))
+
+
+# Council page #############################################################
+
+def council_page(world):
+    """The statistics window's council page: each council member's mission card, with its quests."""
+    return [BMissionCard(member, game.Quests.QuestsAssignedTo(member)) for member in game.Council.Members]

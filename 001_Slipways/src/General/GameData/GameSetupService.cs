@@ -460,6 +460,7 @@ public class GameSetupService : Service
         from Slipways.Main.Events import ScriptedEvent, ScriptedEventOp
         from Slipways.Main.Zooms.Information import InfoBlock
         from Slipways.Main.Empires.Scores import Score, ScoreKind, ScoreRanks 
+        from Slipways.Main.Empires.Scores.Views import BMissionCard
         from Slipways.Main.Things.Potentials import Potential, PotentialSize
         from Slipways.Main.Things.Maps import MapSignal 
         from Slipways.Main.Things.Maps.Generation import ZoneSpec
@@ -471,7 +472,7 @@ public class GameSetupService : Service
         from Slipways.Main.Things.Nodes.Progresses import NumericProgress
         from Slipways.Toplevel.Governing import GameContext
         from Slipways.Main.Things.Nodes.Views.Chromes import NodeChrome, ChromeDisplay
-        from Slipways.Main.Stats import StatSources, CampaignStatSources
+        from Slipways.Main.Stats import StatSource, StatSources, CampaignStatSources
         from Slipways.Main.Empires.Messages import Message
         from Slipways.Toplevel.Ranked import GameResult
         from Slipways.Main.RunResults.Odo import OdoStat, OdoKey

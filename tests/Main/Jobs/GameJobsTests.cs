@@ -41,7 +41,7 @@ namespace Tests.Main.Jobs
         private static Empire Empire => G.World.Only<Empire>();
         private static CommandIssuer Commands => G.World.Only<CommandIssuer>();
 
-        private static void Issue(ICommand command)
+        internal static void Issue(ICommand command)
         {
             Assert.True(Commands.Issue(command), command.ToString());
             EngineHost.RunFrames(5);
@@ -52,7 +52,7 @@ namespace Tests.Main.Jobs
 
         /// <summary>Colonizes the planet given, or else the free planet nearest the start that the
         /// industry may settle, or else any free planet with any industry that fits it.</summary>
-        private static Planet Colonize(string industry, Planet planet = null)
+        internal static Planet Colonize(string industry, Planet planet = null)
         {
             planet ??= G.World.All<Planet>().Where(p => industry == null ? IndustryKind.All.Keys.Any(i => Fits(p, i)) : Fits(p, industry))
                 .OrderBy(p => p.Position.magnitude).First();
@@ -71,7 +71,7 @@ namespace Tests.Main.Jobs
             return (Colonize("farming", farm), Colonize("research", lab));
         }
 
-        private static void SkipYear()
+        internal static void SkipYear()
         {
             var year = Empire.Time.Date.Year;
             Issue(new SkipToNextTurn(G.World));

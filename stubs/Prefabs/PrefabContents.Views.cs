@@ -7,6 +7,7 @@ using Slipways.General.Data;
 using Slipways.General.Modding.API;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
+using Slipways.General.UI.Views;
 using Slipways.Main.Commands.Views;
 using Slipways.Main.Empires.Views;
 using Slipways.Main.RunResults;
@@ -96,6 +97,10 @@ namespace Prefabs
                 ring.highlightByLevel = Enumerable.Repeat(0f, Levels).ToArray();
                 ring.particleColorByLevel = Enumerable.Repeat(Color.white, Levels).ToArray();
             });
+            Placeholders.Contents<HVGlowingInfo>(info => info.colors = System.Enum.GetValues(typeof(HVGlowingInfo.State))
+                .Cast<HVGlowingInfo.State>()
+                .Select(state => new HVGlowingInfo.ColorAssignment { state = state, textColor = Color.white, glowColor = Color.white })
+                .ToArray());
             Placeholders.Contents<VNodeSelector>(selector => selector.colors = System.Enum.GetValues(typeof(VNodeSelector.State))
                 .Cast<VNodeSelector.State>()
                 .Select(state => new VNodeSelector.ColorAssignment { state = state, materialColor = Color.white })

@@ -57,9 +57,9 @@ def survey_revert(node):
     node.CustomData.Clear(SURVEYED)
 
 
-def beacon_applies(node):
-    """A settled planet may pick another planet to mark."""
-    return node.Industry is not None
+def popup_opens(node):
+    """Scripted actions are offered in a node's popup, which opens on a node with no industry."""
+    return node.Industry is None
 
 def beacon_execute_with_context(node, context):
     """Starts a pick: the player chooses a planet, which is marked with a beacon."""
@@ -69,11 +69,79 @@ def beacon_execute_with_context(node, context):
     world.Add(SelectNodeModalOp(context["command"], others, mark, LS("action.beacon.pick", "Pick a planet to mark.")))
     return node
 
+def tow_execute_with_context(node, context):
+    """Starts a tow: the node moves where the player steers it, as far as 'tow.distance'."""
+    world.Add(TowModalOp(context["command"], node))
+    return node
+
+def transpose_execute_with_context(node, context):
+    """Starts a swap: the player picks a free planet in 'transposer.range' to trade places with."""
+    world.Add(TransposerModalOp(context["command"], node))
+    return node
+
+def setup_sensor_execute_with_context(node, context):
+    """Starts aiming a sensor: fired, it sees three probe radii far within 30 degrees each way."""
+    world.Add(SensorModalOp(context["command"], node, 30.0, 3.0))
+    return node
+
+def rotate_structure_execute_with_context(node, context):
+    """Starts turning the structure to face where the player points."""
+    world.Add(RotateStructureOp(context["command"], node, {}))
+    return node
+
+def fund_research_execute_with_context(node, context):
+    """Starts a pick on a slider: how many credits go to the planet's study."""
+    world.Add(ScalableOp(context["command"], node, FundResearch()))
+    return node
+
+
+class FundResearch:
+    """The slider's rules: each credit paid brings one science."""
+    def title(self, node):
+        return LS("action.fund_research", "Fund research")
+
+    def explanation(self, node):
+        return LS("action.fund_research.explanation", "Pay scientists to study *{1}*.", node.LDisplayName)
+
+    def button_text(self, node):
+        return LS("action.fund_research.button", "Fund")
+
+    def values(self, node):
+        most = max(1, min(10, game.Stock.Cash))
+        return [1, most, 1]
+
+    def description(self, node, value):
+        return LS("action.fund_research.description", "{1} credits for {1} science.", value)
+
+    def apply(self, node, value):
+        game.Stock.Receive(Resource.Cash, -value)
+        game.Stock.Receive(Resource.Science, value)
+        return value
+
+    def revert(self, value):
+        game.Stock.Receive(Resource.Cash, value)
+        game.Stock.Receive(Resource.Science, -value)
+
+
+# Structures (Structures and Industries sheets) #############################
+
+def no_industry(node):
+    """A dish holds no industry (the sheet's Industry cell is required but unused), so its popup
+    opens."""
+    return None
+
+
+def relay_upgrade(node, industry, level):
+    """A relay is active (level 1) once a slipway joins it."""
+    if node.Connections.Count > 0:
+        return Permission.Yes()
+    return Permission.No(LS("structure.relay.inactive", "Join the relay with a slipway."))
+
 
 # Projects (Projects sheet) #################################################
 
 class OrbitalFarmProject:
-    """Built on settled planets only."""
+    """Built on any node with an industry: a colony, or a relay (once active, its 'Req. Level')."""
     def available(self, node):
         return node.Industry is not None
 

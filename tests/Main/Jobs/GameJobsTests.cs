@@ -108,14 +108,14 @@ namespace Tests.Main.Jobs
         private static readonly Vector2 RipMiddle = new Vector2(7.25f, -1f);
 
         [Fact]
-        public void AColonysBeaconActionStartsAPickAndMarksThePlanetPicked()
+        public void AFreePlanetsBeaconActionStartsAPickAndMarksThePlanetPicked()
         {
-            var colony = Colonize(null);
-            Issue(new ExecuteAction(colony, "beacon"));
+            var planet = G.World.All<Planet>().First(p => p.Industry == null);
+            ActionJobsTests.Take(planet, "beacon");
 
             var pick = G.World.Only<Slipways.Main.Things.ModalOps.Specific.SelectNodeModalOp>();
             var target = pick.EligibleNodes.First();
-            Assert.DoesNotContain(colony, pick.EligibleNodes);
+            Assert.DoesNotContain(planet, pick.EligibleNodes);
             pick.Pick(target);
             EngineHost.RunFrames(5);
 

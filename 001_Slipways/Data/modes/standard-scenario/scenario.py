@@ -39,7 +39,8 @@ def generate_rips(rips):
 
 
 def colonies():
-    return [p for p in every(Planet) if p.Industry is not None]
+    # A planet holding a sensor (the "setup_sensor" action) is no colony.
+    return [p for p in every(Planet) if p.Industry is not None and p.Industry.Kind.ID != "planetary_sensor"]
 
 
 class StandardScenario:
@@ -85,6 +86,8 @@ class StandardScenario:
             if near and potential.Signal.Contents.startswith("planet."):
                 commands.Issue(DiscoverNode(world, potential, None))
         RipManager.CreateIfNeeded(world)
+        # One dish may be built, paid by a limited unlock instead of cash.
+        commands.Issue(GrantLimited(world, "structure.dish", 1))
         for member in list(game.Council.Members):
             member.ActivatePerks()
             for kind in TechKind.AllList:

@@ -1,0 +1,221 @@
+using System.Linq;
+using Slipways.General;
+using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.Main.Commands;
+using Slipways.Main.Commands.Explicit;
+using Slipways.Main.Empires;
+using Slipways.Main.GameActions;
+using Slipways.Main.Things.Connections;
+using Slipways.Main.Things.Connections.Kinds;
+using Slipways.Main.Things.Industries;
+using Slipways.Main.Things.ModalOps.Specific;
+using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Projects;
+using Slipways.Main.Things.Nodes.Views;
+using Slipways.Main.Things.Planets;
+using Slipways.Main.Things.Structures;
+using Slipways.Main.Unlocks;
+using Slipways.Main.Zooms.Structures;
+using Tests.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Main.Jobs
+{
+    // The scripted actions a node's popup offers, the connection kinds, the limited and local
+    // unlocks and a structure's project, in a standard game started on its own.
+    [Collection("Engine")]
+    public class ActionJobsTests : StartedGame
+    {
+        public ActionJobsTests() : base(777)
+        {
+        }
+
+        private static Empire Empire => G.World.Only<Empire>();
+
+        /// <summary>The scripted actions the node's popup offers, opened as a click opens it.</summary>
+        internal static string[] Offered(INode node)
+        {
+            var popups = G.World.Only<UIMNodePopups>();
+            popups.TogglePopup(node);
+            EngineHost.RunFrames(3);
+            var offered = Buttons(popups.PopupsFor(node).Single()).Select(b => ((NodeAction)b.Action).ID).ToArray();
+            popups.CloseAllPopups();
+            EngineHost.RunFrames(3);
+            return offered;
+        }
+
+        private static System.Collections.Generic.IEnumerable<BlkHVActionButton> Buttons(UIMNodePopup popup)
+            => popup.BlockList.FindAllBlocks<BlkHVActionButton>().Where(b => b.Action is NodeAction { IsColonization: false });
+
+        /// <summary>Opens the node's popup as a click does and clicks the action's button.</summary>
+        internal static void Take(INode node, string action)
+        {
+            var popups = G.World.Only<UIMNodePopups>();
+            popups.TogglePopup(node);
+            EngineHost.RunFrames(3);
+            Buttons(popups.PopupsFor(node).Single()).Single(b => ((NodeAction)b.Action).ID == action).button.onClick.Invoke();
+            EngineHost.RunFrames(5);
+        }
+
+        private static Planet[] FreePlanets => G.World.All<Planet>().Where(p => p.Industry == null).OrderBy(p => p.Position.magnitude).ToArray();
+
+        private static Planet Colonize(Planet planet)
+        {
+            var kind = planet.AvailableIndustries().First();
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new ExecuteAction(new NodeAction(planet, new ColonizeActionSpec(kind)))));
+            EngineHost.RunFrames(5);
+            return planet;
+        }
+
+        /// <summary>Places the structure beside the planet, as the build tab's icon drags it out.</summary>
+        private static Structure Build(string kind, Planet beside)
+        {
+            var plan = G.World.Add(new PlannedStructure(StructureKind.All[kind], beside.Position));
+            var spot = new[] { Vector2.right, Vector2.left, Vector2.up, Vector2.down }
+                .Select(d => beside.Position + d * 1.5f)
+                .First(p => { plan.MoveTo(p); return plan.OperationValid().Allowed; });
+            EngineHost.RunFrames(3);
+            Assert.True(plan.ExecuteIfPossible());
+            if (!plan.WasDiscarded) plan.Discard();
+            EngineHost.RunFrames(10);
+            return G.World.All<Structure>().Single(s => s.Kind.ID == kind && s.Position == spot);
+        }
+
+        [Fact]
+        public void AFreePlanetsPopupStartsEachModalOperationItOffers()
+        {
+            var planets = FreePlanets;
+            Assert.Contains("tow", Offered(planets[0]));
+
+            // Tow: a click on the towed planet (its selector) ends the tow where it stands.
+            var cash = Empire.Stock.Cash;
+            Take(planets[0], "tow");
+            var tow = G.World.Only<TowModalOp>();
+            tow.Finish();
+            EngineHost.RunFrames(5);
+            Assert.True(tow.WasDiscarded);
+            Assert.Equal(cash - 3, Empire.Stock.Cash);
+
+            // Transpose: the planet trades places with a free one in range.
+            var first = FreePlanets.First();
+            Take(first, "transpose");
+            var swap = G.World.Only<TransposerModalOp>();
+            var other = swap.EligiblePlanets.First();
+            var (from, to) = (first.Position, other.Position);
+            swap.TransposeWith(other);
+            EngineHost.RunFrames(5);
+            Assert.Equal(to, first.Position);
+            Assert.Equal(from, other.Position);
+
+            // Sensor: fired, the planet holds the sensor.
+            var sensed = FreePlanets.First();
+            Take(sensed, "setup_sensor");
+            G.World.Only<SensorModalOp>().Fire(0f);
+            EngineHost.RunFrames(5);
+            Assert.Equal("planetary_sensor", sensed.Industry?.Kind.ID);
+
+            // Fund research: the slider's popup applies its value (1 at first): a credit for a science.
+            cash = Empire.Stock.Cash;
+            var science = Empire.Stock.Science;
+            Take(FreePlanets.First(), "fund_research");
+            G.World.Only<Slipways.General.UI.Views.UIMPopup>().Perform("apply");
+            EngineHost.RunFrames(5);
+            Assert.Null(G.World.Any<ScalableOp>());
+            Assert.Equal((cash - 1, science + 1), (Empire.Stock.Cash, Empire.Stock.Science));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void TheScenariosLimitedUnlockPaysForADishWhichALocalUnlockLetsRotate()
+        {
+            var cash = Empire.Stock.Cash;
+            Assert.Equal(1, G.World.Only<LimitedUnlocks>().Remaining("structure.dish"));
+
+            var dish = Build("dish", FreePlanets.First());
+
+            Assert.Equal(cash, Empire.Stock.Cash);
+            Assert.Equal(0, G.World.Only<LimitedUnlocks>().Remaining("structure.dish"));
+            // Unlocked for structures only: the dish offers rotation, a planet does not; a planet
+            // offers the transposer, unlocked for planets only, which the dish does not.
+            Assert.Contains("rotate_structure", Offered(dish));
+            Assert.DoesNotContain("transpose", Offered(dish));
+            Assert.DoesNotContain("rotate_structure", Offered(FreePlanets.First()));
+
+            Take(dish, "rotate_structure");
+            var rotate = G.World.Only<RotateStructureOp>();
+            rotate.UpdateRotation(90f);
+            rotate.Finish();
+            EngineHost.RunFrames(5);
+            Assert.Equal(90f, dish.Rotation);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void APlannedConnectionCyclesThroughTheKindsUnlockedAndBuildsASlowshipLane()
+        {
+            var planets = FreePlanets;
+            var (a, b) = planets.SelectMany(p => planets.Select(q => (p, q))).Where(pq => pq.p != pq.q)
+                .OrderBy(pq => (pq.p.Position - pq.q.Position).magnitude).First();
+            Colonize(a);
+            Colonize(b);
+
+            var plan = G.World.Add(new PlannedConnection(a));
+            EngineHost.RunFrames(3);
+            Assert.True(plan.HasMoreKindsAvailable);
+            // The pad's shoulder button: slowship, everted, back to the slipway, slowship again.
+            plan.ChangeToNextKind();
+            Assert.IsType<SlowshipConnection>(plan.Command.Kind);
+            plan.ChangeToNextKind();
+            Assert.IsType<EvertedConnection>(plan.Command.Kind);
+            plan.ChangeToNextKind();
+            plan.ChangeToNextKind();
+            var cash = Empire.Stock.Cash;
+            // Let go over the other colony.
+            plan.DragEndTo(b.Position);
+            EngineHost.RunFrames(3);
+            plan.Finish();
+            EngineHost.RunFrames(10);
+
+            Assert.Equal(cash - 10, Empire.Stock.Cash);
+
+            Assert.Contains(G.World.All<IConnection>(), c => c is Shiplane && (c.From == a && c.To == b || c.From == b && c.To == a));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void ARelaysProjectButtonIsEnabledOnceASlipwayMakesTheRelayActive()
+        {
+            // The council's tech that unlocks the orbital farm, invented.
+            var tech = Empire.Technology.AllUnlocked.First(t => t.Kind.ID == "orbital_agriculture");
+            Empire.Stock.Receive(Slipways.Main.Things.Nodes.Products.Resource.Science, tech.CurrentCost.Amount);
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new InventTech(G.World, tech)));
+            var colony = Colonize(FreePlanets.First());
+            var relay = Build("relay", colony);
+            var farm = ProjectKind.All["orbital_farm"];
+
+            // Closed up (the pad's A on the relay), its project button is disabled at level 0.
+            var zoom = G.World.Add(new StructureZoom(relay));
+            EngineHost.RunFrames(10);
+            Assert.False(ProjectButton(zoom, farm).button.interactable);
+            zoom.Quit();
+            EngineHost.RunFrames(10);
+
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new BuildConnection(G.World, colony, relay, G.World.Only<ConnectionKinds>().Slipway)));
+            EngineHost.RunFrames(10);
+            Assert.Equal(1, relay.Level);
+
+            zoom = G.World.Add(new StructureZoom(relay));
+            EngineHost.RunFrames(10);
+            var button = ProjectButton(zoom, farm);
+            Assert.True(button.button.interactable);
+            button.button.onClick.Invoke();
+            EngineHost.RunFrames(10);
+            Assert.True(relay.HasProject(farm));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        private static BlkHVSquareButton ProjectButton(StructureZoom zoom, ProjectKind project)
+            => zoom.View<VStructureDetailInfo>().GetComponentsInChildren<BlkHVSquareButton>().Single(b => b.Action == project);
+    }
+}

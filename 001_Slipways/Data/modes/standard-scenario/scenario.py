@@ -60,7 +60,8 @@ def hole_outline(radius):
 
 
 def colonies():
-    return [p for p in every(Planet) if p.Industry is not None]
+    # A planet holding a sensor (the "setup_sensor" action) is no colony.
+    return [p for p in every(Planet) if p.Industry is not None and p.Industry.Kind.ID != "planetary_sensor"]
 
 
 class StandardScenario:
@@ -110,6 +111,8 @@ class StandardScenario:
         RipManager.CreateIfNeeded(world)
         self.call_for_help()
         self.open_hole()
+        # One dish may be built, paid by a limited unlock instead of cash.
+        commands.Issue(GrantLimited(world, "structure.dish", 1))
         for member in list(game.Council.Members):
             member.ActivatePerks()
             for kind in TechKind.AllList:

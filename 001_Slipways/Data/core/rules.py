@@ -66,6 +66,7 @@ def beacon_execute_with_context(node, context):
     others = [p for p in every(Planet) if p != node]
     def mark(target):
         target.CustomData.Set("beacon", True)
+        target.MakeMarker({})
     world.Add(SelectNodeModalOp(context["command"], others, mark, LS("action.beacon.pick", "Pick a planet to mark.")))
     return node
 

@@ -52,7 +52,7 @@ namespace Tests.Main.Jobs
 
         /// <summary>Colonizes the planet given, or else the free planet nearest the start that the
         /// industry may settle, or else any free planet with any industry that fits it.</summary>
-        private static Planet Colonize(string industry, Planet planet = null)
+        internal static Planet Colonize(string industry, Planet planet = null)
         {
             planet ??= G.World.All<Planet>().Where(p => industry == null ? IndustryKind.All.Keys.Any(i => Fits(p, i)) : Fits(p, industry))
                 .OrderBy(p => p.Position.magnitude).First();

@@ -53,7 +53,7 @@ class StandardScenario:
 
     def activate(self):
         game.Technology.SetLogic(self.cond)
-        # The information tab's and the statistics window's page.
+        # The information tab's and the statistics window's pages.
         game.Stats.Add(StatSources.SummaryTab(0))
         game.Scoring.AddRule(ColonyScore())
         game.Scoring.AddRule(CashScore())
@@ -67,6 +67,7 @@ class StandardScenario:
         })
         generator.SignalWeights(SIGNAL_SIZES)
         for size, weights in NODE_TYPES.items():
+        game.Stats.Add(StatSources.DomainTab(1))
             generator.NodeWeights(size, weights)
         generator.PlanetWeights(PLANET_TYPES)
 

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using Meve.Worlds.UI;
+using Meve.Worlds.UI.Events;
+using Slipways.General;
+using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UI.Comboboxes;
+using Slipways.Main.Commands;
+using Slipways.Main.Commands.Explicit;
+using Slipways.Main.Things.GameCameras;
+using Slipways.Main.Things.ModalOps.Specific;
+using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Markers;
+using Slipways.Main.Things.Planets;
+using Tests.Start;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Main.Jobs
+{
+    // The map's jobs of a standard game, played on MainScene started on its own (as the run starts
+    // it) through the keys, the handlers a player's clicks reach and the commands they issue.
+    [Collection("Engine")]
+    public class MapJobsTests : StartedGame
+    {
+        public MapJobsTests() : base(777)
+        {
+        }
+
+        /// <summary>A left click at the given point, as the pointer's handler gets it.</summary>
+        private static void Click(IUIAware handler, Vector2 at = default)
+        {
+            handler.Handle(new UIEMouseDown { Button = 0, Position = at });
+            EngineHost.RunFrames(30);
+        }
+
+        [Fact]
+        public void TheInformationTabsDomainPageJumpsToThePlanetsOfAKind()
+        {
+            GameJobsTests.Colonize(null);
+            // i opens the information tab; a click on its second page's button turns to the domain.
+            _keyboard.Keys.Add('i');
+            EngineHost.RunFrames(30);
+            Click(Object.FindObjectOfType<BlkHVMutexTabs>().TabButtons.ElementAt(1));
+
+            // A click on a planet kind's name in its row jumps to a planet of that kind.
+            var text = Object.FindObjectsOfType<VCLinkActionDispatcher>()
+                .Select(d => d.GetComponent<BlkTableColumn>().text)
+                .First(t => t.text.Contains("jump/planets_of_kind/"));
+            var at = text.textInfo.characterInfo.Select(c => (Vector2)text.transform.TransformPoint((c.bottomLeft + c.topRight) / 2))
+                .First(p => TMP_TextUtilities.FindIntersectingLink(text, p, null) >= 0);
+            var jumped = new List<INode>();
+            var cycler = G.World.Only<CameraCycler>();
+            cycler.ListenTo(CameraCycler.Events.JumpedTo, n => jumped.Add(n), cycler);
+            Click(text.GetComponentInParent<VCLinkActionDispatcher>(), at);
+
+            var kind = text.textInfo.linkInfo[0].GetLinkID().Split('/')[2];
+            Assert.Equal(kind, Assert.IsType<Planet>(Assert.Single(jumped)).Kind.ID);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void ABeaconsPickedPlanetIsMarkedOnTheMap()
+        {
+            // The beacon as a popup's action button issues it, on a planet whose popup opens.
+            var planet = G.World.All<Planet>().First(p => p.Industry == null);
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new ExecuteAction(planet, "beacon")));
+            EngineHost.RunFrames(5);
+            var pick = G.World.Only<SelectNodeModalOp>();
+            var target = (Node)pick.EligibleNodes.First();
+
+            pick.Pick(target);
+            EngineHost.RunFrames(30);
+
+            Assert.True(target.HasElement<NodeMarker>());
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+    }
+}

@@ -54,7 +54,7 @@ class PageAskAboutFirstGame(ScriptedPage):
         ])
 
     def first_game(self):
-        self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow('reasonable')")
+        self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow('reasonable', first_game=True)")
 
     def played_before(self):
         self.page.PagedUI.PushAndGoTo("PageSelectGameMode()")

@@ -24,6 +24,17 @@ PLANET_TYPES = {
     "planet.volcanic": 1,
 }
 
+# A first game's planets: the two kinds of the one loop the loop finder knows in this content (a
+# hive world fed by a farm world and robot works, see LoopPatterns).
+FIRST_GAME_PLANET_TYPES = {
+    "planet.earthlike": 2,
+    "planet.remnant": 1,
+}
+
+# A first game's sector is drawn again (at most this many times, fewer than the map generator
+# allows) until the planets surveyed at the start hold a loop for the tutorial to suggest.
+LOOP_REDRAWS = 20
+
 
 # The goal: this many colonies and one invented technology before the years run out.
 GOAL_COLONIES = 3
@@ -45,6 +56,7 @@ def colonies():
 class StandardScenario:
     def bind(self, cond):
         self.cond = cond
+        self.tutorial = None
         cond.ReactTo(Trigger.MapSetup, self.configure_map)
         cond.ReactTo(Trigger.ScenarioSetup, self.set_up_scenario)
         cond.ReactTo(Trigger.PlanetColonized, self.planet_colonized)
@@ -55,6 +67,7 @@ class StandardScenario:
         game.Technology.SetLogic(self.cond)
         # The information tab's and the statistics window's pages.
         game.Stats.Add(StatSources.SummaryTab(0))
+        game.Stats.Add(StatSources.DomainTab(1))
         game.Scoring.AddRule(ColonyScore())
         game.Scoring.AddRule(CashScore())
 
@@ -67,9 +80,20 @@ class StandardScenario:
         })
         generator.SignalWeights(SIGNAL_SIZES)
         for size, weights in NODE_TYPES.items():
-        game.Stats.Add(StatSources.DomainTab(1))
             generator.NodeWeights(size, weights)
-        generator.PlanetWeights(PLANET_TYPES)
+        if game.GameConfig.CustomData.Has("first_game"):
+            generator.PlanetWeights(FIRST_GAME_PLANET_TYPES)
+            self.redraws = 0
+            generator.Refinement("after_planet_types", 0, self.keep_a_loop)
+        else:
+            generator.PlanetWeights(PLANET_TYPES)
+
+    def keep_a_loop(self, generator, signals, zones):
+        (inner, outer), _ = SECTOR_ZONES[0]
+        surveyed = (constants.Float("start.survey_radius") - inner) / (outer - inner)
+        if self.redraws < LOOP_REDRAWS and generator.FindViableLoop(zones[0], surveyed) is None:
+            self.redraws += 1
+            generator.RejectThisMap()
 
     # Start ################################################################
 
@@ -95,6 +119,8 @@ class StandardScenario:
                 QuestOffer(member.Race.ID, quest.ID).start_quest()
         if game.GameConfig.CustomData.Has("show_briefing"):
             self.show_briefing()
+        if game.GameConfig.CustomData.Has("first_game"):
+            self.open_tutorial()
 
     def show_briefing(self):
         """A game set up through the menu's pages opens with the briefing."""
@@ -102,6 +128,12 @@ class StandardScenario:
             {"type": "briefing_text", "text": L("mission.briefing.standard",
                 "Settle the sector's planets, join them with slipways and let them trade.")},
         ])
+
+    def open_tutorial(self):
+        """A first game (see flows.py) opens with the tutorial, unless tutorials are turned off in
+        the settings or it was seen in an earlier game."""
+        if not game.Tutorials.TutorialsDisabled and not game.Tutorials.WasSeen(TUTORIAL):
+            self.tutorial = FirstGameTutorial()
 
     def loadable_expression(self):
         return "find_cond('StandardScenario()')"
@@ -115,6 +147,8 @@ class StandardScenario:
     # Events ###############################################################
 
     def planet_colonized(self, data):
+        if self.tutorial is not None:
+            self.tutorial.planet_colonized()
         # Found by the second colony: the first may be settled before the player meets events.
         if len(colonies()) == 2:
             game.Messages.PostMessage(self.goal_message)
@@ -163,6 +197,46 @@ class StandardScenario:
 
     def info_for_level(self, level):
         return None
+
+
+# Tutorial #################################################################
+
+TUTORIAL = "first_game"
+
+
+class FirstGameTutorial:
+    """The first game's tutorial box: the goal, then settling a planet; the first colony
+    completes it."""
+
+    def __init__(self):
+        self.box = game.Dialogs.TutorialSequenceBox()
+        self.box.Update({
+            "header": L("tutorial.welcome.header", "Welcome"),
+            "text": L("tutorial.welcome", "The council sends you to settle this sector. The planets near the wormhole are already surveyed."),
+            "button": L("tutorial.next", "Next"),
+            "when_advanced": self.settle,
+        })
+
+    def settle(self):
+        self.box.Update({
+            "header": L("tutorial.settle.header", "Settle a planet"),
+            "text": L("tutorial.settle", "Open a planet's popup and pick a colony for it. Near the wormhole, two earthlike planets and a remnant can trade in a loop: a hive world fed by a farm world and robot works."),
+        })
+
+    def planet_colonized(self):
+        if game.Tutorials.WasSeen(TUTORIAL):
+            return
+        game.Tutorials.MarkAsSeen(TUTORIAL)
+        self.box.ShowCompletion()
+        self.box.Update({
+            "header": L("tutorial.done.header", "Well done"),
+            "text": L("tutorial.done", "Join your colonies with slipways, so they can trade what they make."),
+            "button": L("tutorial.done.button", "Done"),
+            "when_advanced": self.close,
+        })
+
+    def close(self):
+        self.box.Discard()
 
 
 # Score ####################################################################

@@ -12,6 +12,10 @@ PERK_COUNT = 1
 # briefing.
 SHOW_BRIEFING = "show_briefing"
 
+# Set in the configuration of a first game (the menu's "This is my first game"): its scenario opens
+# the tutorial.
+FIRST_GAME = "first_game"
+
 
 def seat_default_council(prep):
     if not any(True for _ in prep.Council.Members):
@@ -37,13 +41,14 @@ def show_page(model):
 
 class StandardGameFlow:
     """From the menu: the difficulty (unless given), the council's races and perks, the sector,
-    then the game."""
+    then the game (a first game with the tutorial)."""
 
-    def __init__(self, difficulty=None):
+    def __init__(self, difficulty=None, first_game=False):
         self.difficulty = difficulty
+        self.first_game = first_game
 
     def pages(self):
-        return [PageChooseDifficulty(self.difficulty), PageChooseRaces(), PageChooseSector()]
+        return [PageChooseDifficulty(self.difficulty), PageChooseRaces(), PageChooseSector(self.first_game)]
 
 
 class PageChooseDifficulty(ScriptedPage):
@@ -95,6 +100,9 @@ class PageChooseRaces(ScriptedPage):
 
 
 class PageChooseSector(ScriptedPage):
+    def __init__(self, first_game):
+        self.first_game = first_game
+
     def initialize(self):
         if prep.Configuration.GameConfig.Sector is None:
             prep.Configuration.RandomizeSector({})
@@ -114,6 +122,8 @@ class PageChooseSector(ScriptedPage):
         difficulty = prep.Configuration.GameConfig.Difficulty
         configure_standard_game(prep, difficulty.ID if difficulty is not None else DEFAULT_DIFFICULTY)
         prep.Configuration.GameConfig.CustomData.Set(SHOW_BRIEFING, True)
+        if self.first_game:
+            prep.Configuration.GameConfig.CustomData.Set(FIRST_GAME, True)
         prep.StartScenario()
 
     def breadcrumb(self, crumb):

@@ -121,6 +121,7 @@ namespace Tests.Main.Jobs
 
             Assert.True(pick.WasDiscarded);
             Assert.True(target.CustomData.Has("beacon"));
+            Assert.True(((Node)target).HasElement<Slipways.Main.Things.Nodes.Markers.NodeMarker>());
         }
 
         [Fact]

@@ -20,11 +20,11 @@ namespace Prefabs
         /// <summary>
         /// The icon resolver's gamepad atlas, under the name the resolver asks for; a block list's
         /// first container, which its group lays out; a button panel's contents, the panel itself,
-        /// where its buttons are put; a slider block's slider joined to the block's change handler;
-        /// the community links the menus name; the how-to-play videos (two chapters, the first of two
-        /// parts), captioned from the English sheet; the briefing hologram's sprite variant
-        /// ("columnless", the one the briefing window names); and the audio setup's sound effects, a
-        /// one-second blank clip for each sound cue.
+        /// where its buttons are put; mutex tabs' row, which lays out their buttons; a slider block's
+        /// slider joined to the block's change handler; the community links the menus name; the
+        /// how-to-play videos (two chapters, the first of two parts), captioned from the English
+        /// sheet; the briefing hologram's sprite variant ("columnless", the one the briefing window
+        /// names); and the audio setup's sound effects, a one-second blank clip for each sound cue.
         /// </summary>
         private static void Menus()
         {
@@ -34,6 +34,7 @@ namespace Prefabs
             });
             Placeholders.Contents<HVBlockList>(list => list.initialContainer = (RectTransform)list.vGroup.transform);
             Placeholders.Contents<BlkButtonPanel>(panel => panel.contents = (RectTransform)panel.transform);
+            Placeholders.Contents<Slipways.General.UI.Comboboxes.BlkHVMutexTabs>(tabs => tabs.container.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>());
             var sliderChanged = typeof(BlkSlider).GetMethod("InternalValueChanged", BindingFlags.Instance | BindingFlags.NonPublic);
             Placeholders.Contents<BlkSlider>(block => block.slider.onValueChanged.AddListener(_ => sliderChanged.Invoke(block, null)));
             Placeholders.Contents<HVEngagementButtons>(links => links.availableButtons = new[]

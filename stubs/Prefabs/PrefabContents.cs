@@ -64,8 +64,9 @@ namespace Prefabs
 
         /// <summary>
         /// A modular block's named elements, as its code addresses them, each with its layout group and
-        /// a text and an image named after it; and a potential's styles: the default "normal" one, the only key the
-        /// scripts give.
+        /// a text and an image named after it, laid out by the block's own layout group; a button's pad
+        /// highlight, over the whole button and out of its layout; and a potential's styles: the default
+        /// "normal" one, the only key the scripts give.
         /// </summary>
         private static void Blocks()
         {
@@ -86,6 +87,17 @@ namespace Prefabs
                     elements[i] = (RectTransform)element.transform;
                 }
                 block.elements = elements;
+                // The block's own layout group lays out its elements, so a block is as big as what it shows.
+                Object.Destroy(block.optionalLayoutGroup.gameObject);
+                block.optionalLayoutGroup = block.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            });
+            Placeholders.Contents<Slipways.General.Gamepads.Emulation.PadHighlightArea>(highlight =>
+            {
+                var area = highlight.highlightedArea;
+                area.anchorMin = Vector2.zero;
+                area.anchorMax = Vector2.one;
+                area.sizeDelta = Vector2.zero;
+                area.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().ignoreLayout = true;
             });
             Placeholders.Contents<VPotential>(potential =>
             {

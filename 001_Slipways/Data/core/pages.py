@@ -53,6 +53,9 @@ class PageAskAboutFirstGame(ScriptedPage):
             {"label": L("menu.first_game.no", "I have played before"), "callback": self.played_before},
         ])
 
+    def buttons(self):
+        return [self.page.PagedUI.BackButton()]
+
     def first_game(self):
         self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow('reasonable')")
 
@@ -79,8 +82,8 @@ class PageSelectGameMode(ScriptedPage):
 
     def modes(self):
         return [
-            {"id": "standard", "start_game_callback": self.standard, "enabled": Permission.Yes()},
-            {"id": "ranked", "start_game_callback": self.ranked, "enabled": Permission.Yes()},
+            {"id": "standard", "start_game_callback": self.standard, "enabled": Permission.Yes(), "offset": Vector2(f(-300), f(0))},
+            {"id": "ranked", "start_game_callback": self.ranked, "enabled": Permission.Yes(), "offset": Vector2(f(0), f(0))},
         ]
 
     def buttons(self):
@@ -104,7 +107,8 @@ class PageSelectGameMode(ScriptedPage):
 
 class PageCredits(ScriptedPage):
     def initialize(self):
-        prep.Views.ShowCredits()
+        credits = prep.Views.ShowCredits()
+        prep.Views.SetupGamepadSupport({"sources": [credits], "bind_page_navigation": True})
 
     def buttons(self):
         return [self.page.PagedUI.BackButton()]

@@ -41,7 +41,7 @@ class PageRanked(ScriptedPage):
     def initialize(self):
         config = prep.Configuration.GameConfig
         config.GameMode = "ranked"
-        prep.Views.ShowDifficultySelect({
+        difficulty = prep.Views.ShowDifficultySelect({
             "storage_key": "ranked_difficulty",
             "levels": [{"id": level, "available": Permission.Yes(), "is_default": level == RANKED_LEVELS[0]}
                        for level in RANKED_LEVELS],
@@ -54,11 +54,12 @@ class PageRanked(ScriptedPage):
         }, None)
         settings = {} if self.week is None else {"selected_week": self.week}
         self.selector = prep.Views.ShowRankedSelector(settings)
-        prep.Views.ShowWeekSwitcher({"positioning": at(0.5, 1, 0, -150)})
+        week_switcher = prep.Views.ShowWeekSwitcher({"positioning": at(0.5, 1, 0, -150)})
         prep.Views.ShowPlayerResult({"positioning": at(0, 0.5, 60, 0)})
         prep.Views.ShowHighscoreTable({"positioning": at(1, 0.5, -60, 0)})
         prep.Views.ShowRankedSwitcher({"positioning": at(0, 0.5, 10, 0), "delta": -1, "icon": "icon_prev"})
         prep.Views.ShowRankedSwitcher({"positioning": at(1, 0.5, -10, 0), "delta": 1, "icon": "icon_next"})
+        prep.Views.SetupGamepadSupport({"sources": [difficulty, week_switcher], "bind_page_navigation": True})
 
     def can_start(self):
         page = self.selector.Page if self.selector is not None else None

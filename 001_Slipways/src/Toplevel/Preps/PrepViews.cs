@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Slipways.General;
-using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Views;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
@@ -93,7 +92,13 @@ namespace Slipways.Toplevel.Preps
 				}
 			}, buttonOptions);
 			ParentModel.UI.RegisterView(window);
-			PadNavGroup.Setup(window, png => png.ScanItemsFrom(window.BlockList.initialContainer, "main"));
+			// The pad works the menu's options and the page bar's buttons (B goes back).
+			var pad = HVMultiPadGroup.Spawn(Services.Get<ViewSystem>(), new HVMultiPadGroup.Settings
+			{
+				AdditionalSetup = (png, _) => png.ScanItemsFrom(window.BlockList.initialContainer, "main"),
+				BindPageNavigation = true
+			});
+			ParentModel.UI.RegisterView(pad);
 		}
 
 		public HVCreditsWindow ShowCredits()

@@ -206,25 +206,25 @@ namespace Slipways.Main.RunResults.RunViewing
                 {
                     case Race race:
                         yield return new BRacePickedBadge(race,
-                            ("size", 0.8f),
-                            ("iconScale", 0.9f),
-                            ("plainCursor", true)
+                            "size", 0.8f,
+                            "iconScale", 0.9f,
+                            "plainCursor", true
                         );
                         continue;
                     
                     case PerkKind perk:
                         yield return new BPerkBadge(perk,
-                            ("size", 0.8f),
-                            ("iconScale", 0.9f),
-                            ("plainCursor", true)
+                            "size", 0.8f,
+                            "iconScale", 0.9f,
+                            "plainCursor", true
                         );
                         continue;
                     
                     case SmallPerkTag perk:
                         yield return new BPerkBadge(perk.Kind,
-                            ("size", 0.68f),
-                            ("iconScale", 0.8f),
-                            ("plainCursor", true)
+                            "size", 0.68f,
+                            "iconScale", 0.8f,
+                            "plainCursor", true
                         );
                         continue;
                 }

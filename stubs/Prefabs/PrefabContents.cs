@@ -26,6 +26,7 @@ namespace Prefabs
             Menus();
             Things();
             Endgame();
+            Campaign();
         }
 
         /// <summary>

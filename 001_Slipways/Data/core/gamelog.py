@@ -27,6 +27,13 @@ class LogTechInvented(LogEntry):
         return TechKind.All[self.data["tech"]].LName
 
 
+class LogMissionStarted(LogEntry):
+    """A campaign mission's start; the run's mission is read from it."""
+
+    def label(self):
+        return L("mission." + self.data["id"], self.data["id"])
+
+
 class LogScoring(LogEntry):
     """One scoring rule's score; the summary logged after it shows them all."""
 

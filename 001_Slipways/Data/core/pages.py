@@ -70,8 +70,9 @@ class PageAskAboutFirstGame(ScriptedPage):
 
 
 class PageSelectGameMode(ScriptedPage):
-    """The game modes this content offers, one card each (the standard game and the ranked week);
-    a card starts its mode, or first offers the mode's saved games (continue, delete or start anew)."""
+    """The game modes this content offers, one card each (the standard game, the ranked week, the
+    campaign); a card starts its mode, or first offers the mode's saved games (continue, delete or
+    start anew)."""
 
     def initialize(self):
         selection = prep.Views.ShowModeSelect({"modes": self.modes()})
@@ -79,8 +80,9 @@ class PageSelectGameMode(ScriptedPage):
 
     def modes(self):
         return [
-            {"id": "standard", "start_game_callback": self.standard, "enabled": Permission.Yes()},
-            {"id": "ranked", "start_game_callback": self.ranked, "enabled": Permission.Yes()},
+            {"id": "standard", "start_game_callback": self.standard, "enabled": Permission.Yes(), "offset": Vector2(f(-300), f(0))},
+            {"id": "ranked", "start_game_callback": self.ranked, "enabled": Permission.Yes(), "offset": Vector2(f(0), f(0))},
+            {"id": "campaign", "start_game_callback": self.campaign, "enabled": Permission.Yes(), "offset": Vector2(f(300), f(0))},
         ]
 
     def buttons(self):
@@ -92,12 +94,18 @@ class PageSelectGameMode(ScriptedPage):
     def ranked(self):
         self.page.PagedUI.PushAndGoTo("PageRanked()")
 
+    def campaign(self):
+        self.page.PagedUI.PushAndGoTo("modes/campaign", "CampaignFlow()")
+
     def breadcrumb(self, crumb):
         if crumb == "mode:standard":
             self.standard()
             return CONSUMED_AND_SKIPPED
         if crumb in ("mode:ranked", "modes/ranked"):
             self.ranked()
+            return CONSUMED_AND_SKIPPED
+        if crumb == "mode:campaign":
+            self.campaign()
             return CONSUMED_AND_SKIPPED
         return BreadcrumbResult.DoNotConsume
 

@@ -5,4 +5,5 @@ contents = [
     "english/locale_rules.py",
     "english/text.xlsx",
     "english/ranked.xlsx",
+    "english/campaign.xlsx",
 ]

@@ -29,7 +29,7 @@ namespace Tests.Start
 {
     // The engine stand-in's frame loop is one per process: tests that drive it share this collection.
     [Collection("Engine")]
-    public class StartTests : IDisposable
+    public partial class StartTests : IDisposable
     {
         private readonly string _persistent = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _exceptions = new List<string>();

@@ -12,7 +12,7 @@ namespace Tests.Dorsadex
     public class ExcelDataSourceTests
     {
         /// <summary>A minimal .xlsx: one sheet, cells as inline strings or numbers (null leaves a cell out).</summary>
-        private static MemoryStream Workbook(string sheetName, params object[][] rows)
+        internal static MemoryStream Workbook(string sheetName, params object[][] rows)
         {
             var sheet = new StringBuilder("<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>");
             for (var r = 0; r < rows.Length; r++)

@@ -5,10 +5,11 @@ namespace Dorsadex.Stacking {
 
 	/// <summary>
 	/// Several sources read as one, later sources stacking over earlier ones: a row whose ID an
-	/// earlier row already used takes that row's place. A row whose ID starts with '-' or '!'
-	/// removes the earlier rows with the rest of the ID and is itself passed on, so a reader that
-	/// stacks this source over others can remove the ID there too. Rows without an ID column or
-	/// with an empty ID are passed on as they are.
+	/// earlier row already used takes that row's place, its blank cells keeping the earlier row's
+	/// values (a translation's blank text leaves the English one). A row whose ID starts with '-'
+	/// or '!' removes the earlier rows with the rest of the ID and is itself passed on, so a reader
+	/// that stacks this source over others can remove the ID there too. Rows without an ID column
+	/// or with an empty ID are passed on as they are.
 	/// </summary>
 	public class StackedDataSource : IDataSource {
 
@@ -40,7 +41,7 @@ namespace Dorsadex.Stacking {
 					}
 
 					if (positions.TryGetValue(id, out var at)) {
-						rows[at] = row;
+						rows[at] = new StackedRow(rows[at], row);
 					} else {
 						positions[id] = rows.Count;
 						rows.Add(row);
@@ -57,6 +58,34 @@ namespace Dorsadex.Stacking {
 
 		public IEnumerable<string> Categories {
 			get { return _sources.SelectMany(source => source.Categories).Distinct().ToList(); }
+		}
+
+		private class StackedRow : IDataRow {
+
+			private readonly IDataRow _earlier;
+			private readonly IDataRow _later;
+
+			public StackedRow(IDataRow earlier, IDataRow later) {
+				_earlier = earlier;
+				_later = later;
+			}
+
+			public bool Has(string column) {
+				return _later.Has(column) || _earlier.Has(column);
+			}
+
+			public string this[string column] {
+				get { return string.IsNullOrWhiteSpace(_later[column]) ? _earlier[column] : _later[column]; }
+			}
+
+			public string ErrorContext(string column) {
+				return string.IsNullOrWhiteSpace(_later[column]) ? _earlier.ErrorContext(column) : _later.ErrorContext(column);
+			}
+
+			public void OverrideID(string newID) {
+				_later.OverrideID(newID);
+			}
+
 		}
 
 	}

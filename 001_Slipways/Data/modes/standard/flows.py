@@ -100,7 +100,7 @@ class PageChooseRaces(ScriptedPage):
 
 
 class PageChooseSector(ScriptedPage):
-    def __init__(self, first_game):
+    def __init__(self, first_game=False):
         self.first_game = first_game
 
     def initialize(self):

@@ -73,7 +73,7 @@ namespace Slipways.Main.Stats {
 				scoreString += "<voffset=0.2em>:^mission:";
 			}
 
-			var difficultyString = $"{"menus.scoring.difficulty".LS(Difficulty.LName)}";
+			var difficultyString = $"{"menus.scoring.difficulty".LS(null, Difficulty.LName)}";
 			difficultyString = difficultyString.Uppercase();
 
 			// Only the score string goes through Templating, since it may carry the campaign

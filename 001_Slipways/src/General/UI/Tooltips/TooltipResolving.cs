@@ -244,7 +244,7 @@ public class TooltipResolving
         {
             var meetingNode = need.ImportRoutes[copy].Producer;
             string consumerName = meetingNode.LDisplayName;
-            desc = "need.tooltip_imported".LS(consumerName);
+            desc = "need.tooltip_imported".LS(null, consumerName);
         }
 
         return G.Templating.FillTemplate(NeedProductTemplate, name, desc);
@@ -272,7 +272,7 @@ public class TooltipResolving
         // an export target.
         if (!resource.IsExportable)
         {
-            header = "product.tooltip_production".LS(header);
+            header = "product.tooltip_production".LS(null, header);
         }
         
         // Order matters: a locked product wins over an export route, and an export route wins over
@@ -284,7 +284,7 @@ public class TooltipResolving
         else if (product.ExportRoute is TradeRoute route)
         {
             string dest = route.Consumer.LDisplayName;
-            desc = "product.tooltip_exported".LS(dest);
+            desc = "product.tooltip_exported".LS(null, dest);
             int profit = FlowRules.SingleExportIncome(route);
             // Income is shown only when positive.
             if (profit > 0) desc += $" (+{profit}:$:)";

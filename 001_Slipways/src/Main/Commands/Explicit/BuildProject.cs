@@ -74,6 +74,6 @@ namespace Slipways.Main.Commands.Explicit
         public override string CommandString => "project/" + TargetNode.NodeIdentifier + "/" + Project.ID;
 
         public override LocalizedString UndoDescription
-            => Localization.LS("ui.command.build_project", Project.LName);
+            => Localization.LS("ui.command.build_project", null, Project.LName);
     }
 }

@@ -124,6 +124,6 @@ namespace Slipways.Main.Commands.Explicit
         public override string CommandString => "build/" + Kind.ID + "/" + Positioned.PositionHash(Position);
 
         public override LocalizedString UndoDescription
-            => Localization.LS("ui.command.build_structure", Kind.LName);
+            => Localization.LS("ui.command.build_structure", null, Kind.LName);
     }
 }

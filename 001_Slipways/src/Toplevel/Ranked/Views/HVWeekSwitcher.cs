@@ -103,7 +103,7 @@ namespace Slipways.Toplevel.Ranked.Views
                         tlString = Localization.Plural(Mathf.CeilToInt(minutes), "unit.minute");
                     }
                 
-                    yield return Block.Text("menus.ranked.time_remaining".LS(tlString), align: TextAlignmentOptions.Center);
+                    yield return Block.Text("menus.ranked.time_remaining".LS(null, tlString), align: TextAlignmentOptions.Center);
                 }
             }
         }

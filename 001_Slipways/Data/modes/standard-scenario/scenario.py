@@ -145,10 +145,11 @@ class StandardScenario:
                     game.Technology.Unlock(kind, UnlockSource.FromRace(member.Race), True)
             for quest in QuestKind.AllForRace(member.Race):
                 QuestOffer(member.Race.ID, quest.ID).start_quest()
-        if game.GameConfig.CustomData.Has("show_briefing"):
-            self.show_briefing()
+        # The tutorial's box opens first, so the briefing opens over it and takes the pad first.
         if game.GameConfig.CustomData.Has("first_game"):
             self.open_tutorial()
+        if game.GameConfig.CustomData.Has("show_briefing"):
+            self.show_briefing()
 
     def show_briefing(self):
         """A game set up through the menu's pages opens with the briefing."""
@@ -254,7 +255,8 @@ TUTORIAL = "first_game"
 
 class FirstGameTutorial:
     """The first game's tutorial box: the goal, then settling a planet; the first colony
-    completes it."""
+    completes it. While the box is open it holds the pad, so the settling step closes with its
+    button and the map is the pad's again."""
 
     def __init__(self):
         self.box = game.Dialogs.TutorialSequenceBox()
@@ -269,12 +271,16 @@ class FirstGameTutorial:
         self.box.Update({
             "header": L("tutorial.settle.header", "Settle a planet"),
             "text": L("tutorial.settle", "Open a planet's popup and pick a colony for it. Near the wormhole, two earthlike planets and a remnant can trade in a loop: a hive world fed by a farm world and robot works."),
+            "button": L("button.okay", "OK"),
+            "when_advanced": self.close,
         })
 
     def planet_colonized(self):
         if game.Tutorials.WasSeen(TUTORIAL):
             return
         game.Tutorials.MarkAsSeen(TUTORIAL)
+        if self.box.WasDiscarded:
+            return
         self.box.ShowCompletion()
         self.box.Update({
             "header": L("tutorial.done.header", "Well done"),

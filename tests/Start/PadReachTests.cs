@@ -1,81 +1,35 @@
 using System;
-using System.IO;
 using System.Linq;
-using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.Features;
-using Slipways.General.GameData;
 using Slipways.General.Gamepads;
-using Slipways.General.UI.Paged;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
-using Slipways.Menus.InteractivePages;
-using Slipways.Menus.TechnicalPages;
-using Slipways.Toplevel.Preps;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Start
 {
     // With the -controller argument and no mod, the pad alone reaches the items a page or a popup offers.
-    [Collection("Engine")]
-    public class PadReachTests : IDisposable
+    public partial class StartTests
     {
-        private readonly string _persistent = Path.Combine(Path.GetTempPath(), "pad-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly Keyboard _keyboard = new Keyboard();
-        private int _exceptions;
-
-        private void Logged(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Exception) _exceptions++;
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= Logged;
-            _keyboard.Keys.Add(-1);
-            foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
-                UnityEngine.Object.Destroy(root);
-            EngineHost.RunFrame();
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-            Environment.SetEnvironmentVariable("RANKED_API_HOST", null);
-            FeatureFlags.ControllerSupport = false;
-        }
-
-        private static string CurrentPage() =>
-            (SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>()?.CurrentPage as PageScriptedInteraction)?.ScriptName;
-
-        private void Press(string keys)
-        {
-            foreach (var key in keys) _keyboard.Keys.Add(key);
-            EngineHost.RunFrames(60);
-        }
-
         [Fact]
         public void TheDPadReachesTheRankedCard()
         {
             FeatureFlags.ControllerSupport = true;
-            Environment.CurrentDirectory = AppContext.BaseDirectory;
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             // Nothing listens there: the ranked page opens all the same.
             Environment.SetEnvironmentVariable("RANKED_API_HOST", "http://127.0.0.1:9");
-            Application.logMessageReceived += Logged;
-            EngineHost.Setup(_keyboard);
-            GameSetupService.InvalidateSnapshots();
-            EngineHost.LoadScene("InitializerScene");
-            for (int frame = 0; frame < 600 && SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>()?.CurrentPage is not PageMainMenu; frame++)
-                EngineHost.RunFrame();
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCardsOnThePad(keyboard, menu);
 
-            // New game; "I have played before"; the mode cards: right to the ranked card, A.
-            Press("{JoystickButton0}");
-            Press("{Axis7:-1}{JoystickButton0}");
-            Assert.Equal("PageSelectGameMode", CurrentPage());
-            Press("{Axis6:1}");
-            Press("{JoystickButton0}");
+            // The mode cards: right to the ranked card, A.
+            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{JoystickButton0}");
+            keyboard.Keys.Add(-1);
 
-            Assert.Equal("PageRanked", CurrentPage());
-            Assert.Equal(0, _exceptions);
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageRanked", 60));
+            Assert.Empty(_exceptions);
         }
     }
 

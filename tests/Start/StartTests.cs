@@ -46,6 +46,7 @@ namespace Tests.Start
                 UnityEngine.Object.Destroy(root);
             EngineHost.RunFrame();
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
+            Environment.SetEnvironmentVariable("RANKED_API_HOST", null);
             Slipways.General.Features.FeatureFlags.ControllerSupport = false;
         }
 

@@ -60,14 +60,6 @@ namespace Tests.Main.Jobs
 
         private static Planet[] FreePlanets => G.World.All<Planet>().Where(p => p.Industry == null).OrderBy(p => p.Position.magnitude).ToArray();
 
-        private static Planet Colonize(Planet planet)
-        {
-            var kind = planet.AvailableIndustries().First();
-            Assert.True(G.World.Only<CommandIssuer>().Issue(new ExecuteAction(new NodeAction(planet, new ColonizeActionSpec(kind)))));
-            EngineHost.RunFrames(5);
-            return planet;
-        }
-
         /// <summary>Places the structure beside the planet, as the build tab's icon drags it out.</summary>
         private static Structure Build(string kind, Planet beside)
         {
@@ -157,8 +149,8 @@ namespace Tests.Main.Jobs
             var planets = FreePlanets;
             var (a, b) = planets.SelectMany(p => planets.Select(q => (p, q))).Where(pq => pq.p != pq.q)
                 .OrderBy(pq => (pq.p.Position - pq.q.Position).magnitude).First();
-            Colonize(a);
-            Colonize(b);
+            GameJobsTests.Colonize(null, a);
+            GameJobsTests.Colonize(null, b);
 
             var plan = G.World.Add(new PlannedConnection(a));
             EngineHost.RunFrames(3);
@@ -190,7 +182,7 @@ namespace Tests.Main.Jobs
             var tech = Empire.Technology.AllUnlocked.First(t => t.Kind.ID == "orbital_agriculture");
             Empire.Stock.Receive(Slipways.Main.Things.Nodes.Products.Resource.Science, tech.CurrentCost.Amount);
             Assert.True(G.World.Only<CommandIssuer>().Issue(new InventTech(G.World, tech)));
-            var colony = Colonize(FreePlanets.First());
+            var colony = GameJobsTests.Colonize(null, FreePlanets.First());
             var relay = Build("relay", colony);
             var farm = ProjectKind.All["orbital_farm"];
 

@@ -174,6 +174,7 @@ class StandardScenario:
         radius = min(HOLE_RADIUS + HOLE_GROWTH * data["turn"], HOLE_MAX_RADIUS)
         for hole in list(every(GrowingHole)):
             hole.ResizeTo(hole_outline(radius), hole_outline(min(radius + HOLE_GROWTH, HOLE_MAX_RADIUS)), True)
+
     def open_tutorial(self):
         """A first game (see flows.py) opens with the tutorial, unless tutorials are turned off in
         the settings or it was seen in an earlier game."""

@@ -41,7 +41,8 @@ namespace Slipways.General.Templates.Processors
 
         /// <summary>
         /// Connection kinds explain themselves; anything else is explained by its localized name
-        /// ("kind.id") and, when the texts have one, its description ("kind.id.description").
+        /// ("kind.id", a level's "planet_level.id") and, when the texts have one, its description
+        /// ("kind.id.description").
         /// </summary>
         public static ResolvedInfo ResolveReference(string kind, string id)
         {
@@ -50,7 +51,7 @@ namespace Slipways.General.Templates.Processors
                 return ConnectionKinds.ConnectionKindReference(id);
             }
 
-            string typedId = kind + "." + id;
+            string typedId = (kind == "level" ? "planet_level" : kind) + "." + id;
             string name = Localization.L(typedId);
             string descriptionId = typedId + ".description";
             return new ResolvedInfo

@@ -10,6 +10,7 @@ using Slipways.General.UI.BlockLists;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.Video;
 using Slipways.Main.Things.Probes.Views;
+using Slipways.Toplevel.Background;
 using UnityEngine;
 using UnityEngine.U2D;
 
@@ -24,7 +25,9 @@ namespace Prefabs
         /// slider joined to the block's change handler; the community links the menus name; the
         /// how-to-play videos (two chapters, the first of two parts), captioned from the English
         /// sheet; the briefing hologram's sprite variant ("columnless", the one the briefing window
-        /// names); and the audio setup's sound effects, a one-second blank clip for each sound cue.
+        /// names); the audio setup's sound effects, a one-second blank clip for each sound cue; and the
+        /// menu background's presets, each with its camera anchor ("main" for the menus, "out", nearer
+        /// the nebula, for the outro).
         /// </summary>
         private static void Menus()
         {
@@ -69,6 +72,19 @@ namespace Prefabs
                     volume = 1f,
                 })
                 .ToList());
+            Placeholders.Contents<VMenuBackground>(background => background.presets = new[]
+            {
+                CameraAnchor(background, "main", new Vector3(0f, 1f, -12f)),
+                CameraAnchor(background, "out", new Vector3(0f, 0f, -3f)),
+            });
+        }
+
+        private static VMenuBackground.Preset CameraAnchor(VMenuBackground background, string preset, Vector3 position)
+        {
+            var anchor = new GameObject(preset + " camera").transform;
+            anchor.SetParent(background.transform, false);
+            anchor.localPosition = position;
+            return new VMenuBackground.Preset { name = preset, cameraAnchor = anchor };
         }
 
         private static HVEngagementButtons.ButtonData Link(string id, string url) =>

@@ -126,6 +126,31 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void OnThePadTheLockedSecondMissionDoesNotStart()
+        {
+            FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCardsOnThePad(keyboard, menu);
+            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{JoystickButton0}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseMission"));
+            EngineHost.RunFrames(60);
+
+            // The second mission, not yet open: D-pad right, A twice, Start twice, as for an open one.
+            var map = G.World.Only<UIMScenarioSelector>();
+            foreach (var press in new[] { "{Axis6:1}", "{JoystickButton0}", "{JoystickButton0}", "{JoystickButton7}", "{JoystickButton7}" })
+                Press(keyboard, press);
+            EngineHost.RunFrames(120);
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
+            Assert.Equal("frontier", map.Selected?.ID);
+            Assert.Equal("PageChooseMission", CurrentPage(menu));
+        }
+
+        [Fact]
         public void WithAModActiveTheCampaignCardIsLocked()
         {
             InstallDeveloperMode();

@@ -247,6 +247,23 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void TheModeCardsPageBarOpensTheStatistics()
+        {
+            FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCardsOnThePad(keyboard, menu);
+
+            // The page bar's Statistics, beside Back, as its button's click runs it.
+            menu.CurrentPage.OfferedButtons.Single(b => b.Label == "Statistics").Callback();
+            EngineHost.RunFrames(60);
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Slipways.Main.RunResults.HVFullscreenTabbedWindow>());
+        }
+
+        [Fact]
         public void OnAPadTheSettingsWindowChangesASliderAndOkWritesTheSettings()
         {
             // As the -controller argument turns it on.

@@ -75,7 +75,7 @@ class PageAskAboutFirstGame(ScriptedPage):
 class PageSelectGameMode(ScriptedPage):
     """The game modes this content offers, one card each (the standard game, the ranked week, the
     campaign); a card starts its mode, or first offers the mode's saved games (continue, delete or
-    start anew)."""
+    start anew). The page bar offers the statistics and achievements beside Back."""
 
     def initialize(self):
         selection = prep.Views.ShowModeSelect({"modes": self.modes()})
@@ -89,7 +89,11 @@ class PageSelectGameMode(ScriptedPage):
         ]
 
     def buttons(self):
-        return [self.page.PagedUI.BackButton()]
+        statistics = PageBarButton(Label=L("menu.option.stats_and_achievements", "Statistics"), PadButton=3, Callback=self.statistics)
+        return [self.page.PagedUI.BackButton(), statistics]
+
+    def statistics(self):
+        prep.Views.ShowStatsAchievementsWindow()
 
     def standard(self):
         self.page.PagedUI.PushAndGoTo("modes/standard", "StandardGameFlow()")

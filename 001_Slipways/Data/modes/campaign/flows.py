@@ -61,7 +61,7 @@ class PageChooseMission(ScriptedPage):
 
     def chosen(self):
         selected = self.selector.Selected if self.selector is not None else None
-        if selected is None or not selected.Available:
+        if selected is None or not selected.Available.Allowed:
             return None
         return selected
 

@@ -416,7 +416,7 @@ public class GameSetupService : Service
         from Slipways.General.Permissions import Permission, Reason
         from Slipways.General.Data import IntRange
         from Slipways.General.UI import UIColors
-        from Slipways.General.UI.Paged import BreadcrumbResult
+        from Slipways.General.UI.Paged import BreadcrumbResult, PageBarButton
         from Slipways.Main.Costs import *
         from Slipways.Main.Things.Planets import Planet, PlanetKind, PlanetName
         from Slipways.Main.Things.Connections import IConnection, PlannedConnection

@@ -22,7 +22,7 @@ from Slipways.General.Localizations import Localization, LocalizedString
 from Slipways.General.Permissions import Permission, Reason
 from Slipways.General.Data import IntRange
 from Slipways.General.UI import UIColors
-from Slipways.General.UI.Paged import BreadcrumbResult
+from Slipways.General.UI.Paged import BreadcrumbResult, PageBarButton
 from Slipways.Main.Costs import *
 from Slipways.Main.Things.Planets import Planet, PlanetKind, PlanetName
 from Slipways.Main.Things.Connections import IConnection, PlannedConnection

@@ -27,7 +27,7 @@ namespace Prefabs
         /// sheet; the briefing hologram's sprite variant ("columnless", the one the briefing window
         /// names); the audio setup's sound effects, a one-second blank clip for each sound cue; and the
         /// menu background's presets, each with its camera anchor ("main" for the menus, "out", nearer
-        /// the nebula, for the outro).
+        /// the nebula, for the outro, "galaxy" before the campaign's galaxy map).
         /// </summary>
         private static void Menus()
         {
@@ -76,6 +76,7 @@ namespace Prefabs
             {
                 CameraAnchor(background, "main", new Vector3(0f, 1f, -12f)),
                 CameraAnchor(background, "out", new Vector3(0f, 0f, -3f)),
+                CameraAnchor(background, "galaxy", new Vector3(0f, 0f, 2f)),
             });
         }
 

@@ -132,11 +132,14 @@ namespace Tests.Start
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
             ToTheModeCardsOnThePad(keyboard, menu);
+            var menuFraming = Camera.main.transform.position;
             Press(keyboard, "{Axis6:1}");
             Press(keyboard, "{Axis6:1}");
             Press(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseMission"));
             EngineHost.RunFrames(60);
+            // The menu camera glides from the menus' framing toward the galaxy map's.
+            Assert.NotEqual(menuFraming, Camera.main.transform.position);
 
             // The second mission, not yet open: D-pad right, A twice, Start twice, as for an open one.
             var map = G.World.Only<UIMScenarioSelector>();

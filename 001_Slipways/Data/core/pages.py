@@ -78,6 +78,7 @@ class PageSelectGameMode(ScriptedPage):
     start anew). The page bar offers the statistics and achievements beside Back."""
 
     def initialize(self):
+        prep.Views.ChangeBackground("main")
         selection = prep.Views.ShowModeSelect({"modes": self.modes()})
         prep.Views.SetupGamepadSupport({"sources": [selection], "bind_page_navigation": True})
 

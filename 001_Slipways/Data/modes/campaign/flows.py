@@ -33,6 +33,7 @@ class PageChooseMission(ScriptedPage):
             if m["id"] not in self.techs:
                 rng = Randomness.SeededRNG("campaign", m["id"])
                 self.techs[m["id"]] = list(prep.Technology.Randomization.RandomTechs(TechParameters(), m["techs"], [], rng))
+        prep.Views.ChangeBackground("galaxy")
         self.selector = show_page(prep.Views.ShowScenarioSelector({
             "position": Vector3(f(0), f(0), f(10)),
             "rotation": Vector3.zero,

@@ -34,23 +34,10 @@ namespace Tests.Start
     }
 
     [Collection("Engine")]
-    public class PadPopupTests : StartedGame, IDisposable
+    public class PadPopupTests : StartedGame
     {
-        public PadPopupTests() : base(WithPad(2024))
+        public PadPopupTests() : base(2024, pad: true)
         {
-        }
-
-        // The pad is read as the game starts, as the -controller argument turns it on.
-        private static long WithPad(long seed)
-        {
-            FeatureFlags.ControllerSupport = true;
-            return seed;
-        }
-
-        void IDisposable.Dispose()
-        {
-            FeatureFlags.ControllerSupport = false;
-            Dispose();
         }
 
         [Fact]

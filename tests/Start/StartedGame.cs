@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Meve.Worlds.Scenes;
+using Slipways.General.Features;
 using Slipways.General.Platforms;
 using UnityEngine;
 
@@ -16,8 +17,10 @@ namespace Tests.Start
         private protected readonly Keyboard _keyboard = new Keyboard();
         protected readonly List<string> _exceptions = new List<string>();
 
-        protected StartedGame(long seed)
+        /// <param name="pad">The pad is read as the game starts, as the -controller argument turns it on.</param>
+        protected StartedGame(long seed, bool pad = false)
         {
+            FeatureFlags.ControllerSupport = pad;
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _persistent);
             EngineHost.Setup(_keyboard);
@@ -35,6 +38,7 @@ namespace Tests.Start
         public void Dispose()
         {
             Application.logMessageReceived -= Logged;
+            FeatureFlags.ControllerSupport = false;
             _keyboard.Keys.Add(-1);
             Environment.CurrentDirectory = _savedDirectory;
             if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);

@@ -67,14 +67,26 @@ def popup_opens(node):
     """Scripted actions are offered in a node's popup, which opens on a node with no industry."""
     return node.Industry is None
 
+def popup_action_revert(node):
+    """A cancelled operation is discarded with nothing of its own to undo; a finished one is
+    undone by its completion first."""
+    pass
+
 def beacon_execute_with_context(node, context):
     """Starts a pick: the player chooses a planet, which is marked with a beacon."""
     others = [p for p in every(Planet) if p != node]
+    marked = []
     def mark(target):
         target.CustomData.Set("beacon", True)
-        target.MakeMarker({})
+        marked.append((target, target.MakeMarker({})))
     world.Add(SelectNodeModalOp(context["command"], others, mark, LS("action.beacon.pick", "Pick a planet to mark.")))
-    return node
+    return marked
+
+def beacon_revert(marked):
+    """Undone once a planet is picked, its beacon goes too."""
+    for target, marker in marked:
+        target.CustomData.Clear("beacon")
+        marker.Discard()
 
 def tow_execute_with_context(node, context):
     """Starts a tow: the node moves where the player steers it, as far as 'tow.distance'."""
@@ -93,8 +105,15 @@ def setup_sensor_execute_with_context(node, context):
 
 def rotate_structure_execute_with_context(node, context):
     """Starts turning the structure to face where the player points."""
+    turned = (node, node.Rotation)
     world.Add(RotateStructureOp(context["command"], node, {}))
-    return node
+    return turned
+
+def rotate_structure_revert(turned):
+    """Cancelled or undone, the structure faces where it did."""
+    node, rotation = turned
+    node.Rotation = rotation
+    node.TriggerChange()
 
 def fund_research_execute_with_context(node, context):
     """Starts a pick on a slider: how many credits go to the planet's study."""

@@ -8,6 +8,7 @@ using Slipways.Main.GameActions;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Connections.Kinds;
 using Slipways.Main.Things.Industries;
+using Slipways.Main.Things.ModalOps;
 using Slipways.Main.Things.ModalOps.Specific;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Projects;
@@ -58,10 +59,10 @@ namespace Tests.Main.Jobs
             EngineHost.RunFrames(5);
         }
 
-        private static Planet[] FreePlanets => G.World.All<Planet>().Where(p => p.Industry == null).OrderBy(p => p.Position.magnitude).ToArray();
+        internal static Planet[] FreePlanets => G.World.All<Planet>().Where(p => p.Industry == null).OrderBy(p => p.Position.magnitude).ToArray();
 
         /// <summary>Places the structure beside the planet, as the build tab's icon drags it out.</summary>
-        private static Structure Build(string kind, Planet beside)
+        internal static Structure Build(string kind, Planet beside)
         {
             var plan = G.World.Add(new PlannedStructure(StructureKind.All[kind], beside.Position));
             var spot = new[] { Vector2.right, Vector2.left, Vector2.up, Vector2.down }
@@ -209,5 +210,40 @@ namespace Tests.Main.Jobs
 
         private static BlkHVSquareButton ProjectButton(StructureZoom zoom, ProjectKind project)
             => zoom.View<VStructureDetailInfo>().GetComponentsInChildren<BlkHVSquareButton>().Single(b => b.Action == project);
+    }
+
+    // Escape, then the pad's B, ends each action a free planet's or the dish's popup starts, before
+    // it is finished.
+    [Collection("Engine")]
+    public class ActionCancelJobsTests : StartedGame
+    {
+        public ActionCancelJobsTests() : base(777, pad: true)
+        {
+        }
+
+        [Fact]
+        public void EscapeOrThePadsBCancelsAPopupsActionAndGivesItsCostBack()
+        {
+            var stock = G.World.Only<Empire>().Stock;
+            var dish = ActionJobsTests.Build("dish", ActionJobsTests.FreePlanets.First());
+            foreach (var key in new[] { "{Escape}", "{JoystickButton1}" })
+            {
+                foreach (var (action, cost) in new[] { ("beacon", 1), ("tow", 3), ("transpose", 3), ("setup_sensor", 4), ("rotate_structure", 0), ("fund_research", 0) })
+                {
+                    var cash = stock.Cash;
+                    ActionJobsTests.Take(action == "rotate_structure" ? dish : ActionJobsTests.FreePlanets.First(), action);
+                    Assert.NotNull(G.World.Any<ModalOperation>());
+                    Assert.Equal(cash - cost, stock.Cash);
+
+                    foreach (var k in key) _keyboard.Keys.Add(k);
+                    EngineHost.RunFrames(30);
+                    Assert.True(G.World.Any<ModalOperation>() == null, $"{key} left {action} open");
+                    Assert.Null(G.World.Any<Slipways.General.UI.Views.UIMPopup>());
+                    Assert.Equal(cash, stock.Cash);
+                    Assert.Equal(0f, dish.Rotation);
+                }
+            }
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using Meve.Worlds.Attributes;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.General.Canvases;
+using Slipways.General.Gamepads;
+using Slipways.General.Gamepads.Hints;
 using Slipways.General.Localizations;
 using Slipways.General.UI;
 using Slipways.General.UI.BlockLists;
@@ -126,6 +128,8 @@ namespace Slipways.Main.Things.ModalOps.Specific
 			// the model.
 			_popup.StickTo(Target.Node.NodeView, Vector3.up * (view.ObjectRadius * 1.5f));
 			_popup.OnAction(ApplyAction);
+			// The pad's B dismisses the popup as Escape does, which cancels the operation.
+			PadNavGroup.Setup(this, png => png.Button(PadBtn.Cancel).Hint("cancel", HintPriority.Cancel).Do(_popup.Dismiss));
 		}
 
 		List<IUIBlock> GenerateBlocks(ScalableOp.RulesAccess rules)

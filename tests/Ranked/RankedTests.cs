@@ -9,6 +9,9 @@ using Microsoft.AspNetCore.Builder;
 using Slipways.General;
 using Slipways.General.UI.Paged;
 using Slipways.Loading;
+using Slipways.Main;
+using Slipways.Main.Empires;
+using Slipways.Main.Endgame;
 using Slipways.Menus.InteractivePages;
 using Slipways.Menus.TechnicalPages;
 using Slipways.Toplevel.Preps;
@@ -132,6 +135,33 @@ namespace Tests.Ranked
             Assert.Empty(_exceptions);
             Assert.Equal("AnnB 2", G.World.Only<UIMRankedSelector>().Page.PlayerInfo.ScoresAround[0].name);
             Assert.Equal("AnnB 2", api.GetPlayerName());
+        }
+
+        [Fact]
+        public void ARankedGameEndsByTheRankedRuleAfterItsTwentyYears()
+        {
+            int port = FreePort();
+            _server = RankedServer.Server.Start(port, null);
+            StartToTheMainMenu(port);
+
+            // The page's "Play this week" (its button's handler) once the week is fetched.
+            OpenTheRankedPage(() => G.World.Only<UIMRankedSelector>().Page != null);
+            Menu().CurrentPage.OfferedButtons.Single(b => b.IsRightAligned).Callback();
+            RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000);
+
+            // Return skips a year, until the game ends.
+            var time = G.World.Only<Empire>().Time;
+            for (int year = 0; year < 25 && G.World.Any<GameEnd>() == null; year++)
+            {
+                int turn = time.NormalizedTurn;
+                _keyboard.Keys.Add('\n');
+                RunUntil(() => time.NormalizedTurn != turn, 600);
+                EngineHost.RunFrames(60);
+            }
+
+            Assert.Empty(_exceptions);
+            Assert.Equal("ranked_end", G.World.Only<GameEnd>().Result.Outcome);
+            Assert.Equal(20, time.NormalizedTurn);
         }
 
         [Fact]

@@ -14,6 +14,7 @@ using Slipways.General.UI.Paged;
 using Slipways.General.UserConfiguration.Blocks;
 using Slipways.General.UserConfiguration;
 using Slipways.General;
+using Slipways.Main.Empires.Races;
 using Slipways.Main.Persistence;
 using Slipways.Main.Things.Planets;
 using Slipways.Main;
@@ -208,6 +209,34 @@ namespace Tests.Start
             var council = G.World.Only<Slipways.Main.Empires.Races.Council>();
             Assert.Equal(3, System.Linq.Enumerable.Count(council.Members));
             Assert.Single(System.Linq.Enumerable.SelectMany(council.Members, m => m.SelectedPerks));
+        }
+
+        [Fact]
+        public void OnAPadTheRacesPageRemovesARaceAndAddsAnother()
+        {
+            // The standard card (A) and the difficulty (Start); on the races page the D-pad right to the
+            // first race's remove button and A, right to a race to add (its preview shows the race's
+            // offers) and A.
+            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCardsOnThePad(keyboard, menu);
+            Press(keyboard, "{JoystickButton0}");
+            Press(keyboard, "{JoystickButton7}");
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
+            var council = G.World.Only<Council>();
+            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{JoystickButton0}");
+            Assert.Equal(2, council.Members.Count());
+            foreach (var key in new[] { "{Axis6:1}", "{JoystickButton0}", "{JoystickButton7}" })
+                Press(keyboard, key);
+            Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"), string.Join("\n", _exceptions));
+            Type(keyboard, "{JoystickButton7}");
+            Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", _exceptions));
+            keyboard.Keys.Add(-1);
+
+            Assert.Empty(_exceptions);
+            Assert.Equal(3, G.World.Only<Council>().Members.Count());
         }
 
         [Fact]

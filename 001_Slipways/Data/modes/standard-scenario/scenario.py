@@ -207,6 +207,9 @@ class StandardScenario:
     # The end ##############################################################
 
     def check_the_end(self, data):
+        # A ranked game ends by its own rules (modes/ranked).
+        if game.GameConfig.GameMode == "ranked":
+            return
         invented = any(True for _ in game.Technology.AllInvented)
         if len(colonies()) >= GOAL_COLONIES and invented:
             game.WinningLosing.EndScenario({

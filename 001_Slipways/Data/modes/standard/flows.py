@@ -82,6 +82,11 @@ class PageChooseRaces(ScriptedPage):
         seat_default_council(prep)
         for race in Race.AllPlayable:
             prep.CustomData.Set("potential_perks_" + race.ID, [p for p in PerkKind.AllList if p.Race == race])
+            # The techs the race unlocks at the game's start, known to the menu's tech system.
+            techs = [k for k in TechKind.AllList if race in k.Races and k.BaseTier == 0 and k.IsRoot]
+            for kind in techs:
+                prep.Technology.Spawn(kind, UnlockSource.FromRace(race))
+            prep.CustomData.Set("potential_techs_" + race.ID, techs)
         show_page(prep.Views.ShowRaceSelect({
             "race_count": COUNCIL_SIZE,
             "perk_count": PERK_COUNT,

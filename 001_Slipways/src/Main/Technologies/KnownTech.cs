@@ -10,6 +10,7 @@ using Slipways.Main.Costs;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Dates;
 using Slipways.Main.Empires.Races;
+using Slipways.Toplevel.Persistent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,6 +97,14 @@ namespace Slipways.Main.Technologies
       // least unlocked get a descendant list.
       if (Status > TechStatus.Unknown)
         AssignDescendants();
+    }
+
+    /// <summary>
+    /// Kept with its tech system, which a game started from the menu carries over.
+    /// </summary>
+    protected override void OnInitialize ()
+    {
+      World.Only<Keepsakes>().Register(this);
     }
 
     // Convenience passthroughs

@@ -19,8 +19,8 @@ namespace Prefabs
     {
         /// <summary>
         /// The icon resolver's gamepad atlas, under the name the resolver asks for; a block list's
-        /// first container, which its group lays out; a button panel's contents, the panel itself,
-        /// where its buttons are put; mutex tabs' row, which lays out their buttons; a slider block's
+        /// first container, the list itself, which its own group lays out; a button panel's contents,
+        /// the panel itself, whose group lays out its buttons; mutex tabs' row, the tabs; a slider block's
         /// slider joined to the block's change handler; the community links the menus name; the
         /// how-to-play videos (two chapters, the first of two parts), captioned from the English
         /// sheet; the briefing hologram's sprite variant ("columnless", the one the briefing window
@@ -32,9 +32,22 @@ namespace Prefabs
             {
                 new KeyedSpriteAtlas { key = "pad_xbox", atlas = new SpriteAtlas { name = "pad_xbox" } },
             });
-            Placeholders.Contents<HVBlockList>(list => list.initialContainer = (RectTransform)list.vGroup.transform);
-            Placeholders.Contents<BlkButtonPanel>(panel => panel.contents = (RectTransform)panel.transform);
-            Placeholders.Contents<Slipways.General.UI.Comboboxes.BlkHVMutexTabs>(tabs => tabs.container.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>());
+            Placeholders.Contents<HVBlockList>(list =>
+            {
+                Object.Destroy(list.initialContainer.gameObject);
+                list.initialContainer = (RectTransform)list.transform;
+                list.vGroup = Own<Slipways.General.UI.LayoutExtensions.VGroup>(list, list.vGroup);
+            });
+            Placeholders.Contents<BlkButtonPanel>(panel =>
+            {
+                panel.contents = (RectTransform)panel.transform;
+                panel.layoutGroup = Own<Slipways.General.UI.LayoutExtensions.HGroup>(panel, panel.layoutGroup);
+            });
+            Placeholders.Contents<Slipways.General.UI.Comboboxes.BlkHVMutexTabs>(tabs =>
+            {
+                Own<UnityEngine.UI.HorizontalLayoutGroup>(tabs, tabs.container);
+                tabs.container = (RectTransform)tabs.transform;
+            });
             var sliderChanged = typeof(BlkSlider).GetMethod("InternalValueChanged", BindingFlags.Instance | BindingFlags.NonPublic);
             Placeholders.Contents<BlkSlider>(block => block.slider.onValueChanged.AddListener(_ => sliderChanged.Invoke(block, null)));
             Placeholders.Contents<HVEngagementButtons>(links => links.availableButtons = new[]

@@ -62,7 +62,7 @@ namespace Prefabs
                     .Select(key => new BlkHVNTechButton.ButtonState { key = key, invented = key == "invented" })
                     .ToArray());
             Placeholders.Contents<BlkHVTechRangeHighlight>(highlight => highlight.mainTransform = highlight.GetComponent<RectTransform>());
-            Placeholders.Contents<HVFullscreenTabbedWindow>(window => window.mainTransform = window.GetComponent<RectTransform>());
+            Statistics();
             // The node popup's under-shelf group frames the popup by its first child, which lays out
             // like the shelf.
             Placeholders.Contents<BlkDumb>(dumb =>
@@ -72,11 +72,21 @@ namespace Prefabs
                     Child(dumb, "Shelf").AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
                 }
             });
-            // A scroller scrolls its content, which its content group lays out, inside its own rectangle.
+            // A scroller scrolls its content, which its content group lays out as tall as it holds from
+            // the scroller's top, inside its own rectangle, whose size its own layout element takes.
             Placeholders.Contents<BlkScroller>(scroller =>
             {
+                scroller.layout = Own<UnityEngine.UI.LayoutElement>(scroller, scroller.layout);
                 scroller.content = scroller.contentGroup.GetComponent<RectTransform>();
+                scroller.content.anchorMin = Vector2.up;
+                scroller.content.anchorMax = Vector2.one;
+                scroller.content.pivot = new Vector2(0.5f, 1f);
+                scroller.content.sizeDelta = Vector2.zero;
+                scroller.contentGroup.gameObject.AddComponent<UnityEngine.UI.ContentSizeFitter>().verticalFit = UnityEngine.UI.ContentSizeFitter.FitMode.PreferredSize;
                 scroller.scrollRect.viewport = scroller.scrollRect.GetComponent<RectTransform>();
+                scroller.scrollRect.viewport.anchorMin = Vector2.zero;
+                scroller.scrollRect.viewport.anchorMax = Vector2.one;
+                scroller.scrollRect.viewport.sizeDelta = Vector2.zero;
                 scroller.scrollRect.content = scroller.content;
             });
             Placeholders.Contents<BlkHVTableRow>(row => row.rowStyles = new[] { "normal", "header", "total" }

@@ -17,8 +17,9 @@ namespace UnityEngine
     ///   lists, arrays, strings and serializable classes as the engine's loading makes them) with blank
     ///   placeholder objects of the field's type. So a framework (e.g. a ViewSystem spawning a view from a
     ///   prefab) only adds the view component to the instance with AddComponent: nothing more to call.
-    /// - GetComponent/GetComponentInChildren of a concrete component type that is not there adds it (the
-    ///   prefab is taken to hold whatever the code expects of it).
+    /// - GetComponent/GetComponentInChildren of a concrete component type that is not there adds it, or the
+    ///   subclass of it that the prefab is named after (the prefab is taken to hold whatever the code
+    ///   expects of it).
     /// Objects not made from placeholder prefabs never get either.
     /// </summary>
     public static class Placeholders
@@ -49,7 +50,7 @@ namespace UnityEngine
         internal static Component AddAsked(GameObject go, Type type)
         {
             if (!go.m_placeholder || go.m_destroyed || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;
-            type = Concrete(type);
+            type = Named(go.name.Replace("(Clone)", ""), type) ?? Concrete(type);
             if (type == null || s_notCarried.Any(t => t.IsAssignableFrom(type))) return null;
             return go.AddComponent(type);
         }
@@ -130,6 +131,19 @@ namespace UnityEngine
                 return value;
             }
             return null;
+        }
+
+        private static readonly Dictionary<Assembly, ILookup<string, Type>> s_typesByName = new Dictionary<Assembly, ILookup<string, Type>>();
+
+        // The type or subclass of it (in the type's own assembly) that the prefab's name names: a prefab
+        // named after a subclass holds that subclass (e.g. a "BlkTimelineLine" asked for its BlkHorizontal).
+        private static Type Named(string name, Type type)
+        {
+            if (!s_typesByName.TryGetValue(type.Assembly, out var types))
+            {
+                s_typesByName[type.Assembly] = types = type.Assembly.GetTypes().ToLookup(t => t.Name);
+            }
+            return types[name].FirstOrDefault(t => !t.IsAbstract && type.IsAssignableFrom(t));
         }
 
         private static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>();

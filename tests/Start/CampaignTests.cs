@@ -3,6 +3,7 @@ using System.Linq;
 using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.Features;
+using Slipways.General.Gamepads;
 using Slipways.General.UI.Comboboxes;
 using Slipways.General.UI.Paged;
 using Slipways.Main;
@@ -11,6 +12,7 @@ using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
 using Slipways.Main.Endgame;
 using Slipways.Main.Events;
+using Slipways.Main.Gamelogs.Views;
 using Slipways.Main.GameActions;
 using Slipways.Main.RunResults;
 using Slipways.Main.RunResults.RunViewing;
@@ -44,6 +46,36 @@ namespace Tests.Start
 
         [Fact]
         public void ACampaignMissionPickedOnTheMapAndWonIsRecordedAndOpensTheNextMission()
+        {
+            var keyboard = ToTheSecondMissionsBestRuns();
+            keyboard.Keys.Add(-1);
+
+            var run = Assert.Single(Object.FindObjectsOfType<HVRunView>());
+            Assert.Contains(run.GetComponentsInChildren<TMPro.TMP_Text>(), text => text.text.Contains("Landfall"));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
+        }
+
+        [Fact]
+        public void OnThePadARunListedInTheStatisticsOpensItsView()
+        {
+            var keyboard = ToTheSecondMissionsBestRuns();
+
+            // Down from the tab's first item to the run, A ("Open"): its timeline joins the window's pad group.
+            foreach (var key in new[] { "{Axis7:-1}", "{JoystickButton0}" })
+            {
+                Type(keyboard, key);
+                EngineHost.RunFrames(60);
+            }
+            keyboard.Keys.Add(-1);
+
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
+            Assert.Contains(((PadNavGroup)G.World.Only<PadStack>().Top).Items, item => item.Owner is VTimelinePoint);
+        }
+
+        /// <summary>The first mission picked on the map with the pad, won and recorded; the second mission's
+        /// game, whose menu (Start) opens the statistics (its third option), whose tab chooser the D-pad
+        /// reaches (up from the achievements tab) and turns to its second tab, the best runs by mission.</summary>
+        private Keyboard ToTheSecondMissionsBestRuns()
         {
             FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
@@ -97,7 +129,7 @@ namespace Tests.Start
             Assert.True(G.World.Only<UIMScenarioSelector>().Scenarios[1].Available);
 
             // The second mission (D-pad right, A twice, Start twice); in its game the menu (Start) opens
-            // the statistics (its third option), whose best runs by mission list the first.
+            // the statistics (its third option): up to the tab chooser, A, down to the best runs by mission, A.
             menu = G.World.Only<PagedUI>();
             foreach (var key in new[] { "{Axis6:1}", "{JoystickButton0}", "{JoystickButton0}" })
             {
@@ -110,19 +142,15 @@ namespace Tests.Start
             Type(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000));
             Assert.Equal("frontier", G.World.Only<Empire>().GameConfig.CustomData.Get("mission"));
-            foreach (var key in new[] { "{JoystickButton0}", "{JoystickButton7}", "{Axis7:-1}", "{Axis7:-1}", "{JoystickButton0}" })
+            foreach (var key in new[] { "{JoystickButton0}", "{JoystickButton7}", "{Axis7:-1}", "{Axis7:-1}", "{JoystickButton0}",
+                "{Axis7:1}", "{JoystickButton0}", "{Axis7:-1}", "{JoystickButton0}" })
             {
                 Type(keyboard, key);
                 EngineHost.RunFrames(60);
             }
             var tabs = Object.FindObjectsOfType<BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
-            tabs.Select(tabs.Options[1]);
-            EngineHost.RunFrames(120);
-            keyboard.Keys.Add(-1);
-
-            var run = Assert.Single(Object.FindObjectsOfType<HVRunView>());
-            Assert.Contains(run.GetComponentsInChildren<TMPro.TMP_Text>(), text => text.text.Contains("Landfall"));
-            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
+            Assert.Equal(tabs.OptionToString(tabs.Options[1]), tabs.OptionToString(tabs.SelectedOption));
+            return keyboard;
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using Slipways.General;
 using Slipways.General.Features;
 using Slipways.General.Gamepads;
+using Slipways.General.UI.Comboboxes;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
 using UnityEngine;
@@ -69,6 +70,22 @@ namespace Tests.Start
             EngineHost.RunFrames(60);
 
             Assert.Equal(second, planet.Industry?.Kind);
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void TheDPadReachesTheStatisticsWindowsTabChooserAndItsTabs()
+        {
+            // The menu (Start), its statistics (the third option), which open on their achievements; up to
+            // the tab chooser, A, down and up its tabs, A on the first (the recent runs, which keep no filter).
+            foreach (var key in new[] { "{JoystickButton7}", "{Axis7:-1}", "{Axis7:-1}", "{JoystickButton0}", "{Axis7:1}", "{JoystickButton0}", "{Axis7:-1}", "{Axis7:1}", "{JoystickButton0}" })
+            {
+                foreach (var press in key) _keyboard.Keys.Add(press);
+                EngineHost.RunFrames(60);
+            }
+
+            var tabs = UnityEngine.Object.FindObjectsOfType<BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
+            Assert.Equal(tabs.OptionToString(tabs.Options[0]), tabs.OptionToString(tabs.SelectedOption));
             Assert.Empty(_exceptions);
         }
     }

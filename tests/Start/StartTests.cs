@@ -195,7 +195,7 @@ namespace Tests.Start
             InstallDeveloperMode();
             // The pad, as the -controller argument turns it on: {JoystickButton0} presses its A button on
             // the item a page selects first, {JoystickButton7} its Start button (the page's Next).
-            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
             ToTheModeCards(keyboard, menu);

@@ -70,7 +70,6 @@ def popup_opens(node):
 def popup_action_revert(node):
     """A cancelled operation is discarded with nothing of its own to undo; a finished one is
     undone by its completion first."""
-    pass
 
 def beacon_execute_with_context(node, context):
     """Starts a pick: the player chooses a planet, which is marked with a beacon."""
@@ -197,6 +196,10 @@ class InduceNeed:
 
 
 # Races (Races sheet) #######################################################
+
+def starting_techs(race):
+    """The techs a race brings to a game's start: the root techs of tier 0 it lists."""
+    return [kind for kind in TechKind.AllList if race in kind.Races and kind.BaseTier == 0 and kind.IsRoot]
 
 class RaceRules:
     """Each level a race reaches pays credits, 10 a level, except the second, which raises the

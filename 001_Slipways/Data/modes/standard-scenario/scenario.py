@@ -140,9 +140,8 @@ class StandardScenario:
         commands.Issue(GrantLimited(world, "structure.dish", 1))
         for member in list(game.Council.Members):
             member.ActivatePerks()
-            for kind in TechKind.AllList:
-                if member.Race in kind.Races and kind.BaseTier == 0 and kind.IsRoot:
-                    game.Technology.Unlock(kind, UnlockSource.FromRace(member.Race), True)
+            for kind in starting_techs(member.Race):
+                game.Technology.Unlock(kind, UnlockSource.FromRace(member.Race), True)
             for quest in QuestKind.AllForRace(member.Race):
                 QuestOffer(member.Race.ID, quest.ID).start_quest()
         # The tutorial's box opens first, so the briefing opens over it and takes the pad first.

@@ -83,7 +83,7 @@ class PageChooseRaces(ScriptedPage):
         for race in Race.AllPlayable:
             prep.CustomData.Set("potential_perks_" + race.ID, [p for p in PerkKind.AllList if p.Race == race])
             # The techs the race unlocks at the game's start, known to the menu's tech system.
-            techs = [k for k in TechKind.AllList if race in k.Races and k.BaseTier == 0 and k.IsRoot]
+            techs = starting_techs(race)
             for kind in techs:
                 prep.Technology.Spawn(kind, UnlockSource.FromRace(race))
             prep.CustomData.Set("potential_techs_" + race.ID, techs)

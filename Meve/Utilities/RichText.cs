@@ -22,7 +22,7 @@ namespace Meve.Utilities {
 		/// <summary>Size as a factor of the current size (0.7 = 70%).</summary>
 		public static string WithSize(this string text, float factor) => $"<size={Percent(factor)}>{text}</size>";
 
-		public static string Uppercase(this string text) => $"<uppercase>{text}</uppercase>";
+		public static string Uppercase(this string text) => string.IsNullOrEmpty(text) ? text : $"<uppercase>{text}</uppercase>";
 
 		public static string Italics(this string text) => $"<i>{text}</i>";
 

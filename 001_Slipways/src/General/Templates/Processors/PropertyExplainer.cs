@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Meve.Worlds.Services;
 using Slipways.General.Localizations;
+using Slipways.Main.Things.Nodes.Products;
 using UnityEngine;
 
 namespace Slipways.General.Templates.Processors
@@ -14,6 +15,10 @@ namespace Slipways.General.Templates.Processors
         /// </summary>
         private static readonly Regex REmbeddedProperty = new Regex(@"\[\[prop:([^[]+?)\]\]");
         private static readonly Regex RValueWithUnit = new Regex(@"\[\[unit:(-?\d+):([^[]+?)\]\]");
+        /// <summary>
+        /// A change of a resource, named by its ID after the amount: "[[delta:-1$]]".
+        /// </summary>
+        private static readonly Regex RDelta = new Regex(@"\[\[delta:(-?\d+)([^[]+?)\]\]");
         
         public string LocalizedPropertyName(string propertyString) => ("prop." + propertyString).L();
         
@@ -41,6 +46,7 @@ namespace Slipways.General.Templates.Processors
                 var number = int.Parse(match.Groups[1].Value);
                 return PropertyValue(match.Groups[2].Value, number);
             });
+            input = RDelta.Replace(input, match => ResourceText.Delta(Resource.All[match.Groups[2].Value], int.Parse(match.Groups[1].Value)));
             return input;
         }
     }

@@ -7,8 +7,9 @@ using Slipways.Main.Things.Connections;
 namespace Slipways.General.Templates.Processors
 {
     /// <summary>
-    /// Expands references to game things ("[[ref:quality.fertile]]", "[[ref:level.3]]") into
-    /// their names in bold, and explains a reference in full for briefings.
+    /// Expands references to game things ("[[ref:quality.fertile]]", "[[ref:level.3]]") and what
+    /// an effect unlocks ("[[unlock:project.orbital_farm]]") into their names in bold, drops hidden
+    /// references ("[[hidden:...]]"), and explains a reference in full for briefings.
     /// </summary>
     public class RefExpander : Service, ITemplateProcessor
     {
@@ -24,9 +25,10 @@ namespace Slipways.General.Templates.Processors
         }
 
         /// <summary>
-        /// The typed ID runs to the closing brackets; it may hold dots, dashes and underscores.
+        /// The tag names the form; the typed ID runs to the closing brackets and may hold dots,
+        /// dashes and underscores.
         /// </summary>
-        private static readonly Regex RReference = new Regex(@"\[\[ref:([^\[\]]+?)\]\]");
+        private static readonly Regex RReference = new Regex(@"\[\[(ref|unlock|hidden):([^\[\]]+?)\]\]");
 
         public IReadOnlyDictionary<string, object> ProvideDefaults() => null;
 
@@ -34,7 +36,8 @@ namespace Slipways.General.Templates.Processors
         {
             return RReference.Replace(input, match =>
             {
-                var (kind, id) = SplitTypedId(match.Groups[1].Value);
+                if (match.Groups[1].Value == "hidden") return "";
+                var (kind, id) = SplitTypedId(match.Groups[2].Value);
                 return $"*{ResolveReference(kind, id).descriptionTitle}*";
             });
         }

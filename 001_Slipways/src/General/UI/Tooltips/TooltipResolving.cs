@@ -104,7 +104,7 @@ public class TooltipResolving
     public static string PerkTooltip(PerkKind perk, bool shortened = false)
     {
         // Both tooltip forms share the "granted by" line. The short form drops the perk name.
-        string grantedBy = "Perk :separator: Granted by: {1}".L(perk.Race.LReference);
+        string grantedBy = "Perk :separator: Granted by: {1}".L(null, perk.Race.LReference);
         string descTags = perk.LEffectsDescription;
         
         return shortened

@@ -24,18 +24,36 @@ def always(node):
 
 class StandardExport:
     """Cash from the planet's exports."""
+    def name(self):
+        return LS("quality.standard_export", "Exports")
+
+    def desc(self):
+        return LS("quality.standard_export.desc", "Each export route earns credits.")
+
     def effects(self, node):
         return list(flows_standard_export(node))
 
 
 class ColonyUpkeep:
     """Every colony costs one credit a year."""
+    def name(self):
+        return LS("quality.colony_upkeep", "Upkeep")
+
+    def desc(self):
+        return LS("quality.colony_upkeep.desc", "The colony costs *1* credit a year.")
+
     def effects(self, node):
         return [ResourceFlow.Cash(-1, FlowCategory.PlanetUpkeep)]
 
 
 class ResearchOutput:
     """Each Science the planet makes is earned every year."""
+    def name(self):
+        return LS("quality.research_output", "Research")
+
+    def desc(self):
+        return LS("quality.research_output.desc", "Each *Science* the planet makes is earned every year.")
+
     def effects(self, node):
         science = count(p for p in node.Products if p.Resource.ID == "S")
         return [ResourceFlow.Science(science, FlowCategory.PlanetProduction)]
@@ -43,6 +61,12 @@ class ResearchOutput:
 
 class BreakthroughProgress:
     """A research colony works towards a breakthrough: one progress a year."""
+    def name(self):
+        return LS("quality.breakthrough_progress", "Breakthrough")
+
+    def desc(self):
+        return LS("quality.breakthrough_progress.desc", "The colony works towards a breakthrough: one progress a year.")
+
     def effects(self, node):
         return [ResourceFlow.Flow(Resource.All["progress"], 1, FlowCategory.Progress)]
 

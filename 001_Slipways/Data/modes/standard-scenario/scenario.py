@@ -134,6 +134,8 @@ class StandardScenario:
             if near and potential.Signal.Contents.startswith("planet."):
                 commands.Issue(DiscoverNode(world, potential, None))
         RipManager.CreateIfNeeded(world)
+        # A saved game is described by its difficulty; the load popup's row adds the year.
+        game.GameConfig.ScenarioDescription = "*%s*" % game.GameConfig.Difficulty.LName.lower()
         self.call_for_help()
         self.open_hole()
         # One dish may be built, paid by a limited unlock instead of cash.

@@ -1,13 +1,37 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Meve.Enums;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.Localizations;
+using Slipways.General.Strings;
+using Slipways.General.UserConfiguration;
+using Slipways.Main.Empires;
+using Slipways.Main.Empires.Flows;
+using Slipways.Main.Empires.Races;
+using Slipways.Main.Empires.Races.Perks;
+using Slipways.Main.Empires.Views;
+using Slipways.Main.GameActions;
+using Slipways.Main.RunResults;
+using Slipways.Main.RunResults.Odo;
+using Slipways.Main.Shelves;
+using Slipways.Main.Technologies;
+using Slipways.Main.Things.Industries;
+using Slipways.Main.Things.Nodes.Lenses;
+using Slipways.Main.Things.Nodes.Products;
+using Slipways.Main.Things.Nodes.Projects;
+using Slipways.Main.Things.Planets;
+using Slipways.Main.Things.Potentials;
+using Slipways.Main.Things.Structures;
 using Tests.Dorsadex;
 using Xunit;
 
 namespace Tests.Start
 {
-    // A language loaded over English in a game MainScene started, as the settings load one.
+    // The texts of a game MainScene started: a language loaded over English, as the settings load one,
+    // and English itself.
     [Collection("Engine")]
     public class LanguageTests : StartedGame
     {
@@ -33,5 +57,41 @@ namespace Tests.Start
             Assert.Equal(("Nouvelle partie", "Settings"), translated);
             Assert.Empty(_exceptions);
         }
+
+        [Fact]
+        public void EveryKeyBuiltAtRunTimeForTheContentHasAnEnglishRow()
+        {
+            // Each key as its site builds it from the loaded content and the game's own kinds.
+            var keys = new List<string> { "structure.cant_afford", "button.yes", "button.no",
+                "mods.tooltip.enable_disable", "mods.tooltip.move_up", "mods.tooltip.move_down",
+                "planet.context.single", "planet.context.many", "structure.context.single", "structure.context.many" };
+            foreach (var action in ScriptedActionSpec.All.Values)
+                keys.AddRange(new[] { action.TypedID, "action." + action.ID + ".desc" });
+            foreach (var structure in StructureKind.All.Values)
+                keys.AddRange(new[] { structure.TypedID, structure.TypedID + ".desc" });
+            keys.AddRange(Resource.All.Values.Select(resource => $"resource.{resource.ID}.desc"));
+            keys.AddRange(Race.All.Values.SelectMany(race => new[] { $"race.{race.ID}.desc", $"race.{race.ID}.focus" }));
+            // An industry whose name is hidden hides its description too.
+            keys.AddRange(IndustryKind.All.Values.Where(industry => industry.LName != "").Select(industry => $"industry.{industry.ID}.desc"));
+            keys.AddRange(Field<Dictionary<int, string>>(typeof(VTabButton), "TabTooltips").Values.Select(tab => "ui.bottom_tab." + tab));
+            keys.AddRange(G.World.Only<UIMShelf>().Buttons.Select(button => $"ui.button.{button.ButtonID}.tooltip"));
+            keys.AddRange(new[] { "include_known", "include_quirks" }.Select(filter => $"ui.stats.filter.{filter}"));
+            keys.AddRange(RichEnum.AllValuesOfType<OdoStat>().Select(stat => $"ui.odo.stat.{IdentifierStyles.ToSnake(stat.EnumName)}"));
+            keys.AddRange(Field<Dictionary<string, string[]>>(typeof(StatsAchievementsWindow), "OdoContextsByMode").Values.SelectMany(contexts => contexts)
+                .Select(context => $"ui.odo.maxes_in_{(context == "sandbox" ? "endless" : context)}"));
+            keys.AddRange(RichEnum.AllValuesOfType<FlowCategory>().Select(category => "flow_category." + IdentifierStyles.ToSnake(category.EnumName)));
+            keys.AddRange(PlanetKind.All.Values.Select(kind => $"planet_kind.{kind.ID}").Concat(TechKind.All.Values.Select(tech => "tech." + tech.ID))
+                .Concat(PerkKind.All.Values.Select(perk => perk.TypedID)).Concat(ProjectKind.All.Values.Select(project => project.TypedID))
+                .Concat(IndustryKind.All.Values.Where(industry => industry.LName != "").Select(industry => industry.TypedID)));
+            keys.AddRange(RichEnum.AllValuesOfType<PotentialSize>().Select(size => $"signal.size.{size.GroupName}.desc")
+                .Concat(RichEnum.AllValuesOfType<ViewMode>().Select(mode => "ui.lens." + mode.ViewID))
+                .Concat(DifficultyLevel.BasicLevels.Select(level => "difficulty." + level.ID + ".tooltip"))
+                .Concat(SettingKinds.All.Where(setting => setting.LabelOverride == null).Select(setting => $"setting.{setting.ID.ToSnake()}")));
+
+            Assert.Equal("", string.Join(" ", keys.Where(key => !Localization.IsTranslated(key))));
+        }
+
+        private static T Field<T>(System.Type type, string name) =>
+            (T) type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 }

@@ -39,7 +39,7 @@ public static class OdoDisplay
                 contextSingular = "endless";
             }
             
-            yield return new BText($"{LS($"ui.odo.maxes_in_{contextSingular}", contextDifficulty.LSName)}",
+            yield return new BText($"{LS($"ui.odo.maxes_in_{contextSingular}", null, contextDifficulty.LSName)}",
                 style: TextStyle.SmallCenteredHeading);
             foreach (var block in Rows(odo, OdoStat.MaximumOdoKeys(context)))
             {

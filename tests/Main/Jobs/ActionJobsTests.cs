@@ -1,6 +1,14 @@
+using System.Collections.Generic;
 using System.Linq;
+using Meve.Worlds.Elements;
+using Meve.Worlds.Models;
+using Meve.Worlds.UI;
+using Meve.Worlds.UI.Events;
+using Meve.Worlds.UI.Extensions;
+using Meve.Worlds.Views;
 using Slipways.General;
 using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UI.Tooltips;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
@@ -14,17 +22,22 @@ using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Projects;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
+using Slipways.Main.Things.Planets.Views;
 using Slipways.Main.Things.Structures;
 using Slipways.Main.Unlocks;
+using Slipways.Main.Zooms.Planets;
 using Slipways.Main.Zooms.Structures;
+using Slipways.Menus.InteractivePages;
 using Tests.Start;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
 namespace Tests.Main.Jobs
 {
     // The scripted actions a node's popup offers, the connection kinds, the limited and local
-    // unlocks and a structure's project, in a standard game started on its own.
+    // unlocks, a structure's project, Escape out of the close-ups and a project satellite's
+    // tooltip, in a standard game started on its own.
     [Collection("Engine")]
     public class ActionJobsTests : StartedGame
     {
@@ -206,6 +219,63 @@ namespace Tests.Main.Jobs
             EngineHost.RunFrames(10);
             Assert.True(relay.HasProject(farm));
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void EscapeLeavesAPlanetsCloseUpAndOpensNoMenu()
+        {
+            // A colony closed up, as a click or the pad's A on it opens it.
+            EscapeLeaves(G.World.Add(new PlanetZoom(GameJobsTests.Colonize(null))));
+        }
+
+        [Fact]
+        public void EscapeLeavesAStructuresCloseUpAndOpensNoMenu()
+        {
+            // The dish closed up, as a click or the pad's A on it opens it.
+            EscapeLeaves(G.World.Add(new StructureZoom(Build("dish", FreePlanets.First()))));
+        }
+
+        /// <summary>Escape pressed in the open close-up leaves it, and the in-game menu does not open.</summary>
+        private void EscapeLeaves(Model zoom)
+        {
+            EngineHost.RunFrames(10);
+            foreach (var k in "{Escape}") _keyboard.Keys.Add(k);
+            EngineHost.RunFrames(60);
+            Assert.True(zoom.WasDiscarded);
+            Assert.Null(G.World.Any<UIMIngameMenuTab>());
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void APointingAtAPlanetsProjectSatelliteShowsItsBuiltProjectsInATooltip()
+        {
+            var colony = GameJobsTests.Colonize(null);
+            var farm = ProjectKind.All["orbital_farm"];
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new BuildProject(G.World, farm, colony)));
+            EngineHost.RunFrames(10);
+
+            // The pointer over the satellite, in front of its planet; the mouse in use (a pad test
+            // before may have left the game on the pad).
+            var satellite = colony.View<VProjectSatellite>();
+            var ui = G.World.Only<UISystem>();
+            ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
+            ui.AddElement(new PointedAt(satellite, (IUIAware)colony.NodeView));
+            EngineHost.RunFrames(10);
+
+            var tooltip = G.Services.Get<ViewSystem>().HeadlessViews<HVTooltip>().Single();
+            Assert.Same(satellite, tooltip.CurrentSettings.Source);
+            Assert.Contains(tooltip.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains(farm.LName));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        /// <summary>Stands in for the pointer (there is no mouse): names what is under it, nearest first.</summary>
+        private class PointedAt : Element<UISystem>, ICustomHoverLogic
+        {
+            private readonly IUIAware[] _under;
+
+            public PointedAt(params IUIAware[] under) => _under = under;
+
+            public IEnumerable<IUIAware> HoverCandidates(bool mouseMoved, IUIAware lastPointedTo, IReadOnlyCollection<IUIAware> mouseStack) => _under;
         }
 
         private static BlkHVSquareButton ProjectButton(StructureZoom zoom, ProjectKind project)

@@ -25,15 +25,15 @@ namespace Slipways.Main.Zooms.Structures
 				World.Only<MainCameraController>().EnterFocus(this, Target.Structure);
 
 			var dialogLayer = Services.Get<CanvasService>().Layer(CanvasLayer.Dialogs);
-			// Every event is blocked while the zoom is open; only clicks outside it count as
-			// dismissal and reach WhenDismissed.
+			// Clicks other than the left one, zooming and Escape dismiss the zoom through
+			// WhenDismissed.
 			HVModalBlocker.Spawn(
 				views: ViewSystem, 
 				parent: dialogLayer, 
 				moveUnder: null, 
 				whenDismissed: WhenDismissed,
 				passthroughEvents: HVModalBlocker.EventTypes.None,
-				dismissalEvents: HVModalBlocker.EventTypes.OtherClicks,
+				dismissalEvents: HVModalBlocker.EventTypes.OtherClicks | HVModalBlocker.EventTypes.Zooming | HVModalBlocker.EventTypes.Escape,
 				interactionLayer: InteractionLayer.Dialogs
 			);
         

@@ -52,7 +52,7 @@ namespace Slipways.Main.Things.Planets.Views
             {
                 // really, ideally, i would only accept points to the satellite itself, and this would otherwise be an acceptble, but...
                 // unity's hit detections aren't really that accurate, for these tiny little bads
-                return Meve.Worlds.UI.UIResult.NotHandledPreventFurther;
+                return Meve.Worlds.UI.UIResult.Handled;
             }
 
             return Meve.Worlds.UI.UIResult.Ignored;

@@ -26,7 +26,7 @@ namespace Slipways.Main.Zooms.Planets.Views
 				moveUnder: rt,
 				whenDismissed: QuitView,
 				passthroughEvents: HVModalBlocker.EventTypes.None,
-				dismissalEvents: HVModalBlocker.EventTypes.None,
+				dismissalEvents: HVModalBlocker.EventTypes.Zooming | HVModalBlocker.EventTypes.Escape,
 				interactionLayer: InteractionLayer.CloseUp);
 		}
 		

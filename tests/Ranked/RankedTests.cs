@@ -149,6 +149,14 @@ namespace Tests.Ranked
             Menu().CurrentPage.OfferedButtons.Single(b => b.IsRightAligned).Callback();
             RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000);
 
+            // The second colony tells not the standard goal, which a ranked game does not play; its
+            // event is answered.
+            Tests.Main.Jobs.GameJobsTests.Colonize(null);
+            Tests.Main.Jobs.GameJobsTests.Colonize(null);
+            Assert.False(G.World.Only<Slipways.Main.Empires.Messages.Messaging>().IsMessageShowing("goal_message"));
+            var derelict = G.World.Only<Slipways.Main.Events.ScriptedEventOp>();
+            derelict.Select(derelict.Event.Choices.First());
+
             // Return skips a year, until the game ends.
             var time = G.World.Only<Empire>().Time;
             for (int year = 0; year < 25 && G.World.Any<GameEnd>() == null; year++)

@@ -218,6 +218,8 @@ namespace Tests.Main.Jobs
         {
             Colonize(null);
             Colonize(null);
+            // The second colony tells the standard game's goal too.
+            Assert.True(G.World.Only<Slipways.Main.Empires.Messages.Messaging>().IsMessageShowing("goal_message"));
             var op = G.World.Only<ScriptedEventOp>();
             var cash = Empire.Stock.Cash;
             var science = Empire.Stock.Science;

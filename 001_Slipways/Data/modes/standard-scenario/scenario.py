@@ -200,7 +200,9 @@ class StandardScenario:
             self.tutorial.planet_colonized()
         # Found by the second colony: the first may be settled before the player meets events.
         if len(colonies()) == 2:
-            game.Messages.PostMessage(self.goal_message)
+            # The goal is played only outside a ranked game (see check_the_end).
+            if game.GameConfig.GameMode != "ranked":
+                game.Messages.PostMessage(self.goal_message)
             game.GameEvents.Start(data["node"], "event_derelict")
 
     # The end ##############################################################

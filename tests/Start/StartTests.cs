@@ -215,8 +215,9 @@ namespace Tests.Start
         public void OnAPadTheRacesPageRemovesARaceAndAddsAnother()
         {
             // The standard card (A) and the difficulty (Start); on the races page the D-pad right to the
-            // first race's remove button and A, right to a race to add (its preview shows the race's
-            // offers) and A.
+            // first race's remove button and A, right to the races to add (a preview shows a race's
+            // offers) and left along them to the one that was not seated (the removed race may come
+            // first), and A.
             Slipways.General.Features.FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
@@ -225,11 +226,17 @@ namespace Tests.Start
             Press(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
             var council = G.World.Only<Council>();
+            var seated = Races(council);
             Press(keyboard, "{Axis6:1}");
             Press(keyboard, "{JoystickButton0}");
             Assert.Equal(2, council.Members.Count());
-            foreach (var key in new[] { "{Axis6:1}", "{JoystickButton0}", "{JoystickButton7}" })
-                Press(keyboard, key);
+            var removed = seated.Except(Races(council)).Single();
+            var added = Race.AllPlayable.Select(r => r.ID).Except(seated).Single();
+            Press(keyboard, "{Axis6:1}");
+            for (int press = 0; press < 3 && (Focused() as Race)?.ID != added; press++)
+                Press(keyboard, "{Axis6:-1}");
+            Press(keyboard, "{JoystickButton0}");
+            Press(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"), string.Join("\n", _exceptions));
             Type(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", _exceptions));
@@ -237,7 +244,14 @@ namespace Tests.Start
 
             Assert.Empty(_exceptions);
             Assert.Equal(3, G.World.Only<Council>().Members.Count());
+            Assert.DoesNotContain(removed, Races(G.World.Only<Council>()));
+            Assert.Contains(added, Races(G.World.Only<Council>()));
         }
+
+        private static string[] Races(Council council) => council.Members.Select(m => m.Race.ID).ToArray();
+
+        /// <summary>What the button the pad is on does (a race's button: its race).</summary>
+        private static object Focused() => (((PadNavGroup)G.World.Only<PadStack>().Top).Selected?.Owner as BlkHVBaseButton)?.ReferenceId;
 
         [Fact]
         public void TheModeCardOffersTheModesSavedGames()

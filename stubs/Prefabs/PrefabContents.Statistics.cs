@@ -19,7 +19,8 @@ namespace Prefabs
         /// out: a window's contents, a combobox's texts (the combobox its own button), the tab contents'
         /// list (flexible, as the tab asks), the run and achievement filters' lists, a row's blocks, the
         /// achievement list, a run list's runs and a run's summary; so the D-pad moves from the tab
-        /// chooser down through a tab to the close button.
+        /// chooser down through a tab to the close button. The tab chooser is as wide as its text (not
+        /// lined up with the close button below the tab).
         /// </summary>
         private static void Statistics()
         {
@@ -33,7 +34,7 @@ namespace Prefabs
             Placeholders.Contents<BlkHVCombobox>(combo =>
             {
                 combo.unityButton = Own<Button>(combo, combo.unityButton);
-                combo.gameObject.AddComponent<HorizontalLayoutGroup>();
+                combo.gameObject.AddComponent<HorizontalLayoutGroup>().childForceExpandWidth = false;
             });
             Placeholders.Contents<BlkHVTabContents>(tabs =>
             {

@@ -4,6 +4,8 @@ using Slipways.General;
 using Slipways.General.Features;
 using Slipways.General.Gamepads;
 using Slipways.General.UI.Comboboxes;
+using Slipways.Main.Empires;
+using Slipways.Main.RunResults.RunViewing.Filtering.FilterEditing;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
 using UnityEngine;
@@ -31,6 +33,39 @@ namespace Tests.Start
 
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageRanked", 60));
             Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void OnThePadTheStatisticsTotalsAreReachedFromTheTabChooserAndReListAnotherDifficulty()
+        {
+            FeatureFlags.ControllerSupport = true;
+            var keyboard = new Keyboard();
+            var menu = StartToTheMainMenu(keyboard);
+            ToTheModeCardsOnThePad(keyboard, menu);
+
+            // Y opens the statistics; up to the tab chooser, A, down to the fifth tab (the totals), A; up
+            // to the chooser again and down: the first of the totals' difficulty tabs.
+            foreach (var key in new[] { "{JoystickButton3}", "{Axis7:1}", "{JoystickButton0}", "{Axis7:-1}", "{Axis7:-1}", "{Axis7:-1}", "{Axis7:-1}", "{JoystickButton0}", "{Axis7:1}", "{Axis7:-1}" })
+                Press(keyboard, key);
+            var difficultyTab = (Component)((PadNavGroup)G.World.Only<PadStack>().Top).Selected?.Owner;
+            Assert.NotNull(difficultyTab?.GetComponentInParent<BlkHVMutexTabs>());
+
+            // A on it (the easiest, not the difficulty listed first) lists the totals again, with no
+            // refresh (RB) of the pad's group.
+            var filters = UnityEngine.Object.FindObjectOfType<BlkHVFilteringSelections>();
+            var listed = filters.GetCurrentValue<DifficultyLevel>("difficulty");
+            var contents = UnityEngine.Object.FindObjectOfType<BlkHVTabContents>();
+            var totals = contents.InnerList;
+            Press(keyboard, "{JoystickButton0}");
+            keyboard.Keys.Add(-1);
+            var picked = filters.GetCurrentValue<DifficultyLevel>("difficulty");
+            // The filters' choice outlives the window: the next one lists the difficulty listed first.
+            filters.SetCurrentValue("difficulty", listed);
+
+            Assert.Empty(_exceptions);
+            Assert.NotEqual(listed, picked);
+            Assert.NotSame(totals, contents.InnerList);
+            Assert.Contains(((PadNavGroup)G.World.Only<PadStack>().Top).Items, item => ((Component)item.Owner).transform.IsChildOf(contents.InnerList.transform));
         }
     }
 

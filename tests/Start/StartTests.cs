@@ -276,20 +276,28 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void TheModeCardsPageBarOpensTheStatistics()
+        public void OnAFreshProfileTheModeCardsPageBarOpensTheStatisticsAndEachOfItsTabs()
         {
             FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
             ToTheModeCardsOnThePad(keyboard, menu);
 
-            // The page bar's Statistics, beside Back, as its button's click runs it.
-            menu.CurrentPage.OfferedButtons.Single(b => b.Label == "Statistics").Callback();
-            EngineHost.RunFrames(60);
+            // Y presses the page bar's Statistics, beside Back; then each tab in turn (the totals and the
+            // achievements read the menu's game setup): up to the tab chooser, A, down to the tab, A.
+            Press(keyboard, "{JoystickButton3}");
+            var tabs = UnityEngine.Object.FindObjectsOfType<Slipways.General.UI.Comboboxes.BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
+            for (int tab = 1; tab < tabs.Options.Count; tab++)
+            {
+                foreach (var key in new[] { "{Axis7:1}", "{Axis7:1}", "{Axis7:1}", "{JoystickButton0}" }.Concat(Enumerable.Repeat("{Axis7:-1}", tab)))
+                    Press(keyboard, key);
+                Press(keyboard, "{JoystickButton0}");
+                Assert.Same(tabs.Options[tab], tabs.SelectedOption);
+            }
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Slipways.Main.RunResults.HVFullscreenTabbedWindow>());
+            Assert.Equal(6, tabs.Options.Count);
         }
 
         [Fact]

@@ -201,7 +201,11 @@ namespace Slipways.Main.RunResults
                 tabList.ListenToActivations((action) => tab.ReactFn(this, tabList, action), this);
             }
             tab.FinalizeFn?.Invoke(this, tabList);
-            RefreshGamepad(tabList);
+            // A tab that reloads itself from its FinalizeFn (the totals, on the difficulty its filter
+            // raises) has discarded this list, and the reload's own refresh set up the new one.
+            if (!tabList.WasDiscarded) {
+                RefreshGamepad(tabList);
+            }
         }
 
         private IEnumerable<IUIBlock> GenerateBlocks()

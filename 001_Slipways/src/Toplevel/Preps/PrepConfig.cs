@@ -30,7 +30,8 @@ namespace Slipways.Toplevel.Preps {
         public GameConfig GameConfig => _currentConfig;
 
         protected override void OnInitialize() {
-
+            _currentConfig.Difficulty = new DifficultyLevel("reasonable");
+            _currentConfig.Sector = World.Only<Seeding>().RandomSector();
         }
 
         public GameConfig FinalizeGameConfig() {

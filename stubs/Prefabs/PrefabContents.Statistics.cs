@@ -1,5 +1,6 @@
 // Stand-in content of the game's prefabs (see PrefabContents.cs): the statistics window and its blocks.
 using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UI.Checkboxes;
 using Slipways.General.UI.Comboboxes;
 using Slipways.General.UI.LayoutExtensions;
 using Slipways.Main.Achievements.Views;
@@ -20,7 +21,8 @@ namespace Prefabs
         /// list (flexible, as the tab asks), the run and achievement filters' lists, a row's blocks, the
         /// achievement list, a run list's runs and a run's summary; so the D-pad moves from the tab
         /// chooser down through a tab to the close button. The tab chooser is as wide as its text (not
-        /// lined up with the close button below the tab).
+        /// lined up with the close button below the tab), and a checkbox lays out its mark and label
+        /// and is its own pad area.
         /// </summary>
         private static void Statistics()
         {
@@ -35,6 +37,12 @@ namespace Prefabs
             {
                 combo.unityButton = Own<Button>(combo, combo.unityButton);
                 combo.gameObject.AddComponent<HorizontalLayoutGroup>().childForceExpandWidth = false;
+            });
+            Placeholders.Contents<BlkHVCheckbox>(checkbox =>
+            {
+                checkbox.gameObject.AddComponent<HorizontalLayoutGroup>();
+                Object.Destroy(checkbox.gamepadArea.gameObject);
+                checkbox.gamepadArea = checkbox.transform;
             });
             Placeholders.Contents<BlkHVTabContents>(tabs =>
             {

@@ -7,7 +7,9 @@ using Slipways.General.Data;
 using Slipways.General.Modding.API;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
+using Slipways.General.UI.LayoutExtensions;
 using Slipways.General.UI.Views;
+using Slipways.General.Video;
 using Slipways.Main.Commands.Views;
 using Slipways.Main.Empires.Views;
 using Slipways.Main.RunResults;
@@ -18,6 +20,7 @@ using Slipways.Main.Things.Nodes.Markers;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Tutorials.Views;
 using Slipways.Main.Zooms.Structures;
+using Slipways.Toplevel.Preps.Views.Races;
 using UnityEngine;
 
 namespace Prefabs
@@ -127,9 +130,36 @@ namespace Prefabs
                 Transition(info.leftPanel),
                 Transition(info.rightPanel),
             });
-            Placeholders.Contents<BlkGenericContainer>(container => container.backgroundStyles = new[]
+            // A container lays out what it holds in its own group, in a row where its prefab is named so.
+            Placeholders.Contents<BlkGenericContainer>(container =>
             {
-                new KeyedSprite { key = "error", sprite = Resources.Load<Sprite>("error") },
+                container.backgroundStyles = new[]
+                {
+                    new KeyedSprite { key = "error", sprite = Resources.Load<Sprite>("error") },
+                };
+                Object.Destroy(container.target.gameObject);
+                container.target = (RectTransform)container.transform;
+                container.layoutGroup = container.name.Contains("Horizontal")
+                    ? Own<HGroup>(container, container.layoutGroup)
+                    : Own<VGroup>(container, container.layoutGroup);
+                container.layoutElement = Own<UnityEngine.UI.LayoutElement>(container, container.layoutElement);
+            });
+            // The races page: the seated races' panels side by side in the selector's row, each as big as
+            // what it holds.
+            Placeholders.Contents<VRaceSelector>(selector => selector.hostGroup = Own<HGroup>(selector.host, selector.hostGroup));
+            // The footer is placed where its code anchors it, below the panels.
+            Placeholders.Contents<VRaceSelectFooter>(footer => footer.mainTransform = (RectTransform)footer.transform);
+            Placeholders.Contents<HVRaceDetail>(detail =>
+            {
+                detail.host = Host(detail, detail.host);
+                detail.layoutElement = Own<UnityEngine.UI.LayoutElement>(detail, detail.layoutElement);
+            });
+            // Learn to play: the video switcher's hosts in its own row, each at its own size (the previous
+            // button's first), so its two buttons sit apart.
+            Placeholders.Contents<BlkHVVideoSwitcher>(switcher =>
+            {
+                switcher.leftHost.SetAsFirstSibling();
+                switcher.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>().childControlWidth = false;
             });
             Placeholders.Contents<DVDroidPortrait>(portrait => portrait.bodyParts = new[] { Child(portrait, "Body").AddComponent<UnityEngine.UI.Image>() });
             Placeholders.Contents<HVCircleMarker>(marker => marker.materials = new[]

@@ -214,9 +214,9 @@ namespace Tests.Start
         [Fact]
         public void OnAPadTheRacesPageRemovesARaceAndAddsAnother()
         {
-            // The standard card (A) and the difficulty (Start); on the races page the D-pad right to the
-            // first race's remove button and A, right to a race to add (its preview shows the race's
-            // offers) and A.
+            // The standard card (A) and the difficulty (Start); on the races page the D-pad up from the
+            // footer's randomize button to the first race's remove button and A, up to a race to add (its
+            // preview shows the race's offers) and A.
             Slipways.General.Features.FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
@@ -225,10 +225,10 @@ namespace Tests.Start
             Press(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
             var council = G.World.Only<Council>();
-            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{Axis7:1}");
             Press(keyboard, "{JoystickButton0}");
             Assert.Equal(2, council.Members.Count());
-            foreach (var key in new[] { "{Axis6:1}", "{JoystickButton0}", "{JoystickButton7}" })
+            foreach (var key in new[] { "{Axis7:1}", "{JoystickButton0}", "{JoystickButton7}" })
                 Press(keyboard, key);
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"), string.Join("\n", _exceptions));
             Type(keyboard, "{JoystickButton7}");

@@ -214,10 +214,10 @@ namespace Tests.Start
         [Fact]
         public void OnAPadTheRacesPageRemovesARaceAndAddsAnother()
         {
-            // The standard card (A) and the difficulty (Start); on the races page the D-pad right to the
-            // first race's remove button and A, right to the races to add (a preview shows a race's
-            // offers) and left along them to the one that was not seated (the removed race may come
-            // first), and A.
+            // The standard card (A) and the difficulty (Start); on the races page the D-pad up from the
+            // footer's randomize button to the first race's remove button and A, up to the races to add (a
+            // preview shows a race's offers), along them to the one that was not seated (the removed race
+            // may come first) and A.
             Slipways.General.Features.FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
@@ -227,14 +227,15 @@ namespace Tests.Start
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
             var council = G.World.Only<Council>();
             var seated = Races(council);
-            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{Axis7:1}");
             Press(keyboard, "{JoystickButton0}");
             Assert.Equal(2, council.Members.Count());
             var removed = seated.Except(Races(council)).Single();
             var added = Race.AllPlayable.Select(r => r.ID).Except(seated).Single();
-            Press(keyboard, "{Axis6:1}");
-            for (int press = 0; press < 3 && (Focused() as Race)?.ID != added; press++)
-                Press(keyboard, "{Axis6:-1}");
+            Press(keyboard, "{Axis7:1}");
+            foreach (var step in new[] { "{Axis6:1}", "{Axis6:-1}", "{Axis6:-1}" })
+                if ((Focused() as Race)?.ID != added)
+                    Press(keyboard, step);
             Press(keyboard, "{JoystickButton0}");
             Press(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"), string.Join("\n", _exceptions));
@@ -290,20 +291,28 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void TheModeCardsPageBarOpensTheStatistics()
+        public void OnAFreshProfileTheModeCardsPageBarOpensTheStatisticsAndEachOfItsTabs()
         {
             FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
             ToTheModeCardsOnThePad(keyboard, menu);
 
-            // The page bar's Statistics, beside Back, as its button's click runs it.
-            menu.CurrentPage.OfferedButtons.Single(b => b.Label == "Statistics").Callback();
-            EngineHost.RunFrames(60);
+            // Y presses the page bar's Statistics, beside Back; then each tab in turn (the totals and the
+            // achievements read the menu's game setup): up to the tab chooser, A, down to the tab, A.
+            Press(keyboard, "{JoystickButton3}");
+            var tabs = UnityEngine.Object.FindObjectsOfType<Slipways.General.UI.Comboboxes.BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
+            for (int tab = 1; tab < tabs.Options.Count; tab++)
+            {
+                foreach (var key in new[] { "{Axis7:1}", "{Axis7:1}", "{Axis7:1}", "{JoystickButton0}" }.Concat(Enumerable.Repeat("{Axis7:-1}", tab)))
+                    Press(keyboard, key);
+                Press(keyboard, "{JoystickButton0}");
+                Assert.Same(tabs.Options[tab], tabs.SelectedOption);
+            }
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Slipways.Main.RunResults.HVFullscreenTabbedWindow>());
+            Assert.Equal(6, tabs.Options.Count);
         }
 
         [Fact]

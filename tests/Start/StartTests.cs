@@ -218,7 +218,7 @@ namespace Tests.Start
             // footer's randomize button to the first race's remove button and A, up to the races to add (a
             // preview shows a race's offers), along them to the one that was not seated (the removed race
             // may come first) and A.
-            Slipways.General.Features.FeatureFlags.ControllerSupport = true;
+            FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
             var menu = StartToTheMainMenu(keyboard);
             ToTheModeCardsOnThePad(keyboard, menu);

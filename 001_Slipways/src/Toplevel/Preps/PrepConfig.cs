@@ -30,7 +30,7 @@ namespace Slipways.Toplevel.Preps {
         public GameConfig GameConfig => _currentConfig;
 
         protected override void OnInitialize() {
-            _currentConfig.Difficulty = new DifficultyLevel("reasonable");
+            SetDifficulty("reasonable");
             _currentConfig.Sector = World.Only<Seeding>().RandomSector();
         }
 

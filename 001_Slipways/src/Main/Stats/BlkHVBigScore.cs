@@ -23,7 +23,7 @@ namespace Slipways.Main.Stats {
 	/// Headless view holding the big score, difficulty and rank stars; it accepts pointer events so
 	/// hovering shows the rank tooltip.
 	/// </summary>
-	public class BlkHVBigScore : HeadlessView, IHoverableView, Meve.Worlds.Events.IEventSource {
+	public class BlkHVBigScore : HeadlessView, IHoverableView, ITooltipped, Meve.Worlds.Events.IEventSource {
 		public TMPro.TMP_Text scoreText;
 		public TMPro.TMP_Text difficultyText;
 		public RectTransform starContainer;

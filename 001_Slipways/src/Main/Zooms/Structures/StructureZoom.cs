@@ -19,7 +19,7 @@ namespace Slipways.Main.Zooms.Structures
     [Transient]
     [SpawnsView(typeof(VStructureZoom))]
     [SpawnsView(typeof(VStructureDetailInfo), isMainView: false)]
-    public class StructureZoom : Model, INodeZoom
+    public class StructureZoom : Model, INodeZoom, IStateSource
     {
         public Structure Structure { get; }
         INode INodeZoom.Node => Structure;

@@ -14,7 +14,7 @@ namespace Slipways.Main.Empires.Mutators.Views
     /// Combobox whose options are MutatorSpec instances, showing the label and the coloured score
     /// fragment separately.
     /// </summary>
-    public class BlkHVMutatorCombobox : BlkHVCombobox, IHoverableView
+    public class BlkHVMutatorCombobox : BlkHVCombobox, IHoverableView, ITooltipped
     {
 
         public Vector2 popOffset = new Vector2(0, 5);

@@ -35,7 +35,7 @@ namespace Slipways.Main.Things.Structures.Views
     /// Map view of a placed structure. The visual model is built in PrepareView, and until then
     /// input is ignored and the radii fall back to the kind's obstruction radius.
     /// </summary>
-    public class VStructure : View<Structure>, INodeView
+    public class VStructure : View<Structure>, INodeView, ITooltipped, ICursorOnHover, ISupportsPad
     {
         public Collider uiCollider;
 

@@ -31,7 +31,7 @@ namespace Slipways.Main.Things.Structures.Views
     /// it onto the map.
     /// </summary>
     [UsesPrefab("Tabs/VStructureIcon")]
-    public class VStructureIcon : View<UIMStructureIcon>, IAlignedView, IHoverableView
+    public class VStructureIcon : View<UIMStructureIcon>, IAlignedView, IHoverableView, ITooltipped, ISupportsPad
     {
         public Image iconImage;
         public TextMeshProUGUI costText;

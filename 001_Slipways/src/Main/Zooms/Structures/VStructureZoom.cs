@@ -25,16 +25,17 @@ namespace Slipways.Main.Zooms.Structures
 				World.Only<MainCameraController>().EnterFocus(this, Target.Structure);
 
 			var dialogLayer = Services.Get<CanvasService>().Layer(CanvasLayer.Dialogs);
-			// Clicks other than the left one, zooming and Escape dismiss the zoom through
-			// WhenDismissed.
+			// Every click, zooming and Escape dismiss the zoom through WhenDismissed; clicks other
+			// than the left one go on to the map too.
 			HVModalBlocker.Spawn(
 				views: ViewSystem, 
 				parent: dialogLayer, 
 				moveUnder: null, 
 				whenDismissed: WhenDismissed,
-				passthroughEvents: HVModalBlocker.EventTypes.None,
-				dismissalEvents: HVModalBlocker.EventTypes.OtherClicks | HVModalBlocker.EventTypes.Zooming | HVModalBlocker.EventTypes.Escape,
-				interactionLayer: InteractionLayer.Dialogs
+				passthroughEvents: HVModalBlocker.EventTypes.OtherClicks,
+				dismissalEvents: HVModalBlocker.EventTypes.All,
+				interactionLayer: InteractionLayer.Dialogs,
+				owner: this
 			);
         
 			SoundCue.TabOpened.Play();

@@ -29,9 +29,9 @@ namespace Slipways.General.UI.BlockLists.Blocks {
                 (IView)this,
                 pa => {
                     pa.SupportsHover();
-                    // Asks to be the default gamepad focus without forcing it, so focus held
-                    // elsewhere is kept.
-                    pa.WantsDefaultFocus(wantsIt: true);
+                    // Does not ask to be the default gamepad focus, so a close-up's first
+                    // selection is not a quality row.
+                    pa.WantsDefaultFocus(wantsIt: false);
                     // Gamepad navigation uses this block's own transform as its position.
                     pa.Transform(transform);
                 }

@@ -26,8 +26,9 @@ namespace Slipways.Main.Zooms.Planets.Views
 				moveUnder: rt,
 				whenDismissed: QuitView,
 				passthroughEvents: HVModalBlocker.EventTypes.None,
-				dismissalEvents: HVModalBlocker.EventTypes.Zooming | HVModalBlocker.EventTypes.Escape,
-				interactionLayer: InteractionLayer.CloseUp);
+				dismissalEvents: HVModalBlocker.EventTypes.All,
+				interactionLayer: InteractionLayer.CloseUp,
+				owner: this);
 		}
 		
 		protected override void SpawnSubviews(bool initial)

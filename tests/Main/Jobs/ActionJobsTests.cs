@@ -7,7 +7,10 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions;
 using Meve.Worlds.Views;
 using Slipways.General;
+using Slipways.General.Gamepads;
+using Slipways.General.Gamepads.Emulation;
 using Slipways.General.UI.BlockLists.Blocks;
+using Slipways.General.UI.DumbElements;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
@@ -23,6 +26,9 @@ using Slipways.Main.Things.Nodes.Projects;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Planets.Views;
+using Slipways.Main.States;
+using Slipways.Main.States.Interactions;
+using Slipways.Main.Things.Maps.Views;
 using Slipways.Main.Things.Structures;
 using Slipways.Main.Unlocks;
 using Slipways.Main.Zooms.Planets;
@@ -36,8 +42,8 @@ using Xunit;
 namespace Tests.Main.Jobs
 {
     // The scripted actions a node's popup offers, the connection kinds, the limited and local
-    // unlocks, a structure's project, Escape out of the close-ups and a project satellite's
-    // tooltip, in a standard game started on its own.
+    // unlocks, a structure's project, a relay's close-up left by a click outside or Escape and a
+    // project satellite's tooltip, in a standard game started on its own.
     [Collection("Engine")]
     public class ActionJobsTests : StartedGame
     {
@@ -222,28 +228,61 @@ namespace Tests.Main.Jobs
         }
 
         [Fact]
-        public void EscapeLeavesAPlanetsCloseUpAndOpensNoMenu()
+        public void ARelaysCloseUpBlocksSavingTheMapAndTheHUDAndALeftClickOutsideARightClickThatReachesTheMapOrEscapeLeavesIt()
         {
-            // A colony closed up, as a click or the pad's A on it opens it.
-            EscapeLeaves(G.World.Add(new PlanetZoom(GameJobsTests.Colonize(null))));
+            var relay = Build("relay", GameJobsTests.Colonize(null, FreePlanets.First()));
+            // The colony's discovery ring blocks saving while it spreads.
+            for (int frame = 0; frame < 600 && !GameState.Current.SavingAllowed(); frame++) EngineHost.RunFrame();
+            Assert.Equal((true, true, true), State());
+            var map = G.World.Only<Slipways.Main.Things.Maps.Map>().View<VMap>();
+
+            // A click on the relay opens its close-up (a dish has none); a left click outside leaves it
+            // and goes no further.
+            Click(0, (IUIAware)relay.MainView);
+            var zoom = G.World.Only<StructureZoom>();
+            Assert.Equal((false, false, false), State());
+            Assert.IsType<HVModalBlocker>(Click(0, Blocker()).ConsumedBy);
+            Assert.True(zoom.WasDiscarded);
+            Assert.Equal((true, true, true), State());
+
+            // A right click outside leaves it and reaches the map, which starts scrolling.
+            Click(0, (IUIAware)relay.MainView);
+            zoom = G.World.Only<StructureZoom>();
+            Assert.Same(map, Click(1, Blocker()).ConsumedBy);
+            Assert.True(zoom.WasDiscarded);
+
+            Click(0, (IUIAware)relay.MainView);
+            EscapeLeaves(G.World.Only<StructureZoom>(), _keyboard, _exceptions);
+            Assert.Equal((true, true, true), State());
         }
 
-        [Fact]
-        public void EscapeLeavesAStructuresCloseUpAndOpensNoMenu()
+        /// <summary>Saving allowed, and the map's objects and the HUD taking input.</summary>
+        private static (bool saving, bool map, bool hud) State()
+            => (GameState.Current.SavingAllowed(), GameState.Current.LayerEnabled(InteractionLayer.MapObjects), GameState.Current.LayerEnabled(InteractionLayer.HUD));
+
+        /// <summary>The open close-up's blocker, under the pointer wherever the close-up is not.</summary>
+        internal static IUIAware Blocker() => G.Services.Get<ViewSystem>().HeadlessViews<HVModalBlocker>().Single();
+
+        /// <summary>The button pressed and let go with the handler under the pointer, delivered by the
+        /// UI system as the mouse's are; gives the press's delivery.</summary>
+        internal static UIEventDelivery Click(int button, IUIAware under)
         {
-            // The dish closed up, as a click or the pad's A on it opens it.
-            EscapeLeaves(G.World.Add(new StructureZoom(Build("dish", FreePlanets.First()))));
+            var ui = G.World.Only<UISystem>();
+            var press = ui.Deliver(new UIEMouseDown { Button = button, UISystem = ui, InteractionStack = new[] { under } });
+            ui.Deliver(new UIEMouseUp { Button = button, UISystem = ui, InteractionStack = new[] { under } });
+            EngineHost.RunFrames(60);
+            return press;
         }
 
         /// <summary>Escape pressed in the open close-up leaves it, and the in-game menu does not open.</summary>
-        private void EscapeLeaves(Model zoom)
+        internal static void EscapeLeaves(Model zoom, Keyboard keyboard, List<string> exceptions)
         {
             EngineHost.RunFrames(10);
-            foreach (var k in "{Escape}") _keyboard.Keys.Add(k);
+            foreach (var k in "{Escape}") keyboard.Keys.Add(k);
             EngineHost.RunFrames(60);
             Assert.True(zoom.WasDiscarded);
             Assert.Null(G.World.Any<UIMIngameMenuTab>());
-            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+            Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
         }
 
         [Fact]
@@ -283,12 +322,63 @@ namespace Tests.Main.Jobs
     }
 
     // Escape, then the pad's B, ends each action a free planet's or the dish's popup starts, before
-    // it is finished.
+    // it is finished; the pad's A opens the close-up of what the map cursor is on.
     [Collection("Engine")]
     public class ActionCancelJobsTests : StartedGame
     {
         public ActionCancelJobsTests() : base(777, pad: true)
         {
+        }
+
+        private void Press(string keys)
+        {
+            foreach (var k in keys) _keyboard.Keys.Add(k);
+            EngineHost.RunFrames(60);
+        }
+
+        [Fact]
+        public void ThePadsAOnARelayOrAColonyUnderTheMapCursorOpensItsCloseUpAndEscapeOrALeftClickOutsideLeavesAColonysWhichFirstSelectsNoQualityRow()
+        {
+            // The pad takes over (as the briefing's A does in a game from the menu): B, with nothing
+            // to undo yet.
+            Press("{JoystickButton1}");
+            // The council's tech that unlocks the orbital farm, invented: each close-up offers it.
+            var empire = G.World.Only<Empire>();
+            var tech = empire.Technology.AllUnlocked.First(t => t.Kind.ID == "orbital_agriculture");
+            empire.Stock.Receive(Slipways.Main.Things.Nodes.Products.Resource.Science, tech.CurrentCost.Amount);
+            Assert.True(G.World.Only<CommandIssuer>().Issue(new InventTech(G.World, tech)));
+            var colony = GameJobsTests.Colonize(null, ActionJobsTests.FreePlanets.First());
+            var relay = ActionJobsTests.Build("relay", colony);
+            var cursor = G.World.Only<MainMapCursor>();
+
+            // The left stick takes the cursor from the screen's middle left to the colony, then down
+            // to the relay beside it, where it snaps; A opens the relay's close-up, B leaves it.
+            Press("{LeftStickH:-1}{LeftStickH:-1}");
+            Assert.Same(colony, cursor.Selected);
+            Press("{LeftStickV:1}{LeftStickV:1}");
+            Assert.Same(relay, cursor.Selected);
+            Press("{JoystickButton0}");
+            var relayZoom = G.World.Only<StructureZoom>();
+            Assert.Same(relay, relayZoom.Structure);
+            Press("{JoystickButton1}");
+            Assert.True(relayZoom.WasDiscarded);
+
+            // Up to the colony: A opens its close-up, whose first selection is its project, not a
+            // quality row; Escape leaves it.
+            Press("{LeftStickV:-1}{LeftStickV:-1}");
+            Assert.Same(colony, cursor.Selected);
+            Press("{JoystickButton0}");
+            var selected = ((PadNavGroup)G.World.Only<PadStack>().Top).Selected?.Owner;
+            Assert.Equal(ProjectKind.All["orbital_farm"], Assert.IsType<BlkHVSquareButton>(selected).Action);
+            ActionJobsTests.EscapeLeaves(G.World.Only<PlanetZoom>(), _keyboard, _exceptions);
+
+            // Open again, a left click outside leaves it (the relay's close-up, left by B, left no
+            // blocker behind).
+            Press("{JoystickButton0}");
+            var zoom = G.World.Only<PlanetZoom>();
+            ActionJobsTests.Click(0, ActionJobsTests.Blocker());
+            Assert.True(zoom.WasDiscarded);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
 
         [Fact]

@@ -291,6 +291,8 @@ class SurveyQuest:
     def action_taken(self, data):
         if data["action_type"] == "survey":
             self.advance_to(self.surveys())
+            # The HUD's quest shows the count anew.
+            self.cond.TriggerChange()
 
     def advance_to(self, done):
         goals = self.goals()
@@ -311,6 +313,8 @@ class SurveyQuest:
         goals = self.goals()
         level = min(self._member.SatisfactionLevel, len(goals) - 1)
         info.FullDescription = L("quest.survey.desc", "Survey {1} planets.", goals[level])
+        info.Icon = self._member.Race.ID
+        info.Tooltip = info.FullDescription
         return info
 
 

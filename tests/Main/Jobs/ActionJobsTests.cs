@@ -12,6 +12,9 @@ using Slipways.General.UI.Tooltips;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
+using Slipways.Main.Empires.Conds;
+using Slipways.Main.Empires.Conds.Views;
+using Slipways.Main.Empires.Quests;
 using Slipways.Main.GameActions;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Connections.Kinds;
@@ -36,8 +39,8 @@ using Xunit;
 namespace Tests.Main.Jobs
 {
     // The scripted actions a node's popup offers, the connection kinds, the limited and local
-    // unlocks, a structure's project, Escape out of the close-ups and a project satellite's
-    // tooltip, in a standard game started on its own.
+    // unlocks, a structure's project, Escape out of the close-ups, the council's quest on the HUD
+    // and a project satellite's tooltip, in a standard game started on its own.
     [Collection("Engine")]
     public class ActionJobsTests : StartedGame
     {
@@ -254,18 +257,38 @@ namespace Tests.Main.Jobs
             Assert.True(G.World.Only<CommandIssuer>().Issue(new BuildProject(G.World, farm, colony)));
             EngineHost.RunFrames(10);
 
-            // The pointer over the satellite, in front of its planet; the mouse in use (a pad test
-            // before may have left the game on the pad).
+            // The pointer over the satellite, in front of its planet.
             var satellite = colony.View<VProjectSatellite>();
+            Assert.Contains(TooltipPointingAt(satellite, (IUIAware)colony.NodeView), t => t.Contains(farm.LName));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void ACouncilQuestShowsOnTheHudWithItsSurveysAndItsTooltip()
+        {
+            // The survey quest's icon on the HUD's condition bar, spawned as the game starts.
+            var quest = G.World.All<GlobalCondition>().Select(c => c.View<VCondition>()).First(v => v != null);
+            Assert.Equal("Surveys: 0", quest.summaryText.text);
+            // A planet surveyed counts on it.
+            GameJobsTests.Issue(new ExecuteAction(FreePlanets.First(), "survey"));
+            Assert.Equal("Surveys: 1", quest.summaryText.text);
+            Assert.Contains(TooltipPointingAt(quest), t => t.Contains("Survey " + QuestKind.All["survey"].Progression[0]));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        /// <summary>The pointer over these, nearest first, with the mouse in use (a pad test before
+        /// may have left the game on the pad): the texts of the one tooltip shown, the first's.</summary>
+        private static string[] TooltipPointingAt(params IUIAware[] under)
+        {
             var ui = G.World.Only<UISystem>();
+            ui.Elements<PointedAt>().ToList().ForEach(p => p.Discard());
             ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
-            ui.AddElement(new PointedAt(satellite, (IUIAware)colony.NodeView));
+            ui.AddElement(new PointedAt(under));
             EngineHost.RunFrames(10);
 
             var tooltip = G.Services.Get<ViewSystem>().HeadlessViews<HVTooltip>().Single();
-            Assert.Same(satellite, tooltip.CurrentSettings.Source);
-            Assert.Contains(tooltip.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains(farm.LName));
-            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+            Assert.Same(under[0], tooltip.CurrentSettings.Source);
+            return tooltip.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
         }
 
         /// <summary>Stands in for the pointer (there is no mouse): names what is under it, nearest first.</summary>

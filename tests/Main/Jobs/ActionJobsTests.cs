@@ -27,6 +27,7 @@ using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
 using Slipways.Main.Things.Planets.Views;
 using Slipways.Main.Things.Structures;
+using Slipways.Main.Things.Structures.Views;
 using Slipways.Main.Unlocks;
 using Slipways.Main.Zooms.Planets;
 using Slipways.Main.Zooms.Structures;
@@ -40,7 +41,8 @@ namespace Tests.Main.Jobs
 {
     // The scripted actions a node's popup offers, the connection kinds, the limited and local
     // unlocks, a structure's project, Escape out of the close-ups, the council's quest on the HUD
-    // and a project satellite's tooltip, in a standard game started on its own.
+    // and the tooltips of a project satellite, a built structure and a build icon, in a standard
+    // game started on its own.
     [Collection("Engine")]
     public class ActionJobsTests : StartedGame
     {
@@ -276,6 +278,20 @@ namespace Tests.Main.Jobs
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
 
+        [Fact]
+        public void APointingAtABuiltStructureAndAtABuildIconShowsEachOnesTooltip()
+        {
+            var dish = Build("dish", FreePlanets.First());
+            Assert.Contains(TooltipPointingAt(dish.View<VStructure>()), t => t.Contains(dish.Kind.LName));
+
+            // The build tab opened with its key, its first icon pointed at.
+            foreach (var k in "b") _keyboard.Keys.Add(k);
+            EngineHost.RunFrames(30);
+            var icon = G.World.All<UIMStructureIcon>().First();
+            Assert.Contains(TooltipPointingAt(icon.View<VStructureIcon>()), t => t.Contains(icon.Kind.LName));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
         /// <summary>The pointer over these, nearest first, with the mouse in use (a pad test before
         /// may have left the game on the pad): the texts of the one tooltip shown, the first's.</summary>
         private static string[] TooltipPointingAt(params IUIAware[] under)
@@ -284,7 +300,9 @@ namespace Tests.Main.Jobs
             ui.Elements<PointedAt>().ToList().ForEach(p => p.Discard());
             ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
             ui.AddElement(new PointedAt(under));
-            EngineHost.RunFrames(10);
+            // A tooltip shows after its delay (a map node's: 0.3 s) once what it points at stands
+            // still (a build icon lifts when hovered).
+            EngineHost.RunFrames(60);
 
             var tooltip = G.Services.Get<ViewSystem>().HeadlessViews<HVTooltip>().Single();
             Assert.Same(under[0], tooltip.CurrentSettings.Source);

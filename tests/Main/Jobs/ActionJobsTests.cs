@@ -15,6 +15,9 @@ using Slipways.General.UI.Tooltips;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
+using Slipways.Main.Empires.Conds;
+using Slipways.Main.Empires.Conds.Views;
+using Slipways.Main.Empires.Quests;
 using Slipways.Main.GameActions;
 using Slipways.Main.Things.Connections;
 using Slipways.Main.Things.Connections.Kinds;
@@ -30,6 +33,7 @@ using Slipways.Main.States;
 using Slipways.Main.States.Interactions;
 using Slipways.Main.Things.Maps.Views;
 using Slipways.Main.Things.Structures;
+using Slipways.Main.Things.Structures.Views;
 using Slipways.Main.Unlocks;
 using Slipways.Main.Zooms.Planets;
 using Slipways.Main.Zooms.Structures;
@@ -42,8 +46,9 @@ using Xunit;
 namespace Tests.Main.Jobs
 {
     // The scripted actions a node's popup offers, the connection kinds, the limited and local
-    // unlocks, a structure's project, a relay's close-up left by a click outside or Escape and a
-    // project satellite's tooltip, in a standard game started on its own.
+    // unlocks, a structure's project, a relay's close-up left by a click outside or Escape, the
+    // council's quest on the HUD and the tooltips of a project satellite, a built structure and a
+    // build icon, in a standard game started on its own.
     [Collection("Engine")]
     public class ActionJobsTests : StartedGame
     {
@@ -293,18 +298,54 @@ namespace Tests.Main.Jobs
             Assert.True(G.World.Only<CommandIssuer>().Issue(new BuildProject(G.World, farm, colony)));
             EngineHost.RunFrames(10);
 
-            // The pointer over the satellite, in front of its planet; the mouse in use (a pad test
-            // before may have left the game on the pad).
+            // The pointer over the satellite, in front of its planet.
             var satellite = colony.View<VProjectSatellite>();
+            Assert.Contains(TooltipPointingAt(satellite, (IUIAware)colony.NodeView), t => t.Contains(farm.LName));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void ACouncilQuestShowsOnTheHudWithItsSurveysAndItsTooltip()
+        {
+            // The survey quest's icon on the HUD's condition bar, spawned as the game starts.
+            var quest = G.World.All<GlobalCondition>().Select(c => c.View<VCondition>()).First(v => v != null);
+            Assert.Equal("Surveys: 0", quest.summaryText.text);
+            // A planet surveyed counts on it.
+            GameJobsTests.Issue(new ExecuteAction(FreePlanets.First(), "survey"));
+            Assert.Equal("Surveys: 1", quest.summaryText.text);
+            Assert.Contains(TooltipPointingAt(quest), t => t.Contains("Survey " + QuestKind.All["survey"].Progression[0]));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void APointingAtABuiltStructureAndAtABuildIconShowsEachOnesTooltip()
+        {
+            var dish = Build("dish", FreePlanets.First());
+            Assert.Contains(TooltipPointingAt(dish.View<VStructure>()), t => t.Contains(dish.Kind.LName));
+
+            // The build tab opened with its key, its first icon pointed at.
+            foreach (var k in "b") _keyboard.Keys.Add(k);
+            EngineHost.RunFrames(30);
+            var icon = G.World.All<UIMStructureIcon>().First();
+            Assert.Contains(TooltipPointingAt(icon.View<VStructureIcon>()), t => t.Contains(icon.Kind.LName));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        /// <summary>The pointer over these, nearest first, with the mouse in use (a pad test before
+        /// may have left the game on the pad): the texts of the one tooltip shown, the first's.</summary>
+        private static string[] TooltipPointingAt(params IUIAware[] under)
+        {
             var ui = G.World.Only<UISystem>();
+            ui.Elements<PointedAt>().ToList().ForEach(p => p.Discard());
             ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
-            ui.AddElement(new PointedAt(satellite, (IUIAware)colony.NodeView));
-            EngineHost.RunFrames(10);
+            ui.AddElement(new PointedAt(under));
+            // A tooltip shows after its delay (a map node's: 0.3 s) once what it points at stands
+            // still (a build icon lifts when hovered).
+            EngineHost.RunFrames(60);
 
             var tooltip = G.Services.Get<ViewSystem>().HeadlessViews<HVTooltip>().Single();
-            Assert.Same(satellite, tooltip.CurrentSettings.Source);
-            Assert.Contains(tooltip.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains(farm.LName));
-            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+            Assert.Same(under[0], tooltip.CurrentSettings.Source);
+            return tooltip.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
         }
 
         /// <summary>Stands in for the pointer (there is no mouse): names what is under it, nearest first.</summary>

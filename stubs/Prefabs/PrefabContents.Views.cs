@@ -161,6 +161,14 @@ namespace Prefabs
                 switcher.leftHost.SetAsFirstSibling();
                 switcher.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>().childControlWidth = false;
             });
+            // The build fan: its icons on an arc wide enough that each stands clear of the next (15
+            // degrees apart), a further tier above the first.
+            Placeholders.Contents<Slipways.General.Alignments.FanAligner>(fan =>
+            {
+                fan.radius = 300f;
+                fan.pivotLength = 100f;
+                fan.tierOffset = new Vector3(0f, 110f, 0f);
+            });
             Placeholders.Contents<DVDroidPortrait>(portrait => portrait.bodyParts = new[] { Child(portrait, "Body").AddComponent<UnityEngine.UI.Image>() });
             Placeholders.Contents<HVCircleMarker>(marker => marker.materials = new[]
             {

@@ -7,6 +7,7 @@ using Meve.Worlds.UI.Events;
 using Meve.Worlds.UI.Extensions;
 using Meve.Worlds.Views;
 using Slipways.General;
+using Slipways.General.Gamepads.Emulation;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.Tooltips;
 using Slipways.Main.Commands;
@@ -78,15 +79,19 @@ namespace Tests.Main.Jobs
         internal static Structure Build(string kind, Planet beside)
         {
             var plan = G.World.Add(new PlannedStructure(StructureKind.All[kind], beside.Position));
-            var spot = new[] { Vector2.right, Vector2.left, Vector2.up, Vector2.down }
-                .Select(d => beside.Position + d * 1.5f)
-                .First(p => { plan.MoveTo(p); return plan.OperationValid().Allowed; });
+            var spot = SpotBeside(plan, beside);
             EngineHost.RunFrames(3);
             Assert.True(plan.ExecuteIfPossible());
             if (!plan.WasDiscarded) plan.Discard();
             EngineHost.RunFrames(10);
             return G.World.All<Structure>().Single(s => s.Kind.ID == kind && s.Position == spot);
         }
+
+        /// <summary>Moves the plan to a spot beside the planet where it may be placed.</summary>
+        internal static Vector2 SpotBeside(PlannedStructure plan, Planet beside) =>
+            new[] { Vector2.right, Vector2.left, Vector2.up, Vector2.down }
+                .Select(d => beside.Position + d * 1.5f)
+                .First(p => { plan.MoveTo(p); return plan.OperationValid().Allowed; });
 
         [Fact]
         public void AFreePlanetsPopupStartsEachModalOperationItOffers()
@@ -313,6 +318,47 @@ namespace Tests.Main.Jobs
                     Assert.Equal(0f, dish.Rotation);
                 }
             }
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+    }
+
+    // On the pad, the build tab's icons are reached with the D-pad, and A on one builds its
+    // structure at the map cursor.
+    [Collection("Engine")]
+    public class PadBuildJobsTests : StartedGame
+    {
+        public PadBuildJobsTests() : base(777, pad: true)
+        {
+        }
+
+        [Fact]
+        public void BThenTheDPadAndAOnAnIconBuildItsStructureAtTheMapCursor()
+        {
+            var empire = G.World.Only<Empire>();
+            var cash = empire.Stock.Cash;
+            var plan = G.World.Add(new PlannedStructure(StructureKind.All["dish"], Vector2.zero));
+            var spot = ActionJobsTests.SpotBeside(plan, ActionJobsTests.FreePlanets.First());
+            plan.Discard();
+
+            // The build tab, then its second icon (the D-pad right from the first): the dish.
+            foreach (var key in new[] { "b", "{Axis6:1}" })
+            {
+                foreach (var k in key) _keyboard.Keys.Add(k);
+                EngineHost.RunFrames(30);
+            }
+            // The map cursor where the dish may stand (the first pad input put it at the screen's centre).
+            G.World.Only<MainMapCursor>().MoveTo(spot);
+            // A down plans the dish at the cursor, A up places it there.
+            foreach (var k in "{JoystickButton0}") _keyboard.Keys.Add(k);
+            EngineHost.RunFrames(30);
+
+            var built = Assert.Single(G.World.All<Structure>());
+            Assert.Equal("dish", built.Kind.ID);
+            Assert.True((built.Position - spot).magnitude < 0.01f, $"{built.Position} is not {spot}");
+            Assert.Null(G.World.Any<PlannedStructure>());
+            // Paid by the scenario's limited unlock, not with cash.
+            Assert.Equal(0, G.World.Only<LimitedUnlocks>().Remaining("structure.dish"));
+            Assert.Equal(cash, empire.Stock.Cash);
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
     }

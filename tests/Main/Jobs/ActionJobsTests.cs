@@ -301,6 +301,10 @@ namespace Tests.Main.Jobs
         {
             var stock = G.World.Only<Empire>().Stock;
             var dish = ActionJobsTests.Build("dish", ActionJobsTests.FreePlanets.First());
+            // Escape first, with the mouse in use (a pad test before may have left the game on the
+            // pad, where the modal bar that takes Escape is hidden).
+            var ui = G.World.Only<UISystem>();
+            ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
             foreach (var key in new[] { "{Escape}", "{JoystickButton1}" })
             {
                 foreach (var (action, cost) in new[] { ("beacon", 1), ("tow", 3), ("transpose", 3), ("setup_sensor", 4), ("rotate_structure", 0), ("fund_research", 0) })

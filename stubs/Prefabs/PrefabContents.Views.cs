@@ -55,6 +55,8 @@ namespace Prefabs
                 slipway.nexusMaterials = Materials("nexus", Channels);
                 slipway.shipMaterials = Materials("ship", Channels);
             });
+            // A shown value's text is the template its value fills.
+            Placeholders.Contents<VPropValue>(value => value.text.text = "{1}");
             Placeholders.Contents<HVUndoBanner>(banner =>
             {
                 var text = Child(banner, "Text").AddComponent<TMPro.TextMeshProUGUI>();

@@ -5,6 +5,7 @@ using Meve.Worlds.Scenes;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
+using Slipways.General.Localizations;
 using Slipways.Main.Achievements;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
@@ -213,6 +214,23 @@ namespace Tests.Main.Jobs
             Assert.True(Empire.Stock.Cash > cash, $"{cash} -> {Empire.Stock.Cash}");
             Assert.True(Empire.Stock.Science >= science + 2, $"{science} -> {Empire.Stock.Science}");
         }
+        [Fact]
+        public void TheHudReadsTheGamesCashAndYearAndTheirChangeAfterAYear()
+        {
+            var hud = UnityEngine.Object.FindObjectsOfType<Slipways.Main.Empires.Views.VResourcesHUD>().Single();
+            Colonize(null);
+            var cash = Empire.Stock.Cash;
+            Assert.Equal(cash.ShortenedNumber(), hud.cashView.text.text);
+            Assert.EndsWith(" " + Empire.Time.Date.Year, hud.dateView.text.text);
+
+            SkipYear();
+
+            Assert.NotEqual(cash, Empire.Stock.Cash);
+            Assert.Equal(Empire.Stock.Cash.ShortenedNumber(), hud.cashView.text.text);
+            Assert.EndsWith(" " + Empire.Time.Date.Year, hud.dateView.text.text);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
         [Fact]
         public void TheSecondColonysEventOffersChoicesAndAChoiceTakesEffect()
         {

@@ -65,9 +65,10 @@ namespace Prefabs
 
         /// <summary>
         /// A modular block's named elements, as its code addresses them, each with its layout group and
-        /// a text and an image named after it, laid out by the block's own layout group; a button's pad
-        /// highlight, over the whole button and out of its layout; and a potential's styles: the default
-        /// "normal" one, the only key the scripts give.
+        /// a text and an image named after it, laid out by the block's own layout group; a column's blocks
+        /// (an event's choices), each as big as what it holds, which the column's own group lays out; a
+        /// button's pad highlight, over the whole button and out of its layout; and a potential's styles:
+        /// the default "normal" one, the only key the scripts give.
         /// </summary>
         private static void Blocks()
         {
@@ -91,6 +92,13 @@ namespace Prefabs
                 // The block's own layout group lays out its elements, so a block is as big as what it shows.
                 Object.Destroy(block.optionalLayoutGroup.gameObject);
                 block.optionalLayoutGroup = block.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            });
+            Placeholders.Contents<BlkVertical>(column =>
+            {
+                Object.Destroy(column.container.gameObject);
+                column.container = (RectTransform)column.transform;
+                column.vGroup = Own<Slipways.General.UI.LayoutExtensions.VGroup>(column, column.vGroup);
+                column.layout = Own<UnityEngine.UI.LayoutElement>(column, column.layout);
             });
             Placeholders.Contents<Slipways.General.Gamepads.Emulation.PadHighlightArea>(highlight =>
             {

@@ -5,6 +5,7 @@ using Slipways.General.Features;
 using Slipways.General.Gamepads;
 using Slipways.General.UI.Comboboxes;
 using Slipways.Main.Empires;
+using Slipways.Main.Events;
 using Slipways.Main.RunResults.RunViewing.Filtering.FilterEditing;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
@@ -92,6 +93,33 @@ namespace Tests.Start
             EngineHost.RunFrames(60);
 
             Assert.Equal(second, planet.Industry?.Kind);
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void TheDPadReachesAnEventsSecondChoiceAndATakesIt()
+        {
+            // The second colony's event, a derelict: salvaging it (the first choice) costs cash and gives
+            // science, leaving it (the second) does nothing.
+            Tests.Main.Jobs.GameJobsTests.Colonize(null);
+            Tests.Main.Jobs.GameJobsTests.Colonize(null);
+            var op = G.World.Only<ScriptedEventOp>();
+            var choices = op.Event.Choices.ToList();
+            EngineHost.RunFrames(30);
+            Assert.IsType<VScriptedEventOp>(G.World.Only<PadStack>().Top.Owner);
+            var stock = G.World.Only<Empire>().Stock;
+            var (cash, science) = (stock.Cash, stock.Science);
+
+            foreach (var key in "{Axis7:-1}") _keyboard.Keys.Add(key);
+            EngineHost.RunFrames(30);
+            foreach (var key in "{JoystickButton0}") _keyboard.Keys.Add(key);
+            EngineHost.RunFrames(60);
+
+            Assert.Equal(2, choices.Count);
+            Assert.NotEmpty(choices[0].Effects);
+            Assert.Empty(choices[1].Effects);
+            Assert.True(op.WasDiscarded);
+            Assert.Equal((cash, science), (stock.Cash, stock.Science));
             Assert.Empty(_exceptions);
         }
 

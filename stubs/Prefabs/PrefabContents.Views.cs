@@ -149,8 +149,20 @@ namespace Prefabs
             // The races page: the seated races' panels side by side in the selector's row, each as big as
             // what it holds.
             Placeholders.Contents<VRaceSelector>(selector => selector.hostGroup = Own<HGroup>(selector.host, selector.hostGroup));
-            // The footer is placed where its code anchors it, below the panels.
-            Placeholders.Contents<VRaceSelectFooter>(footer => footer.mainTransform = (RectTransform)footer.transform);
+            // The footer hangs from where its code anchors it, below the panels.
+            Placeholders.Contents<VRaceSelectFooter>(footer =>
+            {
+                footer.mainTransform = (RectTransform)footer.transform;
+                footer.mainTransform.pivot = new Vector2(0.5f, 1f);
+            });
+            // The preview's parts go where its code moves its main transform, the preview itself; its info
+            // text is the template the code fills with the race's name and description (with its focus).
+            Placeholders.Contents<HVRacePreview>(preview =>
+            {
+                Object.Destroy(preview.mainTransform.gameObject);
+                preview.mainTransform = (RectTransform)preview.transform;
+                preview.infoText.text = "{1}\n{2}";
+            });
             Placeholders.Contents<HVRaceDetail>(detail =>
             {
                 detail.host = Host(detail, detail.host);

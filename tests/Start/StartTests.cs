@@ -7,6 +7,7 @@ using Meve.Worlds.Scenes;
 using Slipways.General.Audio;
 using Slipways.General.Features;
 using Slipways.General.GameData;
+using Slipways.General.Localizations;
 using Slipways.General.Gamepads;
 using Slipways.General.Modding.Mods;
 using Slipways.General.UI.BlockLists.Blocks;
@@ -15,11 +16,13 @@ using Slipways.General.UserConfiguration.Blocks;
 using Slipways.General.UserConfiguration;
 using Slipways.General;
 using Slipways.Main.Empires.Races;
+using Slipways.Main.Empires.Races.Perks;
 using Slipways.Main.Persistence;
 using Slipways.Main.Things.Planets;
 using Slipways.Main;
 using Slipways.Menus.InteractivePages;
 using Slipways.Menus.TechnicalPages;
+using Slipways.Toplevel.Preps.Views.Races;
 using Slipways.Toplevel.Preps.Views.Saves;
 using Slipways.Toplevel.Preps;
 using UnityEngine.SceneManagement;
@@ -215,8 +218,9 @@ namespace Tests.Start
         public void OnAPadTheRacesPageRemovesARaceAndAddsAnother()
         {
             // The standard card (A) and the difficulty (Start); on the races page the D-pad up from the
-            // footer's randomize button to the first race's remove button and A, up to the races to add (a
-            // preview shows a race's offers), along them to the one that was not seated (the removed race
+            // footer's randomize button to the first race's perk, down back to randomize, up twice to the
+            // first race's remove button and A, up to the races to add (a preview shows a race's name,
+            // description, focus and offers), along them to the one that was not seated (the removed race
             // may come first) and A.
             FeatureFlags.ControllerSupport = true;
             var keyboard = new Keyboard();
@@ -228,6 +232,11 @@ namespace Tests.Start
             var council = G.World.Only<Council>();
             var seated = Races(council);
             Press(keyboard, "{Axis7:1}");
+            Assert.IsType<PerkKind>(Focused());
+            Press(keyboard, "{Axis7:-1}");
+            Assert.Equal("randomize", Focused());
+            Press(keyboard, "{Axis7:1}");
+            Press(keyboard, "{Axis7:1}");
             Press(keyboard, "{JoystickButton0}");
             Assert.Equal(2, council.Members.Count());
             var removed = seated.Except(Races(council)).Single();
@@ -236,9 +245,11 @@ namespace Tests.Start
             foreach (var step in new[] { "{Axis6:1}", "{Axis6:-1}", "{Axis6:-1}" })
                 if ((Focused() as Race)?.ID != added)
                     Press(keyboard, step);
+            var preview = UnityEngine.Object.FindObjectsOfType<HVRacePreview>().Select(p => p.infoText.text).ToArray();
             Press(keyboard, "{JoystickButton0}");
             Press(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseSector"), string.Join("\n", _exceptions));
+            var offers = UnityEngine.Object.FindObjectsOfType<HVRaceOffers>();
             Type(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000), string.Join("\n", _exceptions));
             keyboard.Keys.Add(-1);
@@ -247,6 +258,9 @@ namespace Tests.Start
             Assert.Equal(3, G.World.Only<Council>().Members.Count());
             Assert.DoesNotContain(removed, Races(G.World.Only<Council>()));
             Assert.Contains(added, Races(G.World.Only<Council>()));
+            Assert.Contains(preview, text => text.Contains(Race.All[added].LName.ToString().ToUpperInvariant())
+                && text.Contains(Localization.L($"race.{added}.desc")) && text.Contains(Localization.L($"race.{added}.focus")));
+            Assert.Empty(offers);
         }
 
         private static string[] Races(Council council) => council.Members.Select(m => m.Race.ID).ToArray();

@@ -214,6 +214,7 @@ namespace Tests.Main.Jobs
             Assert.True(Empire.Stock.Cash > cash, $"{cash} -> {Empire.Stock.Cash}");
             Assert.True(Empire.Stock.Science >= science + 2, $"{science} -> {Empire.Stock.Science}");
         }
+
         [Fact]
         public void TheHudReadsTheGamesCashAndYearAndTheirChangeAfterAYear()
         {

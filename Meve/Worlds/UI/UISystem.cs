@@ -213,6 +213,9 @@ namespace Meve.Worlds.UI {
 					if (result != UIResult.Ignored)
 						break;
 				}
+				// An extension's word against a key's handler keeps that handler out: the key goes on to the others.
+				if (evt is UIKeyEvent && result == UIResult.NotHandledPreventFurther)
+					continue;
 				if (result == UIResult.Ignored)
 					result = Ask(() => handler.Handle(evt));
 				foreach (var extension in extensions) {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Models;
@@ -9,6 +10,7 @@ using Meve.Worlds.Views;
 using Slipways.General;
 using Slipways.General.Gamepads;
 using Slipways.General.Gamepads.Emulation;
+using Slipways.General.UI;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
 using Slipways.General.UI.Tooltips;
@@ -17,6 +19,7 @@ using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Conds;
 using Slipways.Main.Empires.Conds.Views;
+using Slipways.Main.Empires.Views;
 using Slipways.Main.Empires.Quests;
 using Slipways.Main.GameActions;
 using Slipways.Main.Things.Connections;
@@ -263,6 +266,54 @@ namespace Tests.Main.Jobs
             Click(0, (IUIAware)relay.MainView);
             EscapeLeaves(G.World.Only<StructureZoom>(), _keyboard, _exceptions);
             Assert.Equal((true, true, true), State());
+        }
+
+        [Fact]
+        public void WithARelaysCloseUpOpenF8WritesItsReportAndTheHelpKeyIsHeldButATabsKeyAndAClickOnTheHUDReachNothing()
+        {
+            var relay = Build("relay", GameJobsTests.Colonize(null, FreePlanets.First()));
+            Click(0, (IUIAware)relay.MainView);
+            Assert.False(GameState.Current.LayerEnabled(InteractionLayer.HUD));
+            // A click on a HUD tab, disabled, reaches nothing below it.
+            var map = G.World.Only<Slipways.Main.Things.Maps.Map>().View<VMap>();
+            var tab = Object.FindObjectsOfType<VTabButton>().First();
+            var ui = G.World.Only<UISystem>();
+            var press = ui.Deliver(new UIEMouseDown { Button = 0, UISystem = ui, InteractionStack = new IUIAware[] { tab, map } });
+            Assert.DoesNotContain(press.Steps, s => s.handler == (IUIAware)map);
+
+            // The help key (Alt) held, then let go; the HUD's tab buttons are offered keys first.
+            var controls = G.World.Only<CommonControls>();
+            foreach (var k in "{LeftAlt}") _keyboard.Keys.Add(k);
+            Assert.True(RunUntil(() => controls.PreviewKeyPressed()));
+            Assert.True(RunUntil(() => !controls.PreviewKeyPressed()));
+
+            // The build tab's key, then F8, which writes its report.
+            var home = Path.Combine(_persistent, "home");
+            Directory.CreateDirectory(home);
+            var savedHome = System.Environment.GetEnvironmentVariable("HOME");
+            System.Environment.SetEnvironmentVariable("HOME", home);
+            try
+            {
+                foreach (var k in "b{F8}") _keyboard.Keys.Add(k);
+                Assert.True(RunUntil(() => Directory.GetFiles(home, "*.zip", SearchOption.AllDirectories).Any()));
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("HOME", savedHome);
+            }
+            Assert.Empty(G.World.All<UIMStructureIcon>());
+            Assert.False(G.World.Only<StructureZoom>().WasDiscarded);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        private static bool RunUntil(System.Func<bool> done, int frames = 3000)
+        {
+            for (int frame = 0; frame < frames && !done(); frame++)
+            {
+                EngineHost.RunFrame();
+                if (frame > 400) System.Threading.Thread.Sleep(1);
+            }
+            return done();
         }
 
         /// <summary>Saving allowed, and the map's objects and the HUD taking input.</summary>

@@ -193,7 +193,7 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void ANewGameIsSetUpThroughTheMenusPages()
+        public void ANewGameIsSetUpThroughTheMenusPagesAndItsStatisticsSectorPageListsItsSeedAndMutators()
         {
             InstallDeveloperMode();
             // The pad, as the -controller argument turns it on: {JoystickButton0} presses its A button on
@@ -203,6 +203,13 @@ namespace Tests.Start
             var menu = StartToTheMainMenu(keyboard);
             ToTheModeCards(keyboard, menu);
             var seed = SetUpAndStartAGame(keyboard, menu);
+
+            // i opens the information tab; a click on its sector page's button turns to it.
+            Type(keyboard, "i");
+            Slipways.Main.Stats.VStatusTab window = null;
+            Assert.True(RunUntil(() => (window = UnityEngine.Object.FindObjectsOfType<Slipways.Main.Stats.VStatusTab>().SingleOrDefault()) != null));
+            window.GetComponentsInChildren<BlkHVAnimButton>().First(b => b.ElementText("MainText")?.text == "SECTOR").SimulateClick();
+            Assert.True(RunUntil(() => window.GetComponentsInChildren<BlkHVCopyableText>().Any(b => b.textInput.text == seed)));
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);
@@ -212,6 +219,10 @@ namespace Tests.Start
             var council = G.World.Only<Slipways.Main.Empires.Races.Council>();
             Assert.Equal(3, System.Linq.Enumerable.Count(council.Members));
             Assert.Single(System.Linq.Enumerable.SelectMany(council.Members, m => m.SelectedPerks));
+            // The sector page lists the sector's mutators (its type's, as a generated sector has it).
+            Assert.NotEmpty(config.Sector.Mutators);
+            var texts = window.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToArray();
+            Assert.All(config.Sector.Mutators, m => Assert.Contains(texts, t => t.Contains(m.Label)));
         }
 
         [Fact]

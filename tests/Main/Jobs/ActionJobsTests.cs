@@ -322,6 +322,20 @@ namespace Tests.Main.Jobs
         }
 
         [Fact]
+        public void AfterTheSurveyThatRaisesItsMembersLevelAQuestsTooltipNamesTheNextGoal()
+        {
+            var quest = Empire.Quests.ActiveQuests.First();
+            var view = quest.QuestCondition.View<VCondition>();
+            var goals = QuestKind.All["survey"].Progression;
+            foreach (var planet in FreePlanets.Take(goals[0])) GameJobsTests.Issue(new ExecuteAction(planet, "survey"));
+
+            for (int frame = 0; frame < 600 && quest.Member.SatisfactionLevel < 1; frame++) EngineHost.RunFrame();
+            Assert.Equal(1, quest.Member.SatisfactionLevel);
+            Assert.Contains(TooltipPointingAt(view), t => t.Contains("Survey " + goals[1] + " planets."));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
         public void APointingAtABuiltStructureAndAtABuildIconShowsEachOnesTooltip()
         {
             var dish = Build("dish", FreePlanets.First());
@@ -337,7 +351,7 @@ namespace Tests.Main.Jobs
 
         /// <summary>The pointer over these, nearest first, with the mouse in use (a pad test before
         /// may have left the game on the pad): the texts of the one tooltip shown, the first's.</summary>
-        private static string[] TooltipPointingAt(params IUIAware[] under)
+        internal static string[] TooltipPointingAt(params IUIAware[] under)
         {
             var ui = G.World.Only<UISystem>();
             ui.Elements<PointedAt>().ToList().ForEach(p => p.Discard());

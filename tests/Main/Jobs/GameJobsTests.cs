@@ -163,8 +163,8 @@ namespace Tests.Main.Jobs
             Assert.Equal(cash - 2 * goal + 10 * members.Count, Empire.Stock.Cash);
         }
 
-        /// <summary>Skips years until the scenario ends, then proceeds from the end screen as its
-        /// button does; returns the run records written.</summary>
+        /// <summary>Skips years until the scenario ends, then proceeds from the end screen (whose
+        /// breakdown lists the score's rows) as its button does; returns the run records written.</summary>
         private (bool defeat, int stars, string[] runs) PlayToTheEndAndProceed(int years)
         {
             for (int year = 0; year < years && G.World.Any<GameEnd>() == null; year++)
@@ -174,6 +174,10 @@ namespace Tests.Main.Jobs
             }
             var end = G.World.Any<GameEnd>();
             Assert.NotNull(end);
+            var rows = Empire.Scoring.ScoringRules.Select(r => r.GetScore()).Where(s => s != null)
+                .SelectMany(s => new[] { (string)s.Title, s.Description }).ToArray();
+            Assert.NotEmpty(rows);
+            Assert.True(RunUntil(() => rows.All(Texts(end.View<VGameEnd>()).Contains)), string.Join(" / ", Texts(end.View<VGameEnd>()).Where(t => t != "")));
             var stars = Empire.Scoring.GetRank();
             var game = G.SceneRoot;
             end.View<VGameEnd>().PerformAction("proceed");
@@ -182,6 +186,34 @@ namespace Tests.Main.Jobs
             Assert.IsType<Slipways.Toplevel.Preps.PreparationScene>(G.SceneRoot);
             var runs = Path.Combine(_persistent, "saves", "runs", "standard");
             return (end.Result.Defeat, stars, Directory.Exists(runs) ? Directory.GetFiles(runs) : new string[0]);
+        }
+
+        private static bool RunUntil(Func<bool> done, int frames = 600)
+        {
+            for (int frame = 0; frame < frames && !done(); frame++)
+            {
+                EngineHost.RunFrame();
+                if (frame > 300) System.Threading.Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        private static string[] Texts(Component view) => view == null ? new string[0]
+            : view.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).ToArray();
+
+        [Fact]
+        public void TheInformationTabOpensOnTheScoringPageWhoseBigScoreReadsTheTotalAndShowsItsRankTooltip()
+        {
+            Colonize(null);
+            // i opens the information tab at its first page.
+            _keyboard.Keys.Add('i');
+            Slipways.Main.Stats.BlkHVBigScore bigScore = null;
+            Assert.True(RunUntil(() => (bigScore = UnityEngine.Object.FindObjectsOfType<Slipways.Main.Stats.BlkHVBigScore>().SingleOrDefault()) != null));
+            var (score, rank) = Empire.Scoring.GetTotals();
+            Assert.StartsWith("TOTAL SCORE\n", bigScore.scoreText.text);
+            Assert.Contains(score.ToString(), bigScore.scoreText.text);
+            Assert.Contains(ActionJobsTests.TooltipPointingAt(bigScore), t => t.Contains(Empire.Scoring.RankName(rank)));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
 
         [Fact]

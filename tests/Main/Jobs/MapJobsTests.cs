@@ -4,7 +4,6 @@ using Meve.Worlds.UI;
 using Meve.Worlds.UI.Events;
 using Slipways.General;
 using Slipways.General.UI.BlockLists.Blocks;
-using Slipways.General.UI.Comboboxes;
 using Slipways.Main.Things.GameCameras;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Planets;
@@ -35,10 +34,12 @@ namespace Tests.Main.Jobs
         public void TheInformationTabsDomainPageJumpsToThePlanetsOfAKind()
         {
             GameJobsTests.Colonize(null);
-            // i opens the information tab; a click on its second page's button turns to the domain.
+            // i opens the information tab; a click on its domain page's button turns to it.
             _keyboard.Keys.Add('i');
-            EngineHost.RunFrames(30);
-            Click(Object.FindObjectOfType<BlkHVMutexTabs>().TabButtons.ElementAt(1));
+            BlkHVAnimButton domain = null;
+            for (int frame = 0; frame < 600 && (domain = Object.FindObjectsOfType<BlkHVAnimButton>()
+                .FirstOrDefault(b => b.ElementText("MainText")?.text == "DOMAIN")) == null; frame++) EngineHost.RunFrame();
+            Click(domain);
 
             // A click on a planet kind's name in its row jumps to a planet of that kind.
             var text = Object.FindObjectsOfType<VCLinkActionDispatcher>()

@@ -89,9 +89,11 @@ class StandardScenario:
     def activate(self):
         game.Technology.SetLogic(self.cond)
         # The information tab's and the statistics window's pages.
-        game.Stats.Add(StatSources.SummaryTab(0))
-        game.Stats.Add(StatSources.DomainTab(1))
-        game.Stats.Add(StatSource(2, LS("menus.tab.council", "Council"), council_page))
+        game.Stats.Add(StatSources.ScoringTab(0))
+        game.Stats.Add(StatSources.SummaryTab(1))
+        game.Stats.Add(StatSources.DomainTab(2))
+        game.Stats.Add(StatSource(3, LS("menus.tab.council", "Council"), council_page))
+        game.Stats.Add(StatSources.SectorTab(4))
         game.Scoring.AddRule(ColonyScore())
         game.Scoring.AddRule(CashScore())
 

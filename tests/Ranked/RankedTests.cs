@@ -77,14 +77,7 @@ namespace Tests.Ranked
 
         private static PagedUI Menu() => SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>();
 
-        private static void RunUntil(Func<bool> done, int frames)
-        {
-            for (int frame = 0; frame < frames && !done(); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 100) System.Threading.Thread.Sleep(1);
-            }
-        }
+        private static void RunUntil(Func<bool> done, int frames) => Frames.RunUntil(done, frames);
 
         /// <summary>Opens the ranked page as a finished ranked game returns to it (its breadcrumb).</summary>
         private static UIMRankedSelector OpenTheRankedPage(Func<bool> done)
@@ -129,8 +122,7 @@ namespace Tests.Ranked
             // rule drops the '-', and the table shows the name the server keeps.
             HVChangeNameDialog.Spawn(G.Services.Get<global::Meve.Worlds.Views.ViewSystem>());
             EngineHost.RunFrames(5);
-            foreach (var key in "Ann-B 2\n") _keyboard.Keys.Add(key);
-            RunUntil(() => G.World.Only<UIMRankedSelector>().Page?.PlayerInfo.ScoresAround[0].name != null, 600);
+            _keyboard.Press("Ann-B 2\n", () => G.World.Only<UIMRankedSelector>().Page?.PlayerInfo.ScoresAround[0].name != null, 600);
 
             Assert.Empty(_exceptions);
             Assert.Equal("AnnB 2", G.World.Only<UIMRankedSelector>().Page.PlayerInfo.ScoresAround[0].name);
@@ -162,8 +154,7 @@ namespace Tests.Ranked
             for (int year = 0; year < 25 && G.World.Any<GameEnd>() == null; year++)
             {
                 int turn = time.NormalizedTurn;
-                _keyboard.Keys.Add('\n');
-                RunUntil(() => time.NormalizedTurn != turn, 600);
+                _keyboard.Press("\n", () => time.NormalizedTurn != turn, 600);
                 EngineHost.RunFrames(60);
             }
 

@@ -36,10 +36,8 @@ namespace Tests.Start
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageAskAboutFirstGame"));
             for (int press = 0; press < 3 && CurrentPage(menu) != "PageSelectGameMode"; press++)
             {
-                Type(keyboard, "{Axis7:-1}");
-                EngineHost.RunFrames(30);
-                Type(keyboard, "{JoystickButton0}");
-                RunUntil(() => CurrentPage(menu) == "PageSelectGameMode", 120);
+                Press(keyboard, "{Axis7:-1}");
+                keyboard.Press("{JoystickButton0}", () => CurrentPage(menu) == "PageSelectGameMode", 120);
             }
             Assert.Equal("PageSelectGameMode", CurrentPage(menu));
         }
@@ -62,10 +60,7 @@ namespace Tests.Start
 
             // Down from the tab's first item to the run, A ("Open"): its timeline joins the window's pad group.
             foreach (var key in new[] { "{Axis7:-1}", "{JoystickButton0}" })
-            {
-                Type(keyboard, key);
-                EngineHost.RunFrames(60);
-            }
+                keyboard.Press(key, null, 60);
             keyboard.Keys.Add(-1);
 
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
@@ -84,16 +79,13 @@ namespace Tests.Start
 
             // The campaign card, third from the left; the map's first mission, picked and confirmed
             // (A twice); the races and the sector (Start).
-            Type(keyboard, "{Axis6:1}");
-            EngineHost.RunFrames(30);
-            Type(keyboard, "{Axis6:1}");
-            EngineHost.RunFrames(30);
+            Press(keyboard, "{Axis6:1}");
+            Press(keyboard, "{Axis6:1}");
             Type(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseMission"));
             var map = G.World.Only<UIMScenarioSelector>();
             Assert.False(map.Scenarios[1].Available);
-            Type(keyboard, "{JoystickButton0}");
-            Assert.True(RunUntil(() => map.Selected != null, 300));
+            Assert.True(keyboard.Press("{JoystickButton0}", () => map.Selected != null, 300));
             Type(keyboard, "{JoystickButton0}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
             Type(keyboard, "{JoystickButton7}");
@@ -132,10 +124,7 @@ namespace Tests.Start
             // the statistics (its third option): up to the tab chooser, A, down to the best runs by mission, A.
             menu = G.World.Only<PagedUI>();
             foreach (var key in new[] { "{Axis6:1}", "{JoystickButton0}", "{JoystickButton0}" })
-            {
-                Type(keyboard, key);
-                EngineHost.RunFrames(30);
-            }
+                Press(keyboard, key);
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseRaces"));
             Type(keyboard, "{JoystickButton7}");
             Assert.True(RunUntil(() => CurrentPage(menu) == "PageChooseMissionSector"));
@@ -144,10 +133,7 @@ namespace Tests.Start
             Assert.Equal("frontier", G.World.Only<Empire>().GameConfig.CustomData.Get("mission"));
             foreach (var key in new[] { "{JoystickButton0}", "{JoystickButton7}", "{Axis7:-1}", "{Axis7:-1}", "{JoystickButton0}",
                 "{Axis7:1}", "{JoystickButton0}", "{Axis7:-1}", "{JoystickButton0}" })
-            {
-                Type(keyboard, key);
-                EngineHost.RunFrames(60);
-            }
+                keyboard.Press(key, null, 60);
             var tabs = Object.FindObjectsOfType<BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
             Assert.Equal(tabs.OptionToString(tabs.Options[1]), tabs.OptionToString(tabs.SelectedOption));
             return keyboard;

@@ -32,24 +32,9 @@ namespace Tests.Start
         }
 
         /// <summary>Types the key and runs frames until the condition holds (or a few seconds pass).</summary>
-        private void Press(string keys, Func<bool> until)
-        {
-            foreach (var key in keys) _keyboard.Keys.Add(key);
-            for (int frame = 0; frame < 300 && !until(); frame++)
-            {
-                EngineHost.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
-        }
+        private void Press(string keys, Func<bool> until) => _keyboard.Press(keys, until, 300);
 
-        private static void RunFrames(int count, Func<bool> until = null)
-        {
-            for (int frame = 0; frame < count && !(until?.Invoke() ?? false); frame++)
-            {
-                EngineHost.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
-        }
+        private static void RunFrames(int count, Func<bool> until = null) => Frames.RunUntil(until ?? (() => false), count);
 
         /// <summary>Colonizes the planet with the industry as its popup's button does: the popup
         /// opens on a click, and its option issues the action.</summary>

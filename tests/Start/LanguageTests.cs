@@ -78,8 +78,7 @@ namespace Tests.Start
             Assert.Contains("Granted by: " + growers.Race.LReference, TooltipResolving.PerkTooltip(growers));
 
             // t opens the technology tab, whose window has a title and no text beside it.
-            _keyboard.Keys.Add('t');
-            EngineHost.RunFrames(30);
+            _keyboard.Press("t");
             Assert.DoesNotContain(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "<uppercase></uppercase>");
             Assert.Empty(_exceptions);
         }

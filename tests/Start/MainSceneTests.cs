@@ -70,12 +70,7 @@ namespace Tests.Start
         internal static void RunUntilSetUp()
         {
             EngineHost.RunFrame();
-            for (int frame = 0; frame < 20000 && !(G.SceneRoot?.SetupFinishedWithNoErrors ?? false); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 100) System.Threading.Thread.Sleep(1);
-            }
-            Assert.True(G.SceneRoot.SetupFinishedWithNoErrors);
+            Assert.True(Frames.RunUntil(() => G.SceneRoot?.SetupFinishedWithNoErrors ?? false, 20000));
             EngineHost.RunFrames(10);
         }
 
@@ -115,12 +110,7 @@ namespace Tests.Start
 
             // The player skips a year (Return); the change is saved at the frame's end.
             var startDate = G.World.Only<Empire>().Time.Date;
-            _keyboard.Keys.Add('\n');
-            for (int frame = 0; frame < 2000 && !File.Exists(autosave + ".info"); frame++)
-            {
-                EngineHost.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
+            _keyboard.Press("\n", () => File.Exists(autosave + ".info"), 2000);
             Assert.True(File.Exists(autosave));
             Assert.NotEqual(startDate, G.World.Only<Empire>().Time.Date);
             var saved = GameModels();
@@ -128,7 +118,7 @@ namespace Tests.Start
             // As -load does.
             var before = G.SceneRoot;
             G.World.Only<SavingLoading>().LoadFrom(autosave);
-            for (int frame = 0; frame < 100 && G.SceneRoot == before; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => G.SceneRoot != before, 100);
             RunUntilSetUp();
 
             Assert.NotSame(before, G.SceneRoot);
@@ -136,15 +126,7 @@ namespace Tests.Start
         }
 
         /// <summary>Types the keys, then runs frames until the condition holds (or a limit).</summary>
-        private void Type(string keys, Func<bool> until)
-        {
-            foreach (var key in keys) _keyboard.Keys.Add(key);
-            for (int frame = 0; frame < 3000 && !until(); frame++)
-            {
-                EngineHost.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
-        }
+        private void Type(string keys, Func<bool> until) => _keyboard.Press(keys, until, 3000);
 
         [Fact]
         public void InDeveloperModePOpensTheCommandPalette()
@@ -203,7 +185,7 @@ namespace Tests.Start
             File.WriteAllText(autosave, text.Substring(0, text.Length / 2));
             var before = G.SceneRoot;
             G.World.Only<SavingLoading>().LoadFromAutosave();
-            for (int frame = 0; frame < 100 && G.SceneRoot == before; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => G.SceneRoot != before, 100);
             RunUntilSetUp();
 
             Assert.Equal(firstSave, GameModels());

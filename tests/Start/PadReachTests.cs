@@ -84,13 +84,11 @@ namespace Tests.Start
             var planet = G.World.All<Planet>().First(p => p.AvailableIndustries().Count() >= 2);
             var second = planet.AvailableIndustries().ElementAt(1);
             G.World.Only<UIMNodePopups>().TogglePopup(planet);
-            EngineHost.RunFrames(30);
+            Frames.RunUntil(() => G.World.Only<PadStack>().Top?.Owner is VNodeColonizationPopup, 30);
             Assert.IsType<VNodeColonizationPopup>(G.World.Only<PadStack>().Top.Owner);
 
-            foreach (var key in "{Axis7:-1}") _keyboard.Keys.Add(key);
-            EngineHost.RunFrames(30);
-            foreach (var key in "{JoystickButton0}") _keyboard.Keys.Add(key);
-            EngineHost.RunFrames(60);
+            _keyboard.Press("{Axis7:-1}");
+            _keyboard.Press("{JoystickButton0}", () => planet.Industry != null, 60);
 
             Assert.Equal(second, planet.Industry?.Kind);
             Assert.Empty(_exceptions);
@@ -105,15 +103,13 @@ namespace Tests.Start
             Tests.Main.Jobs.GameJobsTests.Colonize(null);
             var op = G.World.Only<ScriptedEventOp>();
             var choices = op.Event.Choices.ToList();
-            EngineHost.RunFrames(30);
+            Frames.RunUntil(() => G.World.Only<PadStack>().Top?.Owner is VScriptedEventOp, 30);
             Assert.IsType<VScriptedEventOp>(G.World.Only<PadStack>().Top.Owner);
             var stock = G.World.Only<Empire>().Stock;
             var (cash, science) = (stock.Cash, stock.Science);
 
-            foreach (var key in "{Axis7:-1}") _keyboard.Keys.Add(key);
-            EngineHost.RunFrames(30);
-            foreach (var key in "{JoystickButton0}") _keyboard.Keys.Add(key);
-            EngineHost.RunFrames(60);
+            _keyboard.Press("{Axis7:-1}");
+            _keyboard.Press("{JoystickButton0}", () => op.WasDiscarded, 60);
 
             Assert.Equal(2, choices.Count);
             Assert.NotEmpty(choices[0].Effects);
@@ -129,10 +125,7 @@ namespace Tests.Start
             // The menu (Start), its statistics (the third option), which open on their achievements; up to
             // the tab chooser, A, down and up its tabs, A on the first (the recent runs, which keep no filter).
             foreach (var key in new[] { "{JoystickButton7}", "{Axis7:-1}", "{Axis7:-1}", "{JoystickButton0}", "{Axis7:1}", "{JoystickButton0}", "{Axis7:-1}", "{Axis7:1}", "{JoystickButton0}" })
-            {
-                foreach (var press in key) _keyboard.Keys.Add(press);
-                EngineHost.RunFrames(60);
-            }
+                _keyboard.Press(key, null, 60);
 
             var tabs = UnityEngine.Object.FindObjectsOfType<BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
             Assert.Equal(tabs.OptionToString(tabs.Options[0]), tabs.OptionToString(tabs.SelectedOption));

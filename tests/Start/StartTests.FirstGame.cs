@@ -42,12 +42,12 @@ namespace Tests.Start
             var box = G.World.Only<UIMTutorialBox>();
             Assert.Equal("Welcome", box.Contents.Header);
             Press(keyboard, "{JoystickButton0}");
-            Press(keyboard, "{JoystickButton3}");
+            keyboard.Press("{JoystickButton3}", () => box.Contents.Header == "Settle a planet");
             Assert.Equal("Settle a planet", box.Contents.Header);
 
             // The first colony completes it, and Y closes the box; it counts as seen from now on.
             GameJobsTests.Colonize(null);
-            Press(keyboard, "{JoystickButton3}");
+            keyboard.Press("{JoystickButton3}", () => box.WasDiscarded);
             keyboard.Keys.Add(-1);
             Assert.True(box.WasDiscarded);
             Assert.True(G.World.Only<TutorialManager>().WasSeen("first_game"));

@@ -66,11 +66,7 @@ namespace Tests.Start
 
             EngineHost.LoadScene("InitializerScene");
             PagedUI menu = null;
-            for (int frame = 0; frame < 600 && menu?.CurrentPage is not PageMainMenu; frame++)
-            {
-                EngineHost.RunFrame();
-                menu = SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>();
-            }
+            RunUntil(() => (menu = SceneRoot.GetCurrentRoot<PreparationScene>()?.World?.Any<PagedUI>())?.CurrentPage is PageMainMenu);
             return menu;
         }
 
@@ -124,13 +120,8 @@ namespace Tests.Start
             Assert.IsType<PageMainMenu>(StartToTheMainMenu(keyboard)?.CurrentPage);
 
             // ` opens the console; the line configures a standard game and starts it.
-            foreach (var key in "`prep.Configuration.SetDifficulty(\"challenging\"); prep.Configuration.AddScenarioPackage(\"modes/standard-scenario\"); prep.Configuration.RandomizeSector({}); prep.StartScenario()\n")
-                keyboard.Keys.Add(key);
-            for (int frame = 0; frame < 20000 && !(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 400) System.Threading.Thread.Sleep(1);
-            }
+            keyboard.Type("`prep.Configuration.SetDifficulty(\"challenging\"); prep.Configuration.AddScenarioPackage(\"modes/standard-scenario\"); prep.Configuration.RandomizeSector({}); prep.StartScenario()\n");
+            RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000);
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);
@@ -138,21 +129,9 @@ namespace Tests.Start
             Assert.NotEmpty(G.World.All<Planet>());
         }
 
-        private static void Type(Keyboard keyboard, string keys)
-        {
-            foreach (var key in keys)
-                keyboard.Keys.Add(key);
-        }
+        private static void Type(Keyboard keyboard, string keys) => keyboard.Type(keys);
 
-        private static bool RunUntil(Func<bool> done, int frames = 3000)
-        {
-            for (int frame = 0; frame < frames && !done(); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 400) System.Threading.Thread.Sleep(1);
-            }
-            return done();
-        }
+        private static bool RunUntil(Func<bool> done, int frames = 3000) => Frames.RunUntil(done, frames);
 
         private static string CurrentPage(PagedUI menu) => (menu.CurrentPage as PageScriptedInteraction)?.ScriptName;
 
@@ -345,11 +324,7 @@ namespace Tests.Start
                 // language to the interface scale, one step right, and the OK button's shortcut.
                 ((PageMainMenu)menu.CurrentPage).GenerateRawOptions().First(o => o?.Label.ToString() == "Settings").Callback();
                 PadNavGroup window = null;
-                for (int frame = 0; frame < 300 && window?.Owner is not VSettingsWindow; frame++)
-                {
-                    EngineHost.RunFrame();
-                    window = G.World.Any<PadStack>()?.Top as PadNavGroup;
-                }
+                RunUntil(() => (window = G.World.Any<PadStack>()?.Top as PadNavGroup)?.Owner is VSettingsWindow, 300);
                 // The first press may only pick the default item (the language).
                 for (int press = 0; press < 3 && window.Selected?.Owner is not BlkSlider; press++) Press(keyboard, "{Axis7:-1}");
                 Press(keyboard, "{Axis6:1}");
@@ -381,11 +356,7 @@ namespace Tests.Start
                 var settingsFile = Path.Combine(_persistent, "settings.json");
                 ((PageMainMenu)menu.CurrentPage).GenerateRawOptions().First(o => o?.Label.ToString() == "Settings").Callback();
                 PadNavGroup window = null;
-                for (int frame = 0; frame < 300 && window?.Owner is not VSettingsWindow; frame++)
-                {
-                    EngineHost.RunFrame();
-                    window = G.World.Any<PadStack>()?.Top as PadNavGroup;
-                }
+                RunUntil(() => (window = G.World.Any<PadStack>()?.Top as PadNavGroup)?.Owner is VSettingsWindow, 300);
                 // The language combobox, as its list's pick sets it: the window rebuilds in the new language.
                 G.World.Only<UserSettings>().Change(SettingKinds.Language, "english");
                 EngineHost.RunFrames(30);
@@ -401,10 +372,6 @@ namespace Tests.Start
             }
         }
 
-        private static void Press(Keyboard keyboard, string press)
-        {
-            foreach (var key in press) keyboard.Keys.Add(key);
-            EngineHost.RunFrames(30);
-        }
+        private static void Press(Keyboard keyboard, string press) => keyboard.Press(press);
     }
 }

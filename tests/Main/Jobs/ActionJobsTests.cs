@@ -287,8 +287,7 @@ namespace Tests.Main.Jobs
         internal static void EscapeLeaves(Model zoom, Keyboard keyboard, List<string> exceptions)
         {
             EngineHost.RunFrames(10);
-            foreach (var k in "{Escape}") keyboard.Keys.Add(k);
-            EngineHost.RunFrames(60);
+            keyboard.Press("{Escape}", () => zoom.WasDiscarded, 60);
             Assert.True(zoom.WasDiscarded);
             Assert.Null(G.World.Any<UIMIngameMenuTab>());
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
@@ -328,8 +327,7 @@ namespace Tests.Main.Jobs
             Assert.Contains(TooltipPointingAt(dish.View<VStructure>()), t => t.Contains(dish.Kind.LName));
 
             // The build tab opened with its key, its first icon pointed at.
-            foreach (var k in "b") _keyboard.Keys.Add(k);
-            EngineHost.RunFrames(30);
+            _keyboard.Press("b");
             var icon = G.World.All<UIMStructureIcon>().First();
             Assert.Contains(TooltipPointingAt(icon.View<VStructureIcon>()), t => t.Contains(icon.Kind.LName));
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
@@ -344,10 +342,11 @@ namespace Tests.Main.Jobs
             ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
             ui.AddElement(new PointedAt(under));
             // A tooltip shows after its delay (a map node's: 0.3 s) once what it points at stands
-            // still (a build icon lifts when hovered).
-            EngineHost.RunFrames(60);
+            // still (a build icon lifts when hovered): its texts are there.
+            var views = G.Services.Get<ViewSystem>();
+            Frames.RunUntil(() => views.HeadlessViews<HVTooltip>().ToList() is [var shown] && shown.CurrentSettings.Source == under[0] && shown.GetComponentsInChildren<TMP_Text>().Any(), 60);
 
-            var tooltip = G.Services.Get<ViewSystem>().HeadlessViews<HVTooltip>().Single();
+            var tooltip = views.HeadlessViews<HVTooltip>().Single();
             Assert.Same(under[0], tooltip.CurrentSettings.Source);
             return tooltip.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
         }
@@ -375,11 +374,7 @@ namespace Tests.Main.Jobs
         {
         }
 
-        private void Press(string keys)
-        {
-            foreach (var k in keys) _keyboard.Keys.Add(k);
-            EngineHost.RunFrames(60);
-        }
+        private void Press(string keys) => _keyboard.Press(keys, null, 60);
 
         [Fact]
         public void ThePadsAOnARelayOrAColonyUnderTheMapCursorOpensItsCloseUpAndEscapeOrALeftClickOutsideLeavesAColonysWhichFirstSelectsNoQualityRow()
@@ -444,8 +439,7 @@ namespace Tests.Main.Jobs
                     Assert.NotNull(G.World.Any<ModalOperation>());
                     Assert.Equal(cash - cost, stock.Cash);
 
-                    foreach (var k in key) _keyboard.Keys.Add(k);
-                    EngineHost.RunFrames(30);
+                    _keyboard.Press(key);
                     Assert.True(G.World.Any<ModalOperation>() == null, $"{key} left {action} open");
                     Assert.Null(G.World.Any<Slipways.General.UI.Views.UIMPopup>());
                     Assert.Equal(cash, stock.Cash);
@@ -476,15 +470,11 @@ namespace Tests.Main.Jobs
 
             // The build tab, then its second icon (the D-pad right from the first): the dish.
             foreach (var key in new[] { "b", "{Axis6:1}" })
-            {
-                foreach (var k in key) _keyboard.Keys.Add(k);
-                EngineHost.RunFrames(30);
-            }
+                _keyboard.Press(key);
             // The map cursor where the dish may stand (the first pad input put it at the screen's centre).
             G.World.Only<MainMapCursor>().MoveTo(spot);
             // A down plans the dish at the cursor, A up places it there.
-            foreach (var k in "{JoystickButton0}") _keyboard.Keys.Add(k);
-            EngineHost.RunFrames(30);
+            _keyboard.Press("{JoystickButton0}", () => G.World.Any<Structure>() != null && G.World.Any<PlannedStructure>() == null);
 
             var built = Assert.Single(G.World.All<Structure>());
             Assert.Equal("dish", built.Kind.ID);

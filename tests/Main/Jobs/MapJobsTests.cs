@@ -36,8 +36,7 @@ namespace Tests.Main.Jobs
         {
             GameJobsTests.Colonize(null);
             // i opens the information tab; a click on its second page's button turns to the domain.
-            _keyboard.Keys.Add('i');
-            EngineHost.RunFrames(30);
+            _keyboard.Press("i");
             Click(Object.FindObjectOfType<BlkHVMutexTabs>().TabButtons.ElementAt(1));
 
             // A click on a planet kind's name in its row jumps to a planet of that kind.

@@ -41,11 +41,7 @@ namespace Tests.Main.Jobs
 
         private static Empire Empire => G.World.Only<Empire>();
 
-        private static void RunFramesUntil(Func<bool> until)
-        {
-            for (int frame = 0; frame < 600 && !until(); frame++) EngineHost.RunFrame();
-            Assert.True(until());
-        }
+        private static void RunFramesUntil(Func<bool> until) => Assert.True(Frames.RunUntil(until, 600));
 
         /// <summary>Clicks the first button picked, as the mouse's click on it does.</summary>
         private static void Click(Func<BlkHVBaseButton, bool> which)
@@ -94,8 +90,7 @@ namespace Tests.Main.Jobs
             Assert.Equal(Inventability.Available, Empire.Technology.InventabilityStatus(tierOne));
 
             // The statistics' council page shows each council member's mission card.
-            _keyboard.Keys.Add('i');
-            RunFramesUntil(() => G.World.Only<UIMTabHUD>().OpenedTab is UIMStatusTab);
+            Assert.True(_keyboard.Press("i", () => G.World.Only<UIMTabHUD>().OpenedTab is UIMStatusTab, 600));
             UnityEngine.Object.FindObjectsOfType<BlkHVAnimButton>().First(b => b.ElementText("MainText")?.text == "COUNCIL").SimulateClick();
             EngineHost.RunFrames(5);
             Assert.Equal(Empire.Council.Members.Count(), UnityEngine.Object.FindObjectsOfType<BlkHVMissionCard>().Length);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Meve.Worlds;
 using Meve.Worlds.Elements;
 using Meve.Worlds.Models;
@@ -64,14 +63,7 @@ namespace Tests.Worlds
 
         private static void Type(string keys) => EngineHost.Setup(new StringReader(keys));
 
-        private static void RunFramesUntil(Func<bool> done)
-        {
-            for (var frame = 0; frame < 500 && !done(); frame++)
-            {
-                EngineHost.RunFrame();
-                Thread.Sleep(1);
-            }
-        }
+        private static void RunFramesUntil(Func<bool> done) => Frames.RunUntil(done, 500);
 
         private T Add<T>(T model) where T : IModel => _world.Add(model);
 

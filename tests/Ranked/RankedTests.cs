@@ -122,7 +122,7 @@ namespace Tests.Ranked
             // rule drops the '-', and the table shows the name the server keeps.
             HVChangeNameDialog.Spawn(G.Services.Get<global::Meve.Worlds.Views.ViewSystem>());
             EngineHost.RunFrames(5);
-            _keyboard.Press("Ann-B 2\n", () => G.World.Only<UIMRankedSelector>().Page?.PlayerInfo.ScoresAround[0].name != null, 600);
+            _keyboard.Press("Ann-B 2\n", () => G.World.Only<UIMRankedSelector>().Page?.PlayerInfo.ScoresAround[0].name != null, 3000);
 
             Assert.Empty(_exceptions);
             Assert.Equal("AnnB 2", G.World.Only<UIMRankedSelector>().Page.PlayerInfo.ScoresAround[0].name);

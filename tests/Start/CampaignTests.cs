@@ -136,6 +136,8 @@ namespace Tests.Start
                 keyboard.Press(key, null, 60);
             var tabs = Object.FindObjectsOfType<BlkHVCombobox>().Single(c => "topCombo".Equals(c.ReferenceId)).Data;
             Assert.Equal(tabs.OptionToString(tabs.Options[1]), tabs.OptionToString(tabs.SelectedOption));
+            // The runs load on a task; once loaded, the pad reaches them.
+            Assert.True(RunUntil(() => ((PadNavGroup)G.World.Only<PadStack>().Top).Items.Any(item => ((Component)item.Owner).GetComponentInParent<HVRunView>() != null)));
             return keyboard;
         }
 

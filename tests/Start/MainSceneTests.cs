@@ -209,7 +209,7 @@ namespace Tests.Start
                 .OrderBy(p => (p.Position - wormhole.Position).sqrMagnitude).First();
             Assert.True(G.World.Only<CommandIssuer>().Issue(new LaunchProbe(G.World, wormhole, potential.Position, 1f, new[] { potential })));
 
-            for (int frame = 0; frame < 600 && !potential.WasDiscarded; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => potential.WasDiscarded, 600);
             Assert.True(potential.WasDiscarded);
             Assert.Contains(G.World.All<Planet>(), p => p.Position == potential.Position);
         }

@@ -241,7 +241,7 @@ namespace Tests.Main.Jobs
         {
             var relay = Build("relay", GameJobsTests.Colonize(null, FreePlanets.First()));
             // The colony's discovery ring blocks saving while it spreads.
-            for (int frame = 0; frame < 600 && !GameState.Current.SavingAllowed(); frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => GameState.Current.SavingAllowed(), 600);
             Assert.Equal((true, true, true), State());
             var map = G.World.Only<Slipways.Main.Things.Maps.Map>().View<VMap>();
 

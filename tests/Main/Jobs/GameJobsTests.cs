@@ -76,7 +76,7 @@ namespace Tests.Main.Jobs
         {
             var year = Empire.Time.Date.Year;
             Issue(new SkipToNextTurn(G.World));
-            for (int frame = 0; frame < 600 && Empire.Time.Date.Year == year; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => Empire.Time.Date.Year != year, 600);
             Assert.Equal(year + 1, Empire.Time.Date.Year);
         }
 
@@ -170,7 +170,7 @@ namespace Tests.Main.Jobs
             for (int year = 0; year < years && G.World.Any<GameEnd>() == null; year++)
             {
                 SkipYear();
-                for (int frame = 0; frame < 300 && G.World.Any<GameEnd>() == null; frame++) EngineHost.RunFrame();
+                Frames.RunUntil(() => G.World.Any<GameEnd>() != null, 300);
             }
             var end = G.World.Any<GameEnd>();
             Assert.NotNull(end);
@@ -178,7 +178,7 @@ namespace Tests.Main.Jobs
             var game = G.SceneRoot;
             end.View<VGameEnd>().PerformAction("proceed");
             // The program returns to the menu's scene.
-            for (int frame = 0; frame < 2000 && (G.SceneRoot == game || !G.SceneRoot.SetupFinishedWithNoErrors); frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => G.SceneRoot != game && G.SceneRoot.SetupFinishedWithNoErrors, 2000);
             Assert.IsType<Slipways.Toplevel.Preps.PreparationScene>(G.SceneRoot);
             var runs = Path.Combine(_persistent, "saves", "runs", "standard");
             return (end.Result.Defeat, stars, Directory.Exists(runs) ? Directory.GetFiles(runs) : new string[0]);
@@ -273,7 +273,7 @@ namespace Tests.Main.Jobs
             // The finished game opens in preview at its end screen, with its run's timeline.
             G.World.Only<Slipways.Main.Persistence.SavingLoading>().LoadFrom(Slipways.Main.Persistence.SavingLoading.PathForSaveName("standard/final"),
                 new System.Collections.Generic.Dictionary<string, object> { ["previewMode"] = true });
-            for (int frame = 0; frame < 3000 && G.World.Any<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>() == null; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => G.World.Any<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>() != null, 3000);
             EngineHost.RunFrames(60);
             Assert.True(G.World.Only<Slipways.Toplevel.Governing.IGameGovernor>().GameConfig.PreviewMode);
             Assert.Contains(G.World.Only<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>().Points, p => p.LLabel.StartsWith("Won with"));

@@ -40,6 +40,10 @@ namespace Tests.Start
             Application.logMessageReceived -= Logged;
             FeatureFlags.ControllerSupport = false;
             _keyboard.Keys.Add(-1);
+            // The game goes with the test, as a scene's objects go when another loads.
+            foreach (var root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+                UnityEngine.Object.Destroy(root);
+            EngineHost.RunFrame();
             Environment.CurrentDirectory = _savedDirectory;
             if (Directory.Exists(_persistent)) Directory.Delete(_persistent, true);
         }

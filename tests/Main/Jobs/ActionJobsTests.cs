@@ -244,7 +244,7 @@ namespace Tests.Main.Jobs
         {
             var relay = Build("relay", GameJobsTests.Colonize(null, FreePlanets.First()));
             // The colony's discovery ring blocks saving while it spreads.
-            for (int frame = 0; frame < 600 && !GameState.Current.SavingAllowed(); frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => GameState.Current.SavingAllowed(), 600);
             Assert.Equal((true, true, true), State());
             var map = G.World.Only<Slipways.Main.Things.Maps.Map>().View<VMap>();
 
@@ -283,9 +283,9 @@ namespace Tests.Main.Jobs
 
             // The help key (Alt) held, then let go; the HUD's tab buttons are offered keys first.
             var controls = G.World.Only<CommonControls>();
-            foreach (var k in "{LeftAlt}") _keyboard.Keys.Add(k);
-            Assert.True(RunUntil(() => controls.PreviewKeyPressed()));
-            Assert.True(RunUntil(() => !controls.PreviewKeyPressed()));
+            _keyboard.Type("{LeftAlt}");
+            Assert.True(Frames.RunUntil(() => controls.PreviewKeyPressed()));
+            Assert.True(Frames.RunUntil(() => !controls.PreviewKeyPressed()));
 
             // The build tab's key, then F8, which writes its report.
             var home = Path.Combine(_persistent, "home");
@@ -294,8 +294,8 @@ namespace Tests.Main.Jobs
             System.Environment.SetEnvironmentVariable("HOME", home);
             try
             {
-                foreach (var k in "b{F8}") _keyboard.Keys.Add(k);
-                Assert.True(RunUntil(() => Directory.GetFiles(home, "*.zip", SearchOption.AllDirectories).Any()));
+                _keyboard.Type("b{F8}");
+                Assert.True(Frames.RunUntil(() => Directory.GetFiles(home, "*.zip", SearchOption.AllDirectories).Any()));
             }
             finally
             {
@@ -304,16 +304,6 @@ namespace Tests.Main.Jobs
             Assert.Empty(G.World.All<UIMStructureIcon>());
             Assert.False(G.World.Only<StructureZoom>().WasDiscarded);
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
-        }
-
-        private static bool RunUntil(System.Func<bool> done, int frames = 3000)
-        {
-            for (int frame = 0; frame < frames && !done(); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 400) System.Threading.Thread.Sleep(1);
-            }
-            return done();
         }
 
         /// <summary>Saving allowed, and the map's objects and the HUD taking input.</summary>
@@ -338,8 +328,7 @@ namespace Tests.Main.Jobs
         internal static void EscapeLeaves(Model zoom, Keyboard keyboard, List<string> exceptions)
         {
             EngineHost.RunFrames(10);
-            foreach (var k in "{Escape}") keyboard.Keys.Add(k);
-            EngineHost.RunFrames(60);
+            keyboard.Press("{Escape}", () => zoom.WasDiscarded, 60);
             Assert.True(zoom.WasDiscarded);
             Assert.Null(G.World.Any<UIMIngameMenuTab>());
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
@@ -380,7 +369,7 @@ namespace Tests.Main.Jobs
             var goals = QuestKind.All["survey"].Progression;
             foreach (var planet in FreePlanets.Take(goals[0])) GameJobsTests.Issue(new ExecuteAction(planet, "survey"));
 
-            for (int frame = 0; frame < 600 && quest.Member.SatisfactionLevel < 1; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => quest.Member.SatisfactionLevel >= 1, 600);
             Assert.Equal(1, quest.Member.SatisfactionLevel);
             Assert.Contains(TooltipPointingAt(view), t => t.Contains("Survey " + goals[1] + " planets."));
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
@@ -393,8 +382,7 @@ namespace Tests.Main.Jobs
             Assert.Contains(TooltipPointingAt(dish.View<VStructure>()), t => t.Contains(dish.Kind.LName));
 
             // The build tab opened with its key, its first icon pointed at.
-            foreach (var k in "b") _keyboard.Keys.Add(k);
-            EngineHost.RunFrames(30);
+            _keyboard.Press("b");
             var icon = G.World.All<UIMStructureIcon>().First();
             Assert.Contains(TooltipPointingAt(icon.View<VStructureIcon>()), t => t.Contains(icon.Kind.LName));
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
@@ -409,10 +397,11 @@ namespace Tests.Main.Jobs
             ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
             ui.AddElement(new PointedAt(under));
             // A tooltip shows after its delay (a map node's: 0.3 s) once what it points at stands
-            // still (a build icon lifts when hovered).
-            EngineHost.RunFrames(60);
+            // still (a build icon lifts when hovered): its texts are there.
+            var views = G.Services.Get<ViewSystem>();
+            Frames.RunUntil(() => views.HeadlessViews<HVTooltip>().ToList() is [var shown] && shown.CurrentSettings.Source == under[0] && shown.GetComponentsInChildren<TMP_Text>().Any(), 60);
 
-            var tooltip = G.Services.Get<ViewSystem>().HeadlessViews<HVTooltip>().Single();
+            var tooltip = views.HeadlessViews<HVTooltip>().Single();
             Assert.Same(under[0], tooltip.CurrentSettings.Source);
             return tooltip.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
         }
@@ -440,11 +429,7 @@ namespace Tests.Main.Jobs
         {
         }
 
-        private void Press(string keys)
-        {
-            foreach (var k in keys) _keyboard.Keys.Add(k);
-            EngineHost.RunFrames(60);
-        }
+        private void Press(string keys) => _keyboard.Press(keys, null, 60);
 
         [Fact]
         public void ThePadsAOnARelayOrAColonyUnderTheMapCursorOpensItsCloseUpAndEscapeOrALeftClickOutsideLeavesAColonysWhichFirstSelectsNoQualityRow()
@@ -509,8 +494,7 @@ namespace Tests.Main.Jobs
                     Assert.NotNull(G.World.Any<ModalOperation>());
                     Assert.Equal(cash - cost, stock.Cash);
 
-                    foreach (var k in key) _keyboard.Keys.Add(k);
-                    EngineHost.RunFrames(30);
+                    _keyboard.Press(key);
                     Assert.True(G.World.Any<ModalOperation>() == null, $"{key} left {action} open");
                     Assert.Null(G.World.Any<Slipways.General.UI.Views.UIMPopup>());
                     Assert.Equal(cash, stock.Cash);
@@ -541,15 +525,11 @@ namespace Tests.Main.Jobs
 
             // The build tab, then its second icon (the D-pad right from the first): the dish.
             foreach (var key in new[] { "b", "{Axis6:1}" })
-            {
-                foreach (var k in key) _keyboard.Keys.Add(k);
-                EngineHost.RunFrames(30);
-            }
+                _keyboard.Press(key);
             // The map cursor where the dish may stand (the first pad input put it at the screen's centre).
             G.World.Only<MainMapCursor>().MoveTo(spot);
             // A down plans the dish at the cursor, A up places it there.
-            foreach (var k in "{JoystickButton0}") _keyboard.Keys.Add(k);
-            EngineHost.RunFrames(30);
+            _keyboard.Press("{JoystickButton0}", () => G.World.Any<Structure>() != null && G.World.Any<PlannedStructure>() == null);
 
             var built = Assert.Single(G.World.All<Structure>());
             Assert.Equal("dish", built.Kind.ID);

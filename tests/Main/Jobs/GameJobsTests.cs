@@ -76,7 +76,7 @@ namespace Tests.Main.Jobs
         {
             var year = Empire.Time.Date.Year;
             Issue(new SkipToNextTurn(G.World));
-            for (int frame = 0; frame < 600 && Empire.Time.Date.Year == year; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => Empire.Time.Date.Year != year, 600);
             Assert.Equal(year + 1, Empire.Time.Date.Year);
         }
 
@@ -170,32 +170,22 @@ namespace Tests.Main.Jobs
             for (int year = 0; year < years && G.World.Any<GameEnd>() == null; year++)
             {
                 SkipYear();
-                for (int frame = 0; frame < 300 && G.World.Any<GameEnd>() == null; frame++) EngineHost.RunFrame();
+                Frames.RunUntil(() => G.World.Any<GameEnd>() != null, 300);
             }
             var end = G.World.Any<GameEnd>();
             Assert.NotNull(end);
             var rows = Empire.Scoring.ScoringRules.Select(r => r.GetScore()).Where(s => s != null)
                 .SelectMany(s => new[] { (string)s.Title, s.Description }).ToArray();
             Assert.NotEmpty(rows);
-            Assert.True(RunUntil(() => rows.All(Texts(end.View<VGameEnd>()).Contains)), string.Join(" / ", Texts(end.View<VGameEnd>()).Where(t => t != "")));
+            Assert.True(Frames.RunUntil(() => rows.All(Texts(end.View<VGameEnd>()).Contains)), string.Join(" / ", Texts(end.View<VGameEnd>()).Where(t => t != "")));
             var stars = Empire.Scoring.GetRank();
             var game = G.SceneRoot;
             end.View<VGameEnd>().PerformAction("proceed");
             // The program returns to the menu's scene.
-            for (int frame = 0; frame < 2000 && (G.SceneRoot == game || !G.SceneRoot.SetupFinishedWithNoErrors); frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => G.SceneRoot != game && G.SceneRoot.SetupFinishedWithNoErrors, 2000);
             Assert.IsType<Slipways.Toplevel.Preps.PreparationScene>(G.SceneRoot);
             var runs = Path.Combine(_persistent, "saves", "runs", "standard");
             return (end.Result.Defeat, stars, Directory.Exists(runs) ? Directory.GetFiles(runs) : new string[0]);
-        }
-
-        private static bool RunUntil(Func<bool> done, int frames = 600)
-        {
-            for (int frame = 0; frame < frames && !done(); frame++)
-            {
-                EngineHost.RunFrame();
-                if (frame > 300) System.Threading.Thread.Sleep(1);
-            }
-            return done();
         }
 
         private static string[] Texts(Component view) => view == null ? new string[0]
@@ -206,9 +196,9 @@ namespace Tests.Main.Jobs
         {
             Colonize(null);
             // i opens the information tab at its first page.
-            _keyboard.Keys.Add('i');
+            _keyboard.Type("i");
             Slipways.Main.Stats.BlkHVBigScore bigScore = null;
-            Assert.True(RunUntil(() => (bigScore = UnityEngine.Object.FindObjectsOfType<Slipways.Main.Stats.BlkHVBigScore>().SingleOrDefault()) != null));
+            Assert.True(Frames.RunUntil(() => (bigScore = UnityEngine.Object.FindObjectsOfType<Slipways.Main.Stats.BlkHVBigScore>().SingleOrDefault()) != null));
             var (score, rank) = Empire.Scoring.GetTotals();
             Assert.StartsWith("TOTAL SCORE\n", bigScore.scoreText.text);
             Assert.Contains(score.ToString(), bigScore.scoreText.text);
@@ -305,7 +295,7 @@ namespace Tests.Main.Jobs
             // The finished game opens in preview at its end screen, with its run's timeline.
             G.World.Only<Slipways.Main.Persistence.SavingLoading>().LoadFrom(Slipways.Main.Persistence.SavingLoading.PathForSaveName("standard/final"),
                 new System.Collections.Generic.Dictionary<string, object> { ["previewMode"] = true });
-            for (int frame = 0; frame < 3000 && G.World.Any<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>() == null; frame++) EngineHost.RunFrame();
+            Frames.RunUntil(() => G.World.Any<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>() != null, 3000);
             EngineHost.RunFrames(60);
             Assert.True(G.World.Only<Slipways.Toplevel.Governing.IGameGovernor>().GameConfig.PreviewMode);
             Assert.Contains(G.World.Only<Slipways.Main.Gamelogs.Views.UIMGameLogTimeline>().Points, p => p.LLabel.StartsWith("Won with"));

@@ -35,10 +35,10 @@ namespace Tests.Main.Jobs
         {
             GameJobsTests.Colonize(null);
             // i opens the information tab; a click on its domain page's button turns to it.
-            _keyboard.Keys.Add('i');
+            _keyboard.Press("i");
             BlkHVAnimButton domain = null;
-            for (int frame = 0; frame < 600 && (domain = Object.FindObjectsOfType<BlkHVAnimButton>()
-                .FirstOrDefault(b => b.ElementText("MainText")?.text == "DOMAIN")) == null; frame++) EngineHost.RunFrame();
+            Assert.True(Frames.RunUntil(() => (domain = Object.FindObjectsOfType<BlkHVAnimButton>()
+                .FirstOrDefault(b => b.ElementText("MainText")?.text == "DOMAIN")) != null, 600));
             Click(domain);
 
             // A click on a planet kind's name in its row jumps to a planet of that kind.

@@ -27,10 +27,12 @@ namespace Prefabs
         /// sheet; the briefing hologram's sprite variant ("columnless", the one the briefing window
         /// names); the audio setup's sound effects, a one-second blank clip for each sound cue; and the
         /// menu background's presets, each with its camera anchor ("main" for the menus, "out", nearer
-        /// the nebula, for the outro, "galaxy" before the campaign's galaxy map).
+        /// the nebula, for the outro, "galaxy" before the campaign's galaxy map); the sector page's mask
+        /// of the galaxy's area, where a sector may lie.
         /// </summary>
         private static void Menus()
         {
+            Placeholders.Contents<Slipways.Toplevel.Preps.Views.Galaxies.VSeedSelection>(page => page.areaMask = AreaMask());
             Placeholders.Contents<IconResolver>(icons => icons.namedAtlases = new[]
             {
                 new KeyedSpriteAtlas { key = "pad_xbox", atlas = new SpriteAtlas { name = "pad_xbox" } },
@@ -99,6 +101,23 @@ namespace Prefabs
             anchor.SetParent(background.transform, false);
             anchor.localPosition = position;
             return new VMenuBackground.Preset { name = preset, cameraAnchor = anchor };
+        }
+
+        /// <summary>Opaque within the galaxy's border where seeds lie (Seeding's largest distance, 0.97 of
+        /// the map's half width), clear outside.</summary>
+        private static Texture2D AreaMask()
+        {
+            const int size = 64;
+            var pixels = new Color[size * size];
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                var uv = new Vector2((i % size + 0.5f) / size, (i / size + 0.5f) / size);
+                pixels[i] = new Color(1f, 1f, 1f, (uv - Vector2.one * 0.5f).magnitude < 0.485f ? 1f : 0f);
+            }
+            var texture = new Texture2D(size, size, TextureFormat.RGBA32, false) { name = "AreaMask" };
+            texture.SetPixels(pixels);
+            texture.Apply();
+            return texture;
         }
 
         private static HVEngagementButtons.ButtonData Link(string id, string url) =>

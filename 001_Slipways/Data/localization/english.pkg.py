@@ -6,4 +6,5 @@ contents = [
     "english/text.xlsx",
     "english/ranked.xlsx",
     "english/campaign.xlsx",
+    "english/quirks.xlsx",
 ]

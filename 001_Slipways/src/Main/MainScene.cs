@@ -219,7 +219,11 @@ namespace Slipways.Main
             // Upstream state must be in place before the Empire is added, because the Empire and
             // the starting conditions are built from it.
             UseUpstreamWorldState();
+            // The mutators' early effects (constants) count for what the empire reads as it is
+            // made, e.g. its starting resources; the full activations below take their place.
+            var early = AllMutators().Select(spec => World.Add(new MutatorActivation(spec, earlyEffectsOnly: true))).ToList();
             World.Add(new Empire());
+            early.ForEach(activation => activation.Discard());
             CreateInitialConditions();
             
             ApplyMutatorEffects();

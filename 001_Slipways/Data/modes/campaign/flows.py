@@ -95,6 +95,9 @@ class PageChooseMission(ScriptedPage):
 
 
 class PageChooseMissionSector(PageChooseSector):
+    # A mission's sector comes as it is.
+    quirks = False
+
     def start(self):
         configuration = prep.Configuration
         config = configuration.GameConfig

@@ -94,6 +94,7 @@ class StandardScenario:
         game.Stats.Add(StatSource(2, LS("menus.tab.council", "Council"), council_page))
         game.Scoring.AddRule(ColonyScore())
         game.Scoring.AddRule(CashScore())
+        game.Scoring.AddRule(QuirkScore())
 
     # Map ##################################################################
 
@@ -334,6 +335,31 @@ class CashScore:
 
     def calculate_score(self, fraction):
         return Score.Add(L("score.cash.short", "{1} credits", game.Stock.Cash), 10 * max(0, game.Stock.Cash))
+
+
+class QuirkScore:
+    """The sector's quirks multiply the score, each by its modifier ("Score +20%": by 1.2), after
+    the additions."""
+    def id(self):
+        return "quirks"
+
+    def kind(self):
+        return ScoreKind.Multiplier
+
+    def title(self):
+        return LS("score.quirks", "Sector quirks")
+
+    def description(self):
+        return L("score.quirks.desc", "Each quirk of the sector changes the score by its modifier.")
+
+    def calculate_score(self, fraction):
+        quirks = list(game.GameConfig.Sector.Quirks)
+        if not quirks:
+            return None
+        multiplier = 1.0
+        for quirk in quirks:
+            multiplier *= 1 + quirk.ScoreModifier / 100.0
+        return Score.Multiplier(L("score.quirks.short", "Sector quirks: x{1}%", int(round(multiplier * 100))), multiplier)
 
 
 # Event ####################################################################

@@ -105,6 +105,9 @@ class PageChooseRaces(ScriptedPage):
 
 
 class PageChooseSector(ScriptedPage):
+    # The page offers the sector's quirks ("Add quirks"), which the standard score counts.
+    quirks = True
+
     def __init__(self, first_game=False):
         self.first_game = first_game
 
@@ -112,7 +115,7 @@ class PageChooseSector(ScriptedPage):
         if prep.Configuration.GameConfig.Sector is None:
             prep.Configuration.RandomizeSector({})
         show_page(prep.Views.ShowSeedSelection({
-            "quirks_unlocked": Permission.No(LS("menus.sector.no_quirks", "No quirks")),
+            "quirks_unlocked": Permission.Yes() if self.quirks else Permission.No(LS("menus.sector.no_quirks", "No quirks")),
             "sector_types": list(range(len(SECTOR_TYPES))),
         }, None))
 

@@ -90,7 +90,7 @@ namespace Slipways.Main.RunResults
                 log = gameLog.Entries.ToList(),
             };
 
-            record.quirks = gameConfig.Sector.Mutators.Select(m => m.Label).ToList();
+            record.quirks = gameConfig.Sector.Quirks.Select(m => m.Label).ToList();
 
             // rankedWeek is set only when the ranked info carries a week, and otherwise stays
             // null.

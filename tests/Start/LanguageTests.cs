@@ -3,10 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Meve.Enums;
+using Meve.Utilities;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.Localizations;
 using Slipways.General.Strings;
+using Slipways.General.UI;
 using Slipways.General.UI.Tooltips;
 using Slipways.General.UserConfiguration;
 using Slipways.Main.Empires;
@@ -62,20 +64,34 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void TheTemplateTagsReadAsText()
+        public void TheTemplateTagsAndTheMarkupReadAsRichText()
         {
             var text = G.Templating.ProcessString("Unlocks [[unlock:project.orbital_farm]] on [[ref:level.2]] planets"
                 + "[[hidden:quality.orbital_farm]]: [[prop:slipway.range]] [[unit:10:slipway.range]], [[delta:-1$]]");
 
-            Assert.StartsWith("Unlocks *Orbital farm* on *Successful* planets: slipway range 10, <nobr><color=", text);
+            var highlighted = "Orbital farm".WithColor(UIColors.TextHighlight);
+            Assert.StartsWith($"Unlocks {highlighted} on {"Successful".WithColor(UIColors.TextHighlight)} planets: slipway range 10, <nobr><color=", text);
             Assert.EndsWith(">-1</color> <space=-0.1em><sprite name=\"res_$\"></nobr>", text);
+
+            // A style marker (a marker in another one styled first), emphasis, an icon, a resource's
+            // icon and a tinted icon; colons after words and lone asterisks stay.
+            Assert.Equal($"{TextStyle.Comment.Apply(TextStyle.Good.Apply("-10%") + " of")} {"Amuun".WithColor(UIColors.TextHighlight)}: 12<sprite name=\"star\">"
+                + $"<sprite name=\"separator\"> {Resource.Science.SpriteText}<sprite name=\"star\" tint=1> Granted by: x, 2 * 3, 1:2:3",
+                G.Templating.ProcessString("[s:Comment][s:Good]-10%[/s] of[/s] *Amuun*: 12:star::separator: :S::^star: Granted by: x, 2 * 3, 1:2:3"));
+            // A templater's own highlight colour.
+            var templater = G.Templating.Templater();
+            templater.Configure("HighlightColor", Color.red);
+            Assert.Equal("Amuun".WithColor(Color.red), templater.ProcessString("*Amuun*"));
         }
 
         [Fact]
         public void APerksTooltipNamesItsRaceAndAWindowWithNoTitleShowsNoHeader()
         {
             var growers = PerkKind.All["growers"];
-            Assert.Contains("Granted by: " + growers.Race.LReference, TooltipResolving.PerkTooltip(growers));
+            var tooltip = TooltipResolving.PerkTooltip(growers);
+            // Its markup became rich text.
+            Assert.Contains($"<sprite name=\"separator\"> Granted by: {growers.Race.LName.WithColor(growers.Race.Assets.textColor).WithColor(UIColors.TextHighlight)}", tooltip);
+            Assert.DoesNotMatch(@"\[/?s[:\]]|\*\w|:\w+:", tooltip);
 
             // t opens the technology tab, whose window has a title and no text beside it.
             _keyboard.Press("t");

@@ -275,6 +275,8 @@ class SurveyQuest:
     def bind(self, cond):
         self.cond = cond
         cond.ReactTo(Trigger.CustomActionStarted, self.action_taken)
+        # An undone survey is counted no more.
+        cond.ReactTo(Trigger.ActionReverted, lambda data: cond.TriggerChange())
         # The goal shown is the member's level's, which rises in a command after the survey's.
         self._member.ListenTo(Model.Events.AfterChanged, cond.TriggerChange, cond)
 

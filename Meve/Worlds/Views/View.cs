@@ -35,6 +35,8 @@ namespace Meve.Worlds.Views {
 		public ViewState ViewState => this ? _state : ViewState.Destroyed;
 		public bool WasDiscarded => ViewState >= ViewState.Discarding;
 		public bool WasDestroyed => ViewState == ViewState.Destroyed;
+		/// <summary>Whether the view was placed under its host (a view bound without mounting was not).</summary>
+		internal bool WasMounted { get; private set; }
 
 		/// <summary>Runs once the view is bound: Target, World and Services are set.</summary>
 		protected virtual void OnInitialize() { }
@@ -75,6 +77,7 @@ namespace Meve.Worlds.Views {
 			if (host != null && host != transform && transform.parent != host)
 				transform.SetParent(host, false);
 			_state = ViewState.Active;
+			WasMounted = true;
 			OnMount();
 			Trigger(Events.AfterViewMounted, this);
 		}

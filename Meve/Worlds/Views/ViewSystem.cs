@@ -122,15 +122,20 @@ namespace Meve.Worlds.Views {
 
 		/// <summary>
 		/// The views a view's prefab holds (its nearest enclosing view is this one) are bound to the
-		/// same model in place, as views of it; those the view bound itself (to another model) and
-		/// headless ones are left.
+		/// same model in place, as views of it; those the view bound itself (to another model)
+		/// without mounting them mount in place with it; headless ones are left.
 		/// </summary>
 		private void BindNestedViews(View view, IModel model, bool mount) {
 			foreach (var nested in view.GetComponentsInChildren<View>(true)) {
-				if (nested == view || nested.ViewSystem != null || nested is HeadlessView)
+				if (nested == view || nested is HeadlessView)
 					continue;
 				if (nested.transform.parent.GetComponentsInParent<View>(true).FirstOrDefault() != view)
 					continue;
+				if (nested.ViewSystem != null) {
+					if (mount && !nested.WasMounted && nested.ViewState == ViewState.Active)
+						nested.Mount(null);
+					continue;
+				}
 				if (TargetType(nested.GetType())?.IsInstanceOfType(model) ?? false)
 					Bind(nested, model, false, mount, null, inPlace: true);
 			}

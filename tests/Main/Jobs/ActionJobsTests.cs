@@ -349,7 +349,7 @@ namespace Tests.Main.Jobs
         }
 
         [Fact]
-        public void ACouncilQuestShowsOnTheHudWithItsSurveysAndItsTooltip()
+        public void ACouncilQuestShowsOnTheHudWithItsSurveysAndItsTooltipAndAnUndoneSurveyCountsNoMore()
         {
             // The survey quest's icon on the HUD's condition bar, spawned as the game starts.
             var quest = G.World.All<GlobalCondition>().Select(c => c.View<VCondition>()).First(v => v != null);
@@ -358,6 +358,10 @@ namespace Tests.Main.Jobs
             GameJobsTests.Issue(new ExecuteAction(FreePlanets.First(), "survey"));
             Assert.Equal("Surveys: 1", quest.summaryText.text);
             Assert.Contains(TooltipPointingAt(quest), t => t.Contains("Survey " + QuestKind.All["survey"].Progression[0]));
+            // Undone with its key, the survey counts no more.
+            _keyboard.Press("u", () => quest.summaryText.text == "Surveys: 0", 60);
+            Assert.False(FreePlanets.First().CustomData.Has("surveyed"));
+            Assert.Equal("Surveys: 0", quest.summaryText.text);
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
 

@@ -73,6 +73,8 @@ namespace Slipways.General.Scenes
             var templating = services.Register(new Templating());
             templating.AddProcessor(services.Register(new PropertyExplainer()));
             templating.AddProcessor(services.Register(new RefExpander()));
+            // After the references, whose names it emphasises.
+            templating.AddProcessor(services.Register(new MarkupExpander()));
 
             APIService.Setup(services);
         }

@@ -105,6 +105,39 @@ namespace Prefabs
                     Child(hud, "VTabButton" + i).AddComponent<VTabButton>().index = i;
                 }
             });
+            // The resources' HUD at the screen's top: a row, left to right as in transform order (the pad
+            // moves by their places), of the readouts of cash, science and happiness (by their
+            // resources' IDs) and of the date, then the turn and undo buttons; the month bar under the
+            // turn button, its blocks sharing its host's width.
+            Placeholders.Contents<VResourcesHUD>(hud =>
+            {
+                var row = new Component[]
+                {
+                    Readout(hud, "$"), Readout(hud, "S"), Readout(hud, "H"),
+                    Child(hud, "VTimeDisplay").AddComponent<VTimeDisplay>(), hud.turnButton, hud.undoButton,
+                };
+                for (int i = 0; i < row.Length; i++)
+                {
+                    row[i].transform.SetAsLastSibling();
+                    ((RectTransform)row[i].transform).anchoredPosition = new Vector2(110f * (i - row.Length), 400f);
+                }
+                var bar = Child(hud, "VMonthBar").AddComponent<VMonthBar>();
+                ((RectTransform)bar.transform).anchoredPosition = ((RectTransform)hud.turnButton.transform).anchoredPosition + new Vector2(0f, -60f);
+                bar.blockHost.sizeDelta = new Vector2(100f, 6f);
+                bar.blockHeight = 6f;
+                bar.spacing = 2f;
+                bar.blockPrefab = Resources.Load<GameObject>("DVMonthBlock");
+                // Invisible, visible, projected to be used, projected skip.
+                bar.blockColors = new[] { Color.clear, Color.white, Color.yellow, Color.red }
+                    .Select((color, state) => new VMonthBar.BlockColor { key = (VMonthBar.BlockState)state, color = color })
+                    .ToArray();
+            });
+            // A month's block is its own main transform, placed from the host's right end leftwards.
+            Placeholders.Contents<DVMonthBlock>(block =>
+            {
+                block.mainTransform = Own<RectTransform>(block, block.mainTransform);
+                block.mainTransform.anchorMin = block.mainTransform.anchorMax = block.mainTransform.pivot = new Vector2(1f, 0.5f);
+            });
             Placeholders.Contents<VLevelRingN>(ring =>
             {
                 ring.colorByLevel = Enumerable.Repeat(Color.white, Levels).ToArray();
@@ -197,6 +230,14 @@ namespace Prefabs
             var child = Object.Instantiate(Resources.Load<GameObject>("Placeholder"), parent.transform, false);
             child.name = name;
             return child;
+        }
+
+        /// <summary>The HUD's readout of the resource of this ID.</summary>
+        private static VResourceDisplay Readout(VResourcesHUD hud, string resource)
+        {
+            var readout = Child(hud, "VResourceDisplay " + resource).AddComponent<VResourceDisplay>();
+            readout.resource = resource;
+            return readout;
         }
 
         private static Material[] Materials(string name, int count) =>

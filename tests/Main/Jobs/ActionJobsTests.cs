@@ -14,6 +14,7 @@ using Slipways.General.UI;
 using Slipways.General.UI.BlockLists.Blocks;
 using Slipways.General.UI.DumbElements;
 using Slipways.General.UI.Tooltips;
+using Slipways.General.UI.Views;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
 using Slipways.Main.Empires;
@@ -28,6 +29,7 @@ using Slipways.Main.Things.Industries;
 using Slipways.Main.Things.ModalOps;
 using Slipways.Main.Things.ModalOps.Specific;
 using Slipways.Main.Things.Nodes;
+using Slipways.Main.Things.Nodes.Products;
 using Slipways.Main.Things.Nodes.Projects;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Planets;
@@ -50,8 +52,8 @@ namespace Tests.Main.Jobs
 {
     // The scripted actions a node's popup offers, the connection kinds, the limited and local
     // unlocks, a structure's project, a relay's close-up left by a click outside or Escape, the
-    // council's quest on the HUD and the tooltips of a project satellite, a built structure and a
-    // build icon, in a standard game started on its own.
+    // council's quest on the HUD, the tooltips of a project satellite, a built structure, a build
+    // icon and the HUD's readouts, and its month bar, in a standard game started on its own.
     [Collection("Engine")]
     public class ActionJobsTests : StartedGame
     {
@@ -388,6 +390,27 @@ namespace Tests.Main.Jobs
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
 
+        [Fact]
+        public void PointingAtTheHudsCashAndDateReadoutsShowsTheirTooltipsAndItsMonthBarHoldsABlockAMonth()
+        {
+            // A colony's upkeep: a flow of cash.
+            GameJobsTests.Colonize(null);
+            var cash = TooltipPointingAt(Object.FindObjectsOfType<VResourceDisplay>().Single(r => r.resource == Resource.Cash.ID));
+            Assert.Contains(cash, t => t.Contains(Resource.Cash.LName + ": " + Empire.Stock.Cash));
+            var upkeep = Empire.Stock.TotalFlowsByCategory.Single(f => f.Key.Item2 == Resource.Cash && f.Value != 0);
+            Assert.Contains(cash, t => t.Contains(upkeep.Key.Item1.Format(Resource.Cash, upkeep.Value)));
+
+            var date = TooltipPointingAt(Object.FindObjectOfType<VTimeDisplay>());
+            Assert.Contains(date, t => t.Contains("Current date: ") && t.Contains(Empire.Time.Date.Year.ToString()));
+            Assert.Contains(date, t => t.Contains($"*{Empire.Time.Date.MonthsUntilNextTurn} months* remaining"));
+
+            // A block a month, those left in the year visible.
+            var blocks = Object.FindObjectOfType<VMonthBar>().blockHost.GetComponentsInChildren<DVMonthBlock>();
+            Assert.Equal(Empire.Time.MonthsPerYear, blocks.Length);
+            Assert.Equal(Empire.Time.MonthsUntilEndOfTurn, blocks.Count(b => b.image.color == Color.white));
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
         /// <summary>The pointer over these, nearest first, with the mouse in use (a pad test before
         /// may have left the game on the pad): the texts of the one tooltip shown, the first's.</summary>
         internal static string[] TooltipPointingAt(params IUIAware[] under)
@@ -396,13 +419,19 @@ namespace Tests.Main.Jobs
             ui.Elements<PointedAt>().ToList().ForEach(p => p.Discard());
             ui.Deliver(new UIEMouseScroll { UISystem = ui }, new IUIAware[0]);
             ui.AddElement(new PointedAt(under));
+            return ShownTooltip((ITooltipped)under[0]);
+        }
+
+        /// <summary>The texts of the one tooltip shown, the source's.</summary>
+        internal static string[] ShownTooltip(ITooltipped source)
+        {
             // A tooltip shows after its delay (a map node's: 0.3 s) once what it points at stands
             // still (a build icon lifts when hovered): its texts are there.
             var views = G.Services.Get<ViewSystem>();
-            Frames.RunUntil(() => views.HeadlessViews<HVTooltip>().ToList() is [var shown] && shown.CurrentSettings.Source == under[0] && shown.GetComponentsInChildren<TMP_Text>().Any(), 60);
+            Frames.RunUntil(() => views.HeadlessViews<HVTooltip>().ToList() is [var shown] && shown.CurrentSettings.Source == source && shown.GetComponentsInChildren<TMP_Text>().Any(), 60);
 
             var tooltip = views.HeadlessViews<HVTooltip>().Single();
-            Assert.Same(under[0], tooltip.CurrentSettings.Source);
+            Assert.Same(source, tooltip.CurrentSettings.Source);
             return tooltip.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
         }
 
@@ -506,7 +535,7 @@ namespace Tests.Main.Jobs
     }
 
     // On the pad, the build tab's icons are reached with the D-pad, and A on one builds its
-    // structure at the map cursor.
+    // structure at the map cursor; the D-pad from the map reaches the HUD's readouts.
     [Collection("Engine")]
     public class PadBuildJobsTests : StartedGame
     {
@@ -538,6 +567,23 @@ namespace Tests.Main.Jobs
             // Paid by the scenario's limited unlock, not with cash.
             Assert.Equal(0, G.World.Only<LimitedUnlocks>().Remaining("structure.dish"));
             Assert.Equal(cash, empire.Stock.Cash);
+            Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+        }
+
+        [Fact]
+        public void TheDPadRightFromTheMapOpensTheHudOnTheDatesReadoutAndLeftReachesAResourceReadoutEachWithItsTooltip()
+        {
+            // The HUD's focus opens on its resources' last item, the date's readout.
+            _keyboard.Press("{Axis6:1}", () => G.World.Any<PadHudFocus>() != null, 60);
+            var focus = (PadNavGroup)G.World.Only<PadStack>().Top;
+            var date = Assert.IsType<VTimeDisplay>(focus.Selected?.Owner);
+            Assert.Contains(ActionJobsTests.ShownTooltip(date), t => t.Contains("Current date: "));
+
+            _keyboard.Press("{Axis6:-1}", () => focus.Selected?.Owner != date, 60);
+            var readout = Assert.IsType<VResourceDisplay>(focus.Selected?.Owner);
+            var resource = Resource.All[readout.resource];
+            var reserve = G.World.Only<Empire>().Stock.Reserve(resource);
+            Assert.Contains(ActionJobsTests.ShownTooltip(readout), t => t.Contains(resource.LName + ": " + reserve));
             Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
         }
     }

@@ -406,7 +406,7 @@ namespace Tests.Main.Jobs
 
             var date = TooltipPointingAt(Object.FindObjectOfType<VTimeDisplay>());
             Assert.Contains(date, t => t.Contains("Current date: ") && t.Contains(Empire.Time.Date.Year.ToString()));
-            Assert.Contains(date, t => t.Contains($"*{Empire.Time.Date.MonthsUntilNextTurn} months* remaining"));
+            Assert.Contains(date, t => t.Contains($">{Empire.Time.Date.MonthsUntilNextTurn} months</color> remaining"));
 
             // A block a month, those left in the year visible.
             var blocks = Object.FindObjectOfType<VMonthBar>().blockHost.GetComponentsInChildren<DVMonthBlock>();
@@ -575,11 +575,20 @@ namespace Tests.Main.Jobs
         }
 
         [Fact]
-        public void TheDPadRightFromTheMapOpensTheHudOnTheDatesReadoutAndLeftReachesAResourceReadoutEachWithItsTooltip()
+        public void TheDPadRightFromTheMapOpensTheHudOnTheUndoButtonAndLeftReachesTheTurnButtonAndTheReadoutsEachWithItsTooltip()
         {
-            // The HUD's focus opens on its resources' last item, the date's readout.
+            // The HUD's focus opens on its resources' last item, the undo button.
             _keyboard.Press("{Axis6:1}", () => G.World.Any<PadHudFocus>() != null, 60);
             var focus = (PadNavGroup)G.World.Only<PadStack>().Top;
+            Assert.IsType<VUndoButton>(focus.Selected?.Owner);
+            // The turn button, hovered, shows the year's months left as a skip's on the month bar.
+            _keyboard.Press("{Axis6:-1}", () => focus.Selected?.Owner is VTurnButton, 60);
+            var left = G.World.Only<Empire>().Time.MonthsUntilEndOfTurn;
+            var blocks = Object.FindObjectOfType<VMonthBar>().blockHost.GetComponentsInChildren<DVMonthBlock>();
+            Frames.RunUntil(() => blocks.Count(b => b.image.color == Color.red) == left, 60);
+            Assert.Equal(left, blocks.Count(b => b.image.color == Color.red));
+
+            _keyboard.Press("{Axis6:-1}", () => focus.Selected?.Owner is VTimeDisplay, 60);
             var date = Assert.IsType<VTimeDisplay>(focus.Selected?.Owner);
             Assert.Contains(ActionJobsTests.ShownTooltip(date), t => t.Contains("Current date: "));
 

@@ -11,6 +11,7 @@ using Slipways.General.UI.Paged;
 using Slipways.Main;
 using Slipways.Main.Empires;
 using Slipways.Main.Empires.Mutators;
+using Slipways.Main.Empires.Mutators.Views;
 using Slipways.Main.Empires.Scores;
 using Slipways.Main.Endgame;
 using Slipways.Main.Events;
@@ -93,6 +94,8 @@ namespace Tests.Start
             Assert.InRange(quirks.Count, 1, 2);
             Assert.Equal(quirks.Count, quirks.Select(q => q.Kind).Distinct().Count());
             Assert.All(quirks, q => QuirkCombo(q.Id));
+            // Each reads its score modifier in its style's colour, not as the style marker typed.
+            Assert.All(quirks, q => Assert.Matches(@"^<color=#\w+>[-+]\d+%</color>$", ((BlkHVMutatorCombobox)QuirkCombo(q.Id)).scoreText.text));
 
             // A seed typed with a quirk; a slot added offers only the quirks of another kind.
             var number = page.CurrentSector.Seed.Substring(0, 12);

@@ -18,6 +18,7 @@ using Slipways.General;
 using Slipways.Main.Empires.Races;
 using Slipways.Main.Empires.Races.Perks;
 using Slipways.Main.Persistence;
+using Slipways.Main.Technologies;
 using Slipways.Main.Things.Planets;
 using Slipways.Main;
 using Slipways.Menus.InteractivePages;
@@ -119,14 +120,16 @@ namespace Tests.Start
             var keyboard = new Keyboard();
             Assert.IsType<PageMainMenu>(StartToTheMainMenu(keyboard)?.CurrentPage);
 
-            // ` opens the console; the line configures a standard game and starts it.
-            keyboard.Type("`prep.Configuration.SetDifficulty(\"challenging\"); prep.Configuration.AddScenarioPackage(\"modes/standard-scenario\"); prep.Configuration.RandomizeSector({}); prep.StartScenario()\n");
+            // ` opens the console; the line configures a standard game, seats the default council and starts it.
+            keyboard.Type("`prep.Configuration.SetDifficulty(\"challenging\"); prep.Configuration.AddScenarioPackage(\"modes/standard-scenario\"); prep.Configuration.RandomizeSector({}); prep.Council.UsePreset(\"default\"); prep.StartScenario()\n");
             RunUntil(() => SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors ?? false, 20000);
             keyboard.Keys.Add(-1);
 
             Assert.Empty(_exceptions);
             Assert.True(SceneRoot.GetCurrentRoot<MainScene>()?.SetupFinishedWithNoErrors);
             Assert.NotEmpty(G.World.All<Planet>());
+            Assert.Equal(3, G.World.Only<Council>().Members.Count());
+            Assert.NotEmpty(G.World.Only<TechSystem>().AllUnlocked);
         }
 
         private static void Type(Keyboard keyboard, string keys) => keyboard.Type(keys);

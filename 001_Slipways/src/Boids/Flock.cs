@@ -406,7 +406,7 @@ public class Flock : Model
                 continue;
             }
 
-            var forwardDot = Vector3.Dot(ship.Transform.rotation * Vector3.forward, move);
+            var forwardDot = Vector3.Dot(ship.Transform.rotation * Vector3.forward, move.normalized);
             // Ships thrust only when facing within roughly 25 degrees of the move direction;
             // otherwise they only turn.
             if (move.sqrMagnitude >= DesireThreshold && forwardDot > 0.9f) {

@@ -38,7 +38,7 @@ public class PulseLaser : IWeapon
         Cooldown -= dt;
         ChargedShots = Mathf.Min(ChargedShots + ChargeSpeed * dt, MaxShots);
 
-        if (State == WeaponState.Cooling && Cooldown <= 0) {
+        if (State == WeaponState.Cooling && Cooldown <= 0 && ChargedShots >= 1) {
             State = WeaponState.Ready;
         }
 

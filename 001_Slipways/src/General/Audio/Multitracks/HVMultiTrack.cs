@@ -212,7 +212,7 @@ namespace Slipways.General.Audio.Multitracks
             // keep their old ID.
             _playingTracks.Remove(oldId);
             track.id = newId;
-            _playingTracks[newId] = track;
+            ReplaceTrack(newId, track);
         }
 
         public void StopAll()

@@ -200,11 +200,8 @@ namespace Slipways.General.Gamepads.Emulation
         {
             if (_selected.WasNot(selected))
             {
-                if (selected == null)
-                {
-                    ClearChildren();
-                }
-                else
+                ClearChildren();
+                if (selected != null)
                 {
                     IPadAware childPadLogic = null;
                     if (selected is ISupportsPad support1)

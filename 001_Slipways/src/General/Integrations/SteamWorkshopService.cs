@@ -285,7 +285,7 @@ namespace Slipways.General.Integrations
         
         /// <summary>
         /// Copies when the mod folder is absent or the .hash files differ, except when .pid matches
-        /// locally, which means the local player authored it and the local copy is the source.
+        /// the local player's modder ID, which means the local player authored it and the local copy is the source.
         /// </summary>
         private bool NeedsCopying(Item item)
         {
@@ -316,7 +316,7 @@ namespace Slipways.General.Integrations
             }
             
             var remotePlayerId = GetSteamData(item, ".pid");
-            var localPlayerId = GetLocalData(folderName, ".pid");
+            var localPlayerId = Services.Get<APIService>().GetModderID();
             
             if (remotePlayerId == localPlayerId)
             {

@@ -244,7 +244,9 @@ namespace Slipways.General.Maths {
                 }
             }
 
-            return false;
+            // No edge of the first crossed or started inside the second; the second may still lie
+            // wholly inside the first.
+            return vertices2.Count > 0 && PointInPolygon(vertices2[0], vertices1, aabb1);
         }
 
         public static float DistancePointToSegment(Vector2 point, Vector2 a, Vector2 b) {

@@ -53,6 +53,8 @@ namespace Slipways.General.UI.BlockLists.Blocks
 
         private PadButton _shortcut = null;
 
+        private bool _suppressClick;
+
         /// <summary>
         /// Caches the original sprites so SetDepressed can swap them and then restore them.
         /// </summary>
@@ -134,6 +136,9 @@ namespace Slipways.General.UI.BlockLists.Blocks
                                                Input.GetKey(KeyCode.LeftControl) ||
                                                Input.GetKey(KeyCode.RightControl)) return;
 
+                                           // A completed tap-and-hold already ran the secondary action.
+                                           if (_suppressClick) return;
+
                                            _clickSound?.Play();
                                            callback.Invoke();
                                        });
@@ -182,6 +187,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
             }
             
             _clickSound?.Play();
+            _suppressClick = true;
             PerformSecondary();
         }
 
@@ -191,6 +197,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
             {
                 case UIEMouseDown mouseDown:
                 {
+                    _suppressClick = false;
                     // Secondary input is recognised only when something is registered to receive
                     // it. Otherwise every press passes through.
                     if (SecondaryAction is not null || _onSecondaryCallbacks.Count > 0)
@@ -237,6 +244,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
         public void SimulateClick()
         {
             if (!button.IsInteractable()) return;
+            _suppressClick = false;
             button.onClick.Invoke();
         }
 

@@ -51,7 +51,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
             // When already at the target, no tween starts at all.
             if (mover.anchoredPosition.x == target.x) return;
             
-            mover.DoAnchoredMove(target, 0.2f).SetEase(Ease.OutCirc);
+            mover.DoAnchoredMove(target, 0.2f).SetEase(Ease.OutCirc).SetId(this);
         }
 
     }

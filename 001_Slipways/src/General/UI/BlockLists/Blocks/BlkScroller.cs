@@ -52,7 +52,7 @@ namespace Slipways.General.UI.BlockLists.Blocks
             }
             
             DOTween.To(() => scrollRect.verticalNormalizedPosition, (v) => scrollRect.verticalNormalizedPosition = v, 
-                pos, scrollAnimTime).SetEase(Ease.OutCubic);
+                pos, scrollAnimTime).SetEase(Ease.OutCubic).SetId(this);
         }
         
         public void ScrollToTop(bool animate = false) => ScrollToPosition(1f, animate);

@@ -31,13 +31,14 @@ public class LerpHGroup : MonoBehaviour
             var rt = (RectTransform) child;
 
             float width = le.preferredWidth;
-            // start is never moved forward, so every child is placed from the same left edge.
+            // start moves forward by each child's width plus spacing, so children form one row.
             float middle = start + (rt.pivot.x * width);
 					
             rt.anchoredPosition = new Vector2(
                 middle, 
                 rt.anchoredPosition.y
             );
+            start += width + spacing;
         }
     }
 }

@@ -31,6 +31,8 @@ namespace Slipways.General.UI
         
         private void Update()
         {
+            ScanModifierKeyEvents();
+
             // Index 0 is skipped; only buttons 1 to 6 are forwarded, since the primary button
             // already reaches the event system.
             for (int index = 1; index < 7; ++index)

@@ -57,6 +57,11 @@ public class VCZoomAdapter : ViewComponent<Model>
 	private float _smoothedAlpha = 1f;
 
 	/// <summary>
+	/// The opacity that <see cref="_smoothedAlpha"/> keeps moving toward, set from the latest zoom.
+	/// </summary>
+	private float _targetAlpha = 1f;
+
+	/// <summary>
 	/// In higher (further away) layers, the elements of the UI can play bigger or smaller roles.
 	/// When this component is controlled by a <see cref="VPropZoomBased"/>, the latter controls this value.
 	/// </summary>
@@ -86,6 +91,20 @@ public class VCZoomAdapter : ViewComponent<Model>
 	}
 
 	/// <summary>
+	/// Continues the smoothed fade toward the target opacity between zoom events.
+	/// </summary>
+	private void Update()
+	{
+		if (Mathf.Approximately(_smoothedAlpha, _targetAlpha))
+			return;
+		_smoothedAlpha = Mathf.Lerp(_smoothedAlpha, _targetAlpha, 0.125f);
+		if(disappearingGraphic != null)
+			disappearingGraphic.color = disappearingGraphic.color.WithAlpha(_smoothedAlpha);
+		if(disappearingGroup != null)
+			disappearingGroup.alpha = _smoothedAlpha;
+	}
+
+	/// <summary>
 	/// Calculates the zoom value to call this level.
 	/// </summary>
 	private void UpdateZoom(float cameraZoom)
@@ -103,8 +122,9 @@ public class VCZoomAdapter : ViewComponent<Model>
 		{
 			// The target alpha is a hard step at the threshold; smoothing below makes it fade.
 			float approxAlpha = cameraZoom > disappearThreshold ? 0 : 1;
-			// Moves 12.5% of the way toward the target per zoom update, so the fade advances only
-			// while zoom events keep arriving and may stop partway.
+			_targetAlpha = approxAlpha;
+			// Moves 12.5% of the way toward the target per zoom update; Update carries the fade
+			// on each frame until the target is reached.
 			_smoothedAlpha = Mathf.Lerp(_smoothedAlpha, approxAlpha, 0.125f);
 			
 			if(disappearingGraphic != null)

@@ -59,6 +59,6 @@ namespace Slipways.Main.Commands.Explicit
         public override string CommandString => "run_event/" + _event.EventID;
 
         public override General.Localizations.LocalizedString UndoDescription 
-            => Localization.LS("ui.command.run_event", null, _event.Node.LDisplayName);
+            => Localization.LS("ui.command.run_event", null, _event.Node?.LDisplayName ?? "");
     }
 }

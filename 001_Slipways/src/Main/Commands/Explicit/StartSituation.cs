@@ -23,6 +23,7 @@ namespace Slipways.Main.Commands.Explicit
         private int _timesSeenWhenIssued = -1;
         private bool _forcedReversible = false;
         private bool _eventReversible = false;
+        private bool _incremented = false;
 
         public StartSituation(World world, INode node) : base(world)
         {
@@ -72,10 +73,10 @@ namespace Slipways.Main.Commands.Explicit
         public override IEnumerable<INode> Apply()
         {
             RelevantLocation = Node.Position;
+            _incremented = false;
 
             // When the scenario is complete or Start refuses, the command is marked reversible and
-            // implicit and records nothing. times_seen is left untouched, yet Revert still
-            // decrements it.
+            // implicit and records nothing. times_seen is left untouched, and Revert leaves it too.
             if (World.Only<WinningLosing>().IsScenarioComplete) {
                 MakeReversibleAndImplicit();
                 return Enumerable.Empty<INode>();
@@ -91,12 +92,16 @@ namespace Slipways.Main.Commands.Explicit
             IssuedOn = World.Only<Time>().Date;
             _timesSeenWhenIssued = Node.CustomData.GetAsOr("times_seen", 0);
             Node.CustomData.Inc("times_seen", 1);
+            _incremented = true;
             return Enumerable.Empty<INode>();
         }
 
         public override IEnumerable<INode> Revert()
         {
-            Node.CustomData.Dec("times_seen", 1);
+            if (_incremented) {
+                Node.CustomData.Dec("times_seen", 1);
+                _incremented = false;
+            }
             return Enumerable.Empty<INode>();
         }
 

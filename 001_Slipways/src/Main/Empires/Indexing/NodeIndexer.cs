@@ -335,7 +335,7 @@ namespace Slipways.Main.Empires.Indexing
         if (!_nodeFilter(node))
           return;
         
-        int liveLevel = node.Level;
+        int liveLevel = node.WasDiscarded ? int.MinValue : node.Level;
         // int.MinValue marks "not stored yet", so a real level of int.MinValue could not be told
         // apart from an absent one.
         int storedLevel = _storedLevels.GetOr(node, int.MinValue);
@@ -343,16 +343,19 @@ namespace Slipways.Main.Empires.Indexing
         if (storedLevel == liveLevel)
           return;
 
-        // Unlike the type index, discarded nodes are not checked here. A discard only moves the
-        // node if its level differs.
+        // As in the type index, a discarded node maps to int.MinValue, so it is removed and
+        // nothing is re-added.
         if (storedLevel != int.MinValue)
         {
           _nodesByLevel.Remove(storedLevel, node);
           _storedLevels.Remove(node);
         }
         
-        _nodesByLevel.Add(liveLevel, node);
-        _storedLevels[node] = liveLevel;
+        if (liveLevel != int.MinValue)
+        {
+          _nodesByLevel.Add(liveLevel, node);
+          _storedLevels[node] = liveLevel;
+        }
       }
       
     }

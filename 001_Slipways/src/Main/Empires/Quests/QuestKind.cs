@@ -67,9 +67,8 @@ namespace Slipways.Main.Empires.Quests {
             rng = rng ?? Randomness.DefaultRNG();
             var all = All.Values.Where(qk => qk.Races.Contains(race)).ToArray();
 
-            // This counts all exclusions, not only those for this race, so unrelated exclusions
-            // can empty the pool and return null.
-            if (all.Length - (excluding?.Count ?? 0) == 0) {
+            // Only exclusions that match this race's quests reduce the pool; an empty pool returns null.
+            if (all.Count(qk => excluding == null || !excluding.Contains(qk)) == 0) {
                 Debug.LogWarning($"No quest was available for race '{race}'.");
                 return null;
             }

@@ -61,7 +61,7 @@ namespace Slipways.Main.Empires.Reachables {
         }
 
         /// <summary>
-        /// Drops the head path from every list that uses the connection, so the next alternative
+        /// Drops every path that uses the connection, so the next remaining alternative
         /// becomes the shortest. A target with no alternatives left becomes unreachable.
         /// </summary>
         public void RemoveLink(IConnection connection) {
@@ -77,12 +77,11 @@ namespace Slipways.Main.Empires.Reachables {
                 var reachedFromEndpoint = _paths[endpoint];
                 List<INode> broken = null;
                 foreach (var (node, alternatives) in reachedFromEndpoint) {
-                    // Only index 0 is checked, so a connection used by lower alternatives leaves
-                    // them in place.
-                    if (!alternatives[0].Uses(connection)) {
+                    // Every alternative is checked, so no remaining path runs through the
+                    // removed connection.
+                    if (alternatives.RemoveAll(p => p.Uses(connection)) == 0) {
                         continue;
                     }
-                    alternatives.RemoveAt(0);
                     if (alternatives.Count != 0) {
                         continue;
                     }

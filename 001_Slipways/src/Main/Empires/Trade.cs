@@ -45,7 +45,7 @@ namespace Slipways.Main.Empires {
                     return;
                 }
                 
-                if (changes == null) {
+                if (changes == null || !changes.HasOffered) {
                     break;
                 }
 

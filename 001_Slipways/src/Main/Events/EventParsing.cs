@@ -23,7 +23,7 @@ namespace Slipways.Main.Events
             var name = match.Groups[1].Value;
             var positionalArgs = new List<object>();
             var keywordArgs = new Dictionary<string, object>();
-            if (match.Groups[3].Success)
+            if (match.Groups[3].Success && !string.IsNullOrWhiteSpace(match.Groups[3].Value))
             {
                 // Arguments are split on every comma, so a value cannot itself contain a comma.
                 var args = match.Groups[3].Value

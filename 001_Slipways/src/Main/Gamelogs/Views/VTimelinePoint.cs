@@ -67,8 +67,10 @@ namespace Slipways.Main.Gamelogs.Views {
 			// Stops any running fade so rapid hover changes do not fight over the highlight alpha.
 			DOTween.Kill(this);
 			var targetAlpha = hovered ? highlightAlpha : 0f;
-			// Unlike OnMount, this assumes highlight is set.
-			highlight.DoAlpha(targetAlpha, 0.1f);
+			// Like OnMount, this skips a missing highlight.
+			if (highlight != null) {
+				highlight.DoAlpha(targetAlpha, 0.1f);
+			}
 		}
 
 		public Tooltip GenerateTooltip() {

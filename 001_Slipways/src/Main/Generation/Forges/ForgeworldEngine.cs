@@ -80,6 +80,7 @@ public class ForgeworldEngine : PlanetEngineBase<ForgeEngineConfig>
 	{
 		var target = new RenderTexture(1024, 512, 0, RenderTextureFormat.ARGB32);
 		target.Create();
+		G.Collector.Collect(target);
 		// Cleared to transparent black so every channel starts empty before stamps add to it.
 		TextureDrawing.ClearToColor(target, new Color(0, 0, 0, 0));
 

@@ -64,6 +64,7 @@ public class RemnantEngine : ForgeworldEngine
 	{
 		var target = new RenderTexture(1024, 512, 0, RenderTextureFormat.ARGB32);
 		target.Create();
+		G.Collector.Collect(target);
 		TextureDrawing.ClearToColor(target, new Color(0, 0, 0, 0));
 
 		var layerA = MakeStampMaterial(_config.lines, new Color(1, 0, 0, 0));

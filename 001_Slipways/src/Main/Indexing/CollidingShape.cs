@@ -184,8 +184,8 @@ namespace Slipways.Main.Indexing
             if (stepX < 0)
             {
                 // Distance from start back to the previous integer boundary; a start exactly on a
-                // boundary gives 1, not 0.
-                distToNextX = start.x - Mathf.Ceil(start.x - 1);
+                // boundary gives 0.
+                distToNextX = start.x - Mathf.Floor(start.x);
             }
             else
             {
@@ -195,7 +195,7 @@ namespace Slipways.Main.Indexing
             float distToNextY;
             if (stepY < 0)
             {
-                distToNextY = start.y - Mathf.Ceil(start.y - 1);
+                distToNextY = start.y - Mathf.Floor(start.y);
             }
             else
             {

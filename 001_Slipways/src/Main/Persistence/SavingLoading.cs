@@ -62,14 +62,17 @@ namespace Slipways.Main.Persistence
         {
             Directory.CreateDirectory(QuickSaveFolder);
             var savePath = QuickSavePath(slot);
-            await SaveToLocation(savePath, false);
+            if (!await SaveToLocation(savePath, false))
+            {
+                return;
+            }
             World.Only<Messaging>().ShowBanner(new Messaging.Banner()
             {
                 MainText = Localization.LS("message.game_saved", "Game saved")
             });
         }
 
-        public async Task SaveToLocation(string location, bool forceAllowed = false, bool attachInfo = true)
+        public async Task<bool> SaveToLocation(string location, bool forceAllowed = false, bool attachInfo = true)
         {
             // The lock is held for the whole async save and released in finally, even when
             // serialization or the write throws.
@@ -87,7 +90,9 @@ namespace Slipways.Main.Persistence
                     {
                         SaveInfo.ForGameInProgress(World)?.AttachToSaveFile(location);
                     }
+                    return true;
                 }
+                return false;
             }
             finally
             {

@@ -55,7 +55,7 @@ namespace Slipways.Main.Rules
 					// other need as well, which is of the same kind.
 					var hasEnough = node.Products.Count(p => p.Resource == resource && p.IsAvailable)
 					                >= groupRoutes.Length
-					                && !routes.Any(r => r.need == route.need && r.product.Resource != resource);
+					                || routes.Any(r => r.need == route.need && r.product.Resource != resource);
 					// A need can be served from spare units of the same resource, or another
 					// resource could satisfy it. Either way the choice is ambiguous, so it is left
 					// to the player.

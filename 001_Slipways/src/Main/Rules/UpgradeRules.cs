@@ -81,7 +81,7 @@ namespace Slipways.Main.Rules
                 return Permission.No(Localization.LS(
                     "warning.not_enough_resource",
                     "Needs more :{1}: delivered.",
-                    need.MetWith.ID));
+                    need.MetWith?.ID ?? need.AskingFor?.ID));
             }
 
             return Permission.Yes();

@@ -31,7 +31,7 @@ public class Odometer : Model
     public int GameLocalValue(OdoStat stat)
     {
         var key = stat.KeyForCurrentGame(World);
-        return _gameLocal.GetOr(key, 0);
+        return key is null ? 0 : _gameLocal.GetOr(key, 0);
     }
 
     public void Bump(OdoStat stat, int incoming)

@@ -77,7 +77,7 @@ namespace Slipways.Main.RunResults.RunViewing
 					{
 						var record = RunRecord.LoadFrom(runFile.ToPath());
 
-						if (record.UsedMods) continue;	// Non-mainline records shouldn't be included.
+						if (record == null || record.UsedMods) continue;	// Non-mainline records shouldn't be included.
 
 						foreach (var achievement in targetAchievements)
 						{

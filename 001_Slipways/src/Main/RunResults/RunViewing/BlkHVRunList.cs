@@ -96,6 +96,8 @@ namespace Slipways.Main.RunResults.RunViewing
 
 		private void AddRun(RunRecord run)
 		{
+			// A run file that cannot be read loads as null and is left out.
+			if (run == null) return;
 			var runView = HVRunView.Spawn(ViewSystem, runHost, new HVRunView.Settings
 			{
 				Run = run,

@@ -88,7 +88,7 @@ namespace Slipways.Main.RunResults.RunViewing
                 yield return new BIcon("icon_eye", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_known_seed"), dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }
 
-            if (run.quirks.Count > 0)
+            if (run.quirks != null && run.quirks.Count > 0)
             {
                 yield return new BIcon("icon_quirk", "referenceIconSize", 32f, "tooltip", Tooltip.With(Localization.LS("log_event.run_with_quirks"), dir: Tooltip.Direction.Up, style: TextStyle.TooltipLight));
             }

@@ -14,10 +14,10 @@ namespace Slipways.Main.Scripts.Consoles
 {
     public class DebugFormattingService : Service
     {
-        public static readonly Regex RRethrow = new Regex(@"^Rethrow.*$", RegexOptions.IgnoreCase);
-        public static readonly Regex RPyError = new Regex(@"^\w+Error: .*$", RegexOptions.IgnoreCase);
-        public static readonly Regex RPyStack = new Regex(@"^File(.+), line(.+)$", RegexOptions.IgnoreCase);
-        public static readonly Regex RPyFileAndLine = new Regex(@"^(File.+, line \d+)(.+)$", RegexOptions.IgnoreCase);
+        public static readonly Regex RRethrow = new Regex(@"^Rethrow.*$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+        public static readonly Regex RPyError = new Regex(@"^\w+Error: .*$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+        public static readonly Regex RPyStack = new Regex(@"^File(.+), line(.+)$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+        public static readonly Regex RPyFileAndLine = new Regex(@"^(File.+, line \d+)(.+)$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                
         public delegate string Stringifier(object result, DebugFormats formats);
         public delegate string Formatter(object result);
@@ -43,6 +43,10 @@ namespace Slipways.Main.Scripts.Consoles
             
             // Each registration is inserted at the front, so later ones are tried first; Primitive
             // and then Preformatted end up ahead of earlier entries, and the fallbacks stay last.
+            RegisterLongStringifier(DebugStringifiers.Introspection(
+                new[]{"Slipways."},
+                new[]{typeof(Model), typeof(View), typeof(Element)}));
+
             RegisterShortStringifier(DebugStringifiers.EnumerableShort);
             RegisterLongStringifier(DebugStringifiers.EnumerableLong);
 
@@ -51,10 +55,6 @@ namespace Slipways.Main.Scripts.Consoles
 
             RegisterLongStringifier(DebugStringifiers.Primitive);
             RegisterShortStringifier(DebugStringifiers.Primitive);
-
-            RegisterLongStringifier(DebugStringifiers.Introspection(
-                new[]{"Slipways."},
-                new[]{typeof(Model), typeof(View), typeof(Element)}));
 
             RegisterLongStringifier(DebugStringifiers.Preformatted);
         }
@@ -126,8 +126,7 @@ namespace Slipways.Main.Scripts.Consoles
         }
 
         /// <summary>
-        /// The regexes have no Multiline option, so ^ and $ match only the whole string, not each
-        /// line.
+        /// The regexes are Multiline, so ^ and $ match at each line of the trace.
         /// </summary>
         public static string HighlightStacktrace(string trace)
         {

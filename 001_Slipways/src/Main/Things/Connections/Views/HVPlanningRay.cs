@@ -79,6 +79,8 @@ namespace Slipways.Main.Things.Connections.Views
 
             if (material != null)
             {
+                if (_rayRenderer.sharedMaterial != _referenceMaterial)
+                    UnityEngine.Object.Destroy(_rayRenderer.sharedMaterial);
                 _rayRenderer.material = _referenceMaterial = material;
             }
             

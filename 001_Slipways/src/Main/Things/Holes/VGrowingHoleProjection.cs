@@ -42,6 +42,7 @@ public class VGrowingHoleProjection : View<GrowingHole>
         _props = new MaterialPropertyBlock();
         // The same list is passed as both arguments at mount, so no offsets and no animation.
         RecreateMesh(Target.ProjectedPoints, Target.ProjectedPoints);
+        if (Target.Points.Count > 0) RecalculateSoundParameters(Target.Points);
 
         Target.ListenTo<GrowingHole.SizeChange>(GrowingHole.Events.Resized, WhenResized, this);
         G.Audio.ListenTo(AudioService.Events.AfterReady, StartSound, this);

@@ -122,13 +122,15 @@ namespace Slipways.Main.Things.Industries
             WhenLevelChanges();
         }
         /// <summary>
-        /// Fires no change notification or level hook and does not move qualities between kinds, so
-        /// qualities stay as the old kind attached them.
+        /// Fires no change notification or level hook; the old kind's qualities are detached and
+        /// the new kind's attached.
         /// </summary>
         public void ChangeKind(IndustryKind kind, int level = 0)
         {
+            DetachQualities();
             Kind = kind;
             Level = level;
+            AttachQualities();
         }
 
         private void AttachQualities()

@@ -150,9 +150,10 @@ namespace Slipways.Main.Things.Maps
         public void Clear()
         {
             World.All<Potential>().ToList().ForEach(p => p.Discard());
-            // The spatial index is not cleared here, so SignalAt and SignalsWithin can still
+            // The spatial index is cleared as well, so SignalAt and SignalsWithin no longer
             // return signals that were cleared.
             _signals.Clear();
+            _signalsByPosition = new SpatialIndex<MapSignal>(2f, sig => sig.Position);
         }
 
         public void ClearSignalsOnly()
@@ -228,9 +229,8 @@ namespace Slipways.Main.Things.Maps
             MapSignal signal = potential.Signal;
             _signals.Add(signal);
             _signalsByPosition.Add(signal);
-            // Unlike initialization, this calls initializeSignal without a null check, so a script
-            // object with no initializeSignal throws here.
-            signal.ScriptObject?.initializeSignal.Invoke(signal);
+            // As in initialization, a script object with no initializeSignal is skipped.
+            signal.ScriptObject?.initializeSignal?.Invoke(signal);
         }
 
         public void AddSignal(MapSignal signal)
@@ -243,7 +243,7 @@ namespace Slipways.Main.Things.Maps
                 signal.SpawnScript(Services.Get<ScriptingService>());
             }
             
-            signal.ScriptObject?.initializeSignal.Invoke(signal);
+            signal.ScriptObject?.initializeSignal?.Invoke(signal);
             
             // A signal added where there is no fog is revealed at once rather than kept hidden.
             if (!World.Only<FogOfWar>().PresentAt(signal.Position))

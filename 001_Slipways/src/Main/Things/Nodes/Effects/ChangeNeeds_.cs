@@ -142,7 +142,9 @@ public class ReplaceNeeds : ChangeNeeds
         // into a duplicate.
         if (needs.Any(n => n.Resource == To))
         {
-            needs.RemoveAt(needs.IndexWhere(n => n.Resource == From));
+            var index = needs.IndexWhere(n => n.Resource == From);
+            if (index >= 0)
+                needs.RemoveAt(index);
             return;
         }
 

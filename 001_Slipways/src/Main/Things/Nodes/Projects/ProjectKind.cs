@@ -48,7 +48,7 @@ namespace Slipways.Main.Things.Nodes.Projects {
                 // so an ID "mine" would give "MineQuality()" if the conversion works that way.
                 if(!string.IsNullOrWhiteSpace(data)) {
                     project.QualityExpressions = data.Split('\n')
-                        .Select(line => line.Trim()).ToArray();
+                        .Select(line => line.Trim()).Where(line => line.Length > 0).ToArray();
                 } else {
                     project.QualityExpressions = new[] { project.ID.ToUpperCamel() + "Quality()" };
                 }

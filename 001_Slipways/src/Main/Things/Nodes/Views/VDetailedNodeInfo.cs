@@ -132,13 +132,8 @@ namespace Slipways.Main.Things.Nodes.Views
 
             BalancePanels();
 
-            // Minimize-motion is only read on the first build, so rebuild animations always use
-            // full motion.
-            bool limitMotion = false;
-            if (initial)
-            {
-                limitMotion = SettingKinds.MinimizeMotion.Grab(World);
-            }
+            // Minimize-motion is read on every build, so rebuild animations follow it as well.
+            bool limitMotion = SettingKinds.MinimizeMotion.Grab(World);
             AnimateIn(!initial, limitMotion);
             
             RefreshGamepadSupport();

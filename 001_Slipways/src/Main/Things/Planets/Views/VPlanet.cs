@@ -345,7 +345,7 @@ namespace Slipways.Main.Things.Planets.Views
         private string MungeTooltip(Func<INode, string, IList> tooltipRule, string original)
         {
             return tooltipRule(Target, original).Cast<object>()
-                .Select(s => s.ToString())
+                .Select(s => s?.ToString())
                 .Where(e => !string.IsNullOrEmpty(e))
                 .JoinToString("\n");
         }

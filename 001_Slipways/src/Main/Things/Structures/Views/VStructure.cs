@@ -225,7 +225,7 @@ namespace Slipways.Main.Things.Structures.Views
         {
             // A rule returns a list of parts. Each part is turned into text, empty ones are
             // dropped, and the rest are joined one per line.
-            return tooltipRule(Target, original).Cast<object>().Select(s => s.ToString()).Where(e => !string.IsNullOrEmpty(e)).JoinToString("\n");
+            return tooltipRule(Target, original).Cast<object>().Select(s => s?.ToString()).Where(e => !string.IsNullOrEmpty(e)).JoinToString("\n");
         }
 
         private void AnimateLensing(bool withSound)

@@ -81,10 +81,10 @@ namespace Slipways.Main.Things.Rips.N {
         /// work.
         /// </summary>
         public bool IsFirst(RipPoint point) =>
-            point.t <= (AdjustedStart + Mathf.Sign(AdjustedEnd - AdjustedStart) * 0.0001f);
+            (point.t - AdjustedStart) * Mathf.Sign(AdjustedEnd - AdjustedStart) <= 0.0001f;
 
         public bool IsLast(RipPoint point) =>
-            point.t >= (AdjustedEnd - Mathf.Sign(AdjustedEnd - AdjustedStart) * 0.0001f);
+            (AdjustedEnd - point.t) * Mathf.Sign(AdjustedEnd - AdjustedStart) <= 0.0001f;
 
         public IEnumerable<RipPoint> GenerateBasePoints() => GeneratePoints(AdjustedStart, AdjustedEnd, _basePointCount);
 

@@ -133,7 +133,7 @@ namespace Slipways.Main.Things.Rips.N {
             var candidates = _ripSegmentsByPosition.WithinRangeFromPoint(point, 5f);
 
             return allowJoints
-                ? candidates.MinByOrDefault(c => (c.Position - point).sqrMagnitude + (c.Rip != null ? 4f : 0f))
+                ? candidates.MinByOrDefault(c => (c.Position - point).sqrMagnitude + (c.Joint != null ? 4f : 0f))
                 : candidates
                     .Where(c => c.Joint == null)
                     .MinByOrDefault(c => (c.Position - point).sqrMagnitude);
@@ -255,7 +255,7 @@ namespace Slipways.Main.Things.Rips.N {
         private class DiscoverRipLineSegment : Command {
             private RipManager _manager;
             private RipPoint _point;
-            private RipSegment _addedRip;
+            private List<RipSegment> _addedRips = new List<RipSegment>();
             private List<int> _addedSegments = new List<int>();
 
             public DiscoverRipLineSegment(World world, RipManager manager, RipPoint point, ICommand parentCommand) 
@@ -285,9 +285,8 @@ namespace Slipways.Main.Things.Rips.N {
                         float nextT = _manager._pointsByRip[rip][endIdx].t;
                         var pts = rip.GeneratePoints(prevT, nextT, RIP_DETAIL_LEVEL).ToList();
                         var ripSegment = new RipSegment(RipMeshKind.Line, ripIndex, pts);
-                        // Only the last segment spawned is kept for Revert. For a shared point
-                        // that spawns two segments, the first stays in the world after undo.
-                        _addedRip = World.Add(ripSegment);
+                        // Every segment spawned is kept for Revert.
+                        _addedRips.Add(World.Add(ripSegment));
                         _manager._ripSegmentsByPosition.Add(ripSegment);
                     }
 
@@ -303,10 +302,11 @@ namespace Slipways.Main.Things.Rips.N {
             }
 
             public override IEnumerable<INode> Revert() {
-                _addedRip?.Discard();
-                if (_addedRip != null) {
-                    _manager._ripSegmentsByPosition.Remove(_addedRip);
+                foreach (var added in _addedRips) {
+                    added.Discard();
+                    _manager._ripSegmentsByPosition.Remove(added);
                 }
+                _addedRips.Clear();
 
                 _manager._unprocessedPointsByPosition.Add(_point);
                 foreach (var i in _addedSegments) {
@@ -351,6 +351,7 @@ namespace Slipways.Main.Things.Rips.N {
                 if (_addedSegment != null) {
                     _addedSegment.Discard();
                     _manager._ripSegmentsByPosition.Remove(_addedSegment);
+                    _manager._spawnedJoints.Remove(_point.joint);
                 }
                 _manager._unprocessedPointsByPosition.Add(_point);
                 return Enumerable.Empty<INode>();

@@ -19,6 +19,7 @@ namespace Slipways.Main.Things.Rips
         protected override void OnMount()
         {
             Rebuild();
+            UpdateView();
 
             Target.ListenTo(Model.Events.AfterChanged, UpdateView);
         }

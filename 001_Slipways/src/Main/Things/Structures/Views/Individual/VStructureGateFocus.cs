@@ -91,8 +91,8 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 		private void UpdateTunnel()
 		{
 			bool ignited = Target.CustomData.GetAsOr("ignited", false);
-			// The tunnel reference is kept after Discard, so a second ignition while _tunnel is
-			// still set spawns no new tunnel or ignition sound.
+			// The tunnel reference is cleared after Discard, so a later ignition spawns a new
+			// tunnel and plays the ignition sound again.
 			if (ignited && _tunnel == null)
 			{
 				_tunnel = HVGateTunnel.Spawn(this);
@@ -102,6 +102,7 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 			else if (!ignited && _tunnel != null)
 			{
 				_tunnel.Discard();
+				_tunnel = null;
 				_soundPresence?.FadeTo(0, 0.2f);
 			}
 		}

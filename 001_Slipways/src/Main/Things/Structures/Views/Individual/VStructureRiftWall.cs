@@ -110,6 +110,7 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 			bool strengthened = Target.CustomData.GetAsOr("strengthened", false);
 			// Obstruction takes priority over the strengthened colour.
 			Color baseColor = obstructing ? obstructingColor : strengthened ? strengthenedColor : normalColor;
+			if (_rays == null) return;
 			foreach (WallRay ray in _rays)
 			{
 				ray.props.SetColor(ColorP, baseColor);
@@ -119,6 +120,7 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 
 		private void Update()
 		{
+			if (_rays == null) return;
 			foreach (WallRay ray in _rays)
 			{
 				float timeOffsetS = ray.timeOffsetStart + Time.time * ray.swaySpeed;

@@ -37,6 +37,9 @@ namespace Slipways.Main.Tutorials
         /// </summary>
         private volatile TutorialState _state = new();
 
+        private readonly object _stateLock = new();
+        private readonly object _writeLock = new();
+
         protected override void OnCreate()
         {
             _path = DetermineFilePath();
@@ -52,11 +55,14 @@ namespace Slipways.Main.Tutorials
 
         public void MarkAsSeen(string tutorialName)
         {
-            if (_state.seenTutorials.Contains(tutorialName))
+            lock (_stateLock)
             {
-                return;
+                if (_state.seenTutorials.Contains(tutorialName))
+                {
+                    return;
+                }
+                _state.seenTutorials.Add(tutorialName);
             }
-            _state.seenTutorials.Add(tutorialName);
             // Only a newly added name triggers a write; repeat calls do no disk work.
             Save();
         }
@@ -71,16 +77,22 @@ namespace Slipways.Main.Tutorials
         {
             Task.Run(() =>
             {
+                TutorialState loaded;
                 try
                 {
                     var persister = PersistenceHelpers.GetPersister();
-                    _state = SafeFiles.ReadWith(_path,
+                    loaded = SafeFiles.ReadWith(_path,
                         reader => persister.LoadCustomData<TutorialState>(reader) ?? throw new Exception("Tutorial data file read as null, possibly corrupted."));
                 }
                 catch (Exception e)
                 {
                     Debug.LogWarning("Could not read tutorial data, starting with defaults: " + e.Message);
-                    _state = new TutorialState();
+                    loaded = new TutorialState();
+                }
+                lock (_stateLock)
+                {
+                    loaded.seenTutorials.UnionWith(_state.seenTutorials);
+                    _state = loaded;
                 }
             });
         }
@@ -91,15 +103,23 @@ namespace Slipways.Main.Tutorials
             // stays as it is.
             Task.Run(() =>
             {
-                try
+                lock (_writeLock)
                 {
-                    var persister = PersistenceHelpers.GetPersister();
-                    SafeFiles.WriteToFile(_path,
-                        writer => persister.SaveCustomData(writer, _state));
-                }
-                catch (Exception e)
-                {
-                    Debug.LogWarning("Problem writing tutorial data: " + e.Message);
+                    try
+                    {
+                        TutorialState snapshot;
+                        lock (_stateLock)
+                        {
+                            snapshot = new TutorialState { seenTutorials = new HashSet<string>(_state.seenTutorials) };
+                        }
+                        var persister = PersistenceHelpers.GetPersister();
+                        SafeFiles.WriteToFile(_path,
+                            writer => persister.SaveCustomData(writer, snapshot));
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogWarning("Problem writing tutorial data: " + e.Message);
+                    }
                 }
             });
         }

@@ -174,7 +174,8 @@ namespace Slipways.Main.Zooms.Information
 
         public static readonly NodeInfoProvider[] All = {
             new NodeInfoProvider(NextLevelInfo),
-            new NodeInfoProvider(IndustryDescription)
+            new NodeInfoProvider(IndustryDescription),
+            new NodeInfoProvider(EffectsInfo)
         };
     }
     

@@ -106,7 +106,7 @@ namespace Slipways.Rendering.Generators {
                 }
                 // The texture is allocated before the error check, so on error it is not passed
                 // on.
-                var tex = new Texture2D(renderTexture.width, renderTexture.height, format, false);
+                var tex = new Texture2D(renderTexture.width, renderTexture.height, format, false, linear);
                 if (req.hasError) {
                     tcs.SetException(new InvalidOperationException("Readback from generated texture failed."));
                     return;

@@ -283,7 +283,7 @@ namespace Slipways.Rendering.Meshes
 
             // Ring is generated in layers, which are interpreted as raster lines.
             float rasterLine = 0;
-            // V advances by vRepeats / segments per layer and wraps at 1, so the texture repeats
+            // V advances by vRepeats / segments per layer and keeps rising, so the texture repeats
             // vRepeats times around the arc.
             float rasterLineStep = vRepeats / segments;
             float uvXStep = 1f / (divisions - 1);
@@ -313,15 +313,14 @@ namespace Slipways.Rendering.Meshes
                     radiusI += innerRingStep;
                 }
 
-                // Because V wraps with % 1, the layer where the wrap happens drops back toward 0
-                // instead of continuing past 1.
-                rasterLine = (rasterLine + rasterLineStep) % 1f;
+                // V continues past 1, and the texture's repeat wrap mode tiles it.
+                rasterLine += rasterLineStep;
                 angle += angleStep;
             }
 
             // The last layer is placed at arcEnd itself rather than at the accumulated angle, so
-            // float drift cannot leave a gap at the end. Its V is fixed at 1 so the final strip
-            // runs up to the end of the texture.
+            // float drift cannot leave a gap at the end. Its V is fixed at vRepeats so the final strip
+            // runs up to the end of the last repeat.
             float uvXx = 0f;
 
             float radiusIx = innerRadius;
@@ -331,7 +330,7 @@ namespace Slipways.Rendering.Meshes
             {
                 if (generateUV)
                 {
-                    uvs![vertI] = new Vector2(uvXx, 1f);
+                    uvs![vertI] = new Vector2(uvXx, vRepeats);
                     uvXx += uvXStep;
                 }
 
@@ -426,7 +425,7 @@ namespace Slipways.Rendering.Meshes
                     // add vertex to lists
                     frontVertices.Add(vertex * radius);
                     frontNormals.Add(vertex.normalized);
-                    frontTangents.Add(tangent.normalized);
+                    frontTangents.Add((Vector4)tangent.normalized + new Vector4(0, 0, 0, 1));
 
                     // add uv coordinates: (uStep, vStep)
                     frontUvs.Add(new Vector2(uStep, uvY));

@@ -108,8 +108,8 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
 			// AllowQuirks are in place first.
 			if (_options != null)
 				ApplySelections(_options);
-			// Options are indexed by position in SectorTypes, and that position is later compared
-			// with SectorTypeIndex.
+			// Options follow the order of SectorTypes; the current type is later looked up among
+			// them by its seed index.
 			var options = CurrentSettings.SectorTypes.Select(index => seeding.GetSectorType(index)).ToArray();
 			AddElement(new SectorTypeCombo(options, CurrentSettings.ReadOnly));
 			if (CurrentSector != null)
@@ -119,7 +119,7 @@ namespace Slipways.Toplevel.Preps.Views.Galaxies
 				var gameMode = World.Only<Preparations>().GameConfig.GameMode;
 				// The index is checked against the configured options, so a sector whose type lies
 				// outside them is never cleared here.
-				SectorType currentSectorType = CurrentSector.SectorTypeIndex >= 0 && CurrentSector.SectorTypeIndex < options.Length ? options[CurrentSector.SectorTypeIndex] : null;
+				SectorType currentSectorType = options.FirstOrDefault(o => o != null && o.SeedIndex == CurrentSector.SectorTypeIndex);
 				// Ranked and campaign sectors are kept even when their type lacks permission; in
 				// other modes the sector is cleared.
 				if (currentSectorType != null && gameMode != "ranked" && gameMode != "campaign" && !currentSectorType.Permission)

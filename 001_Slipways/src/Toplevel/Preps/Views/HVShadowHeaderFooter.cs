@@ -59,7 +59,10 @@ namespace Slipways.Toplevel.Preps.Views
 
         public void UpdateText(string newContents)
         {
-            text.text = ProcessText(newContents);
+            if (text != null)
+            {
+                text.text = ProcessText(newContents);
+            }
         }
 
         /// <summary>

@@ -169,7 +169,7 @@ namespace Slipways.Toplevel.Preps.Views.Races
         public void ClearPerks()
         {
             // Nothing here calls TriggerChange itself; each DeselectPerk raises its own change.
-            Council.Members.SelectMany(m => m.SelectedPerks).ForEach(p => DeselectPerk(p));
+            Council.Members.SelectMany(m => m.SelectedPerks).ToList().ForEach(p => DeselectPerk(p));
             _perksClicked.Clear();
         }
 

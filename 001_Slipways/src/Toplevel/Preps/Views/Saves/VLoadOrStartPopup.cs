@@ -251,6 +251,7 @@ public class VLoadOrStartPopup : View<UIMLoadOrStartPopup>, IInteractionLayerMem
                     str.Replace("delete:", ""),
                     NumberStyles.Any,
                     CultureInfo.InvariantCulture);
+                _nestedPadGroup?.Discard();
                 Target.DeleteGame(Target.Saves[index]);
             }
         }

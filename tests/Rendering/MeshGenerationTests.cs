@@ -45,6 +45,18 @@ namespace Tests.Rendering
         }
 
         [Fact]
+        public void RingUVsRiseThroughEveryRepeatAndSphereTangentsCarryTheirSign()
+        {
+            // 13 segments of a texture repeated 3 times: V runs from 0 to 3 without wrapping back.
+            var ring = new Mesh().GenerateSubdividedRing(1f, 2f, 2, 1f, vRepeats: 3f, generateUV: true);
+            var vs = ring.uv.Where((uv, i) => i % 2 == 0).Select(uv => uv.y).ToList();
+            Assert.All(vs.Zip(vs.Skip(1)), pair => Assert.True(pair.Second > pair.First));
+            Assert.Equal(3f, vs.Last(), 4);
+
+            Assert.All(new Mesh().GenerateUVSphere(1f, 4, 6).tangents, t => Assert.Equal(1f, t.w));
+        }
+
+        [Fact]
         public void UVSphereHasTwoTrianglesPerQuadOfItsGrid()
         {
             var mesh = new Mesh().GenerateUVSphere(2f, 8, 12);

@@ -105,6 +105,28 @@ namespace Tests.Main.Jobs
             Assert.NotEmpty(rips.SpawnedSegmentsFor(rips.RipByName("outer")));
         }
 
+        [Fact]
+        public void UndoingTheColonyWhoseFogClearingRevealedTheRipHidesItAllAndItIsRevealedWholeAgain()
+        {
+            // The joint at the rip's end, where it turns into its branch.
+            var ripEnd = new Vector2(7.5f, 2.5f);
+            Colonize("research", G.World.All<Planet>().Where(p => Fits(p, "research"))
+                .OrderBy(p => (p.Position - ripEnd).magnitude).First());
+            var colonize = Commands.LastExplicitCommand;
+            G.World.Only<Slipways.Main.Things.Maps.Map>().DiscoverSignals(
+                new Slipways.Main.Things.Fogs.CircularFogRemover(ripEnd, 2f), ripEnd, 2f, colonize);
+            var revealed = G.World.All<Slipways.Main.Things.Rips.RipSegment>().Count();
+            Assert.Contains(G.World.All<Slipways.Main.Things.Rips.RipSegment>(), s => s.SegmentKind == Slipways.Main.Things.Rips.RipMeshKind.Joint);
+
+            // The undo key takes the colony back, and every segment and joint it revealed with it.
+            Assert.True(Commands.AttemptUndo());
+            Assert.True(Frames.RunUntil(() => Commands.LastExplicitCommand != colonize, 300));
+            Assert.Empty(G.World.All<Slipways.Main.Things.Rips.RipSegment>());
+
+            G.World.Add(new Slipways.Main.Things.Fogs.CircularFogRemover(ripEnd, 2f));
+            Assert.True(Frames.RunUntil(() => G.World.All<Slipways.Main.Things.Rips.RipSegment>().Count() == revealed, 600));
+        }
+
         /// <summary>The middle of the scenario's rip, at the sector's eastern rim.</summary>
         private static readonly Vector2 RipMiddle = new Vector2(7.25f, -1f);
 

@@ -194,9 +194,9 @@ namespace Slipways.General.Animations
                 t =>
                 {
                     transition = t;
-                    foreach (var kv in targetValues.Keys)
+                    foreach (var propertyId in targetValues.Keys)
                     {
-                        block.SetFloat(kv, Mathf.Lerp(originalValues[kv], targetValues[kv], transition));
+                        block.SetFloat(propertyId, Mathf.Lerp(originalValues[propertyId], targetValues[propertyId], transition));
                     }
                     renderer.SetPropertyBlock(block, materialIndex);
                 },
@@ -216,9 +216,9 @@ namespace Slipways.General.Animations
                 t =>
                 {
                     transition = t;
-                    foreach (var kv in targetValues.Keys)
+                    foreach (var propertyId in targetValues.Keys)
                     {
-                        block.SetVector(kv, Vector4.Lerp(originalValues[kv], targetValues[kv], transition));
+                        block.SetVector(propertyId, Vector4.Lerp(originalValues[propertyId], targetValues[propertyId], transition));
                     }
                     renderer.SetPropertyBlock(block, materialIndex);
                 },

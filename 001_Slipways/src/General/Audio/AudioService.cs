@@ -57,16 +57,16 @@ namespace Slipways.General.Audio
 
 		public static AudioService Setup(ServiceRegistry services)
 		{
-			var asrv = FindObjectOfType<AudioService>();
-			if (asrv == null)
-				asrv = Instantiate(Resources.Load<GameObject>("Audio/AudioSetup")).GetComponent<AudioService>();
+			var service = FindObjectOfType<AudioService>();
+			if (service == null)
+				service = Instantiate(Resources.Load<GameObject>("Audio/AudioSetup")).GetComponent<AudioService>();
 			// Master volume starts at -100, so output stays quiet until a snapshot transition
 			// raises it.
-			asrv.mainMix.SetFloat("MasterVolume", -100);
+			service.mainMix.SetFloat("MasterVolume", -100);
 
-			services.Register(asrv);
+			services.Register(service);
 
-			return asrv;
+			return service;
 		}
 
 		public override void OnInitialize()

@@ -146,9 +146,9 @@ namespace Slipways.General.Audio
 
 			if (OwnedListeners != null)
 			{
-				var evsr = _services.Get<EventSystem>();
+				var eventSystem = _services.Get<EventSystem>();
 				foreach (var lsn in OwnedListeners)
-					evsr.RemoveListener(lsn);
+					eventSystem.RemoveListener(lsn);
 				OwnedListeners = null;
 			}
 			

@@ -154,9 +154,9 @@ namespace Slipways.General.Modding
         /// </summary>
         public void UnloadEverything()
         {
-            foreach (var kvp in _loadedBundles.Values.ToArray())
+            foreach (var bundle in _loadedBundles.Values.ToArray())
             {
-                kvp.Unload(true);
+                bundle.Unload(true);
             }
 
             _loadedBundles.Clear();

@@ -35,19 +35,19 @@ namespace Slipways.Main.Generation
 			var config = engine.Configuration;
 			// Always a new material, so the original is never modified even when no zoomed version
 			// exists.
-			var copyies = new Material(original);
+			var copy = new Material(original);
 			var zoomed = config.ZoomedVersion(original);
 			if (zoomed != null)
 			{
 				// Copy individual cap properties.
 				foreach (var prop in FloatParameters)
 				{
-					copyies.SetFloat(prop, zoomed.GetFloat(prop));
+					copy.SetFloat(prop, zoomed.GetFloat(prop));
 				}
 			}
 
-			engine.FixupMaterialAfterCopy(original, copyies);
-			return copyies;
+			engine.FixupMaterialAfterCopy(original, copy);
+			return copy;
 		}
 
 		public static Material TagMaterial(Material m, string tag)

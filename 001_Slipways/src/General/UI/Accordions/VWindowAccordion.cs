@@ -51,17 +51,17 @@ namespace Slipways.General.UI.Accordions
 				"spacing", 5f
 			);
 
-			foreach (var sss in Target.Sections)
+			foreach (var section in Target.Sections)
 			{
-				yield return new BAccordionButton(sss);
+				yield return new BAccordionButton(section);
 			}
 		}
 
 		private void React(object action)
 		{
-			if (action is AccordionSection asss)
+			if (action is AccordionSection section)
 			{
-				Target.ChangeSelection(asss);
+				Target.ChangeSelection(section);
 			}
 		}
 

@@ -14,10 +14,10 @@ public class LerpHGroup : MonoBehaviour
 
     private void Update() {
         float total = 0f;
-        var firding = true;
+        var first = true;
         foreach (Transform child in transform) {
             var le = child.GetComponent<LayoutElement>();
-            if (firding) firding = false;
+            if (first) first = false;
             else total += spacing;
             total += le.preferredWidth;
         }

@@ -22,9 +22,9 @@ namespace Slipways.Main.Achievements.Views
 
         public void ShowFilteredWith(AchievementFilter af)
         {
-            var alj = World.Only<AchievementList>();
+            var achievementList = World.Only<AchievementList>();
             _innerList?.Discard();
-            _innerList = HVBlockList.Spawn(this, contentHost, GenerateBlocks(alj.Achievements, af));
+            _innerList = HVBlockList.Spawn(this, contentHost, GenerateBlocks(achievementList.Achievements, af));
             // Layout is rebuilt first so the preferred heights read in TidyRows are current.
             LayoutRebuilder.ForceRebuildLayoutImmediate(contentHost);
             TidyRows(_innerList.Contents);

@@ -70,13 +70,13 @@ public class PlannedProbe : Positioned, IPlannedOperation, IRealtimeDependent
 
         // Builds a key from the sorted contents of potentials within reach, for example "a/b", so
         // permission can be granted per combination of signals.
-        var typee = World.Only<NodeIndexer>()
+        var signalKey = World.Only<NodeIndexer>()
             .PotentialsWithin(this.Position, this.Command.ScanRadius + 0.33f)
             .Select(p => p.Signal.Contents)
             .OrderBy(p => p)
             .JoinToString("/");
 
-        return state.ActionTypeAllowed("probe/" + typee + "//");
+        return state.ActionTypeAllowed("probe/" + signalKey + "//");
     }
 
     public Permission OperationValid()

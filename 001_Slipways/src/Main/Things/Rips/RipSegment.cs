@@ -67,12 +67,12 @@ namespace Slipways.Main.Things.Rips
 
         public static (IEnumerable<RipPoint> recentered, Vector2 translation) RecenteredPoints(IEnumerable<RipPoint> points)
         {
-            var ee = points.ToArray();
+            var pointArray = points.ToArray();
             // Plain mean of the positions; an empty input divides by zero.
-            var center = ee.Aggregate(Vector2.zero, (sum, rp) => sum + rp.position);
-            center /= ee.Length;
+            var center = pointArray.Aggregate(Vector2.zero, (sum, rp) => sum + rp.position);
+            center /= pointArray.Length;
 
-            return (TranslatePoints(ee, -center), center);
+            return (TranslatePoints(pointArray, -center), center);
         }
 
         public static IEnumerable<RipPoint> TranslatePoints(IEnumerable<RipPoint> points, Vector2 delta)

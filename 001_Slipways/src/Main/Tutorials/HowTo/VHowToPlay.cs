@@ -49,9 +49,9 @@ public class VHowToPlay : View<UIMHowToPlay>, IUIAware, IInteractionLayerMember
 
         // The accordion is attached to the window block, so that block has to be generated with
         // the key "window".
-        var nxs = _dialog.BlockList.FindBlock<BlkWindow>("window");
+        var window = _dialog.BlockList.FindBlock<BlkWindow>("window");
 
-        _accordionView = VWindowAccordion.Spawn(ViewSystem, Target, nxs);
+        _accordionView = VWindowAccordion.Spawn(ViewSystem, Target, window);
 
         // Must come after the dialog and accordion exist, because both are scanned for gamepad
         // items.
@@ -115,8 +115,8 @@ public class BVideoSwitcher(BlkHVVideoSwitcher.Settings settings) : IUIBlock
 {
     public void AddTo(HVBlockList list)
     {
-        var nxs = BlkHVVideoSwitcher.Spawn(list.ViewSystem, settings);
-        nxs.blockList = list;
-        list.Add(this, nxs);
+        var switcher = BlkHVVideoSwitcher.Spawn(list.ViewSystem, settings);
+        switcher.blockList = list;
+        list.Add(this, switcher);
     }
 }

@@ -30,11 +30,11 @@ public class VStructureFusionPlant : View<Structure>
 
         // Every direct child of each light transform gets its own random start angle for the
         // wobble.
-        var billies = new List<Billboard>();
-        foreach (var transformz in lightTransforms)
-            foreach (Transform light in transformz)
-                billies.Add(new Billboard { transform = light, angle = Random.Range(0, 6.283f) });
-        _billboards = billies.ToArray();
+        var billboards = new List<Billboard>();
+        foreach (var lightGroup in lightTransforms)
+            foreach (Transform light in lightGroup)
+                billboards.Add(new Billboard { transform = light, angle = Random.Range(0, 6.283f) });
+        _billboards = billboards.ToArray();
 
         // Lights start hidden and grow in through Update once the plant is active.
         foreach (var light in lightTransforms)

@@ -47,11 +47,11 @@ namespace Slipways.Main.Things.Structures.Views.Individual
 		{
 		    foreach (SoundCue cue in new[] { SoundCue.SealPresence, SoundCue.SealDanger })
 			{
-				var loger = cue.Trigger().Loop().EmitFrom(transform, true);
+				var loop = cue.Trigger().Loop().EmitFrom(transform, true);
 				// _sounds.Count equals the index of the cue being added, so only the loop for the
 				// current state starts at full volume.
 				float relevance = _shownState.Value == _sounds.Count ? 1 : 0;
-				PlayingSound ps = loger.Fade(relevance).Play();
+				PlayingSound ps = loop.Fade(relevance).Play();
 				_sounds.Add(ps);
 			}
 		}

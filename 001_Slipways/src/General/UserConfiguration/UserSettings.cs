@@ -18,7 +18,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using SVBE = Slipways.Toplevel.Persistent.PersistenceHelpers;
+using Slipways.Toplevel.Persistent;
 
 namespace Slipways.General.UserConfiguration
 {
@@ -76,7 +76,7 @@ namespace Slipways.General.UserConfiguration
                     try {
                         SafeFiles.ReadWith(FilePath, reader =>
                         {
-                            SVBE.GetPersister().RestoreSubtreesInto(world, reader);
+                            PersistenceHelpers.GetPersister().RestoreSubtreesInto(world, reader);
                             loadedSuccessfully = true;
                         });
                     } catch (System.Exception e) {
@@ -103,7 +103,7 @@ namespace Slipways.General.UserConfiguration
             SafeFiles.EnsureParentDirectoryExists(path);
             SafeFiles.WriteToFile(path, writer =>
             {
-                SVBE.GetPersister().SaveSubtrees(World, new[] {this}, writer);
+                PersistenceHelpers.GetPersister().SaveSubtrees(World, new[] {this}, writer);
             });
         }
 

@@ -67,9 +67,7 @@ namespace Slipways.General.GameData.Effects
                 var typeMatch = candidates.FirstOrDefault(type => type.CanParseParameters(declaration));
                 if (typeMatch == null)
                     throw new ParseException("Incorrect parameter types in declaration: " + declaration);
-                var dean = typeMatch.Parse(declaration);
-
-                yield return dean;
+                yield return typeMatch.Parse(declaration);
             }
         }
 

@@ -20,7 +20,6 @@ using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Nodes.Views;
 using Slipways.Main.Things.Situations;
 using UnityEngine;
-using W=Meve.Worlds.World;
 
 namespace Slipways.Main.Things.Connections
 {

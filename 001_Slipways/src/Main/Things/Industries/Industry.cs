@@ -305,7 +305,7 @@ namespace Slipways.Main.Things.Industries
         public IndustryLevel Level(int no)
         {
             // Valid numbers are 0 to 4, IndustryLevel.Initial to IndustryLevel.Max.
-            if (no < 0 || no > 4)
+            if (no < IndustryLevel.Initial || no > IndustryLevel.Max)
                 throw new ArgumentException($"There is no industry level '{no}' - out of range.");
 
             if (no >= Levels.Count)

@@ -4,7 +4,6 @@ using Meve.Worlds.Events;
 using Meve.Worlds.Persistence.Attributes;
 using Slipways.Main.Things.Nodes;
 using Slipways.Main.Things.Routes.Views;
-using GrabView = Slipways.Main.Things.Routes.GrabbedProduct;
 
 namespace Slipways.Main.Things.Routes
 {
@@ -12,7 +11,7 @@ namespace Slipways.Main.Things.Routes
     /// One per distinct destination of a grabbed product; transient like its parent.
     /// </summary>
     [Transient, SpawnsView(typeof(VGrabbedProductTarget), selectable: true)]
-    public class GrabbedProductTarget : Element<GrabView>
+    public class GrabbedProductTarget : Element<GrabbedProduct>
     {
         public RouteOffer Offer { get; }
 

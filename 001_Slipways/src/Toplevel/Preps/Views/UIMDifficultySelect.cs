@@ -14,7 +14,6 @@ using Slipways.Main.Empires;
 using Slipways.Main.Empires.Difficulties;
 using Slipways.Main.Scripts;
 using UnityEngine;
-using Property = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace Slipways.Toplevel.Preps.Views
 {
@@ -98,8 +97,7 @@ namespace Slipways.Toplevel.Preps.Views
 
             public static DifficultyLevelOption From(System.Collections.Generic.IDictionary<object, object> dict)
             {
-                var h = ScriptHelpers.FillFieldsFromPythonDict(new DifficultyLevelOption(), dict);
-                return h;
+                return ScriptHelpers.FillFieldsFromPythonDict(new DifficultyLevelOption(), dict);
             }
         }
     }

@@ -12,7 +12,7 @@ using Meve.Worlds.Models;
 using Slipways.General.Localizations;
 using Slipways.Main.Things.Obstructions;
 using UnityEngine;
-using List = IronPython.Runtime.PythonList;
+using PythonList = IronPython.Runtime.PythonList;
 using Random = UnityEngine.Random;
 
 namespace Slipways.Main.Things.Holes;
@@ -41,7 +41,7 @@ public class GrowingHole : Node, IHoleModel
 	
 	private GrowingHole() : base() { }
 	
-	public GrowingHole(Vector2 position, List currentPoints, HoleType type = HoleType.Normal) : base()
+	public GrowingHole(Vector2 position, PythonList currentPoints, HoleType type = HoleType.Normal) : base()
 	{
 		Position = position;
 		// Points arrive as a Python list and are cast element by element, so each entry must

@@ -465,6 +465,22 @@ namespace Tests.Main.Jobs
         private void Press(string keys) => _keyboard.Press(keys, null, 60);
 
         [Fact]
+        public void TheMapCursorTakenStraightFromAColonyToTheRelayBesideItHandsThePadsAToTheRelayAlone()
+        {
+            Press("{JoystickButton1}");
+            var colony = GameJobsTests.Colonize(null, ActionJobsTests.FreePlanets.First());
+            var relay = ActionJobsTests.Build("relay", colony);
+            var cursor = G.World.Only<MainMapCursor>();
+
+            cursor.MoveTo(colony.Position);
+            Assert.True(Frames.RunUntil(() => cursor.Selected == colony, 60));
+            cursor.MoveTo(relay.Position);
+            Assert.True(Frames.RunUntil(() => cursor.Selected == relay, 60));
+            Press("{JoystickButton0}");
+            Assert.Same(relay, G.World.Only<StructureZoom>().Structure);
+        }
+
+        [Fact]
         public void ThePadsAOnARelayOrAColonyUnderTheMapCursorOpensItsCloseUpAndEscapeOrALeftClickOutsideLeavesAColonysWhichFirstSelectsNoQualityRow()
         {
             // The pad takes over (as the briefing's A does in a game from the menu): B, with nothing

@@ -285,7 +285,8 @@ namespace Slipways.General.Integrations
         
         /// <summary>
         /// Copies when the mod folder is absent or the .hash files differ, except when .pid matches
-        /// the local player's modder ID, which means the local player authored it and the local copy is the source.
+        /// the local player's modder ID, which means the local player authored it and the local
+        /// copy is the source.
         /// </summary>
         private bool NeedsCopying(Item item)
         {

@@ -319,8 +319,8 @@ namespace Slipways.Rendering.Meshes
             }
 
             // The last layer is placed at arcEnd itself rather than at the accumulated angle, so
-            // float drift cannot leave a gap at the end. Its V is fixed at vRepeats so the final strip
-            // runs up to the end of the last repeat.
+            // float drift cannot leave a gap at the end. Its V is fixed at vRepeats so the final
+            // strip runs up to the end of the last repeat.
             float uvXx = 0f;
 
             float radiusIx = innerRadius;

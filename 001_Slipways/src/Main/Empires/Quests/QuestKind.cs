@@ -67,7 +67,8 @@ namespace Slipways.Main.Empires.Quests {
             rng = rng ?? Randomness.DefaultRNG();
             var all = All.Values.Where(qk => qk.Races.Contains(race)).ToArray();
 
-            // Only exclusions that match this race's quests reduce the pool; an empty pool returns null.
+            // Only exclusions that match this race's quests reduce the pool; an empty pool returns
+            // null.
             if (all.Count(qk => excluding == null || !excluding.Contains(qk)) == 0) {
                 Debug.LogWarning($"No quest was available for race '{race}'.");
                 return null;

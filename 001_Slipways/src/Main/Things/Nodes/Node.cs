@@ -333,9 +333,9 @@ namespace Slipways.Main.Things.Nodes
                 res => AddElement(new Product(res.Item1, res.Item2, producing)),
                 prod =>
                 {
-                    // If a product is dropped while its export route is not being discarded, the sync
-                    // has removed a live export. This is treated as a broken invariant, not as an
-                    // ordinary removal.
+                    // If a product is dropped while its export route is not being discarded, the
+                    // sync has removed a live export. This is treated as a broken invariant, not as
+                    // an ordinary removal.
                     if (prod.ExportRoute is { ModelState: < ModelState.Discarding })
                         throw new Exception($"Product list sync discarded an exported product: {prod}");
                     prod.Discard();

@@ -123,13 +123,12 @@ namespace Slipways.Main.Things.Planets.Views
 
         public void ApplyBlendingTo(Material outsideMaterial)
         {
-            if (_blendSets == null)
+            if (_blendSets == null || _blendSets.Length == 0)
             {
                 return;
             }
             
-            // Outside materials always follow the first blend set's config, and this path does not
-            // check whether any set exists.
+            // Outside materials always follow the first blend set's config.
             ApplyBlendingTo(outsideMaterial, _blendSets[0]);
         }
         

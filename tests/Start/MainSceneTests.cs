@@ -189,6 +189,9 @@ namespace Tests.Start
             RunUntilSetUp();
 
             Assert.Equal(firstSave, GameModels());
+
+            // A save that cannot be read and has no backup fails to load, and says so.
+            Assert.Throws<FileNotFoundException>(() => G.World.Only<SavingLoading>().LoadFrom(autosave + ".gone"));
         }
 
         /// <summary>The game's state: the date, the planets, the potentials and the signals, by id.</summary>

@@ -128,15 +128,10 @@ namespace Slipways.Main.Persistence
             }
             catch (Exception ex)
             {
-                if (exceptionCallback != null)
+                if (exceptionCallback == null || !exceptionCallback.Invoke(ex))
                 {
-                    exceptionCallback.Invoke(ex);
-                }
-                else
-                {
-                    // Only a failing backup load reaches this rethrow; a failing primary load is
-                    // routed to the rescue callback and does not rethrow, even when no backup
-                    // exists.
+                    // A failing backup load rethrows, and so does a failing primary load that
+                    // has no backup to fall back to.
                     throw;
                 }
             }

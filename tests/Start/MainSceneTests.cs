@@ -8,6 +8,7 @@ using Slipways.Debugging.Autocompletes;
 using Slipways.General;
 using Slipways.General.GameData;
 using Slipways.General.GameData.Seeds;
+using Slipways.General.Persistence;
 using Slipways.General.Platforms;
 using Slipways.Main.Commands;
 using Slipways.Main.Commands.Explicit;
@@ -123,6 +124,13 @@ namespace Tests.Start
 
             Assert.NotSame(before, G.SceneRoot);
             Assert.Equal(saved, GameModels());
+
+            // The loaded game is stored as the last played, and its bag's file is let go once
+            // read and written, so the next write can open it.
+            var selections = SavedBag.LoadOrCreate(G.World, "selections");
+            Assert.Equal(autosave, SavingLoading.PathForSaveName(selections.Get<string>("last_save", null)));
+            selections.SaveToDisk();
+            using (File.Open(SavedBag.FilePath("selections"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         /// <summary>Types the keys, then runs frames until the condition holds (or a limit).</summary>

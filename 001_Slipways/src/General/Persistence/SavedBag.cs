@@ -154,7 +154,6 @@ namespace Slipways.General.Persistence {
             if (File.Exists(filepath)) {
                 StreamReader ir = null;
                 try {
-                    // The reader is never closed, so the file handle stays open until finalization.
                     ir =
                         new StreamReader(File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.Read),
                                          Encoding.UTF8);
@@ -165,6 +164,8 @@ namespace Slipways.General.Persistence {
                     Debug.LogWarning("Unable to read data bag from " + Path.GetFileName(filepath) +
                                      ", empty used.");
                     Debug.LogWarning(e);
+                } finally {
+                    ir?.Dispose();
                 }
             }
 
@@ -190,9 +191,7 @@ namespace Slipways.General.Persistence {
         public void SaveToDisk() {
             var fullPath = FilePath(StorageID);
             SafeFiles.EnsureParentDirectoryExists(fullPath);
-            // The writer is not flushed or disposed here, so whether the data reaches disk depends
-            // on SaveSubtrees.
-            var sw = new StreamWriter(fullPath, false, Encoding.UTF8);
+            using var sw = new StreamWriter(fullPath, false, Encoding.UTF8);
             PersistenceHelpers.GetPersister()
                               .SaveSubtrees(World, new[] {this}, sw);
         }
